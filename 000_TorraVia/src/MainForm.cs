@@ -1,0 +1,18 @@
+using System;
+using System.Windows.Forms;
+
+namespace TorraVia
+{
+	/// <summary>
+	/// The main window: joins the parts of the program around one model.
+	/// </summary>
+	public class MainForm : Form
+	{
+		public MainForm(string modelPath)
+		{
+			Text = "TorraVia";
+			Width = 1280;
+			Height = 800;
+		}
+	}
+}

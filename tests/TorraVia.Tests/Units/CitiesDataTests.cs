@@ -1,0 +1,19 @@
+using TorraVia.SunPosition;
+using Xunit;
+
+namespace TorraVia.Tests.Units
+{
+	public class CitiesDataTests
+	{
+		[Fact]
+		public void LooksUpCitiesByNameAndIndexAndFallsBackToTheFirst()
+		{
+			CitiesData cities = new CitiesData();
+			string[] names = cities.GetAllCityNames();
+			Assert.Equal(cities.Count, names.Length);
+			Assert.Equal(names[10], cities[10].Name);
+			Assert.Equal(cities[10].Latitude, cities[names[10]].Latitude);
+			Assert.Equal("Aachen, Germany", cities["Nowhere, Atlantis"].Name);
+		}
+	}
+}
