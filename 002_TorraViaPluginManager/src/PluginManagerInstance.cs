@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 
 namespace TorraVia.PluginManager
@@ -38,9 +39,9 @@ namespace TorraVia.PluginManager
         //PlugIn Directory
         /// <summary>
         /// The Plugin Directory
-        /// This is set to the startupdirectory + \PlugIns
+        /// This is set to the PlugIns folder in the startup directory
         /// </summary>
-        public static string PlugInPath = Application.StartupPath + "\\PlugIns";
+        public static string PlugInPath = Path.Combine(Application.StartupPath, "PlugIns");
 
         /// <summary>
         /// Default Constructor

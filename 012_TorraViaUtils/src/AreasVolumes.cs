@@ -57,7 +57,7 @@ namespace TorraVia.Utils
             //If the polygon has no area on the XY plane (Like a vertical line)
             //then we can't use the area centroid, so user the average of the
             //edges on the XY plane
-            if (A <= (1e-8))
+            if (Math.Abs(A) <= (1e-8))
             {
                 //Find the edges on X and Y and use their average
                 float xmin = Polygon[0].X, xmax = Polygon[0].X, ymin = Polygon[0].Y, ymax = Polygon[0].Y;

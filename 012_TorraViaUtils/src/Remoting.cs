@@ -13,6 +13,9 @@ namespace TorraVia.Utils
 {
     public class Remoting
     {
+        // The IPC port name that the server listens on and the client sends to.
+        public static string PortName = "localhost:9090";
+
         // Method called by client
         [SecurityPermissionAttribute(SecurityAction.Demand)]
         public static void SendDocumentPath(string documentPath)
@@ -22,10 +25,10 @@ namespace TorraVia.Utils
 
             ChannelServices.RegisterChannel(clientChannel, false);
 
-            RemotingConfiguration.RegisterWellKnownClientType(new WellKnownClientTypeEntry(typeof(RemoteObject), "ipc://localhost:9090/RemoteObject.rem"));
+            RemotingConfiguration.RegisterWellKnownClientType(new WellKnownClientTypeEntry(typeof(RemoteObject), "ipc://" + PortName + "/RemoteObject.rem"));
 
             string uri;
-            IMessageSink messageSink = clientChannel.CreateMessageSink("ipc://localhost:9090/RemoteObject.rem", null, out uri);
+            IMessageSink messageSink = clientChannel.CreateMessageSink("ipc://" + PortName + "/RemoteObject.rem", null, out uri);
             System.Console.WriteLine("The URI of the message sink is {0}.", uri);
             if (messageSink != null)
             {
@@ -44,7 +47,7 @@ namespace TorraVia.Utils
             public void StartServer()
             {
 
-                IpcChannel serverChannel = new IpcChannel("localhost:9090");
+                IpcChannel serverChannel = new IpcChannel(PortName);
                 ChannelServices.RegisterChannel(serverChannel, false);
 
                 System.Console.WriteLine("The name of the channel is {0}.", serverChannel.ChannelName);

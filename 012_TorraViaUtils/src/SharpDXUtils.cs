@@ -3,7 +3,7 @@ using System.Drawing;
 
 namespace TorraVia.Utils
 {
-    public class SharpDXUtils
+    public static class SharpDXUtils
     {
         /// <summary>
         /// Builds a Direct3D9 font from the face name and line height only, so the style flags and
@@ -18,6 +18,18 @@ namespace TorraVia.Utils
             fd.Height = (int)sourceFont.Height;
             SharpDX.Direct3D9.Font rval = new SharpDX.Direct3D9.Font(device, fd);
             return rval;
+        }
+
+        /// <summary>
+        /// The extension form that texture and surface fields call: does nothing on null or on an
+        /// object already disposed.
+        /// </summary>
+        public static void SafeDispose<T>(this T obj) where T : SharpDX.DisposeBase
+        {
+            if (obj != null && !obj.IsDisposed)
+            {
+                obj.Dispose();
+            }
         }
 
         public static void SafeDispose(SharpDX.Direct3D9.Texture texture)

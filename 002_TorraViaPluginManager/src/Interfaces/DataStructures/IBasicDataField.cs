@@ -36,7 +36,7 @@ namespace TorraVia.PluginManager.Interfaces.DataStructures
     /// <summary>
     ///IPluginDataStructure - Interface to identify Cloned Plugin Data Structures
     /// </summary>
-    public interface IPluginDataStructure
+    public partial interface IPluginDataStructure
     {
         void Reset();
     }

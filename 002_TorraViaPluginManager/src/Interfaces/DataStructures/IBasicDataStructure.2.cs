@@ -7,7 +7,7 @@ namespace TorraVia.PluginManager.Interfaces.DataStructures
     /// IBasicDataStructure - Basic data structure interface. Holds a list of standard data values. These are used to create input fields on the
     /// DataInputPanel_Shell.
     /// </summary>
-    public interface IBasicDataStructure
+    public partial interface IBasicDataStructure
     {
         IBasicDataField this[int i] { get; }
         /// <summary>

@@ -6,7 +6,7 @@ namespace TorraVia.PluginManager.Interfaces.DataStructures
     /// <summary>
     /// This interface is implemented when creating data structures for general objects
     /// </summary>
-    public interface IBasicDataStructure
+    public partial interface IBasicDataStructure
     {
         /// <summary>
         /// Here, the clean fields list is generated to prepare the data for merging with the city grid,

@@ -7,7 +7,7 @@ namespace TorraVia.PluginManager.Interfaces.DataStructures
     /// <summary>
     ///  This interface is implemented when a user wants a Plugin
     /// </summary>
-    public interface IPluginDataStructure
+    public partial interface IPluginDataStructure
     {
         /// <summary>
         /// Retrieve the list of tone bars

@@ -4,7 +4,7 @@ using System.Drawing;
 
 namespace TorraVia.PluginManager.Interfaces.DataStructures
 {
-    public interface IStatsDataStructure
+    public partial interface IStatsDataStructure
     {
         IStatsDataField this[int i] { get; }
         int Count { get; }

@@ -7,7 +7,7 @@ namespace TorraVia.PluginManager.Interfaces.DataStructures
     /// <summary>
     /// This is the interface which must be implemented to support Statistics
     /// </summary>
-    public interface IStatsDataStructure
+    public partial interface IStatsDataStructure
     {
         /// <summary>
         /// This function returns a list of the outputs the city stats is computing

@@ -4,7 +4,7 @@ using System.Drawing;
 namespace TorraVia.PluginManager.Interfaces.Movie
 {
     #region Viewpoints
-    public interface IViewPoint
+    public partial interface IViewPoint
     {
         /// <summary>
         /// ID is read-only, while the name, camera position and look-at target can be changed.

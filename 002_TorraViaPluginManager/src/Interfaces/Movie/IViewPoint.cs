@@ -3,7 +3,7 @@ namespace TorraVia.PluginManager.Interfaces.Movie
     /// <summary>
     /// general viewpoint interface that can be used to store the state of the view of the main 3d window
     /// </summary>
-    public interface IViewPoint
+    public partial interface IViewPoint
     {
         /// <summary>
         /// clone the ViewPoint

@@ -38,7 +38,7 @@ namespace TorraVia.PluginManager.Interfaces.UI
     /// which lets you know when a sensor floor has had it's 'Is Selected' property changed. Probably only
     /// relevant for IndoorAirQualitySensor units.
     /// </summary>
-    public interface IInputPanelInterfaceExtended : IInputPanelInterface
+    public partial interface IInputPanelInterfaceExtended : IInputPanelInterface
     {
         bool GetIsInitiallyExpanded();
         /// <summary>
