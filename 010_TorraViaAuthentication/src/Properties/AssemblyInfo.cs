@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests reach the internal query encryption and licence processing.
+[assembly: InternalsVisibleTo("TorraVia.Tests")]
