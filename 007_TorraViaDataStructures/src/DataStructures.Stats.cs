@@ -271,7 +271,7 @@ namespace TorraVia.DataStructures
 
                 if (block.Type == BlockData.BlockTypes.Building || block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                 {
-                    List<FloorData> floors = block.GetAllFloorsAndSubdivisions();
+                    List<FloorData> floors = block.GetAllFloorsAndSubdivisions().ToList();
 
                     foreach (var floor in floors)
                     {
@@ -548,7 +548,7 @@ namespace TorraVia.DataStructures
                 {
                     MainDataStructure.errorString = "Basic Stats Variables Calculation BP2c";
 
-                    List<FloorData> floors = block.GetAllFloorsAndSubdivisions();
+                    List<FloorData> floors = block.GetAllFloorsAndSubdivisions().ToList();
 
                     foreach (var floor in floors)
                     {
@@ -1025,7 +1025,7 @@ namespace TorraVia.DataStructures
                     if (blockData.Type == BlockData.BlockTypes.Building ||
                         blockData.Type == BlockData.BlockTypes.PerimeterMixedUse)
                     {
-                        List<FloorData> floors = blockData.GetAllFloorsAndSubdivisions();
+                        List<FloorData> floors = blockData.GetAllFloorsAndSubdivisions().ToList();
 
                         foreach (var floor in floors)
                         {
@@ -1908,7 +1908,7 @@ namespace TorraVia.DataStructures
                 if (mainData.Blocks[iBlock].Type == BlockData.BlockTypes.Building ||
                     mainData.Blocks[iBlock].Type == BlockData.BlockTypes.PerimeterMixedUse)
                 {
-                    List<FloorData> floors = mainData.Blocks[iBlock].GetAllFloorsAndSubdivisions();
+                    List<FloorData> floors = mainData.Blocks[iBlock].GetAllFloorsAndSubdivisions().ToList();
 
                     foreach (var floor in floors)
                     {
@@ -2570,7 +2570,7 @@ namespace TorraVia.DataStructures
                 if (BlockType == BlockData.BlockTypes.Building ||
                     BlockType == BlockData.BlockTypes.PerimeterMixedUse)
                 {
-                    List<FloorData> floors = blockData.GetAllFloorsAndSubdivisions();
+                    List<FloorData> floors = blockData.GetAllFloorsAndSubdivisions().ToList();
 
                     foreach (var floor in floors)
                     {

@@ -181,7 +181,7 @@ namespace TorraVia.DataStructures
                 // Sign multiplier: +1 for values, -1 for costs.
                 FixedValue = 1;
 
-                if (this.CostsValues[i].Type == Appraisal.CostValueItemData.ItemTypes.Costs)
+                if (this.CostsValues[i].Type == Appraisal.CostValueItemData.ItemTypes.Cost)
                     FixedValue = -1;
 
                 if (this.CostsValues[i].ValueType == Appraisal.CostValueItemData.ItemValueTypes.Fixed)
@@ -190,7 +190,7 @@ namespace TorraVia.DataStructures
                 {
                     // A per-type other than Area or Unit leaves Quantity at 0, so the line totals
                     // 0.
-                    if (this.CostsValues[i].ValuePerType == Appraisal.CostValueItemData.PerTypes.Area)
+                    if (this.CostsValues[i].ValuePerType == Appraisal.CostValueItemData.PerTypes.GFA)
                         Quantity = Area;
 
                     if (this.CostsValues[i].ValuePerType == Appraisal.CostValueItemData.PerTypes.Unit)

@@ -1085,7 +1085,7 @@ namespace TorraVia.DataStructures
                         if (mainData.Blocks[i].RoofPolygon != null)
                         {
                             // first we test to see if the base contains all the intersection polygon
-                            if (mainData.Blocks[i].Type == BlockData.BlockTypes.Plaza || mainData.Blocks[i].Type == BlockData.BlockTypes.OpenSpace)
+                            if (mainData.Blocks[i].Type == BlockData.BlockTypes.OpenSpace)
                             {
                                 if (!mainData.Blocks[i].isFixedBase)
                                 {

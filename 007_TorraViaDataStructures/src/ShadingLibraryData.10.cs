@@ -555,7 +555,7 @@ namespace TorraVia.DataStructures
                             // For any other field type the heading is built here but never added.
                             if (aVisSett == null)
                             {
-                                if (mainData.Stats.PluginStats[rVariableGroupIndex][rVariableIndex].Type == PluginCommon.BasicFieldTypes.Measurement)
+                                if (mainData.Stats.PluginStats[rVariableGroupIndex][rVariableIndex].Type == PluginCommon.BasicFieldTypes.Double)
                                 {
                                     // The unit suffix, made of symbol, modifier and time interval,
                                     // is appended only when the measurement has a non-empty
@@ -598,7 +598,7 @@ namespace TorraVia.DataStructures
                             {
                                 // If visualisation settings exist, they take over the legend,
                                 // converted with the plugin variable's own measurement.
-                                AddCustomEntryToLegend(mainData, mainData.Settings.BlockLegend, aVisSett, MinVal, MaxVal, mainData.Stats.PluginStats[rVariableGroupIndex][rVariableIndex].MeasurementName);
+                                AddCustomEntryToLegend(mainData, mainData.Settings.BlockLegend, aVisSett, MinVal, MaxVal, mainData.Stats.PluginStats[rVariableGroupIndex][rVariableIndex].MeasurementName, 1.0);
                             }
 
                         }

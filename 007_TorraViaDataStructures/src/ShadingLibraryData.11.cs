@@ -300,7 +300,7 @@ namespace TorraVia.DataStructures
                 mainData.Settings.RouteLegend.Add(aLegendEntry);
 
                 //Numeric
-                if (aCustomVariableDesciptionData.DataType == CustomVariableDesciptionData.CustomDataTypes.Float)
+                if (aCustomVariableDesciptionData.DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                 {
                     // Both bounds at 0 means there is no spread to show, so no graduated bar is
                     // added.

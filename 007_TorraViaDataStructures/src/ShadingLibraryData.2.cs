@@ -11,32 +11,12 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Drawing.Printing;
 
 using TorraVia.DataStructures.Settings;
-using TorraVia.DataStructures.Objects;
 using TorraVia.DataStructures.Blocks;
 using TorraVia.PluginManager;
-using TorraVia.Models.DataObjects;
-using TorraVia.DataStructures.Visual;
 using TorraVia.DataStructures.Appraisal;
-using TorraVia.DataStructures.LifeCycle;
 using TorraVia.DataStructures.RouteObjects;
-using TorraVia.DataStructures.Surface;
-using TorraVia.Structures;
 using TorraVia.DataStructures.Liveability;
 using TorraVia.DataStructures.Custom;
-using TorraVia.DataStructures.InitialsExports;
-using TorraVia.Business.AppLog;
-using TorraVia.DataStructures.Movement;
-using TorraVia.DataStructures.Costs;
-using TorraVia.Controls;
-using TorraVia.Core;
-using TorraVia.DataStructures.Charts;
-using TorraVia.DataStructures.Label;
-using TorraVia.DataStructures.StreetParking;
-using TorraVia.Models.Data;
-using TorraVia.Models.Serialization;
-using TorraVia.Distribution.Service;
-using TorraVia.Core.Enums;
-using TorraVia.Distribution.Models;
 using TorraVia.Units;
 
 namespace TorraVia.DataStructures
@@ -52,7 +32,7 @@ namespace TorraVia.DataStructures
         {
             switch (blockLabelSettings.BlockShadingType)
             {
-                case TorraVia.DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.None:
+                case TorraVia.DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUseDefault:
 
                     foreach (BlockData tmpBlock in mainData.Blocks)
                     {
@@ -118,7 +98,7 @@ namespace TorraVia.DataStructures
                     }
                     if (customVariableDescription != null)
                     {
-                        if (customVariableDescription.DataType == CustomVariableDesciptionData.CustomDataTypes.Enum)
+                        if (customVariableDescription.DataType == CustomVariableDesciptionData.CustomDataTypes.StringArray)
                         {
                             // Enum variables are shaded first so statShadingValue holds a value.
                             // Other numeric types reuse whatever statShadingValue already holds.
@@ -520,7 +500,7 @@ namespace TorraVia.DataStructures
             // A style that is missing or legacy falls back to the default colouring. MinVal and
             // MaxVal may be changed by either path.
             if (blockShadingData == null || 
-                blockShadingData.shadingVisualisationSettings.shadingVisualisationType == ShadingVisualisationType.Legacy)
+                blockShadingData.shadingVisualisationSettings.shadingVisualisationType == ShadingVisualisationSettingsData.ShadingVisualisationTypes.Default)
             {
                 SetBlockShadingColoursDefault(mainData, BlockShadingSettings, customVariableDesciptionData, 
                     ref MinVal, ref MaxVal, out CustomNames, out CustomColors); 

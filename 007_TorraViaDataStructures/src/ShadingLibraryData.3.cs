@@ -1,6 +1,5 @@
 using TorraVia.DataStructures.Blocks;
 using TorraVia.DataStructures.Custom;
-using TorraVia.DataStructures.PluginViz;
 using TorraVia.DataStructures.Settings;
 using System;
 using System.Collections.Generic;
@@ -126,7 +125,7 @@ namespace TorraVia.DataStructures
                 // the start of the loop is kept.
                 if (blockShadingType == BlockShadingSettingsData.BlockShadingTypes.Custom && aCustomVariableDesciptionData != null)
                 {
-                    if (aCustomVariableDesciptionData.DataType == CustomVariableDesciptionData.CustomDataTypes.Number)
+                    if (aCustomVariableDesciptionData.DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                     {
                         block.statShadingColor = BlockShadingSettings.shadingVisualisationSettings.GetColourFromValue(block.statShadingValue, MinVal, MaxVal);
                     }
@@ -216,7 +215,7 @@ namespace TorraVia.DataStructures
                                 // the isBlockShadingPerSubdivision setting says.
                                 if (BlockShadingSettings.isBlockShadingPerSubdivision
                                     || BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse
-                                    || BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Income)
+                                    || BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.AppraisalIncome)
                                 {//we want to display the color of the subdivision
                                     // MinVal and MaxVal are passed so that subdivision colours use
                                     // the same scale as the blocks.
@@ -233,7 +232,7 @@ namespace TorraVia.DataStructures
                         {// no subdivs
                             if (BlockShadingSettings.isBlockShadingPerSubdivision
                                 || BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse
-                                || BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Income)
+                                || BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.AppraisalIncome)
                             {//we want to display the color of the subdivision
                                 SetFloorShadingCustom(mainData, BlockShadingSettings, aCustomVariableDesciptionData,
                                         block, floor, MinVal, MaxVal);

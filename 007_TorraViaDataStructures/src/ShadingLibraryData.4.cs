@@ -34,7 +34,7 @@ namespace TorraVia.DataStructures
             //sets colours
             foreach (Blocks.BlockData Bd in mainData.Blocks)
             {
-                if (BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.None)
+                if (BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUseDefault)
                     Bd.statShadingColor = mainData.Blocks.GetUseColour(Bd, true);
 
                 else if (BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUse)
@@ -52,7 +52,7 @@ namespace TorraVia.DataStructures
                     // number of floors is not uniform around the perimeter. Open space and mixed
                     // blocks are forced to zero so they are shown white.
                     NumStoreys = Bd.NumberOfFloors;
-                    if (Bd.Type == Blocks.BlockData.BlockTypes.Perimeter)
+                    if (Bd.Type == Blocks.BlockData.BlockTypes.PerimeterTerraced)
                         NumStoreys = (int)Bd.AverageNumberOfStoreys;
                     if (Bd.Type == Blocks.BlockData.BlockTypes.OpenSpace || Bd.Type == Blocks.BlockData.BlockTypes.Mixed)
                         NumStoreys = 0;
@@ -71,7 +71,7 @@ namespace TorraVia.DataStructures
                 else if (BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.NoStoreysHiRise)
                 {
                     NumStoreys = Bd.NumberOfFloors;
-                    if (Bd.Type == Blocks.BlockData.BlockTypes.Perimeter)
+                    if (Bd.Type == Blocks.BlockData.BlockTypes.PerimeterTerraced)
                         NumStoreys = (int)Bd.AverageNumberOfStoreys;
                     if (Bd.Type == Blocks.BlockData.BlockTypes.OpenSpace || Bd.Type == Blocks.BlockData.BlockTypes.Mixed)
                         NumStoreys = 0;
@@ -265,7 +265,7 @@ namespace TorraVia.DataStructures
                         // When all values are equal, a non-zero value is shown as a fixed red so
                         // it still stands out from the white used for empty blocks.
                         if (Xml == null)
-                            if (mainData.Stats.PluginStats[iPluginID][iVarID].Type == TorraVia.PluginManager.Interfaces.DataStructures.Common.BasicFieldTypes.BasicFieldDouble)
+                            if (mainData.Stats.PluginStats[iPluginID][iVarID].Type == TorraVia.PluginManager.Interfaces.DataStructures.Common.BasicFieldTypes.Double)
                             {
                                 if (Bd.statShadingValue == 0)
                                     Bd.statShadingColor = (Color.White);
@@ -285,7 +285,7 @@ namespace TorraVia.DataStructures
                         {
                             // When visualisation settings exist, they alone decide the colour,
                             // using the range for numbers or the text for string results.
-                            if (mainData.Stats.PluginStats[iPluginID][iVarID].Type == TorraVia.PluginManager.Interfaces.DataStructures.Common.BasicFieldTypes.BasicFieldDouble)
+                            if (mainData.Stats.PluginStats[iPluginID][iVarID].Type == TorraVia.PluginManager.Interfaces.DataStructures.Common.BasicFieldTypes.Double)
                                 Bd.statShadingColor = Xml.GetColourFromValue(Bd.statShadingValue, MinVal, MaxVal);
                             else
                                 Bd.statShadingColor = Xml.GetColourFromValue(Bd.statShadingString);
@@ -432,13 +432,13 @@ namespace TorraVia.DataStructures
                         if ((Bd.Type == Blocks.BlockData.BlockTypes.Building) && (fd.Subdivs.Count > 1))
                         {
                             for (int j = 0; j < fd.Subdivs.Count; j++)
-                                if (BlockShadingSettings.isBlockShadingPerSubdivision || BlockShadingSettings.BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUse || BlockShadingSettings.BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.None)
+                                if (BlockShadingSettings.isBlockShadingPerSubdivision || BlockShadingSettings.BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUse || BlockShadingSettings.BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUseDefault)
                                     SetFloorShadingDefault(mainData, BlockShadingSettings, aCustomVariableDesciptionData, Bd, fd.Subdivs[j].Data, MinVal, MaxVal);
                                 else
                                     fd.Subdivs[j].Data.statShadingColor = Bd.statShadingColor;
                         }
                         else
-                            if (BlockShadingSettings.isBlockShadingPerSubdivision || BlockShadingSettings.BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUse || BlockShadingSettings.BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.None)
+                            if (BlockShadingSettings.isBlockShadingPerSubdivision || BlockShadingSettings.BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUse || BlockShadingSettings.BlockShadingType == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.LandUseDefault)
                             SetFloorShadingDefault(mainData, BlockShadingSettings, aCustomVariableDesciptionData, Bd, fd, MinVal, MaxVal);
                         else
                             fd.statShadingColor = Bd.statShadingColor;

@@ -3,20 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using TorraVia.DataStructures.Blocks;
-using TorraVia.DataStructures.CityItems.CityItems;
-using TorraVia.DataStructures.City;
 using TorraVia.DataStructures.Settings;
-using TorraVia.DataStructures.ImportExport.DXF;
-using TorraVia.DataStructures.MathGeometry;
-using TorraVia.DataStructures.ComponentData;
-using TorraVia.DataStructures.Vehicles;
-using TorraVia.DataStructures.Math_and_Geometry;
 using System.Text.RegularExpressions;
-using TorraVia.Utils.Misc;
 using TorraVia.DataStructures.Custom;
-using TorraVia.DataStructures.RoadNetwork;
 using TorraVia.Utils;
-using TorraVia.DataStructures.Appraisal.Economic;
 using TorraVia.Units;
 
 
@@ -263,7 +253,7 @@ namespace TorraVia.DataStructures
                 // Use-based colours come straight from the block collection and return at once, so
                 // none of the later switches run for these types. The bool argument is the only
                 // difference between the two cases.
-                case BlockShadingSettingsData.BlockShadingTypes.TypeDefault_Color:
+                case BlockShadingSettingsData.BlockShadingTypes.LandUseDefault:
                     {
                         floorData.statShadingColor = mainData.Blocks.GetUseColour(aBlockData, floorData, true);
                         return;
@@ -331,7 +321,7 @@ namespace TorraVia.DataStructures
                             // the division below is never 0/0.
                             if (MaxVal == MinVal)
                             {
-                                floorData.statShadingColor = Colours.InterpolateColorWithHue(.5, 220, 120, 120, .0);
+                                floorData.statShadingColor = Colours.InterpolateColorWithHue(.5, 220, 120, 120, 0);
                             }
                             else
                             {
@@ -732,7 +722,7 @@ namespace TorraVia.DataStructures
         private static void SetCityItemShadingColours(MainDataStructure mainData, BlockShadingSettingsData CityItemShadingSettings, CustomVariableDesciptionData aCustomVariableDesciptionData, ref double MinVal, ref double MaxVal, out List<string> CustomNames, out List<Color> CustomColors)
         {
             BlockShadingSettingsData s = mainData.shadingLibrary.GetBlockShadingData(CityItemShadingSettings);
-            if (s == null || s.shadingVisualisationSettings.shadingVisualisationType == ShadingVisualisationSettingsData.ShadingVisualisationTypes.DefaultShading)
+            if (s == null || s.shadingVisualisationSettings.shadingVisualisationType == ShadingVisualisationSettingsData.ShadingVisualisationTypes.Default)
             {
                 SetCityItemShadingColoursDefault(mainData, CityItemShadingSettings, aCustomVariableDesciptionData, ref MinVal, ref MaxVal, out CustomNames, out CustomColors);
             }

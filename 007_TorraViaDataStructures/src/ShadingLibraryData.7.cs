@@ -6,24 +6,12 @@ using System.Windows;
 using System.Drawing;
 using System.Xml.Serialization;
 
-using DWBitmap = System.Drawing.Bitmap;
 
 using TorraVia.Utils;
 using TorraVia.PluginManager;
-using TorraVia.PluginManager.Interfaces.Items;
-using TorraVia.PluginManager.Interfaces.DataStructures.Common;
-using TorraVia.PluginManager.Exporters;
-using TorraVia.DataStructures.Base;
+using static TorraVia.PluginManager.Interfaces.DataStructures.Common;
 using TorraVia.DataStructures.Settings;
-using TorraVia.DataStructures.Views;
-using TorraVia.DataStructures.Cities;
-using TorraVia.DataStructures.Buildings;
-using TorraVia.DataStructures.Vegetation;
 using TorraVia.DataStructures.Custom;
-using TorraVia.DataStructures.DataMemento;
-using TorraVia.DataStructures.Shading;
-using TorraVia.DataStructures.Streets;
-using TorraVia.DataStructures.Drawing;
 
 
 namespace TorraVia.DataStructures
@@ -69,7 +57,7 @@ namespace TorraVia.DataStructures
                 {
 
                     case BlockShadingSettingsData.BlockShadingTypes.LandUse:
-                    case BlockShadingSettingsData.BlockShadingTypes.Colored:
+                    case BlockShadingSettingsData.BlockShadingTypes.LandUseDefault:
                         // LightGray is the fallback for a block with no floors, and for a block
                         // whose floors map to more than one use colour.
                         mainData.CityItems[i].CityItemBlockData.statShadingColor = Color.LightGray;
@@ -466,7 +454,7 @@ namespace TorraVia.DataStructures
                             // For numeric custom variables, a range of a single value gives white
                             // everywhere. Zero is not treated as missing here, unlike the other
                             // numeric themes.
-                            if (aCustomVariableDesciptionData.DataType == CustomVariableDesciptionData.CustomDataTypes.Number)
+                            if (aCustomVariableDesciptionData.DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                             {
                                 if (MaxVal == MinVal)
                                 {

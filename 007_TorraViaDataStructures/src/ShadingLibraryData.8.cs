@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using TorraVia.Utils;
 using TorraVia.DataStructures.Settings;
-using TorraVia.DataStructures.ShadingVisualisation;
-using TorraVia.DataStructures.Groups;
 using TorraVia.DataStructures.Custom;
 using TorraVia.DataStructures.Routes;
 using TorraVia.DataStructures.Nodes;
-using TorraVia.DataStructures.Phases;
-using TorraVia.DataStructures.ParkingLibrary;
 using TorraVia.DataStructures.Blocks;
 
 using TorraVia.Units;
@@ -237,8 +233,8 @@ namespace TorraVia.DataStructures
 
             // A stored shading scheme for these settings overrides the fixed colour scales; no
             // scheme or a scheme of type None uses the defaults.
-            RouteShadingData routeShadingData = mainData.shadingLibrary.GetRouteShadingData(RouteShadingSettings);
-            if (routeShadingData == null || routeShadingData.shadingVisualisationSettings.shadingVisualisationType == ShadingVisualisationSettings.ShadingVisualisationTypes.None)
+            RouteShadingSettingsData routeShadingData = mainData.shadingLibrary.GetRouteShadingData(RouteShadingSettings);
+            if (routeShadingData == null || routeShadingData.shadingVisualisationSettings.shadingVisualisationType == ShadingVisualisationSettingsData.ShadingVisualisationTypes.Default)
             {
                 // CustomNames and CustomColors are filled by the colouring pass with each distinct
                 // string value and its colour, then read by the legend.
@@ -284,7 +280,7 @@ namespace TorraVia.DataStructures
                     RouteData.statLabelText = "";
                 }
             }
-            else if (RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.Name)
+            else if (RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.Streetscape)
             {
                 foreach (RouteData RouteData in mainData.Routes)
                 {

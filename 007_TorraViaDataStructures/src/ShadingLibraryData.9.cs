@@ -1,19 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using TorraVia.GIS;
 using TorraVia.DataStructures.Settings;
-using TorraVia.DataStructures.Queries;
 using TorraVia.Utils;
 using TorraVia.DataStructures.Blocks;
 using TorraVia.DataStructures.Custom;
-using TorraVia.DataStructures.Constants;
 using TorraVia.DataStructures.Nodes;
-using TorraVia.DataStructures.Results;
-using TorraVia.DataStructures.Statistics;
 using TorraVia.Units;
 using System.Drawing;
-using ClipperLib;
 
 namespace TorraVia.DataStructures
 {
@@ -219,7 +213,7 @@ namespace TorraVia.DataStructures
 
             var b = mainData.shadingLibrary.GetBlockShadingData(BlockShadingSettings);
 
-            if (b == null || b.shadingVisualisationSettings.shadingVisualisationType == ShadingVisualisationBaseData.ShadingVisualisationTypes.Default)
+            if (b == null || b.shadingVisualisationSettings.shadingVisualisationType == ShadingVisualisationSettingsData.ShadingVisualisationTypes.Default)
             {
                 AddBlockEntiresToLegendDefault(mainData,BlockShadingSettings, RouteShadingSettings, aCustomVariableDesciptionData,  CustomNames,  CustomColors,  MinVal,  MaxVal,  AppliesTo,  AppliesToRoutes);
                 return;

@@ -17,7 +17,7 @@ namespace TorraVia.DataStructures
     /// DistanceTo and Custom lists, and route options into TorraVia and Custom lists. Each lookup
     /// overload searches only the list that matches the kind of option.
     /// </summary>
-    public class ShadingLibraryData
+    public partial class ShadingLibraryData
     {
         private static ShadingLibraryData instance;
         /// <summary>
@@ -94,7 +94,7 @@ namespace TorraVia.DataStructures
                     colorType != BlockShadingSettingsData.BlockShadingTypes.DistanceTo &&
                     colorType != BlockShadingSettingsData.BlockShadingTypes.Liveability &&
                     colorType != BlockShadingSettingsData.BlockShadingTypes.LandUse &&
-                    colorType != BlockShadingSettingsData.BlockShadingTypes.None &&
+                    colorType != BlockShadingSettingsData.BlockShadingTypes.LandUseDefault &&
                     colorType != BlockShadingSettingsData.BlockShadingTypes.Group &&
                     colorType != BlockShadingSettingsData.BlockShadingTypes.Phase)
                 {
@@ -334,7 +334,6 @@ namespace TorraVia.DataStructures
                 if (colorType != RouteShadingSettingsData.RouteShadingTypes.Custom &&
                     colorType != RouteShadingSettingsData.RouteShadingTypes.None &&
                     colorType != RouteShadingSettingsData.RouteShadingTypes.Fixed &&
-                    colorType != RouteShadingSettingsData.RouteShadingTypes.Block &&
                     colorType != RouteShadingSettingsData.RouteShadingTypes.Group &&
                     colorType != RouteShadingSettingsData.RouteShadingTypes.Phase)
                 {

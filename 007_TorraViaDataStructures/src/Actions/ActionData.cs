@@ -499,7 +499,7 @@ namespace TorraVia.DataStructures.Actions
                         {
                             aRouteData.CustomVariables[i].Value = BoolValue;
                         }
-                        else if (CustomData.Instance.UserCustomVariables[i].DataType == CustomVariableDesciptionData.CustomDataTypes.Int)
+                        else if (CustomData.Instance.UserCustomVariables[i].DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                         {
                             aRouteData.CustomVariables[i].Value = ChangeValue(aRouteData.CustomVariables[i].DoubleValue, Value, double.MinValue, ActionType);
                         }
@@ -526,7 +526,7 @@ namespace TorraVia.DataStructures.Actions
                         {
                             aNodeData.CustomVariables[i].Value = BoolValue;
                         }
-                        else if (CustomData.Instance.UserCustomVariables[i].DataType == CustomVariableDesciptionData.CustomDataTypes.Int)
+                        else if (CustomData.Instance.UserCustomVariables[i].DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                         {
                             aNodeData.CustomVariables[i].Value = ChangeValue(aNodeData.CustomVariables[i].DoubleValue, Value, double.MinValue, ActionType);
                         }
@@ -943,7 +943,7 @@ namespace TorraVia.DataStructures.Actions
                 {
                     // This depth change always passes isChangeSetBack as true. The GFA path
                     // instead uses the flag returned by GetDepthFromFloorArea.
-                    blockData.ChangeBlockDepth((float)Math.Min(blockData.MaxDepth, ChangeValue(blockData.Depth, Value, 0.0, ActionType)), isChangeSetBack: true, mainData.Routes);
+                    blockData.ChangeBlockDepth((float)Math.Min(blockData.MaxDepth, ChangeValue(blockData.Depth, Value, 0.0, ActionType)), isDepthAbsolute: true, mainData.Routes);
                     blockData.GFA = (float)blockData.GetFloorAreaFromDepth(blockData.LeftDepths, blockData.RightDepths) * (blockData.NumberOfFloors + blockData.NumberOfBasements);
                     names.Add(blockData.Name);
                 }
@@ -1886,7 +1886,7 @@ namespace TorraVia.DataStructures.Actions
                         {
                             aFloorData.CustomVariables[i].Value = BoolValue;
                         }
-                        else if (CustomData.Instance.UserCustomVariables[i].DataType == CustomVariableDesciptionData.CustomDataTypes.Int)
+                        else if (CustomData.Instance.UserCustomVariables[i].DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                         {
                             aFloorData.CustomVariables[i].Value = ChangeValue(aFloorData.CustomVariables[i].DoubleValue, Value, double.MinValue, ActionType);
                         }

@@ -207,7 +207,7 @@ namespace TorraVia.DataStructures.Advisor
                                 // storey counts.
                                 if (aCondition.TriggerVariable == AdvisorConditionData.AdvisorTriggerVariable.NoBasements || aCondition.TriggerVariable == AdvisorConditionData.AdvisorTriggerVariable.NoStoreys)
                                 {
-                                    if (mainData.Blocks[i].Type == BlockData.BlockTypes.Undefined || mainData.Blocks[i].Type == BlockData.BlockTypes.OpenSpace)
+                                    if (mainData.Blocks[i].Type == BlockData.BlockTypes.OpenSpace)
                                     {
                                         exceeded = false; 
                                     }
@@ -238,7 +238,7 @@ namespace TorraVia.DataStructures.Advisor
 
                                                 if (aCondition.AdvisorConditions[j].TriggerVariable == AdvisorConditionData.AdvisorTriggerVariable.NoBasements || aCondition.AdvisorConditions[j].TriggerVariable == AdvisorConditionData.AdvisorTriggerVariable.NoStoreys)
                                                 {
-                                                    if (mainData.Blocks[i].Type == BlockData.BlockTypes.Undefined || mainData.Blocks[i].Type == BlockData.BlockTypes.OpenSpace)
+                                                    if (mainData.Blocks[i].Type == BlockData.BlockTypes.OpenSpace)
                                                     {
                                                         exceeded = false;
                                                     }

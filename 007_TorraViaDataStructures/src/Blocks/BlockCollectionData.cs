@@ -5,10 +5,10 @@ using System.Drawing;
 using System.Collections;
 
 using SharpDX;                          // vector  math
+using Color = System.Drawing.Color;
 using TorraVia.Utils;
 
 using TorraVia.DataStructures.Settings;
-using TorraVia.DataStructures.Settings.LandAreaSettings;
 using TorraVia.DataStructures.Subdiv;
 using System.Collections.Generic;
 using System.Linq;
@@ -154,6 +154,7 @@ namespace TorraVia.DataStructures.Blocks
 
         #region public methods
         // ______________________________________________________________________________
+        public new IEnumerator<BlockData> GetEnumerator() { foreach (BlockData x in List) yield return x; }
         public BlockData this[int i]
         {
             get { return (BlockData)List[i]; }
@@ -201,7 +202,7 @@ namespace TorraVia.DataStructures.Blocks
             // i.e. only colour a block if its use floor colour has not been set
 
             // if building
-            if (block.Type == BlockData.BlockTypes.PerimeterTerraced || block.Type == BlockData.BlockTypes.PerimeterResidential)
+            if (block.Type == BlockData.BlockTypes.PerimeterTerraced)
             {
                 // The single | evaluates both operands. Either a default-coloured block or an
                 // explicit request for the default gives the default colour.
@@ -297,7 +298,7 @@ namespace TorraVia.DataStructures.Blocks
         // ___________________________________________________________________________
         public Color GetUseColour(BlockData aBlock, FloorData aFloor, bool isGetDefaultColour)
         {
-            if (aBlock.Type == BlockData.BlockTypes.PerimeterTerraced || aBlock.Type == BlockData.BlockTypes.PerimeterResidential)
+            if (aBlock.Type == BlockData.BlockTypes.PerimeterTerraced)
             {
                 if (aBlock.isColorDefault | isGetDefaultColour)
                 {
@@ -502,7 +503,7 @@ namespace TorraVia.DataStructures.Blocks
             float xmin, xmax, ymin, ymax, zmin, zmax;
             foreach (BlockData aBlockData in this)
             {
-                if (aBlockData.Type == BlockData.BlockTypes.PerimeterResidential ||
+                if (aBlockData.Type == BlockData.BlockTypes.PerimeterTerraced ||
                     aBlockData.Type == BlockData.BlockTypes.OpenSpace ||
                     aBlockData.Type == BlockData.BlockTypes.Mixed)
                 {
@@ -614,7 +615,7 @@ namespace TorraVia.DataStructures.Blocks
 
             foreach (BlockData aBlockData in this)
             {
-                if (aBlockData.Type == BlockData.BlockTypes.PerimeterResidential ||
+                if (aBlockData.Type == BlockData.BlockTypes.PerimeterTerraced ||
                 aBlockData.Type == BlockData.BlockTypes.OpenSpace ||
                 aBlockData.Type == BlockData.BlockTypes.Mixed)
                 {
@@ -684,7 +685,7 @@ namespace TorraVia.DataStructures.Blocks
                             {
                                 cornerIndexNext = 0;
                             }
-                            if (Distances.ViewLineToLineSectionDistance(ViewPosition, ViewLineDirection, this[blockIndex].OutsideCornerPoints[cornerIndex], this[blockIndex].OutsideCornerPoints[cornerIndexNext], ref DistToLine, ref DistToLine2, ref a))
+                            if (Distances.ViewLineToLineSectionDistance(ViewPosition, ViewLineDirection, this[blockIndex].OutsideCornerPoints[cornerIndex], this[blockIndex].OutsideCornerPoints[cornerIndexNext], out DistToLine, out DistToLine2, out a))
                             {
                                 // or intercepts with the panels across the top
                                 if (DistToLine < closestDistance)
@@ -787,11 +788,11 @@ namespace TorraVia.DataStructures.Blocks
                             {
                                 aCornerPoint = this[i].OutsideCornerPoints[j];
                                 aCornerPointNext = this[i].OutsideCornerPoints[j + 1];
-                                testdist2 = Math.Min(testdist2, Distances.PointToLineSegmentDistanceSquared2D(here, aCornerPoint, aCornerPointNext, ref dummyZ));
+                                testdist2 = Math.Min(testdist2, Distances.PointToLineSegmentDistanceSquared2D(here, aCornerPoint, aCornerPointNext, out dummyZ));
                             }
                             aCornerPoint = this[i].OutsideCornerPoints[this[i].OutsideCornerPoints.Length - 1];
                             aCornerPointNext = this[i].OutsideCornerPoints[0];
-                            testdist2 = Math.Min(testdist2, Distances.PointToLineSegmentDistanceSquared2D(here, aCornerPoint, aCornerPointNext, ref dummyZ));
+                            testdist2 = Math.Min(testdist2, Distances.PointToLineSegmentDistanceSquared2D(here, aCornerPoint, aCornerPointNext, out dummyZ));
 
                             // MinDistance shrinks with each closer block, so later blocks must
                             // beat the best found so far. For example, MinDistanceMax 5 and an
@@ -845,7 +846,7 @@ namespace TorraVia.DataStructures.Blocks
                         RouteStartPos = new Vector3(aSubdivRouteCollection[SubdivRouteIndex].fromPosition.X, aSubdivRouteCollection[SubdivRouteIndex].fromPosition.Y, height);
                         RouteEndPos = new Vector3(aSubdivRouteCollection[SubdivRouteIndex].toPosition.X, aSubdivRouteCollection[SubdivRouteIndex].toPosition.Y, height);
 
-                        DistanceToRoute = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref DistToLine, ref ptOnViewLine, RouteStartPos, RouteEndPos, ref ptClosestPoint);
+                        DistanceToRoute = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out DistToLine, out ptOnViewLine, RouteStartPos, RouteEndPos, out ptClosestPoint);
                         // Only route points in front of the viewer are considered.
                         if (DistToLine > 0)
                         {
@@ -935,7 +936,7 @@ namespace TorraVia.DataStructures.Blocks
             {
                 // ALL BLOCKS - Open space, low rise, mid-rise, high rise, perimeter - are colored this way
 
-                if (this[blockIndex].Type == BlockData.BlockTypes.PerimeterResidential || this[blockIndex].Type == BlockData.BlockTypes.OpenSpace)
+                if (this[blockIndex].Type == BlockData.BlockTypes.PerimeterTerraced || this[blockIndex].Type == BlockData.BlockTypes.OpenSpace)
                 {
                     // perimeter residential and open space
 
@@ -1050,7 +1051,7 @@ namespace TorraVia.DataStructures.Blocks
             {
                 // ALL BLOCKS - Open space, low rise, mid-rise, high rise, perimeter - are colored this way
 
-                if (this[blockIndex].Type == BlockData.BlockTypes.PerimeterResidential || this[blockIndex].Type == BlockData.BlockTypes.OpenSpace || this[blockIndex].Type == BlockData.BlockTypes.Mixed)
+                if (this[blockIndex].Type == BlockData.BlockTypes.PerimeterTerraced || this[blockIndex].Type == BlockData.BlockTypes.OpenSpace || this[blockIndex].Type == BlockData.BlockTypes.Mixed)
                 {
                     // perimeter residential, mixed use and open space
 

@@ -4594,13 +4594,13 @@ namespace TorraVia.DataStructures.Blocks
                 // Revenue items are negated, so costs are positive and revenues negative in the
                 // total.
                 NumberPositive = 1;
-                if (CostsValues[i].Type == DataStructures.Appraisal.CostValueItemData.ItemTypes.Revenue)
+                if (CostsValues[i].Type == DataStructures.Appraisal.CostValueItemData.ItemTypes.Income)
                     NumberPositive = -1;
                 if (CostsValues[i].ValueType == DataStructures.Appraisal.CostValueItemData.ItemValueTypes.Fixed)
                     ValueTempAbsolute = CostsValues[i].ValueFixed;
                 else if (CostsValues[i].ValueType == DataStructures.Appraisal.CostValueItemData.ItemValueTypes.Per)
                 {
-                    if (CostsValues[i].ValuePerType == DataStructures.Appraisal.CostValueItemData.PerTypes.Area)
+                    if (CostsValues[i].ValuePerType == DataStructures.Appraisal.CostValueItemData.PerTypes.GFA)
                         ValueDummy1 = GetGFA(out ValueDummy2);
                     if (CostsValues[i].ValuePerType == DataStructures.Appraisal.CostValueItemData.PerTypes.Unit)
                         ValueDummy1 = GetNumberOfUnits(out ValueDummy2);

@@ -13,6 +13,7 @@ namespace TorraVia.DataStructures.Blocks
         /// and add more floors to the block up to 
         ///&lt;b>MAXIMUM_FLOOR_NUMBER&lt;/b>. </summary>
         /// <seealso cref="MAXIMUM_FLOOR_NUMBER"></seealso>
+        public new System.Collections.Generic.IEnumerator<FloorData> GetEnumerator() { foreach (FloorData x in List) yield return x; }
         public FloorData this[int i]
         {
             get

@@ -6,6 +6,7 @@ using System.Xml;
 using System.Drawing;
 
 using SharpDX;
+using Color = System.Drawing.Color;
 using TorraVia.Utils;
 using TorraVia.DataStructures.Appraisal;
 using TorraVia.PluginManager.Interfaces.DataStructures;
@@ -2463,7 +2464,7 @@ namespace TorraVia.DataStructures.Blocks
                 {
                     case BlockData.BlockTypes.PerimeterTerraced:
                     case BlockData.BlockTypes.OpenSpace:
-                    case BlockData.BlockTypes.Other:
+                    case BlockData.BlockTypes.Detached:
                         DefaultFloorData = Defaults.GetDefaultBlockFloorUse(BlockType);
                         break;
                     default:

@@ -138,6 +138,7 @@ namespace TorraVia.DataStructures.Custom
                 toCustomVariableDesciptionCollectionData.Add(fromCustomVariableDesciptionData);
             }
         }
+        public new IEnumerator<CustomVariableDesciptionData> GetEnumerator() { foreach (CustomVariableDesciptionData x in List) yield return x; }
         public CustomVariableDesciptionData this[int i]
         {
             get

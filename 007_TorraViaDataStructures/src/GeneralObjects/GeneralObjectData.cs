@@ -7,12 +7,10 @@ using SharpDX;
 using Color = System.Drawing.Color;
 
 using TorraVia.DataStructures.RouteObjects;
-using TorraVia.DataStructures.ScenarioObjects;
 using TorraVia.DataStructures.Settings;
 using TorraVia.Utils;
 using TorraVia.PluginManager;
 using TorraVia.PluginManager.Interfaces.DataStructures;
-using TorraVia.PluginManager.Services;
 
 
 namespace TorraVia.DataStructures.GeneralObjects
@@ -23,6 +21,7 @@ namespace TorraVia.DataStructures.GeneralObjects
     /// </summary>
     public class GeneralObjectCollectionData : System.Collections.CollectionBase
     {
+        public new IEnumerator<GeneralObjectData> GetEnumerator() { foreach (GeneralObjectData x in List) yield return x; }
         public GeneralObjectData this[int i]
         {
             get { return ((GeneralObjectData)List[i]); }
@@ -55,7 +54,7 @@ namespace TorraVia.DataStructures.GeneralObjects
             {
                 // Under None or LandUse shading the object's own colour and its mesh face colours
                 // are used. Any other shading type uses statShadingColor alone.
-                if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.None || mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse)
+                if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault || mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse)
                 {
                     this[i].iColorIndex = AddColorToArrayList(ColorArray, this[i].Color1);
                     // With the default appearance this is the type's DefaultMeshData, which every
@@ -297,7 +296,7 @@ namespace TorraVia.DataStructures.GeneralObjects
                         }
                         aVertex = Vectors.RotateVectorXY(aVertex, this[i].Orientation, true);
                         aVertex += this[i].Position;
-                        distance = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref d1, ref P1, aVertex, new Vector3(aVertex.X, aVertex.Y, aVertex.Z + MeshHeight), ref P2);
+                        distance = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out d1, out P1, aVertex, new Vector3(aVertex.X, aVertex.Y, aVertex.Z + MeshHeight), out P2);
                         if (distance < MeshRadius)
                         {
                             // The return value is ignored. A miss leaves distance at
@@ -648,7 +647,7 @@ namespace TorraVia.DataStructures.GeneralObjects
                     }
                     V2 = new Vector3(V2.X * cosO - V2.Y * sinO, V2.X * sinO + V2.Y * cosO, V2.Z);
                     V2 = Vector3.Add(V2, Position);
-                    if (Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref d1, ref LinePoint, V1, V2, ref SectionPoint) < MaxDistToLine)
+                    if (Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out d1, out LinePoint, V1, V2, out SectionPoint) < MaxDistToLine)
                     {
                         MinDistanceToCityItem = System.Math.Min(MinDistanceToCityItem, Vector3.Distance(LinePoint, ViewPosition));
                     }

@@ -118,7 +118,7 @@ namespace TorraVia.DataStructures.GlobalObjects
                     float x = 0, y = 0;
                     // x appears to be the distance along the ray and y the fraction along the
                     // segment, going by how each is used. Only the nearest hit per ray is kept.
-                    if (Utils.Intersections.RayIntervalIntersect(position, rayIntervals[i], this[j].fromPosition, this[j].toPosition, TorraVia.DataStructures.globalSettings.RoadSnapRadius / 2, ref x, ref y))
+                    if (Utils.Intersections.RayIntervalIntersect(position, rayIntervals[i], this[j].fromPosition, this[j].toPosition, DXFImportBaseMapSnapRadius / 2, out x, out y))
                     {
                         if (x < minX)
                         {
@@ -180,7 +180,7 @@ namespace TorraVia.DataStructures.GlobalObjects
 			for (int j = 0; j < Count; j++)
 			{
 				float position_along_line_01 = 0.0f;
-				float thisDist = Utils.Distances.PointToLineSegmentDistanceSquared2D(position, this[j].fromPosition, this[j].toPosition, ref position_along_line_01);
+				float thisDist = Utils.Distances.PointToLineSegmentDistanceSquared2D(position, this[j].fromPosition, this[j].toPosition, out position_along_line_01);
 				if (thisDist < minDistSquared)
 				{
 					minDistSquared = thisDist;

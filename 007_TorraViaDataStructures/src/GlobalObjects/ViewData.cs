@@ -29,6 +29,7 @@ namespace TorraVia.DataStructures.GlobalObjects
             public float LookAtX { get { return LookAt.X; } set { LookAt.X = value; } }
             public float LookAtY { get { return LookAt.Y; } set { LookAt.Y = value; } }
             public float LookAtZ { get { return LookAt.Z; } set { LookAt.Z = value; } }
+            public IViewPoint Clone() { return new ViewPoint { ID = ID, Name = Name, Position = Position, LookAt = LookAt }; }
             /// <summary>
             /// Reads attributes from the current element. A missing or bad ID becomes 0, and Name
             /// may be null.

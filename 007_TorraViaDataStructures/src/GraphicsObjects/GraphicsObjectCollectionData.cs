@@ -44,12 +44,6 @@ namespace TorraVia.DataStructures.GraphicsObjects
 			
 			for(int i=0; i<=Count-1; i++)
 			{
-				if(this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Tree)
-				{
-					this[i].iColorIndex1 = this.AddColorToArrayList(tColors, this[i].Color1);
-					this[i].iColorIndex2 = this.AddColorToArrayList(tColors, this[i].Color2);					
-				}
-				else 
 				{
 					this[i].iColorIndex1 = this.AddColorToArrayList(tColors, this[i].Color1);
 					this[i].iColorIndex2 = 0 ; 									
@@ -174,23 +168,19 @@ namespace TorraVia.DataStructures.GraphicsObjects
             {
                 if (this[i].ID != GraphicsObjectIDExclude)
                 {
-                    tfD = this[i].Size * 0.5f;
-                    if(this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Dome)
-                        tfD = this[i].Range;
+                    tfD = (float)this[i].Size * 0.5f;
 
-                    tfDistance = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref tfDParam, 
-                                                                     ref tv3NormPnt, this[i].Position, 
-                                                                     new Vector3(this[i].Position.X,this[i].Position.Y,this[i].Position.Z + this[i].Thickness), 
-                                                                     ref tv3BndNrm);
-                    // Arrows and domes skip the axis-distance pre-check and always go on to the
+                    tfDistance = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out tfDParam, 
+                                                                     out tv3NormPnt, this[i].Position, 
+                                                                     new Vector3(this[i].Position.X,this[i].Position.Y,this[i].Position.Z + (float)this[i].Thickness), 
+                                                                     out tv3BndNrm);
+                    // Arrows skip the axis-distance pre-check and always go on to the
                     // polygon tests; other types must pass within half their Size of the vertical
                     // axis.
                     if(tfDistance < tfD 
-						||	this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Arrow
-						||	this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Dome)
+						||	this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Arrow)
                     {
 						if(this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Landmark
-							|| this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Dome
 							|| this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Arrow
 							|| this[i].ObjectType == GraphicsObjectData.GraphicsObjectTypes.Place)
 						{
@@ -202,7 +192,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 								Vector3[] tv3PolyList = this[i].GetBoundingPolygon();
 								if(tv3PolyList != null)
 								{
-									tfZ = this[i].Position.Z + this[i].Thickness;
+									tfZ = this[i].Position.Z + (float)this[i].Thickness;
 									tv3IntersectPnt = ViewLineDirection;
 									// Solves the ray for the top cap plane: with ViewPosition.Z =
 									// 10, direction Z = -2 and cap Z = 4, the factor is (4 - 10) /
@@ -242,7 +232,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 											k = 0;
 										
 										if(Distances.ViewLineToLineSectionDistance(ViewPosition, ViewLineDirection, 
-											tv3PolyList[j], tv3PolyList[k], ref tfXZ, ref tfZ, ref tfYZ))
+											tv3PolyList[j], tv3PolyList[k], out tfXZ, out tfZ, out tfYZ))
 										{
 											// tfXZ is compared against the squared minimum, so it
 											// is a squared distance; a side hit only counts when

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.Xml;
 using SharpDX;
+using Color = System.Drawing.Color;
 using TorraVia.Utils;
 
 namespace TorraVia.DataStructures.GraphicsObjects
@@ -284,7 +285,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 							// the segment itself. t is the signed distance along the ray. Positive
 							// t shortens the forward reach and negative t the backward reach, so
 							// one test serves both directions.
-							if(TorraVia.Utils.Intersections.isLinesIntersect(this.Position, thisAzimuth, backV, Vector3.Subtract(polygonPoints[k], backV), ref t, ref u))
+							if(TorraVia.Utils.Intersections.isLinesIntersect(this.Position, thisAzimuth, backV, Vector3.Subtract(polygonPoints[k], backV), out t, out u))
 								if (u >= 0 && u <= 1)
 								{
 									if (t > 0)
@@ -331,7 +332,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 							Vector3 VPosition = mainData.CityItems[j].Position;
 
 							//check intersection with circle
-							if (Utils.Distances.PointToLineDistance2D(new Vector3(TransposedBasePoint.X, TransposedBasePoint.Y, 0), Position, thisAzimuth, ref t) < TransposedMeshRadius)
+							if (Utils.Distances.PointToLineDistance2D(new Vector3(TransposedBasePoint.X, TransposedBasePoint.Y, 0), Position, thisAzimuth, out t) < TransposedMeshRadius)
 							{
 								// The cosine and sine are worked out once per item. Every vertex
 								// of every face is rotated with them below.
@@ -370,7 +371,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 									// All three edges of the triangle are tested, so a ray that
 									// crosses a face in plan is stopped by whichever edge it meets
 									// first.
-									if (TorraVia.Utils.Intersections.isLinesIntersect(this.Position, thisAzimuth, tv1, Vector3.Subtract(tv2, tv1), ref t, ref u))
+									if (TorraVia.Utils.Intersections.isLinesIntersect(this.Position, thisAzimuth, tv1, Vector3.Subtract(tv2, tv1), out t, out u))
 										if (u >= 0 && u <= 1)
 										{
 											if (t > 0)
@@ -379,7 +380,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 												b = (float)Math.Min(b, -t);
 										}
 
-									if (TorraVia.Utils.Intersections.isLinesIntersect(this.Position, thisAzimuth, tv1, Vector3.Subtract(tv3, tv1), ref t, ref u))
+									if (TorraVia.Utils.Intersections.isLinesIntersect(this.Position, thisAzimuth, tv1, Vector3.Subtract(tv3, tv1), out t, out u))
 										if (u >= 0 && u <= 1)
 										{
 											if (t > 0)
@@ -388,7 +389,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 												b = (float)Math.Min(b, -t);
 										}
 
-									if (TorraVia.Utils.Intersections.isLinesIntersect(this.Position, thisAzimuth, tv2, Vector3.Subtract(tv3, tv2), ref t, ref u))
+									if (TorraVia.Utils.Intersections.isLinesIntersect(this.Position, thisAzimuth, tv2, Vector3.Subtract(tv3, tv2), out t, out u))
 										if (u >= 0 && u <= 1)
 										{
 											if (t > 0)

@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using TorraVia.Utils;
 using System.Xml;
 using TorraVia.PluginManager;
-using TorraVia.PluginManager.Graphics;
-using TorraVia.Mathematics.LinearObjects;
 
 namespace TorraVia.DataStructures.Liveability
 {
@@ -295,7 +293,7 @@ namespace TorraVia.DataStructures.Liveability
                 }
                 // Terraced blocks carry no floor data. They count only when C3Residential is among
                 // the requested uses, and then they are measured to their outline.
-                if (mainData.Blocks[j].Type == BlockData.BlockTypes.PerimeterTerraced || mainData.Blocks[j].Type == BlockData.BlockTypes.Terraced)
+                if (mainData.Blocks[j].Type == BlockData.BlockTypes.PerimeterTerraced)
                 {
                     for (int m = 0; m <= LandUses.Length - 1; m++)
                         if (LandUses[m] == FloorData.UseTypes.C3Residential)
@@ -392,7 +390,7 @@ namespace TorraVia.DataStructures.Liveability
                 {
                     // This walks all floors and subdivisions of the block, but it always measures
                     // to the block outline, never to a subdivision roof.
-                    List<FloorData> fl = mainData.Blocks[i].GetAllFloorsAndSubdivisions();
+                    List<FloorData> fl = new List<FloorData>(mainData.Blocks[i].GetAllFloorsAndSubdivisions());
                     foreach (FloorData fd in fl)
                         foreach (FloorData fld in fd.mixedUseFloors)
                         {

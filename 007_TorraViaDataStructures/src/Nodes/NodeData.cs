@@ -534,7 +534,7 @@ namespace TorraVia.DataStructures.Nodes
                 }
                 // Each node is tested as a vertical segment rising tol * 8 from its position, so
                 // the marker's pick height scales with the tolerance.
-                if (Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref scalingFactor, ref SelectedNodePoint, this[n].Position, new Vector3(this[n].Position.X, this[n].Position.Y, this[n].Position.Z + tol * DEFAULT_HEIGHT), ref linePoint) < tol)
+                if (Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out scalingFactor, out SelectedNodePoint, this[n].Position, new Vector3(this[n].Position.X, this[n].Position.Y, this[n].Position.Z + tol * DEFAULT_HEIGHT), out linePoint) < tol)
 				{
 					// A positive scaling factor keeps only hits in front of the viewer along the
 					// view line; the nearest of these wins.

@@ -33,7 +33,7 @@ namespace TorraVia.DataStructures.RouteObjects
             {
                 // With Default or LandUse shading, each item's own colour and its mesh face
                 // colours are indexed; with any other shading, only the block's shading colour is.
-                if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Default || mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse)
+                if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault || mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse)
                 {
                     //Add the main colour:
                     this[i].iColorIndex = AddColorToArrayList(aColors, this[i].Color1);
@@ -295,7 +295,7 @@ namespace TorraVia.DataStructures.RouteObjects
                 {
                     // Box-like items are tested as two triangles on the base and two on the top,
                     // at Position.Z and Position.Z plus Height; the side walls are not tested.
-                    if (this[i].AppearanceType == CityItemData.AppearanceTypes.Block || this[i].AppearanceType == CityItemData.AppearanceTypes.Shelter || this[i].AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
+                    if (this[i].AppearanceType == CityItemData.AppearanceTypes.Cuboid || this[i].AppearanceType == CityItemData.AppearanceTypes.Shelter || this[i].AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
                     {
                         Vector3 aH = Vectors.RotateVectorXY(new Vector3(this[i].Width * 0.5f, 0, 0), this[i].Orientation, true);
                         Vector3 aW = Vectors.RotateVectorXY(new Vector3(0, this[i].Length * 0.5f, 0), this[i].Orientation, true);
@@ -308,7 +308,7 @@ namespace TorraVia.DataStructures.RouteObjects
 
                         float MinDist = 0;
 
-                        if (Intersections.isLineTriangleIntersects(ViewPosition, ViewLineDirection, new Vector3(P1.X, P1.Y, this[i].Position.Z), new Vector3(P2.X, P2.Y, this[i].Position.Z), new Vector3(P3.X, P3.Y, this[i].Position.Z), ref MinDist))
+                        if (Intersections.isLineTriangleIntersects(ViewPosition, ViewLineDirection, new Vector3(P1.X, P1.Y, this[i].Position.Z), new Vector3(P2.X, P2.Y, this[i].Position.Z), new Vector3(P3.X, P3.Y, this[i].Position.Z), out MinDist))
                         {
                             if (MinDist < MinDistanceToCityItem)
                             {
@@ -316,7 +316,7 @@ namespace TorraVia.DataStructures.RouteObjects
                                 iRetVal = i;
                             }
                         }
-                        if (Intersections.isLineTriangleIntersects(ViewPosition, ViewLineDirection, new Vector3(P1.X, P1.Y, this[i].Position.Z), new Vector3(P3.X, P3.Y, this[i].Position.Z), new Vector3(P4.X, P4.Y, this[i].Position.Z), ref MinDist))
+                        if (Intersections.isLineTriangleIntersects(ViewPosition, ViewLineDirection, new Vector3(P1.X, P1.Y, this[i].Position.Z), new Vector3(P3.X, P3.Y, this[i].Position.Z), new Vector3(P4.X, P4.Y, this[i].Position.Z), out MinDist))
                         {
                             if (MinDist < MinDistanceToCityItem)
                             {
@@ -325,7 +325,7 @@ namespace TorraVia.DataStructures.RouteObjects
                             }
                         }
 
-                        if (Intersections.isLineTriangleIntersects(ViewPosition, ViewLineDirection, new Vector3(P1.X, P1.Y, this[i].Position.Z + this[i].Height), new Vector3(P2.X, P2.Y, this[i].Position.Z + this[i].Height), new Vector3(P3.X, P3.Y, this[i].Position.Z + this[i].Height), ref MinDist))
+                        if (Intersections.isLineTriangleIntersects(ViewPosition, ViewLineDirection, new Vector3(P1.X, P1.Y, this[i].Position.Z + this[i].Height), new Vector3(P2.X, P2.Y, this[i].Position.Z + this[i].Height), new Vector3(P3.X, P3.Y, this[i].Position.Z + this[i].Height), out MinDist))
                         {
                             if (MinDist < MinDistanceToCityItem)
                             {
@@ -333,7 +333,7 @@ namespace TorraVia.DataStructures.RouteObjects
                                 iRetVal = i;
                             }
                         }
-                        if (Intersections.isLineTriangleIntersects(ViewPosition, ViewLineDirection, new Vector3(P1.X, P1.Y, this[i].Position.Z + this[i].Height), new Vector3(P3.X, P3.Y, this[i].Position.Z + this[i].Height), new Vector3(P4.X, P4.Y, this[i].Position.Z + this[i].Height), ref MinDist))
+                        if (Intersections.isLineTriangleIntersects(ViewPosition, ViewLineDirection, new Vector3(P1.X, P1.Y, this[i].Position.Z + this[i].Height), new Vector3(P3.X, P3.Y, this[i].Position.Z + this[i].Height), new Vector3(P4.X, P4.Y, this[i].Position.Z + this[i].Height), out MinDist))
                         {
                             if (MinDist < MinDistanceToCityItem)
                             {
@@ -347,7 +347,7 @@ namespace TorraVia.DataStructures.RouteObjects
                         float aLineStart = 0;
                         Vector3 aPoint1 = Vector3.Zero;
                         Vector3 aPoint2 = Vector3.Zero;
-                        float MinDist = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref aLineStart, ref aPoint1, this[i].Position, new Vector3(this[i].Position.X, this[i].Position.Y, this[i].Position.Z + this[i].Height), ref aPoint2);
+                        float MinDist = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out aLineStart, out aPoint1, this[i].Position, new Vector3(this[i].Position.X, this[i].Position.Y, this[i].Position.Z + this[i].Height), out aPoint2);
                         
                         // Other items without a mesh are treated as a vertical segment with a
                         // radius of half the larger of Width and Length. aLineStart > 0 drops hits
@@ -390,7 +390,7 @@ namespace TorraVia.DataStructures.RouteObjects
                         float aLineStart = 0;
                         Vector3 aVector = Vector3.Zero;
                         Vector3 aPoint2 = Vector3.Zero;
-                        float MinDist = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref aLineStart, ref aVector, aMeshCenter, new Vector3(aMeshCenter.X, aMeshCenter.Y, aMeshCenter.Z + aMeshHeight), ref aPoint2);
+                        float MinDist = Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out aLineStart, out aVector, aMeshCenter, new Vector3(aMeshCenter.X, aMeshCenter.Y, aMeshCenter.Z + aMeshHeight), out aPoint2);
                         // A cylinder around the mesh is a cheap test first; the full mesh
                         // intersection runs only for items that pass it.
                         if (MinDist < aMeshRadius)

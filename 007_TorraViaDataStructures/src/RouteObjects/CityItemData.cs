@@ -462,7 +462,7 @@ namespace TorraVia.DataStructures.RouteObjects {
 
                     w2 += Position;
 
-                    if (Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref LineIntersectionD, ref ResultPoint, w1, w2, ref SegmentPoint) < MinDistanceToSegment) {
+                    if (Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out LineIntersectionD, out ResultPoint, w1, w2, out SegmentPoint) < MinDistanceToSegment) {
                         MinDistanceToCityItem = Math.Min(MinDistanceToCityItem, Vector3.Distance(ResultPoint, ViewPosition));
                     }
                 }

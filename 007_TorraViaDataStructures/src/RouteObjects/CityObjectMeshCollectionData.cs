@@ -276,7 +276,7 @@ namespace TorraVia.DataStructures.RouteObjects {
 
                     foreach (Blocks.BlockData item in blocks) {
                         if (item.BlockAppearance.ModelMeshID != null && item.BlockAppearance.isModelMeshEmbedded != null) {
-                            if (item.Type == Blocks.BlockData.BlockTypes.Area || item.Type == Blocks.BlockData.BlockTypes.Mixed || item.Type == Blocks.BlockData.BlockTypes.OpenSpace) {
+                            if (item.Type == Blocks.BlockData.BlockTypes.Mixed || item.Type == Blocks.BlockData.BlockTypes.OpenSpace) {
                                 // Only as many entries as both arrays have are checked. The break
                                 // leaves only this inner loop, so later blocks are still scanned.
                                 for (int j = 0; j < Math.Min(item.BlockAppearance.ModelMeshID.Length, item.BlockAppearance.isModelMeshEmbedded.Length); j++) {

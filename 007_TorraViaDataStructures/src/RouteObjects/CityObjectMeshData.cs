@@ -4,6 +4,8 @@ using System.Collections;
 using System.Xml;
 using System.Windows.Forms;
 using SharpDX;
+using Color = System.Drawing.Color;
+using Rectangle = System.Drawing.Rectangle;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;

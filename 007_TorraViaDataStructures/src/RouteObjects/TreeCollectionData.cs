@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Collections;
 using SharpDX;
+using Color = System.Drawing.Color;
 using TorraVia.Utils;
 using System.Xml;
 

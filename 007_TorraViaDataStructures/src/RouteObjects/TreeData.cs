@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using SharpDX;
+using Color = System.Drawing.Color;
 using System.Xml;
 using TorraVia.Utils;
 using TorraVia.DataStructures.Appraisal;

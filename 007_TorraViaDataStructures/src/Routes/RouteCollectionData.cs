@@ -121,9 +121,9 @@ namespace TorraVia.DataStructures.Routes
                 {
                     if (this[i][j].TreesEnabled)
                     {
-                        // Only shoulder, reservation and shared sections carry trees; other
+                        // Only pavement, reservation and shared sections carry trees; other
                         // section types keep whatever indices they had before.
-                        if (this[i][j].Type == RouteSectionData.RouteSectionType.Shoulder || 
+                        if (this[i][j].Type == RouteSectionData.RouteSectionType.Pavement || 
                             this[i][j].Type == RouteSectionData.RouteSectionType.Reservation ||
                             this[i][j].Type == RouteSectionData.RouteSectionType.Shared)
                         {
@@ -192,7 +192,7 @@ namespace TorraVia.DataStructures.Routes
                         // width, so ars and at are parameters across the route's length and width;
                         // both must lie strictly in (0,1) and am>0 keeps hits in front of the
                         // viewer.
-                        vi = Utils.Intersections.LinePlaneIntersection(ViewPosition, vii, SharpDX.Vector3.Add(this[i].fromPosition, SharpDX.Vector3.Multiply(this[i].TransverseUnitVector, 0.5f * this[i].Width)), SharpDX.Vector3.Add(this[i].toPosition, SharpDX.Vector3.Multiply(this[i].TransverseUnitVector, 0.5f * this[i].Width)), SharpDX.Vector3.Add(this[i].fromPosition, SharpDX.Vector3.Multiply(this[i].TransverseUnitVector, -0.5f * this[i].Width)), ref am, ref ars, ref at, ref flag);
+                        vi = Utils.Intersections.LinePlaneIntersection(ViewPosition, vii, SharpDX.Vector3.Add(this[i].fromPosition, SharpDX.Vector3.Multiply(this[i].TransverseUnitVector, 0.5f * this[i].Width)), SharpDX.Vector3.Add(this[i].toPosition, SharpDX.Vector3.Multiply(this[i].TransverseUnitVector, 0.5f * this[i].Width)), SharpDX.Vector3.Add(this[i].fromPosition, SharpDX.Vector3.Multiply(this[i].TransverseUnitVector, -0.5f * this[i].Width)), out am, out ars, out at, out flag);
                         float dist = SharpDX.Vector3.DistanceSquared(vi, ViewPosition);
 
                         //Collect the minimum distance only if the intersection is within the errors and the boundaries of the route.
@@ -206,7 +206,7 @@ namespace TorraVia.DataStructures.Routes
                     {
                         // azs > 0 keeps only points ahead of the viewer; the distance must be
                         // under ToleranceBoundaryRoute since a bare centreline has no area to hit.
-                        if (Utils.Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, ref azs, ref vi, SharpDX.Vector3.Add(this[i].fromPosition, new SharpDX.Vector3(0, 0, 0.5f)), SharpDX.Vector3.Add(this[i].toPosition, new SharpDX.Vector3(0, 0, 0.5f)), ref dclosest) < ToleranceBoundaryRoute && azs > 0)
+                        if (Utils.Distances.LineToLineSectionDistance(ViewPosition, ViewLineDirection, out azs, out vi, SharpDX.Vector3.Add(this[i].fromPosition, new SharpDX.Vector3(0, 0, 0.5f)), SharpDX.Vector3.Add(this[i].toPosition, new SharpDX.Vector3(0, 0, 0.5f)), out dclosest) < ToleranceBoundaryRoute && azs > 0)
                         {
 
                             float dist = SharpDX.Vector3.DistanceSquared(vi, ViewPosition);
@@ -470,7 +470,7 @@ namespace TorraVia.DataStructures.Routes
                 {
                     // lineparamfrom is the position along the route as a 0..1 fraction; it is used
                     // to place the snapped point on the route itself, Z included.
-                    distanceSquared = Distances.PointToLineSegmentDistanceSquared2D(fromPos, this[i].fromPosition, this[i].toPosition, ref lineparamfrom); //This should be the most efficient for uniform grids of points.
+                    distanceSquared = Distances.PointToLineSegmentDistanceSquared2D(fromPos, this[i].fromPosition, this[i].toPosition, out lineparamfrom); //This should be the most efficient for uniform grids of points.
 
                     if (distanceSquared < SnapRadius * SnapRadius && distanceSquared < distsq)
                     {
@@ -506,7 +506,7 @@ namespace TorraVia.DataStructures.Routes
 
                 for (int i = 0; i <= this.Count - 1; i++)
                 {
-                    distanceSquared = Distances.PointToLineSegmentDistanceSquared2D(toPos, this[i].fromPosition, this[i].toPosition, ref lineparamfrom); //This should be the most efficient for uniform grids of points.
+                    distanceSquared = Distances.PointToLineSegmentDistanceSquared2D(toPos, this[i].fromPosition, this[i].toPosition, out lineparamfrom); //This should be the most efficient for uniform grids of points.
 
                     if (distanceSquared < SnapRadius * SnapRadius && distanceSquared < distsq)
                     {
@@ -536,7 +536,7 @@ namespace TorraVia.DataStructures.Routes
                     toPos,
                     _route.fromPosition,
                     _route.toPosition,
-                    ref bIntersect, ref lineParameter1, ref lineParameter);
+                    out bIntersect, out lineParameter1, out lineParameter);
 
                 if (bIntersect) //All possible cases where an intersection anywhere between the ends of the route has been made
                 {
@@ -890,6 +890,7 @@ namespace TorraVia.DataStructures.Routes
         /// <summary>
         /// Typed indexer over CollectionBase's untyped list.
         /// </summary>
+        public new IEnumerator<RouteData> GetEnumerator() { foreach (RouteData x in List) yield return x; }
         public RouteData this[int i]
         {
             get { return (RouteData)this.List[i]; }
@@ -960,7 +961,7 @@ namespace TorraVia.DataStructures.Routes
 
             Nodes.NodeData fromNode, toNode;
 
-            if (RouteShading == Settings.RouteShadingSettingsData.RouteShadingTypes.Appearance)
+            if (RouteShading == Settings.RouteShadingSettingsData.RouteShadingTypes.Streetscape)
             {
                 for (int i = 0; i < this.Count; i++)
                 {

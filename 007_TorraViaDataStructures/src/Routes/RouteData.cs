@@ -103,7 +103,7 @@ namespace TorraVia.DataStructures.Routes
 
         public int NumberOfCornerPolygons = 4;
 
-        public TorraVia.DataStructures.Routes.MovementData Movement = new TorraVia.DataStructures.Routes.MovementData();
+        public TorraVia.DataStructures.MovementData Movement = new TorraVia.DataStructures.MovementData();
 
         public TorraVia.DataStructures.Appraisal.CostValueItemCollectionData CostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
         public TorraVia.DataStructures.Appraisal.CostValueItemCollectionData DefaultCostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
@@ -148,7 +148,7 @@ namespace TorraVia.DataStructures.Routes
             CornerRightFrom = new TorraVia.DataStructures.Corners.CornerData();
             CornerLeftTo = new TorraVia.DataStructures.Corners.CornerData();
             CornerRightTo = new TorraVia.DataStructures.Corners.CornerData();
-            Movement = new TorraVia.DataStructures.Routes.MovementData();
+            Movement = new TorraVia.DataStructures.MovementData();
             CostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
             DefaultCostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
             StreetscapeCostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
@@ -171,8 +171,8 @@ namespace TorraVia.DataStructures.Routes
             CornerRightFrom = new TorraVia.DataStructures.Corners.CornerData(fromRoute.CornerRightFrom);
             CornerLeftTo = new TorraVia.DataStructures.Corners.CornerData(fromRoute.CornerLeftTo);
             CornerRightTo = new TorraVia.DataStructures.Corners.CornerData(fromRoute.CornerRightTo);
-            Movement = new TorraVia.DataStructures.Routes.MovementData();
-            TorraVia.DataStructures.Routes.MovementData.Copy(fromRoute.Movement, Movement);
+            Movement = new TorraVia.DataStructures.MovementData();
+            TorraVia.DataStructures.MovementData.Copy(fromRoute.Movement, Movement);
             CostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
             DefaultCostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
             StreetscapeCostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
@@ -195,7 +195,7 @@ namespace TorraVia.DataStructures.Routes
             CornerRightFrom = new TorraVia.DataStructures.Corners.CornerData();
             CornerLeftTo = new TorraVia.DataStructures.Corners.CornerData();
             CornerRightTo = new TorraVia.DataStructures.Corners.CornerData();
-            Movement = new TorraVia.DataStructures.Routes.MovementData();
+            Movement = new TorraVia.DataStructures.MovementData();
             CostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
             DefaultCostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
             StreetscapeCostsValues = new TorraVia.DataStructures.Appraisal.CostValueItemCollectionData();
@@ -329,7 +329,7 @@ namespace TorraVia.DataStructures.Routes
             TorraVia.DataStructures.Corners.CornerData.Copy(fromRouteData.CornerLeftTo, toRouteData.CornerLeftTo);
             TorraVia.DataStructures.Corners.CornerData.Copy(fromRouteData.CornerRightFrom, toRouteData.CornerRightFrom);
             TorraVia.DataStructures.Corners.CornerData.Copy(fromRouteData.CornerRightTo, toRouteData.CornerRightTo);
-            TorraVia.DataStructures.Routes.MovementData.Copy(fromRouteData.Movement, toRouteData.Movement);
+            TorraVia.DataStructures.MovementData.Copy(fromRouteData.Movement, toRouteData.Movement);
             TorraVia.DataStructures.Appraisal.CostValueItemCollectionData.Copy(fromRouteData.CostsValues, toRouteData.CostsValues);
             TorraVia.DataStructures.Appraisal.CostValueItemCollectionData.Copy(fromRouteData.DefaultCostsValues, toRouteData.DefaultCostsValues);
             TorraVia.DataStructures.Appraisal.CostValueItemCollectionData.Copy(fromRouteData.StreetscapeCostsValues, toRouteData.StreetscapeCostsValues);
@@ -399,7 +399,7 @@ namespace TorraVia.DataStructures.Routes
                 toRouteData.Add(tmpRouteSectionData);
             }
 
-            TorraVia.DataStructures.Routes.MovementData.Copy(fromRouteData.Movement, toRouteData.Movement);
+            TorraVia.DataStructures.MovementData.Copy(fromRouteData.Movement, toRouteData.Movement);
             TorraVia.DataStructures.Appraisal.CostValueItemCollectionData.Copy(fromRouteData.CostsValues, toRouteData.CostsValues);
             TorraVia.DataStructures.Appraisal.CostValueItemCollectionData.Copy(fromRouteData.DefaultCostsValues, toRouteData.DefaultCostsValues);
             TorraVia.DataStructures.Appraisal.CostValueItemCollectionData.Copy(fromRouteData.StreetscapeCostsValues, toRouteData.StreetscapeCostsValues);
@@ -882,7 +882,7 @@ namespace TorraVia.DataStructures.Routes
                 // The curve starts R / tan(AngleRH/2) back from the intersection. A 6 unit radius
                 // at 90 degrees gives 6. At 60 degrees, tan 30 is about 0.577, giving about 10.4.
                 // Square corners and near-zero angles use 0, which avoids dividing by tan(0).
-                if (this.CornerLeftFrom.OutsideType != TorraVia.DataStructures.Corners.CornerData.CornerType.Square && (Math.Abs(this.CornerLeftFrom.AngleRH) > 0.0001))
+                if (this.CornerLeftFrom.OutsideType != TorraVia.DataStructures.Corners.CornerData.CornerType.Normal && (Math.Abs(this.CornerLeftFrom.AngleRH) > 0.0001))
                 {
                     this.CornerLeftFrom.OutsideCurveOffset = this.CornerLeftFrom.OutsideRadius / (float)Math.Abs(Math.Tan(this.CornerLeftFrom.AngleRH / 2));
                 }
@@ -906,7 +906,7 @@ namespace TorraVia.DataStructures.Routes
                 // floor, so the kerb curve has room to blend.
                 if (this.CornerLeftFrom.ConnectPavement == true)
                 {
-                    if (this.CornerLeftFrom.CurbType != TorraVia.DataStructures.Corners.CornerData.CornerType.Square && (Math.Abs(this.CornerLeftFrom.AngleRH) > 0.0001))
+                    if (this.CornerLeftFrom.CurbType != TorraVia.DataStructures.Corners.CornerData.CornerType.Normal && (Math.Abs(this.CornerLeftFrom.AngleRH) > 0.0001))
                     {
                         this.CornerLeftFrom.CurbCurveOffset = this.CornerLeftFrom.CurbRadius / (float)Math.Abs(Math.Tan(this.CornerLeftFrom.AngleRH / 2));
                     }
@@ -961,7 +961,7 @@ namespace TorraVia.DataStructures.Routes
                 this.CornerRightFrom.CornerOutside.Z = tmpZ;
                 this.CornerRightFrom.CornerCurb.Z = tmpZ;
                 this.CornerRightFrom.AngleRH = TorraVia.Utils.Angles.GetRHAngleBetween(tmpOtherFromPosition, tmpFromPosition, tmpToPosition);
-                if (this.CornerRightFrom.OutsideType != TorraVia.DataStructures.Corners.CornerData.CornerType.Square && (Math.Abs(this.CornerRightFrom.AngleRH) > 0.0001))
+                if (this.CornerRightFrom.OutsideType != TorraVia.DataStructures.Corners.CornerData.CornerType.Normal && (Math.Abs(this.CornerRightFrom.AngleRH) > 0.0001))
                 {
                     this.CornerRightFrom.OutsideCurveOffset = this.CornerRightFrom.OutsideRadius / (float)Math.Abs(Math.Tan(this.CornerRightFrom.AngleRH / 2));
                 }
@@ -979,7 +979,7 @@ namespace TorraVia.DataStructures.Routes
                 this.TrailoffLengthFromBuilding = Math.Max(this.TrailoffLengthFromBuilding, SharpDX.Vector3.Dot(SharpDX.Vector3.Subtract(SharpDX.Vector3.Add(this.CornerRightFrom.CornerBuilding, SharpDX.Vector3.Multiply(this.DirectionXYUnitVector, this.CornerRightFrom.OutsideCurveOffset)), tmpVector), this.DirectionXYUnitVector));
                 if (this.CornerRightFrom.ConnectPavement == true)
                 {
-                    if (this.CornerRightFrom.CurbType != TorraVia.DataStructures.Corners.CornerData.CornerType.Square && (Math.Abs(this.CornerRightFrom.AngleRH) > 0.0001))
+                    if (this.CornerRightFrom.CurbType != TorraVia.DataStructures.Corners.CornerData.CornerType.Normal && (Math.Abs(this.CornerRightFrom.AngleRH) > 0.0001))
                     {
                         this.CornerRightFrom.CurbCurveOffset = this.CornerRightFrom.CurbRadius / (float)Math.Abs(Math.Tan(this.CornerRightFrom.AngleRH / 2));
                     }
@@ -1047,7 +1047,7 @@ namespace TorraVia.DataStructures.Routes
                 this.CornerLeftTo.CornerOutside.Z = tmpZ;
                 this.CornerLeftTo.CornerCurb.Z = tmpZ;
                 this.CornerLeftTo.AngleRH = TorraVia.Utils.Angles.GetRHAngleBetween(tmpFromPosition, tmpToPosition, tmpOtherToPosition);
-                if (this.CornerLeftTo.OutsideType != TorraVia.DataStructures.Corners.CornerData.CornerType.Square && (Math.Abs(this.CornerLeftTo.AngleRH) > 0.0001))
+                if (this.CornerLeftTo.OutsideType != TorraVia.DataStructures.Corners.CornerData.CornerType.Normal && (Math.Abs(this.CornerLeftTo.AngleRH) > 0.0001))
                 {
                     this.CornerLeftTo.OutsideCurveOffset = this.CornerLeftTo.OutsideRadius / (float)Math.Abs(Math.Tan(this.CornerLeftTo.AngleRH / 2));
                 }
@@ -1068,7 +1068,7 @@ namespace TorraVia.DataStructures.Routes
                 this.TrailoffLengthToBuilding = Math.Max(this.TrailoffLengthToBuilding, -SharpDX.Vector3.Dot(SharpDX.Vector3.Subtract(SharpDX.Vector3.Add(this.CornerLeftTo.CornerBuilding, SharpDX.Vector3.Multiply(this.DirectionXYUnitVector, -this.CornerLeftTo.OutsideCurveOffset)), tmpVector), this.DirectionXYUnitVector));
                 if (this.CornerLeftTo.ConnectPavement == true)
                 {
-                    if (this.CornerLeftTo.CurbType != TorraVia.DataStructures.Corners.CornerData.CornerType.Square && (Math.Abs(this.CornerLeftTo.AngleRH) > 0.0001))
+                    if (this.CornerLeftTo.CurbType != TorraVia.DataStructures.Corners.CornerData.CornerType.Normal && (Math.Abs(this.CornerLeftTo.AngleRH) > 0.0001))
                     {
                         this.CornerLeftTo.CurbCurveOffset = this.CornerLeftTo.CurbRadius / (float)Math.Abs(Math.Tan(this.CornerLeftTo.AngleRH / 2));
                     }
@@ -1119,7 +1119,7 @@ namespace TorraVia.DataStructures.Routes
                 this.CornerRightTo.CornerOutside.Z = tmpZ;
                 this.CornerRightTo.CornerCurb.Z = tmpZ;
                 this.CornerRightTo.AngleRH = TorraVia.Utils.Angles.GetRHAngleBetween(tmpFromPosition, tmpToPosition, tmpOtherToPosition);
-                if (this.CornerRightTo.OutsideType != TorraVia.DataStructures.Corners.CornerData.CornerType.Square && (Math.Abs(this.CornerRightTo.AngleRH) > 0.0001))
+                if (this.CornerRightTo.OutsideType != TorraVia.DataStructures.Corners.CornerData.CornerType.Normal && (Math.Abs(this.CornerRightTo.AngleRH) > 0.0001))
                 {
                     this.CornerRightTo.OutsideCurveOffset = this.CornerRightTo.OutsideRadius / (float)Math.Abs(Math.Tan(this.CornerRightTo.AngleRH / 2));
                 }
@@ -1137,7 +1137,7 @@ namespace TorraVia.DataStructures.Routes
                 this.TrailoffLengthToBuilding = Math.Max(this.TrailoffLengthToBuilding, -SharpDX.Vector3.Dot(SharpDX.Vector3.Subtract(SharpDX.Vector3.Add(this.CornerRightTo.CornerBuilding, SharpDX.Vector3.Multiply(this.DirectionXYUnitVector, -this.CornerRightTo.OutsideCurveOffset)), tmpVector), this.DirectionXYUnitVector));
                 if (this.CornerRightTo.ConnectPavement == true)
                 {
-                    if (this.CornerRightTo.CurbType != TorraVia.DataStructures.Corners.CornerData.CornerType.Square && (Math.Abs(this.CornerRightTo.AngleRH) > 0.0001))
+                    if (this.CornerRightTo.CurbType != TorraVia.DataStructures.Corners.CornerData.CornerType.Normal && (Math.Abs(this.CornerRightTo.AngleRH) > 0.0001))
                     {
                         this.CornerRightTo.CurbCurveOffset = this.CornerRightTo.CurbRadius / (float)Math.Abs(Math.Tan(this.CornerRightTo.AngleRH / 2));
                     }
@@ -2252,7 +2252,7 @@ namespace TorraVia.DataStructures.Routes
             tmpBlockData = mainData.Blocks.GetBlockFromID(this.leftSide.blockID);
             if (tmpBlockData != null)
             {
-                if (tmpBlockData.Type != TorraVia.DataStructures.Blocks.BlockData.BlockTypes.LandUse && tmpBlockData.Type != TorraVia.DataStructures.Blocks.BlockData.BlockTypes.OpenSpace)
+                if (tmpBlockData.Type != TorraVia.DataStructures.Blocks.BlockData.BlockTypes.OpenSpace)
                 {
                     tmpHeight = tmpHeight + 0.5 * tmpBlockData.GetIndexedFloorTopHeight(tmpBlockData.NumberOfFloors);
                 }
@@ -2265,7 +2265,7 @@ namespace TorraVia.DataStructures.Routes
             tmpBlockData = mainData.Blocks.GetBlockFromID(this.rightSide.blockID);
             if (tmpBlockData != null)
             {
-                if (tmpBlockData.Type != TorraVia.DataStructures.Blocks.BlockData.BlockTypes.LandUse && tmpBlockData.Type != TorraVia.DataStructures.Blocks.BlockData.BlockTypes.OpenSpace)
+                if (tmpBlockData.Type != TorraVia.DataStructures.Blocks.BlockData.BlockTypes.OpenSpace)
                 {
                     tmpHeight = tmpHeight + 0.5 * tmpBlockData.GetIndexedFloorTopHeight(tmpBlockData.NumberOfFloors);
                 }
@@ -2532,7 +2532,7 @@ namespace TorraVia.DataStructures.Routes
             {
                 tmpValue = 0;
                 tmpValueSign = 1;
-                if (this.CostsValues[i].Type == TorraVia.DataStructures.Appraisal.CostValueItemData.ExpenseTypes.Saving)
+                if (this.CostsValues[i].Type == TorraVia.DataStructures.Appraisal.CostValueItemData.ItemTypes.Income)
                 {
                     tmpValueSign = -1;
                 }
@@ -2543,7 +2543,7 @@ namespace TorraVia.DataStructures.Routes
                 if (this.CostsValues[i].ValueType == TorraVia.DataStructures.Appraisal.CostValueItemData.ItemValueTypes.Per)
                 {
                     tmpAmount = 0;
-                    if (this.CostsValues[i].ValuePerType == TorraVia.DataStructures.Appraisal.CostValueItemData.PerTypes.Area)
+                    if (this.CostsValues[i].ValuePerType == TorraVia.DataStructures.Appraisal.CostValueItemData.PerTypes.GFA)
                     {
                         tmpAmount = this.AreaTotal;
                     }

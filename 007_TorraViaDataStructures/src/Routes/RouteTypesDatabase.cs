@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using System.Windows.Forms;
 using System.Reflection;
-using TorraVia.DataStructures.Images;
 
 namespace TorraVia.DataStructures.Routes
 {

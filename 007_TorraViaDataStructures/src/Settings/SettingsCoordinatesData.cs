@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Drawing;
 using SharpDX;
+using Color = System.Drawing.Color;
 
 using TorraVia.Utils;
 using TorraVia.Units;

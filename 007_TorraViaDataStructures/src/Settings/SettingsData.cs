@@ -3,6 +3,7 @@ using TorraVia.Utils;
 using System.Windows.Forms;
 using System.Drawing;
 using SharpDX;
+using Color = System.Drawing.Color;
 using System.Xml;
 
 namespace TorraVia.DataStructures.Settings

@@ -310,10 +310,10 @@ namespace TorraVia.DataStructures.Subdiv
             {
                 d = Distances.LineToLineSectionDistance(
                     ViewPosition, ViewLineDirection,
-                    ref TSections, ref LineSectionPoint,
+                    out TSections, out LineSectionPoint,
                     new Vector3(this[i].fromPosition.X, this[i].fromPosition.Y, Height),
                     new Vector3(this[i].toPosition.X, this[i].toPosition.Y, Height),
-                    ref ActualClosestPoint);
+                    out ActualClosestPoint);
 
                 // Only routes where TSections is positive are considered, which is presumably in
                 // front of the view position. Each route is flattened to the given Height before
@@ -411,7 +411,7 @@ namespace TorraVia.DataStructures.Subdiv
                 float TPLSq = 0f;
                 for (int j = 0; j <= Count - 1; j++)
                 {
-                    dInt = Distances.PointToLineSegmentDistanceSquared2D(fromPosition, this[j].fromPosition, this[j].toPosition, ref TPLSq);
+                    dInt = Distances.PointToLineSegmentDistanceSquared2D(fromPosition, this[j].fromPosition, this[j].toPosition, out TPLSq);
                     if (dInt < SnapRadius * SnapRadius)
                     {
                         if (dInt < ClosestDist)
@@ -460,7 +460,7 @@ namespace TorraVia.DataStructures.Subdiv
                 float TPLSq = 0f;
                 for (int j = 0; j <= Count - 1; j++)
                 {
-                    dInt = Distances.PointToLineSegmentDistanceSquared2D(toPosition, this[j].fromPosition, this[j].toPosition, ref TPLSq);
+                    dInt = Distances.PointToLineSegmentDistanceSquared2D(toPosition, this[j].fromPosition, this[j].toPosition, out TPLSq);
                     if (dInt < SnapRadius * SnapRadius)
                     {
                         if (dInt < ClosestDist)
@@ -488,7 +488,7 @@ namespace TorraVia.DataStructures.Subdiv
             for (int i = 0; i <= LastSrIndex; i++)
             {
                 sr = this[i];
-                IntersectionPoint = Intersections.GetIntervalIntersection(fromPosition, toPosition, sr.fromPosition, sr.toPosition, ref IntersectionIsWithinLines);
+                IntersectionPoint = Intersections.GetIntervalIntersection(fromPosition, toPosition, sr.fromPosition, sr.toPosition, out IntersectionIsWithinLines);
                 if (IntersectionIsWithinLines)
                 {
                     IntersectionPoint = new Vector3(IntersectionPoint.X, IntersectionPoint.Y, fromPosition.Z);
@@ -562,8 +562,8 @@ namespace TorraVia.DataStructures.Subdiv
                  *
                  */
                 // try to snap the ends of the polylines to the sides and route ends
-                dFromIntSq = Distances.PointToLineDistance2D(sr.fromPosition, fromPosition, lineAB, ref fromTPLSq);
-                dToIntSq = Distances.PointToLineDistance2D(sr.toPosition, fromPosition, lineAB, ref toTPLSq);
+                dFromIntSq = Distances.PointToLineDistance2D(sr.fromPosition, fromPosition, lineAB, out fromTPLSq);
+                dToIntSq = Distances.PointToLineDistance2D(sr.toPosition, fromPosition, lineAB, out toTPLSq);
 
                 if (fromTPLSq >= -0.00001 && fromTPLSq < 1.00001 && dFromIntSq < SnapRadius)
                 {
