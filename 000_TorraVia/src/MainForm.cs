@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using TorraVia.PluginManager;
 
 namespace TorraVia
 {
@@ -13,6 +14,9 @@ namespace TorraVia
 			Text = "TorraVia";
 			Width = 1280;
 			Height = 800;
+
+			// The first touch of the plugin manager loads the PlugIns folder beside the exe.
+			PluginManagerInstance plugins = PluginManagerInstance.Instance;
 		}
 	}
 }
