@@ -117,7 +117,8 @@ namespace TorraVia.Textures
 			Custom,
 			Wood, 
 			Perspex, 
-			Foam
+			Foam,
+			GLOBAL_OFF
 		}
 
         /// <summary>
@@ -454,7 +455,7 @@ namespace TorraVia.Textures
             if(isGradient)
                 SkyBoxBitmap = SkyBoxTexture.GenerateGradientBitmap(bottomColor, topColor);
             else
-				SkyBoxBitmap = FileBitmap.ResizeToMaxTextureSize(device);
+				SkyBoxBitmap = Images.ResizeToMaxTextureSize(FileBitmap, device);
 
             // The old texture is released before it is replaced, because this method may run many
             // times during a session.

@@ -1,6 +1,7 @@
 using System.Drawing;
 using SharpDX;
 using SharpDX.Direct3D9;
+using Color = System.Drawing.Color;
 
 
 namespace TorraVia.Shaders
