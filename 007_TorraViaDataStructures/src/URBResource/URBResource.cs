@@ -140,7 +140,7 @@ namespace TorraVia.DataStructures.URBResource
             // compressed into FileName.
             string TempFileName = FileName;
             if (isZipped)
-                TempFileName = Path.GetDirectoryName(FileName) + "\\" + Path.GetFileNameWithoutExtension(FileName) + ".tmp";
+                TempFileName = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName) + ".tmp");
 
 
 
@@ -231,7 +231,7 @@ namespace TorraVia.DataStructures.URBResource
 
             if (isZipped)
             {
-                TempFileName = Path.GetDirectoryName(FileName) + "\\" + Path.GetFileNameWithoutExtension(FileName) + ".tmp";
+                TempFileName = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName) + ".tmp");
 
                 Stream s = File.OpenRead(FileName);
                 Stream t = File.Create(TempFileName);
