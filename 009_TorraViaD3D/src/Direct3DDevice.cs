@@ -368,6 +368,7 @@ namespace TorraVia.D3D
             TextureManager.Instance.ReleaseAllTextures();
             ShaderManager.Instance.BeforeDeviceReset();
             this.device.Reset(new PresentParameters[] { this.presentParams });
+            this.SetRenderState(this.device);
             ShaderManager.Instance.AfterDeviceReset();
             TextureManager.Instance.ResetTextures(this.device, this.presentParams);
             if (this.onAfterDeviceReset != null)

@@ -156,7 +156,7 @@ namespace TorraVia.D3D
         {
             if (this.Modifier1Key == Keys.F1)
             {
-                return this.MainKey.ToString();
+                return MainKeyToString(this.MainKey);
             }
             if (this.Modifier2Key != Keys.F1)
             {

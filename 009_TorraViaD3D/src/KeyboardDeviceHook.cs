@@ -162,8 +162,9 @@ namespace TorraVia.D3D
         /// Splits on commas into up to three fields. The first is returned and the others go to
         /// Arg2 and Arg3. Empty or partial fields such as "", ".", "-" and "-." count as unfinished
         /// input: they leave 0 for the first value and NaN for the others. For example, "1.5,-2"
-        /// returns 1.5 with Arg2 -2 and Arg3 NaN. Fields are parsed with the current culture, and
-        /// text after a third comma is neither parsed nor checked.
+        /// returns 1.5 with Arg2 -2 and Arg3 NaN. Fields are parsed with the invariant culture (the
+        /// typed decimal separator is always '.'), and text after a third comma is neither parsed nor
+        /// checked.
         /// </summary>
         public double GetComplexStringValue(string aString, out double Arg2, out double Arg3, out bool isValidString)
         {
@@ -182,7 +183,7 @@ namespace TorraVia.D3D
             {
                 try
                 {
-                    value = double.Parse(str);
+                    value = double.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -198,7 +199,7 @@ namespace TorraVia.D3D
                 {
                     try
                     {
-                        Arg2 = double.Parse(str);
+                        Arg2 = double.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch
                     {
@@ -215,7 +216,7 @@ namespace TorraVia.D3D
                 {
                     try
                     {
-                        Arg3 = double.Parse(str);
+                        Arg3 = double.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch
                     {

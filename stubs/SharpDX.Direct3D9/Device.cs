@@ -105,6 +105,13 @@ namespace SharpDX.Direct3D9
 				throw new SharpDXException("Direct3D9: depth format " + p.AutoDepthStencilFormat + " not available");
 			presentParameters = p;
 			renderStates.Clear();
+			// The Direct3D 9 defaults of the states the project sets.
+			renderStates[RenderState.ZEnable] = p.EnableAutoDepthStencil ? 1 : 0;
+			renderStates[RenderState.SourceBlend] = (int)Blend.One;
+			renderStates[RenderState.DestinationBlend] = 1;
+			renderStates[RenderState.CullMode] = (int)Cull.Counterclockwise;
+			renderStates[RenderState.Lighting] = 1;
+			renderStates[RenderState.MultisampleAntialias] = 1;
 			transforms.Clear();
 			streamSources.Clear();
 			renderTargets.Clear();
@@ -177,7 +184,7 @@ namespace SharpDX.Direct3D9
 			renderStates[state] = Convert.ToInt32(value);
 		}
 
-		/// <summary>The value last set since creation or the last Reset; 0 where none was set.</summary>
+		/// <summary>The value last set since creation or the last Reset, else the Direct3D 9 default.</summary>
 		public T GetRenderState<T>(RenderState state) where T : struct
 		{
 			renderStates.TryGetValue(state, out int value);
