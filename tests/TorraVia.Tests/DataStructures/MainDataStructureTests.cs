@@ -23,6 +23,7 @@ namespace TorraVia.Tests.DataStructures
 			m.Routes.AddNewRoute(new RouteData { Name = "Cross", fromPosition = new Vector3(0, -50, 0), toPosition = new Vector3(0, 50, 0) }, m.Nodes, 1.0);
 			BlockData block = new BlockData { ID = m.Blocks.NewBlockID(), Name = "Block A" };
 			block.Floors[0].Use = FloorData.UseTypes.A1Retail;
+			block.Floors[0].ResourcePerArea.Electrical = 2.5f;
 			m.Blocks.Add(block);
 			m.Trees.Add(new TreeData { ID = m.Trees.NewTreeID(), Name = "Oak", Position = new Vector3(5, 5, 0) });
 			m.CityItems.AddNew(new CityItemData { ID = 77, Name = "Kiosk" });
@@ -34,7 +35,7 @@ namespace TorraVia.Tests.DataStructures
 		{
 			return string.Join(";", m.Routes.Cast<RouteData>().Select(r => r.ID + ":" + r.Name + ":" + r.fromNodeID + "-" + r.toNodeID)) + "|"
 				+ string.Join(";", m.Nodes.Select(n => n.ID)) + "|"
-				+ string.Join(";", m.Blocks.Cast<BlockData>().Select(b => b.ID + ":" + b.Name + ":" + b.Floors[0].Use)) + "|"
+				+ string.Join(";", m.Blocks.Cast<BlockData>().Select(b => b.ID + ":" + b.Name + ":" + b.Floors[0].Use + ":" + b.Floors[0].ResourcePerArea.Electrical)) + "|"
 				+ string.Join(";", m.Trees.Cast<TreeData>().Select(t => t.ID + ":" + t.Name + ":" + t.Position)) + "|"
 				+ string.Join(";", m.CityItems.Select(c => c.ID + ":" + c.Name)) + "|"
 				+ m.Groups.Count + ":" + m.Phases.Count + ":" + m.Settings.BlockShading3DSettings.BlockShadingType;
