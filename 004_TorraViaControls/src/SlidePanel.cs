@@ -3,7 +3,6 @@ namespace TorraVia.Controls
     using System;
     using System.ComponentModel;
     using System.Linq;
-    using System.Runtime.InteropServices;
     using System.Windows.Forms;
 
     /// <summary>
@@ -73,14 +72,6 @@ namespace TorraVia.Controls
         private int widthOffset = 200;
 
         /// <summary>
-        /// Passing a window handle freezes painting of that window; passing IntPtr.Zero releases
-        /// it. Only one window can be locked at a time, so every lock here is paired with a
-        /// release.
-        /// </summary>
-        [DllImport("user32.dll")]
-        public static extern bool LockWindowUpdate(IntPtr hWndLock);
-
-        /// <summary>
         /// Initializes a new instance of the SlidePanel class.
         /// </summary>
         public SlidePanel()
@@ -124,10 +115,8 @@ namespace TorraVia.Controls
                 // the spacer shrinks, so dropping it to 0 finishes the run.
                 if (this.TargetHeight == 0) { this.panelTop.Height = 0; } else
                 {
-                    //Needed to remove enough flicker effect on the map failing to redraw itself properly
-                    LockWindowUpdate(this.Handle);
                     // For a slide-down the spacer is removed and the real height applied in one
-                    // frozen, suspended layout pass, so the map underneath sees one change.
+                    // suspended layout pass, so the map underneath sees one change.
                     this.SuspendLayout();
                     this.panelTop.Height = 0;
 
@@ -137,7 +126,6 @@ namespace TorraVia.Controls
                     this.UpdateSize();
                     this.Controls[2].Visible = true;
                     this.ResumeLayout(true);
-                    LockWindowUpdate(IntPtr.Zero);
                 }
                 // Fired after the layout is resumed, so handlers see the final size.
                 if (onResizeComplete != null) { onResizeComplete(); }
@@ -281,7 +269,6 @@ namespace TorraVia.Controls
             // On the way up the panel grows at once and a transparent spacer the size of the gain
             // is docked at the top; the tick then shrinks the spacer by 25% each step so the
             // content appears to slide up.
-            LockWindowUpdate(this.Handle);
             this.SuspendLayout();
 
             // Pressing up while already at Max leaves the state as it is but still restarts the
@@ -301,9 +288,6 @@ namespace TorraVia.Controls
             this.Progress = 0.0;
             this.TargetHeight = 0;
             this.UpdateSize();
-
-            // The window is released before layout resumes, so the resumed layout paints normally.
-            LockWindowUpdate(IntPtr.Zero);
             this.ResumeLayout(true);
         }
 

@@ -220,7 +220,7 @@ namespace TorraVia.Controls
         {
             // Inverse of the setter: display = SI * scale + offset.
             get { return (this.l_DoubleValue - this.CurrentOffset) / this.CurrentScale; }
-            set { DoubleValue = value * this.CurrentScale - this.CurrentOffset; }
+            set { DoubleValue = value * this.CurrentScale + this.CurrentOffset; }
         }
 
         #endregion

@@ -103,7 +103,7 @@ namespace TorraVia.Controls
 		[Description("Numerical value of the field in SI system")]
 		[DefaultValue(0.0)]
 		[Browsable(false)]
-		public double DoubleValueSI { get { return (l_DoubleValue - CurrentOffset) / CurrentScale; } set { DoubleValue = value * CurrentScale - CurrentOffset; } }
+		public double DoubleValueSI { get { return (l_DoubleValue - CurrentOffset) / CurrentScale; } set { DoubleValue = value * CurrentScale + CurrentOffset; } }
 
 		public UnitTextBox()
 		{

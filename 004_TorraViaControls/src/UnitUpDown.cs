@@ -42,8 +42,8 @@ namespace TorraVia.Controls
 
 				// Bounds are kept in SI and converted whenever the unit changes. Example:
 				// MaxValueSI 100 at Scale 3.28 gives Maximum 328.
-				Maximum = (decimal)(l_MaxValueSI * CurrentScale - CurrentOffset);
-				Minimum = (decimal)(l_MinValueSI * CurrentScale - CurrentOffset);
+				Maximum = (decimal)(l_MaxValueSI * CurrentScale + CurrentOffset);
+				Minimum = (decimal)(l_MinValueSI * CurrentScale + CurrentOffset);
 				UpdateText(l_DoubleValue);
 			}
 		}
@@ -57,7 +57,7 @@ namespace TorraVia.Controls
 			set
 			{
 				l_MaxValueSI = value;
-				Maximum = (decimal)(l_MaxValueSI * CurrentScale - CurrentOffset);
+				Maximum = (decimal)(l_MaxValueSI * CurrentScale + CurrentOffset);
 				UpdateText(l_DoubleValue);
 			}
 		}
@@ -71,7 +71,7 @@ namespace TorraVia.Controls
 			set
 			{
 				l_MinValueSI = value;
-				Minimum = (decimal)(l_MinValueSI * CurrentScale - CurrentOffset);
+				Minimum = (decimal)(l_MinValueSI * CurrentScale + CurrentOffset);
 				UpdateText(l_DoubleValue);
 			}
 		}
@@ -95,7 +95,7 @@ namespace TorraVia.Controls
 		[Description("Numerical value of the field in SI system")]
 		[DefaultValue(0.0)]
 		[Browsable(false)]
-		public double DoubleValueSI { get { return (l_DoubleValue - CurrentOffset) / CurrentScale; } set { DoubleValue = value * CurrentScale - CurrentOffset; } }
+		public double DoubleValueSI { get { return (l_DoubleValue - CurrentOffset) / CurrentScale; } set { DoubleValue = value * CurrentScale + CurrentOffset; } }
 
 		public UnitUpDown()
 		{
@@ -146,8 +146,8 @@ namespace TorraVia.Controls
 				}
 			l_DoubleValue = val * CurrentScale + CurrentOffset;
 
-			this.Maximum = (decimal)(l_MaxValueSI * CurrentScale - CurrentOffset);
-			this.Minimum = (decimal)(l_MinValueSI * CurrentScale - CurrentOffset);
+			this.Maximum = (decimal)(l_MaxValueSI * CurrentScale + CurrentOffset);
+			this.Minimum = (decimal)(l_MinValueSI * CurrentScale + CurrentOffset);
 			// Bounds must be updated before the value is written, or the old range would clamp it.
 			UpdateText(l_DoubleValue);
 

@@ -21,6 +21,15 @@ namespace TorraVia.Controls
             InitializeComponent();
             trackBar.ValueChanged += trackBar_ValueChanged;
             txtInput.onValueChanged += txtInput_onValueChanged;
+            UnitService.Instance.onUnitSystemChanged += Instance_onUnitSystemChanged;
+        }
+
+        void Instance_onUnitSystemChanged()
+        {
+            // The SI value is read with the old scale and offset, then shown in the new unit.
+            double val = DoubleValueSI;
+            MeasurementName = l_MeasurementName;
+            l_DoubleValue = val * CurrentScale + CurrentOffset;
         }
 
         void txtInput_onValueChanged(object sender)
@@ -110,8 +119,7 @@ namespace TorraVia.Controls
                 CurrentScale = 1;
                 CurrentOffset = 0;
 
-                // Scale and offset are read only here; a later change of the measurement's current
-                // unit is not picked up until this is set again.
+                // Scale and offset are read here and again on a change of unit system.
                 Measurement meas = UnitService.Instance.GetMeasurement(l_MeasurementName);
                 if (meas != null)
                     if (meas.CurrentUnit != null)

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.Utils;
-using DevExpress.Accessibility;
 using TorraVia.DataStructures.GraphicsObjects;
 
 namespace TorraVia.Controls
@@ -45,7 +44,7 @@ namespace TorraVia.Controls
             }
             set
             {
-                // Styles other than None and Normal map to 0, so setting them selects the first
+                // Styles other than None and Arrow map to 0, so setting them selects the first
                 // item.
                 this.SelectedIndex = ArrowTypeToItemIndex(value);
             }
@@ -86,19 +85,19 @@ namespace TorraVia.Controls
         /// <returns></returns>
         private int ArrowTypeToItemIndex(GraphicsObjectData.ArrowEndStyles aArrowStyle)
         {
-            // Indexes here assume the two image items start at 0, which no longer holds while the
-            // blank item is shown first.
+            // While the blank item is shown first, the two image items start at 1.
+            int first = l_isShowEmpty ? 1 : 0;
             if (aArrowStyle == GraphicsObjectData.ArrowEndStyles.None)
             {
-                return 0;
+                return first;
             }
-            else if (aArrowStyle == GraphicsObjectData.ArrowEndStyles.Normal)
+            else if (aArrowStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
             {
-                return 1;
+                return first + 1;
             }
             else
             {
-                return 0;
+                return first;
             }
         }
 
@@ -128,7 +127,8 @@ namespace TorraVia.Controls
             this.Properties.Items.Clear();
 
             //Clear out the items here so we don't double add on reload.
-
+            if (l_isShowEmpty)
+            this.Properties.Items.Add(new ImageComboBoxItem(""));
             this.Properties.Items.Add(new ImageComboBoxItem("", 0, 0));
             // Item order must match ArrowTypeToItemIndex and the image order in CreateImageList:
             // arrowc first, arrownoc second.

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.Utils;
-using DevExpress.Accessibility;
 using TorraVia.DataStructures.Corners;
 namespace TorraVia.Controls
 {
