@@ -253,9 +253,8 @@ namespace TorraVia.DataStructures.RouteObjects {
                 //only save the mesh if it is used
                 bool isSave = false;
                 // Without all three usage lists, every mesh is saved. Otherwise a mesh is saved
-                // only when some city item, general object or block refers to it. The rule for
-                // general objects is opposite to the other two: it needs isMeshEmbedded true,
-                // where city items and blocks need the embedding flag false.
+                // only when some city item, general object or block refers to it with the embedding
+                // flag false.
                 if ((cityItems == null) || (generalObjects == null) || (blocks == null)) {
                     isSave = true;
                 }
@@ -268,7 +267,7 @@ namespace TorraVia.DataStructures.RouteObjects {
                     }
 
                     foreach (GeneralObjects.GeneralObjectData item in generalObjects) {
-                        if (item.isMeshEmbedded && !item.isAppearanceDefault && item.MeshID == this[i].ID) {
+                        if (!item.isMeshEmbedded && !item.isAppearanceDefault && item.MeshID == this[i].ID) {
                             isSave = true;
                             break;
                         }

@@ -5,6 +5,7 @@ using System.Xml;
 using SharpDX;
 using TorraVia.DataStructures;
 using TorraVia.DataStructures.Blocks;
+using TorraVia.DataStructures.GeneralObjects;
 using TorraVia.DataStructures.RouteObjects;
 using TorraVia.DataStructures.Routes;
 using TorraVia.DataStructures.Settings;
@@ -27,6 +28,9 @@ namespace TorraVia.Tests.DataStructures
 			m.Blocks.Add(block);
 			m.Trees.Add(new TreeData { ID = m.Trees.NewTreeID(), Name = "Oak", Position = new Vector3(5, 5, 0) });
 			m.CityItems.AddNew(new CityItemData { ID = 77, Name = "Kiosk" });
+			// A library (file) mesh that only a general object uses is kept with the model.
+			m.CityObjectMeshesFile.Add(new CityObjectMeshData { ID = 5, Name = "Bench" });
+			m.GeneralObjects.Add(new GeneralObjectData { ID = 9, MeshID = 5, isAppearanceDefault = false, isMeshEmbedded = false });
 			m.Settings.BlockShading3DSettings.BlockShadingType = BlockShadingSettingsData.BlockShadingTypes.Group;
 			return m;
 		}
@@ -38,6 +42,7 @@ namespace TorraVia.Tests.DataStructures
 				+ string.Join(";", m.Blocks.Cast<BlockData>().Select(b => b.ID + ":" + b.Name + ":" + b.Floors[0].Use + ":" + b.Floors[0].ResourcePerArea.Electrical)) + "|"
 				+ string.Join(";", m.Trees.Cast<TreeData>().Select(t => t.ID + ":" + t.Name + ":" + t.Position)) + "|"
 				+ string.Join(";", m.CityItems.Select(c => c.ID + ":" + c.Name)) + "|"
+				+ string.Join(";", m.GeneralObjects.Cast<GeneralObjectData>().Select(g => g.ID + ":" + g.GetMesh(m)?.Name)) + "|"
 				+ m.Groups.Count + ":" + m.Phases.Count + ":" + m.Settings.BlockShading3DSettings.BlockShadingType;
 		}
 
