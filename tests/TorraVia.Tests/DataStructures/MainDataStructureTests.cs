@@ -10,6 +10,7 @@ using TorraVia.DataStructures.RouteObjects;
 using TorraVia.DataStructures.Routes;
 using TorraVia.DataStructures.Settings;
 using TorraVia.DataStructures.URBResource;
+using TorraVia;
 using Xunit;
 
 namespace TorraVia.Tests.DataStructures
@@ -98,9 +99,8 @@ namespace TorraVia.Tests.DataStructures
 			saved.Add(new URBResource { type = URBResource.URBResourceType.ImportURBFile, loadedMainData = model });
 			saved.Save(file, isZipped);
 
-			URBResourceList opened = new URBResourceList();
-			opened.Load(file, isZipped);
-			Assert.Equal(Summary(model), Summary(opened.Single().loadedMainData));
+			// Opened as the program's start opens the file named on its command line.
+			Assert.Equal(Summary(model), Summary(MainForm.LoadModel(file)));
 			Assert.Equal(new[] { "model.urb" }, Directory.GetFiles(dir).Select(Path.GetFileName));
 			Directory.Delete(dir, true);
 		}
