@@ -416,7 +416,7 @@ namespace TorraVia.RenderStructures
         {
             get
             {
-                return false;
+                return disposed;
             }
         }
 

@@ -1,6 +1,5 @@
 using TorraVia.DataStructures;
 using TorraVia.Utils;
-using Microsoft.DirectX;
 
 namespace TorraVia.RenderStructures
 {

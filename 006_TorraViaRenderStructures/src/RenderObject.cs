@@ -574,7 +574,7 @@ namespace TorraVia.RenderStructures
             var textureToUse = isTextured ? objectTexture : null;
             // The KEEP look, or an object that refuses an override, keeps its own UVs and material
             // colours. The other looks turn off texture coordinates.
-            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.KEEP || !isModelEffectOverrideValid)
+            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.None || !isModelEffectOverrideValid)
             {
                 effect.SetValue("g_UseTextureCoordinates", 1);
             }
@@ -582,22 +582,22 @@ namespace TorraVia.RenderStructures
             {
                 effect.SetValue("g_UseTextureCoordinates", 0);
             }
-            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.WOOD)
+            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.Wood)
             {
                 textureToUse = TextureManager.Instance.WoodTexture;
             }
-            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.PERSPEX)
+            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.Perspex)
             {
                 textureToUse = TextureManager.Instance.PerspexTexture;
             }
-            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.FOAM)
+            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.Foam)
             {
                 textureToUse = TextureManager.Instance.FoamTexture;
             }
 
             // Under KEEP, textureToUse stays the object's own texture. Wood, acrylic or foam
             // textures apply only when the override is allowed.
-            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.KEEP || !isModelEffectOverrideValid)
+            if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.None || !isModelEffectOverrideValid)
             {
                 var rawAmbient = GetMaterialAmbientColour(subsetIndex);
                 var c = new Vector4(rawAmbient.R * inv255, rawAmbient.G * inv255, rawAmbient.B * inv255, rawAmbient.A * inv255);
@@ -626,7 +626,7 @@ namespace TorraVia.RenderStructures
                 effect.SetValue("g_diffuseBrightness", TextureManager.Instance.DefaultDiffuseBrightness);
                 effect.SetValue("g_specularBrightness", TextureManager.Instance.DefaultSpecularBrightness);
             }
-            else if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.CUSTOM)
+            else if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.Custom)
             {
                 textureToUse = TextureManager.Instance.BlankTexture;
 
@@ -662,7 +662,7 @@ namespace TorraVia.RenderStructures
                 var val = (rawAmbient.R + rawAmbient.G + rawAmbient.B) / (255f * 3);
                 var c = new Vector4(val, val, val, rawAmbient.A * inv255);
                 // The acrylic look forces half transparency whatever the material's alpha is.
-                if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.PERSPEX)
+                if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.Perspex)
                     c.W = 0.5f;
 
                 effect.SetValue("g_vAmbientColour", c);
@@ -673,7 +673,7 @@ namespace TorraVia.RenderStructures
                 val = ((rawAmbient.R + rawAmbient.G + rawAmbient.B) / (255f * 3));
                 // Foam adds additionalModelEmmisive / 255 to the grey emissive. A value of 51 adds
                 // 0.2, and the sum can go past 1.
-                if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.FOAM)
+                if (TextureManager.Instance.ModelEffect == TextureManager.ModelEffects.Foam)
                     val += (additionalModelEmmisive * inv255);
                 c = new Vector4(val, val, val, rawAmbient.A * inv255);
                 effect.SetValue("g_vEmissiveColour", c);

@@ -123,6 +123,9 @@ namespace SharpDX.Direct3D9
 
 		public void EndScene() { }
 
+		/// <summary>Shows the back buffer in the window; the host calls it after each frame. Nothing is shown.</summary>
+		public void Present() { }
+
 		public void Clear(ClearFlags clearFlags, RawColorBGRA color, float zdepth, int stencil) { }
 
 		/// <summary>A new Surface object on each call, sized as the target at that index (index 0: the back buffer).</summary>

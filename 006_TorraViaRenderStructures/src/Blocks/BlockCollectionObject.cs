@@ -266,8 +266,8 @@ namespace TorraVia.RenderStructures.Blocks
             for (int i = 0; i < blockCollection.Count; i++)
             {
                 BlockData block = blockCollection[i];
-                if (block.Type == BlockData.BlockTypes.Perimeter ||
-                    block.Type == BlockData.BlockTypes.Basement)
+                if (block.Type == BlockData.BlockTypes.PerimeterTerraced ||
+                    block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                 {
                     if (block.RoofPolygon != null)
                     {
@@ -403,7 +403,7 @@ namespace TorraVia.RenderStructures.Blocks
                                 // Texture u of (index + 0.5) / NColours samples the texel centre.
                                 // For example, index 2 with 8 colours gives 0.3125.
                                 i = Utils.AddFloorWithSeparator(floatToByteConverter, i, block.RoofPolygon[j], block.RoofPolygon[jp1], baseheight, height, topheight, (block.Basements[j2].iColorIndex + 0.5f) / NColours, false);
-                                if (block.Type == BlockData.BlockTypes.Basement)
+                                if (block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                                 {
                                     // Basement-type blocks encode basement j2 as floor index -(j2
                                     // + 1), so basement 0 is -1. Perimeter blocks store
@@ -432,7 +432,7 @@ namespace TorraVia.RenderStructures.Blocks
                                     height = baseheight;
                                 }
                                 i = Utils.AddFloorWithSeparator(floatToByteConverter, i, block.RoofPolygon[j], block.RoofPolygon[jp1], baseheight, height, topheight, (block.Floors[j2].iColorIndex + 0.5f) / NColours, false);
-                                if (block.Type == BlockData.BlockTypes.Basement)
+                                if (block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                                 {
                                     // Above-ground floors keep their own index. Perimeter blocks
                                     // store int.MaxValue, so no real floor index selects them.
@@ -485,7 +485,7 @@ namespace TorraVia.RenderStructures.Blocks
                                                     height = baseheight;
                                                 }
                                                 i = Utils.AddFloorWithSeparator(floatToByteConverter, i, block.InsideCornerPointsArray[p][j], block.InsideCornerPointsArray[p][jp1], baseheight, height, topheight, (block.Basements[j2].iColorIndex + 0.5f) / NColours, true);
-                                                if (block.Type == BlockData.BlockTypes.Basement)
+                                                if (block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                                                 {
                                                     ro.FloorIndexThresholds.Add(new RenderObject.AttributeThreshold(-j2 - 1, k));
                                                 }
@@ -509,7 +509,7 @@ namespace TorraVia.RenderStructures.Blocks
                                                     height = baseheight;
                                                 }
                                                 i = Utils.AddFloorWithSeparator(floatToByteConverter, i, block.InsideCornerPointsArray[p][j], block.InsideCornerPointsArray[p][jp1], baseheight, height, topheight, (block.Floors[j2].iColorIndex + 0.5f) / NColours, true);
-                                                if (block.Type == BlockData.BlockTypes.Basement)
+                                                if (block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                                                 {
                                                     ro.FloorIndexThresholds.Add(new RenderObject.AttributeThreshold(j2, k));
                                                 }
@@ -574,8 +574,8 @@ namespace TorraVia.RenderStructures.Blocks
             for (int i = 0; i < blockCollection.Count; i++)
             {
                 BlockData block = blockCollection[i];
-                if (block.Type == BlockData.BlockTypes.Basement ||
-                    block.Type == BlockData.BlockTypes.Perimeter)
+                if (block.Type == BlockData.BlockTypes.PerimeterMixedUse ||
+                    block.Type == BlockData.BlockTypes.PerimeterTerraced)
                 {
                     // The triangulation is stored back on the block. Open spaces reuse the same
                     // field for their own outline.
@@ -587,7 +587,7 @@ namespace TorraVia.RenderStructures.Blocks
                         if (block.NumberOfFloors > 0)
                         {
                             colourInidicesAllObjects[MainObjectIndex].Add(block.Floors[block.NumberOfFloors - 1].iColorIndex);
-                            if (block.Type == BlockData.BlockTypes.Basement)
+                            if (block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                             {
                                 // Basement-type roofs carry the top floor's index so selecting
                                 // that floor highlights the roof.
@@ -601,7 +601,7 @@ namespace TorraVia.RenderStructures.Blocks
                         else
                         {
                             colourInidicesAllObjects[MainObjectIndex].Add(block.Basements[0].iColorIndex);
-                            if (block.Type == BlockData.BlockTypes.Basement)
+                            if (block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                             {
                                 floorIndicesAllObjects[MainObjectIndex].Add(-1);
                             }
@@ -628,7 +628,7 @@ namespace TorraVia.RenderStructures.Blocks
                                 if (block.NumberOfFloors > 0)
                                 {
 
-                                    if (block.Type == BlockData.BlockTypes.Basement)
+                                    if (block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                                     {
                                         // A courtyard of a Basement-type block with floors belongs
                                         // to floor 0, and to floor -1 when it has only basements.
@@ -641,7 +641,7 @@ namespace TorraVia.RenderStructures.Blocks
                                 }
                                 else
                                 {
-                                    if (block.Type == BlockData.BlockTypes.Basement)
+                                    if (block.Type == BlockData.BlockTypes.PerimeterMixedUse)
                                     {
                                         floorIndicesAllObjects[MainObjectIndex].Add(-1);
                                     }
@@ -770,7 +770,7 @@ namespace TorraVia.RenderStructures.Blocks
             for (int i = 0; i < blockCollection.Count; i++)
             {
                 BlockData block = blockCollection[i];
-                if (block.Type == BlockData.BlockTypes.OpenSpace || block.Type == BlockData.BlockTypes.Park || block.Type == BlockData.BlockTypes.Void)
+                if (block.Type == BlockData.BlockTypes.OpenSpace)
                 {
                     if (block.RoofPolygon != null)
                     {
@@ -1196,7 +1196,7 @@ namespace TorraVia.RenderStructures.Blocks
                             {
                                 // Neutral ground is a subdivision with no custom land use (ID
                                 // below 0) and Unspecified use.
-                                if (fp1.Subdivs[m].Data.CustomLandUseID < 0 && fp1.Subdivs[m].Data.Use == FloorData.UseTypes.Unspecified)
+                                if (fp1.Subdivs[m].Data.CustomLandUseID < 0 && fp1.Subdivs[m].Data.Use == FloorData.UseTypes.None)
                                 {
                                     hasNeutralGround = true;
                                 }
@@ -1210,7 +1210,7 @@ namespace TorraVia.RenderStructures.Blocks
                                 // render all
                                 for (int m = 0; m < fp1.Subdivs.Count; m++)
                                 {
-                                    if (fp1.Subdivs[m].Data.CustomLandUseID >= 0 || fp1.Subdivs[m].Data.Use != FloorData.UseTypes.Unspecified)
+                                    if (fp1.Subdivs[m].Data.CustomLandUseID >= 0 || fp1.Subdivs[m].Data.Use != FloorData.UseTypes.None)
                                     {
                                         if (fp1.Subdivs[m].RoofPolygon != null)
                                         {
@@ -1293,7 +1293,7 @@ namespace TorraVia.RenderStructures.Blocks
                                 }
                             }
                         }
-                        else if (fp1.CustomLandUseID >= 0 || fp1.Use != FloorData.UseTypes.Unspecified)
+                        else if (fp1.CustomLandUseID >= 0 || fp1.Use != FloorData.UseTypes.None)
                         {
                             for (int m = 0; m < blockCollection[i].SubdivRoutesPerimeter.Count; m++)
                             {
@@ -1466,7 +1466,7 @@ namespace TorraVia.RenderStructures.Blocks
                         {
                             for (int l = 0; l < f.Subdivs.Count; l++)
                             {
-                                if (f.Subdivs[l].Data.CustomLandUseID <0 && f.Subdivs[l].Data.Use == FloorData.UseTypes.Unspecified)
+                                if (f.Subdivs[l].Data.CustomLandUseID <0 && f.Subdivs[l].Data.Use == FloorData.UseTypes.None)
                                 {
                                     hasNeutral = true;
                                     break;
@@ -1848,13 +1848,13 @@ namespace TorraVia.RenderStructures.Blocks
             {
                 for (int m = 0; m < floorData.Subdivs.Count; m++)
                 {
-                    if (((floorData.Subdivs[m].Data.CustomLandUseID >= 0 || floorData.Subdivs[m].Data.Use != FloorData.UseTypes.Unspecified) | FillInEmpty))
+                    if (((floorData.Subdivs[m].Data.CustomLandUseID >= 0 || floorData.Subdivs[m].Data.Use != FloorData.UseTypes.None) | FillInEmpty))
                     {
                         Vector3[] roof = Triangulation.TriangulatePolygon(floorData.Subdivs[m].RoofPolygon);
                         if (roof != null)
                         {
                             traingulatedRoof.Add(roof);
-                            if (floorData.Subdivs[m].Data.CustomLandUseID >= 0 || floorData.Subdivs[m].Data.Use != FloorData.UseTypes.Unspecified)
+                            if (floorData.Subdivs[m].Data.CustomLandUseID >= 0 || floorData.Subdivs[m].Data.Use != FloorData.UseTypes.None)
                             {
                                 colourIndices.Add((int)floorData.Subdivs[m].Data.iColorIndex);
                             }

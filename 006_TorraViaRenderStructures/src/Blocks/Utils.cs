@@ -1,5 +1,4 @@
 using TorraVia.DataStructures.Corners;
-using TorraVia.DataStructures.Rooms;
 using TorraVia.RenderStructures.Utils;
 using SharpDX;
 using System;
@@ -111,7 +110,7 @@ namespace TorraVia.RenderStructures.Blocks
     /// </summary>
     public static Vector3 ReflectLine(Vector3 point, float far, Plane surface)
     {
-      if (Geometry.PlaneIntersectsPoint(point, surface))
+      if (Collision.PlaneIntersectsPoint(ref surface, ref point) == PlaneIntersectionType.Intersecting)
         throw new Exception();
       Vector3 vNormal = Vector3.Normalize(surface.Normal);
       Vector3 reflection = point + vNormal * far;

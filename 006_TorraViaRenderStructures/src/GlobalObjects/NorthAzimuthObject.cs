@@ -2,7 +2,6 @@ using System;
 
 using SharpDX;
 using SharpDX.Direct3D9;
-using Assimp;
 
 namespace TorraVia.RenderStructures.GlobalObjects
 {
@@ -32,7 +31,7 @@ namespace TorraVia.RenderStructures.GlobalObjects
             {
                 // The direction angle is converted from radians to degrees and shifted by -90 so
                 // that the grid turns with the from-to direction.
-                float azi = -90 + (float)(Utils.Angles.GetAngle(Vector3.Subtract(toPosition, fromPosition))) * 180 / (float)Math.PI;
+                float azi = -90 + (float)(TorraVia.Utils.Angles.GetAngle(Vector3.Subtract(toPosition, fromPosition))) * 180 / (float)Math.PI;
                 if (UseImperial)
                 {
                     grid10yd.Render(device, Color.Black, fromPosition, azi);

@@ -42,7 +42,7 @@ namespace TorraVia.RenderStructures.GlobalObjects
             verts[3] = new CustomVertex.PositionNormalTextured(sectionToPosition, new Vector3(0, 0, 1f), 0, 0);
 
             // Two faces over four vertices, matching the two triangles below.
-            objectMesh = new CustomMesh(2, 4 * CustomVertex.PositionNormalTextured.StrideSize, MeshFlags.Managed, CustomVertex.PositionNormalTextured.Format, device);
+            objectMesh = new CustomMesh(2, 4, MeshFlags.Managed, CustomVertex.PositionNormalTextured.Format, device);
 
             using (DataStream data = objectMesh.VertexBuffer.Lock(0, 0, LockFlags.None))
             {

@@ -331,14 +331,14 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                 #region Get SoA size
                 if (gOb.ObjectType == GraphicsObjectData.GraphicsObjectTypes.Landmark)
                 {
-                    if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Type1)
+                    if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Cross)
                     {
                         // Cross: 22 vertices and 12 triangles for each of the 8 spokes, so 176
                         // vertices and 96 faces. The index pass writes 36 indices per spoke.
                         nFacesTotal = nFacesTotal + 12 * landmarkCross8Vertices;
                         nVerticesTotal = nVerticesTotal + 22 * landmarkCross8Vertices;
                     }
-                    if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Type0)
+                    if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Star)
                     {
                         // Star: 16 vertices and 8 triangles for each of the 5 points, so 80
                         // vertices and 40 faces. The index pass writes 24 indices per point.
@@ -348,7 +348,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                 }
                 if (gOb.ObjectType == GraphicsObjectData.GraphicsObjectTypes.Place)
                 {
-                    if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Type0)
+                    if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Circle)
                     {
                         // Type0 place: base ring, outer wall, top ring and inner wall, each 100
                         // quads of 2 triangles, so 800 faces. Each ring stores 200 vertices, one
@@ -356,7 +356,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                         nFacesTotal = nFacesTotal + placePointRadialLinesPerSector * 8;
                         nVerticesTotal = nVerticesTotal + placePointRadialLinesPerSector * 8;
                     }
-                    if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Type1)
+                    if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.BrokenCircle)
                     {
                         // The segment count is clamped to 2..30 and the 100 arc steps are shared
                         // out by integer division. Example: 7 segments give 100/7 = 14 steps each.
@@ -377,17 +377,17 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                     // vertices, so 36 vertices. It has 4 cap triangles plus 12 side triangles, so
                     // 20 faces. The beginning head, the end head and a flat shaft each add this
                     // same block.
-                    if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                    if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                     {
                         nFacesTotal = nFacesTotal + 5 * 4;
                         nVerticesTotal = nVerticesTotal + 9 * 4;
                     }
-                    if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                    if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                     {
                         nFacesTotal = nFacesTotal + 5 * 4;
                         nVerticesTotal = nVerticesTotal + 9 * 4;
                     }
-                    if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Flat)
+                    if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Solid)
                     {
                         nFacesTotal = nFacesTotal + 5 * 4;
                         nVerticesTotal = nVerticesTotal + 9 * 4;
@@ -398,11 +398,11 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                         double MidQuantity = Vector3.Distance(gOb.ArrowToPosition, gOb.Position);
                         // Calculates the arrow dimensions
                         double tempDimension = gOb.ArrowWidth * 3 * Math.Cos(halfPi * 0.5) + gOb.ArrowWidth * Math.Sin(halfPi * 0.5);
-                        if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                        if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                         {
                             MidQuantity = MidQuantity - tempDimension;
                         }
-                        if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                        if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                         {
                             MidQuantity = MidQuantity - tempDimension;
                         }
@@ -428,7 +428,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             {
                                 nArrowSegments = 1;
                             }
-                            if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Default)
+                            if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Dashed)
                             {
                                 // Each dash is a box of 6 quads, and each quad stores its own 4
                                 // vertices, so 24 vertices and 12 faces per dash.
@@ -525,7 +525,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
 
                     if (gOb.ObjectType == GraphicsObjectData.GraphicsObjectTypes.Landmark)
                     {
-                        if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Type1)
+                        if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Cross)
                         {
                             // Cross landmark
                             Vector3[] shapeCross8 = GraphicsObjectData.ShapeCross8;
@@ -582,7 +582,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
 
                             }
                         }
-                        if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Type0)
+                        if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Star)
                         {
                             // Star landmark
 
@@ -633,7 +633,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
 
                     if (gOb.ObjectType == GraphicsObjectData.GraphicsObjectTypes.Place)
                     {
-                        if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Type0)
+                        if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Circle)
                         {
                             pivotCircleWidth = (float)gOb.Size * 0.5f;
                             // The inner radius is never negative. A CircleWidth of at least the
@@ -682,7 +682,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             iVertexBufferPosition = iVertexBufferPosition + placePointRadialLinesPerSector * 2;
 
                         }
-                        if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Type1)
+                        if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.BrokenCircle)
                         {
                             iVertexBufferPosition = 0;
                             pivotCircleWidth = (float)gOb.Size * 0.5f;
@@ -786,7 +786,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                         float arrowdimension = (float)(gOb.ArrowWidth * 3);
 
                         // Determines the visuals of the arrow head at the beginning
-                        if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                        if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                         {
                             // Calculates the left tip of the arrow head.
                             pos2 = Vector3.Multiply(Vectors.RotateVectorXY(unitVec, (float)(halfPi * 0.5), false), arrowdimension);
@@ -864,7 +864,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                         }
 
                         // Determines the visuals of the arrow head at the end
-                        if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                        if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                         {
                             // The end head mirrors the start head by using −unitVec with the
                             // rotation directions swapped.
@@ -941,7 +941,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             to5 = Vector3.Add(to4, to5);
                         }
                         // Determines the middle arrow shape.
-                        if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Flat)
+                        if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Solid)
                         {
                             // Vertices of the shaft at the base level
                             footprintVertices[iVertexBufferPosition++] = new CustomVertex.PositionNormalTextured(to1, new Vector3(0, 0, -1), iColorIndex1, 0);
@@ -991,11 +991,11 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             double arrowspacing = Vector3.Distance(gOb.ArrowToPosition, gOb.Position);
                             //Determines the arrow dimension to apply to the middle arrow shape.
                             double tempDimension = gOb.ArrowWidth * 3 * Math.Cos(halfPi * 0.5) + gOb.ArrowWidth * Math.Sin(halfPi * 0.5);
-                            if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                            if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                             {
                                 arrowspacing = arrowspacing - tempDimension;
                             }
-                            if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                            if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                             {
                                 arrowspacing = arrowspacing - tempDimension;
                             }
@@ -1029,20 +1029,20 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                                     pos1 = gOb.Position;
                                     // The middle part starts after the start head and ends before
                                     // the end head.
-                                    if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                                    if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                                     {
                                         pos1 = pos1 + Vector3.Multiply(unitVec, (float)tempDimension);
                                     }
                                     // End of the middle part of the arrow.
                                     pos2 = gOb.ArrowToPosition;
-                                    if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                                    if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                                     {
                                         pos2 = pos2 - Vector3.Multiply(unitVec, (float)tempDimension);
                                     }
                                     // Calculates the direction perpendicular to the arrow
                                     pos3 = Vectors.RotateVectorXY(unitVec, halfPi, false);
                                     // Checks if it's the arrow's middle default (dashed) style
-                                    if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Default)
+                                    if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Dashed)
                                     {
                                         for (int i = 0; i < nArrowSegments; i++)
                                         {
@@ -1234,7 +1234,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
 
                     if (gOb.ObjectType == GraphicsObjectData.GraphicsObjectTypes.Landmark)
                     {
-                        if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Type1)
+                        if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Cross)
                         {
                             // Indices per spoke: a base fan (0-1-4, 1-2-4, 2-3-4), a top fan
                             // (5-6-9, 6-7-9, 7-8-9) and three wall quads, 36 indices in all.
@@ -1281,7 +1281,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             }
                         }
 
-                        if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Type0)
+                        if (gOb.LandmarkType == GraphicsObjectData.LandmarkTypes.Star)
                         {
                             // Indices per star point: a base fan and a top fan of 2 triangles
                             // each, then two wall quads, 24 indices in all.
@@ -1319,7 +1319,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                     }
                     if (gOb.ObjectType == GraphicsObjectData.GraphicsObjectTypes.Place)
                     {
-                        if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Type0)
+                        if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Circle)
                         {
                             // The four rings of the Type0 place: base, outer wall, top and inner
                             // wall.
@@ -1353,7 +1353,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                                 }
                             }
                         }
-                        if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.Type1)
+                        if (gOb.PlaceType == GraphicsObjectData.PlaceTypes.BrokenCircle)
                         {
                             placeCircleSegments = Math.Max(2, Math.Min(30, gOb.NumberOfSegments));
                             placeRadialSectors = placePointRadialLinesPerSector / placeCircleSegments;
@@ -1395,7 +1395,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                     }
                     if (gOb.ObjectType == GraphicsObjectData.GraphicsObjectTypes.Arrow)
                     {
-                        if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                        if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                         {
                             // The two cap outlines, bottom then top, each as 4 triangles through
                             // the pos4 corner. The end head uses the mirrored winding.
@@ -1432,7 +1432,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             }
                         }
 
-                        if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                        if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                         {
                             for (int i = 0; i <= 1; i++)
                             {
@@ -1467,7 +1467,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             }
                         }
 
-                        if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Flat)
+                        if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Solid)
                         {
                             for (int i = 0; i <= 1; i++)
                             {
@@ -1509,11 +1509,11 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             // pass; all three must give the same result.
                             double arrowspacing = Vector3.Distance(gOb.ArrowToPosition, gOb.Position);
                             double tempDimension = gOb.ArrowWidth * 3 * Math.Cos(halfPi * 0.5) + gOb.ArrowWidth * Math.Sin(halfPi * 0.5);
-                            if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                            if (gOb.ArrowEndStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                             {
                                 arrowspacing = arrowspacing - tempDimension;
                             }
-                            if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Flat)
+                            if (gOb.ArrowBeginningStyle == GraphicsObjectData.ArrowEndStyles.Arrow)
                             {
                                 arrowspacing = arrowspacing - tempDimension;
                             }
@@ -1529,7 +1529,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                                 {
                                     nArrowSegments = 1;
                                 }
-                                if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Default)
+                                if (gOb.ArrowMiddleStyle == GraphicsObjectData.ArrowMiddleStyles.Dashed)
                                 {
                                     // Six quads per dash, each on its own 4 vertices.
                                     for (int i = 0; i <= nArrowSegments - 1; i++)

@@ -3,7 +3,6 @@ using System;
 using SharpDX;
 using SharpDX.Direct3D9;
 using TorraVia.DataStructures;
-using TorraVia.DataStructures.Lanes;
 using TorraVia.DataStructures.Nodes;
 
 

@@ -190,13 +190,13 @@ namespace TorraVia.RenderStructures.RoadObjects
                         iIndex += 24;
                     }
 
-                    if (currentItem.AppearanceType == CityItemData.AppearanceTypes.Plane)
+                    if (currentItem.AppearanceType == CityItemData.AppearanceTypes.Shelter)
                     {
                         iVertex += 4;
                         iIndex += 8;
                     }
 
-                    if (currentItem.AppearanceType == CityItemData.AppearanceTypes.PlaneZ)
+                    if (currentItem.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
                     {
                         iVertex += 8;
                         iIndex += 16;
@@ -210,8 +210,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                         iIndex += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
                     }
 
-                    if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.ByFmSDColour ||
-                        mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.ByFmSDColourPhaseGroup)
+                    if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault)
                     {
                         this.colorIndicesAL.Add(AddColorToArrayList(this.colorArray, currentItem.Color1));
                     }
@@ -255,12 +254,12 @@ namespace TorraVia.RenderStructures.RoadObjects
                                         iVertex += 12;
                                         iIndex += 24;
                                     }
-                                    else if (objectMesh.DefaultCityItemData.AppearanceType == CityItemData.AppearanceTypes.Plane)
+                                    else if (objectMesh.DefaultCityItemData.AppearanceType == CityItemData.AppearanceTypes.Shelter)
                                     {
                                         iVertex += 4;
                                         iIndex += 8;
                                     }
-                                    else if (objectMesh.DefaultCityItemData.AppearanceType == CityItemData.AppearanceTypes.PlaneZ)
+                                    else if (objectMesh.DefaultCityItemData.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
                                     {
                                         iVertex += 8;
                                         iIndex += 16;
@@ -271,8 +270,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                                         iIndex += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
                                     }
 
-                                    if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.ByFmSDColour ||
-                                        mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.ByFmSDColourPhaseGroup)
+                                    if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault)
                                     {
                                         this.colorIndicesAL.Add(
                                             AddColorToArrayList(this.colorArray, objectMesh.DefaultCityItemData.Color1));
@@ -480,8 +478,8 @@ namespace TorraVia.RenderStructures.RoadObjects
         {                                  
                 // Add front, back, left, top and bottom shape of IRF to index buffer
             if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.Cuboid ||
-                cityItemData.AppearanceType == CityItemData.AppearanceTypes.Plane ||
-                cityItemData.AppearanceType == CityItemData.AppearanceTypes.PlaneZ)
+                cityItemData.AppearanceType == CityItemData.AppearanceTypes.Shelter ||
+                cityItemData.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
             {
                 int nSides = 0;
 
@@ -490,12 +488,12 @@ namespace TorraVia.RenderStructures.RoadObjects
                     nSides = 6;
                 }
 
-                if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.Plane)
+                if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.Shelter)
                 {
                     nSides = 2;
                 }
 
-                if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.PlaneZ)
+                if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
                 {
                     nSides = 4;
                 }
@@ -781,7 +779,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                 IDCounter += 12;
             }
 
-            if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.Plane)
+            if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.Shelter)
             {
                 yDirH = Vectors.RotateVectorXY(new Vector3(cityItemData.Width * 0.5f, 0, 0), cityItemData.Orientation, true);
                 xDirH = Vectors.RotateVectorXY(new Vector3(0, cityItemData.Length * 0.5f, 0), cityItemData.Orientation, true);
@@ -848,7 +846,7 @@ namespace TorraVia.RenderStructures.RoadObjects
 
             }
 
-            if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.PlaneZ)
+            if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
             {
                 yDirH = Vectors.RotateVectorXY(new Vector3(cityItemData.Width * 0.5f, 0, 0), cityItemData.Orientation, true);
                 xDirH = Vectors.RotateVectorXY(new Vector3(0, cityItemData.Length * 0.5f, 0), cityItemData.Orientation, true);

@@ -7,6 +7,7 @@ using SharpDX;
 using SharpDX.Direct3D9;
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using static TorraVia.DataStructures.Blocks.BlockAppearanceData;
 
 namespace TorraVia.RenderStructures.RoadObjects
@@ -133,7 +134,7 @@ namespace TorraVia.RenderStructures.RoadObjects
             isRegenerateAllMeshes = false;
             // Copies are tinted per item only for dynamic shading types. With None or Static
             // shading they keep their textures.
-            isParameterColoured = mainData.Settings.BlockShading3DSettings.BlockShadingType != BlockShadingSettingsData.BlockShadingTypes.None && mainData.Settings.BlockShading3DSettings.BlockShadingType != BlockShadingSettingsData.BlockShadingTypes.Static;
+            isParameterColoured = mainData.Settings.BlockShading3DSettings.BlockShadingType != BlockShadingSettingsData.BlockShadingTypes.LandUseDefault && mainData.Settings.BlockShading3DSettings.BlockShadingType != BlockShadingSettingsData.BlockShadingTypes.Fixed;
 
             if (cityItemCollection != null)
             {

@@ -246,7 +246,7 @@ namespace TorraVia.RenderStructures.RoadObjects
             {
                 for (int q = 0; q <= BlockCollection.Count - 1; q++)
                 {
-                    if (BlockCollection[q].Type == BlockData.BlockTypes.CityBlock || BlockCollection[q].Type == BlockData.BlockTypes.SimpleBlock || BlockCollection[q].Type == BlockData.BlockTypes.Parking || BlockCollection[q].Type == BlockData.BlockTypes.Landscaping || BlockCollection[q].Type == BlockData.BlockTypes.LandUse)
+                    if (BlockCollection[q].Type != BlockData.BlockTypes.Building)
                     {
                         if (BlockCollection[q].BlockAppearance.isDrawTrees)
                         {
@@ -292,7 +292,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                 {
                     for (int t = 0; t <= RouteCollection[s].Count - 1; t++)
                     {
-                        if ((RouteCollection[s][t].Type == RouteSectionData.RouteSectionType.Road) || (RouteCollection[s][t].Type == RouteSectionData.RouteSectionType.Ramp) || (RouteCollection[s][t].Type == RouteSectionData.RouteSectionType.Utility))
+                        if ((RouteCollection[s][t].Type == RouteSectionData.RouteSectionType.Pavement) || (RouteCollection[s][t].Type == RouteSectionData.RouteSectionType.Reservation) || (RouteCollection[s][t].Type == RouteSectionData.RouteSectionType.Shared))
                         {
                             if (RouteCollection[s][t].TreesEnabled)
                             {
@@ -374,7 +374,7 @@ namespace TorraVia.RenderStructures.RoadObjects
             {
                 for (int w = 0; w <= BlockCollection.Count - 1; w++)
                 {
-                    if (BlockCollection[w].Type == BlockData.BlockTypes.CityBlock || BlockCollection[w].Type == BlockData.BlockTypes.SimpleBlock || BlockCollection[w].Type == BlockData.BlockTypes.Parking || BlockCollection[w].Type == BlockData.BlockTypes.Landscaping || BlockCollection[w].Type == BlockData.BlockTypes.LandUse)
+                    if (BlockCollection[w].Type != BlockData.BlockTypes.Building)
                     {
                         if (BlockCollection[w].BlockAppearance.isDrawTrees)
                         {

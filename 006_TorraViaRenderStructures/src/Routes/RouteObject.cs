@@ -64,7 +64,7 @@ namespace TorraVia.RenderStructures.Routes
         /// <summary>
         /// Used to convert data as floats to bytes efficiently.
         /// </summary>
-        private Utils.FloatToByteConverter floatToByteConverter;
+        private RenderStructures.Utils.FloatToByteConverter floatToByteConverter;
 
 
         /// <summary>
@@ -157,9 +157,9 @@ namespace TorraVia.RenderStructures.Routes
             // count sizes the road mesh.
             foreach (DataStructures.Routes.RouteSectionData rsd in routeData)
             {
-                if (rsd.Type == DataStructures.Routes.RouteSectionData.RouteSectionType.pavement)
+                if (rsd.Type == DataStructures.Routes.RouteSectionData.RouteSectionType.Pavement)
                     nPavementSections++;
-                else if (rsd.Type == DataStructures.Routes.RouteSectionData.RouteSectionType.reservation)
+                else if (rsd.Type == DataStructures.Routes.RouteSectionData.RouteSectionType.Reservation)
                     nReservationSections++;
                 else
                     nUnclassedSections++;
@@ -174,8 +174,8 @@ namespace TorraVia.RenderStructures.Routes
                 iVert = 0;
                 for (int i = 0; i < routeData.Count; i++)
                 {
-                    if (routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.pavement)
-                        iVert = RenderStructures.Utils.AddSlopedCentralStrip(floatToByteConverter, routeData, i, 0, 0, iVert);
+                    if (routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.Pavement)
+                        iVert = Utils.AddSlopedCentralStrip(floatToByteConverter, routeData, i, 0, 0, iVert);
                 }
 
                 // The mesh holds 6 triangles and 12 vertices per section, which is three 4-vertex
@@ -215,12 +215,9 @@ namespace TorraVia.RenderStructures.Routes
                 iVert = 0;
                 for (int i = 0; i < routeData.Count; i++)
                 {
-                    if (routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.road ||
-                                                    routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.dualLaneRoad ||
-                                                    routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.driveway ||
-                                                    routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.io ||
-                                                    routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.carpark)
-                        iVert = RenderStructures.Utils.AddSlopedCentralStrip(floatToByteConverter, routeData, i, 1, 1, iVert);
+                    if (routeData[i].Type != DataStructures.Routes.RouteSectionData.RouteSectionType.Pavement &&
+                                                    routeData[i].Type != DataStructures.Routes.RouteSectionData.RouteSectionType.Reservation)
+                        iVert = Utils.AddSlopedCentralStrip(floatToByteConverter, routeData, i, 1, 1, iVert);
                 }
 
                 // Sized from every section that is not pavement or reservation, at 12 vertices per
@@ -254,8 +251,8 @@ namespace TorraVia.RenderStructures.Routes
                 iVert = 0;
                 for (int i = 0; i < routeData.Count; i++)
                 {
-                    if (routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.reservation)
-                        iVert = RenderStructures.Utils.AddSlopedCentralStrip(floatToByteConverter, routeData, i, 0, 0, iVert);
+                    if (routeData[i].Type == DataStructures.Routes.RouteSectionData.RouteSectionType.Reservation)
+                        iVert = Utils.AddSlopedCentralStrip(floatToByteConverter, routeData, i, 0, 0, iVert);
                 }
 
                 reservation.objectMesh = new CustomMesh(6 * nReservationSections, 12 * nReservationSections, MeshFlags.Managed,

@@ -95,12 +95,12 @@ namespace TorraVia.RenderStructures.Routes
 
             Vector3 vNormal = new Vector3(0, 0, 1);
             
-            // Natural and Sloped outside edges are followed point by point. When the curb is also
-            // Natural or Sloped, curb point i pairs with outside point i, which assumes the curb
+            // Radiused and CutOff outside edges are followed point by point. When the curb is also
+            // Radiused or CutOff, curb point i pairs with outside point i, which assumes the curb
             // array has at least as many points as the outside array.
-            if ((aCornerData.OutsideType == CornerData.CornerType.CT_Natural || aCornerData.OutsideType == CornerData.CornerType.CT_Sloped)) // Quad outside geometry
+            if ((aCornerData.OutsideType == CornerData.CornerType.Radiused || aCornerData.OutsideType == CornerData.CornerType.CutOff)) // Quad outside geometry
             {
-                if ((aCornerData.CurbType == CornerData.CornerType.CT_Sloped || aCornerData.CurbType == CornerData.CornerType.CT_Natural))
+                if ((aCornerData.CurbType == CornerData.CornerType.Radiused || aCornerData.CurbType == CornerData.CornerType.CutOff))
                 {
                     int iCornerIndex;
                     // Each step writes two triangles, six vertices with no sharing, covering the
@@ -365,7 +365,7 @@ namespace TorraVia.RenderStructures.Routes
                 
             }
             
-            else if (aCornerData.CurbType == CornerData.CornerType.CT_Sloped || aCornerData.CurbType == CornerData.CornerType.CT_Natural)
+            else if (aCornerData.CurbType == CornerData.CornerType.Radiused || aCornerData.CurbType == CornerData.CornerType.CutOff)
             {
                 if (IsReverse)
                 {
@@ -1112,8 +1112,8 @@ namespace TorraVia.RenderStructures.Routes
 
             int iCurrentIndex = iStartingIndex;
 
-            // If the first or last section is of type RST_ROUTE, match the heights to the connected curb
-            if (iSectionIndex == 0 && aRouteData[iSectionIndex].Type == RouteSectionData.RouteSectionType.RST_ROUTE)
+            // If the first or last section is of type Pavement, match the heights to the connected curb
+            if (iSectionIndex == 0 && aRouteData[iSectionIndex].Type == RouteSectionData.RouteSectionType.Pavement)
             {
                 if (aRouteData.CornerLeftFrom.ConnectPavement && aRouteData.CornerLeftFrom.CornerCurbPoints != null)
                 {
@@ -1129,7 +1129,7 @@ namespace TorraVia.RenderStructures.Routes
                     v2ToPoint.Z = aRouteData.CornerLeftTo.CornerCurbPoints[0].Z;
                 }
             }
-            else if (iSectionIndex == aRouteData.Count - 1 && aRouteData[iSectionIndex].Type == RouteSectionData.RouteSectionType.RST_ROUTE)
+            else if (iSectionIndex == aRouteData.Count - 1 && aRouteData[iSectionIndex].Type == RouteSectionData.RouteSectionType.Pavement)
             {
                 if (aRouteData.CornerRightFrom.ConnectPavement && aRouteData.CornerRightFrom.CornerCurbPoints != null)
                 {

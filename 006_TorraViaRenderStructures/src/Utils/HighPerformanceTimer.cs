@@ -1,6 +1,3 @@
-using System.Runtime.InteropServices;
-using System.Security;
-
 namespace TorraVia.RenderStructures.Utils
 {
     /// <summary>
@@ -70,14 +67,20 @@ namespace TorraVia.RenderStructures.Utils
             return (double)(endTime - startTime) * 1000.0 / (double)this.Frequency;
         }
 
-        [SuppressUnmanagedCodeSecurity]
+        // Stopwatch reads the same high-resolution counter and also runs under Mono.
         private static class QueryPerformanceTimer
         {
-            [DllImport("Kernel32.dll")]
-            public static extern bool QueryPerformanceCounter(out long lpPerformanceCount);
+            public static bool QueryPerformanceCounter(out long lpPerformanceCount)
+            {
+                lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp();
+                return true;
+            }
 
-            [DllImport("Kernel32.dll")]
-            public static extern bool QueryPerformanceFrequency(out long lpFrequency);
+            public static bool QueryPerformanceFrequency(out long lpFrequency)
+            {
+                lpFrequency = System.Diagnostics.Stopwatch.Frequency;
+                return true;
+            }
         }
     }
 }
