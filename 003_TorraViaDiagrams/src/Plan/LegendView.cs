@@ -301,11 +301,6 @@ namespace TorraVia.Diagrams.Plan
                     Format = "###,###,###,##0.##";
                 }
             }
-            // This shading type always shows decimals regardless of range.
-            if (Name == DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypesToString(DataStructures.Settings.BlockShadingSettingsData.BlockShadingTypes.GPanyStations))
-            {
-                Format = "###,###,###,##0.##";
-            }
 
             X = DrawingRectangle.Left + 2 + LEGEND_RECTANGLE_WIDTH;
             Y1 = Top + 1;

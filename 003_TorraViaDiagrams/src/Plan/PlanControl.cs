@@ -294,7 +294,7 @@ namespace TorraVia.Diagrams.Plan
                 anOffScreenGraphics.DrawString(l_statusString, this.Font, Brushes.Black, 0, 0);
 
             PointF[] p = new PointF[1];
-            System.Drawing.Drawing2D.Matrix aM = aPlanDiagram.GetTransformMatrix(Size, l_mainData.Settings);
+            System.Drawing.Drawing2D.Matrix aM = aPlanDiagram.GetTransformMatrix(DrawingSize, mainData.Settings);
             // Markers are drawn last so they sit above the plan and overlays. Each is a cross of 2
             // × MARKER_SIZE px with its number offset below right.
             if (isShowMarker1)

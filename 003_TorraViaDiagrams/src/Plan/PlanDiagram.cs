@@ -354,6 +354,7 @@ namespace TorraVia.Diagrams.Plan
             // intBottomHeight is the space reserved for the titles: each non-empty title's height
             // × 1.1, the same step used when they are drawn below.
             float intBottomHeight = 0;
+            float intScreenDrawingScale = DrawingScale;
             if (mainData.Settings.PrintSettings.DrawingPrintAddTitle)
             {
                 if (mainData.Settings.PrintSettings.DrawingPrintTitle1.Trim() != "")
@@ -450,6 +451,7 @@ namespace TorraVia.Diagrams.Plan
             {
                 if (intLegendWidth > 0)
                 {
+                    aLegendView.CompileLegendArrays(mainData);
                     if (mainData.Settings.PrintSettings.DrawingPrintAlignmentIndex == 0)
                     {
                         aLegendView.Draw(g, new Rectangle(intLeft + intWidth, intTop + (int)intBottomHeight, intLegendWidth, intHeight), mainData);
@@ -521,7 +523,7 @@ namespace TorraVia.Diagrams.Plan
                 }
             }
 
-            if (mainData.Settings.SectionSettings.SectionShowScale)
+            if (mainData.Settings.PlanSettings.DrawingShowScale)
             {
                 if (intWidth > 10)
                 {
@@ -546,9 +548,9 @@ namespace TorraVia.Diagrams.Plan
 
             if (mainData.Settings.PlanSettings.DrawingShowNorth)
             {
-                // The north arrow is drawn only when there is enough height and the legend is
-                // wider than 40.
-                if (intHeight > 64 && intLegendWidth > 40)
+                // The north arrow is drawn only when the plan area is taller than 64 and wider
+                // than 40.
+                if (intHeight > 64 && intWidth > 40)
                 {
                     if (mainData.Settings.PlanSettings.DrawingUseSmoothing)
                     {
@@ -585,6 +587,7 @@ namespace TorraVia.Diagrams.Plan
                 }
                 intBorderPen.Dispose();
             }
+            DrawingScale = intScreenDrawingScale;
         }
 
 
@@ -847,7 +850,7 @@ namespace TorraVia.Diagrams.Plan
                     if (mainData.Blocks[iBlockData].Type != BlockData.BlockTypes.OpenSpace)
                     {
                         bool DisplayBlock = true;
-                        if (mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Block || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Loop)
+                        if (mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Detached || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Mixed)
                         {
                             if (mainData.Settings.PlanSettings.isBlockPerimeterHideParent && mainData.Blocks[iBlockData].BlockAppearance.isDraw3DModels && mainData.Blocks[iBlockData].BlockAppearance.ModelLocations.Count > 0)
                             {
@@ -893,7 +896,7 @@ namespace TorraVia.Diagrams.Plan
 
                             // A building drawn at a floor index at or above its floor count has no
                             // floor at that level. It gets a white-smoke fill and the thinner pen.
-                            if ((mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Building || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.ShadowBuilding || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.SeamlessSubdividedBlock) && (!mainData.Settings.PlanSettings.DrawingBlockShadingUseTopFloor && mainData.Settings.PlanSettings.DrawingBlockFloorIndex >= mainData.Blocks[iBlockData].NumberOfFloors))
+                            if ((mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Building || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.PerimeterTerraced || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.PerimeterMixedUse) && (!mainData.Settings.PlanSettings.DrawingBlockShadingUseTopFloor && mainData.Settings.PlanSettings.DrawingBlockFloorIndex >= mainData.Blocks[iBlockData].NumberOfFloors))
                             {
                                 isPenDash = true;
                             }
@@ -903,7 +906,7 @@ namespace TorraVia.Diagrams.Plan
 
                             if (DisplayBlock)
                             {
-                                if (mainData.Settings.PlanSettings.BlockShadingSettings.isBlockShadingPerSubdivision && (mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Building || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.ShadowBuilding))
+                                if (mainData.Settings.PlanSettings.BlockShadingSettings.isBlockShadingPerSubdivision && (mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Building))
                                 {
                                     FloorData intFloorData;
                                     if (mainData.Settings.PlanSettings.DrawingBlockShadingUseTopFloor)
@@ -934,7 +937,7 @@ namespace TorraVia.Diagrams.Plan
                                                 }
                                                 else
                                                 {
-                                                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.HatchingHollow)
+                                                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
                                                     {
                                                         g.FillPath(intBrush, intGraphicsPath);
                                                     }
@@ -956,7 +959,7 @@ namespace TorraVia.Diagrams.Plan
                                         }
                                         else
                                         {
-                                            if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.HatchingHollow)
+                                            if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
                                             {
                                                 g.FillPath(intBrush, intGraphicsPath);
                                             }
@@ -990,7 +993,7 @@ namespace TorraVia.Diagrams.Plan
 
                             // Outline weight depends on type: pen35 for blocks and loops, pen25
                             // for empty floors, pen50 for other built forms.
-                            if (mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Block || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Loop)
+                            if (mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Detached || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.Mixed)
                             {
                                 g.DrawPath(pen35, intGraphicsPath);
                             }
@@ -1007,7 +1010,7 @@ namespace TorraVia.Diagrams.Plan
                                 g.DrawPath(pen50, intGraphicsPath);
                             }
 
-                            if ((mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.ShadowBuilding || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.SeamlessSubdividedBlock))
+                            if ((mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.PerimeterTerraced || mainData.Blocks[iBlockData].Type == BlockData.BlockTypes.PerimeterMixedUse))
                             {
                                 //Draw inside holes
                                 if (mainData.Blocks[iBlockData].InsideCornerPointsArray != null)
@@ -1319,7 +1322,7 @@ namespace TorraVia.Diagrams.Plan
                     {
                         if (aBlockData.BlockAppearance.isModelMeshEmbedded != null)
                         {
-                            if (aBlockData.Type == BlockData.BlockTypes.Block || aBlockData.Type == BlockData.BlockTypes.Loop || aBlockData.Type == BlockData.BlockTypes.OpenSpace)
+                            if (aBlockData.Type == BlockData.BlockTypes.Detached || aBlockData.Type == BlockData.BlockTypes.Mixed || aBlockData.Type == BlockData.BlockTypes.OpenSpace)
                             {
                                 for (int iPerimObjIndex = 0; iPerimObjIndex < aBlockData.BlockAppearance.ModelLocations.Count; iPerimObjIndex++)
                                 {
@@ -1405,7 +1408,7 @@ namespace TorraVia.Diagrams.Plan
         private Brush GetBlockBrush(MainDataStructure mainData, BlockData aBlockData, int BlockIndex, out Color DrawingBlockColor)
         {
             DrawingBlockColor = Color.Black;
-            if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.HatchingHollow)
+            if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
             {
                 Color intFillColor;
                 Color intTextureColor;
@@ -1432,9 +1435,9 @@ namespace TorraVia.Diagrams.Plan
                     return new System.Drawing.SolidBrush(mainData.Settings.PlanSettings.DrawingBlockShadingColor); //Default brush
                 }
             }
-            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Colour)
+            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse)
             {
-                if (aBlockData.Type == BlockData.BlockTypes.Building || aBlockData.Type == BlockData.BlockTypes.ShadowBuilding)
+                if (aBlockData.Type == BlockData.BlockTypes.Building)
                 {
                     if (mainData.Settings.PlanSettings.BlockShadingSettings.isBlockShadingPerSubdivision)
                     {
@@ -1473,7 +1476,7 @@ namespace TorraVia.Diagrams.Plan
             }
             else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase)
             {
-                if (aBlockData.Type == BlockData.BlockTypes.Building || aBlockData.Type == BlockData.BlockTypes.ShadowBuilding)
+                if (aBlockData.Type == BlockData.BlockTypes.Building)
                 {
                     if (mainData.Settings.PlanSettings.BlockShadingSettings.isBlockShadingPerSubdivision)
                     {
@@ -1519,7 +1522,7 @@ namespace TorraVia.Diagrams.Plan
         /// </summary>
         private Color GetCityItemColor(MainDataStructure mainData, CityItemData aCityItem, int CityItemIndex)
         {
-            if (mainData.Settings.PlanSettings.CityItemShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.HatchingHollow)
+            if (mainData.Settings.PlanSettings.CityItemShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
             {
                 return mainData.Settings.PlanSettings.CityItemShadingColor;
             }
@@ -1535,7 +1538,7 @@ namespace TorraVia.Diagrams.Plan
         /// </summary>
         private Color GetGeneralObjectColor(MainDataStructure mainData, GeneralObjectData aGeneralObject, int GeneralObjectIndex)
         {
-            if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.HatchingHollow)
+            if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
             {
                 if (mainData.Settings.PlanSettings.DrawingBlockHatchStyle == "Solid")
                 {
@@ -1555,7 +1558,7 @@ namespace TorraVia.Diagrams.Plan
                     return mainData.Settings.PlanSettings.DrawingBlockShadingColor; //Default brush
                 }
             }
-            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Colour || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase)
+            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase)
             {
                 return System.Drawing.Color.Gray;
             }
@@ -2131,19 +2134,14 @@ namespace TorraVia.Diagrams.Plan
         }
 
         /// <summary>
-        /// Brush for a junction fill at the node. Under DivineIntervention the node borrows the
-        /// brush of the route section it names. Otherwise the from-node or to-node shading colour
-        /// of the current route is used.
+        /// Brush for a junction fill at the node: its own shading under Streetscape, otherwise the
+        /// from-node or to-node shading colour of the current route.
         /// </summary>
         private Brush GetNodeBrush(MainDataStructure mainData, NodeData aNodeData, int RouteIndex, int NodeIndex)
         {
-            if (mainData.Settings.PlanSettings.RouteShadingSettings.RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.RouteSection)
+            if (mainData.Settings.PlanSettings.RouteShadingSettings.RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.Streetscape)
             {
-                return mainData.ShadingCollection.GetBrushFromName(aNodeData.AppearanceShading, aNodeData.AppearanceColour, (double)DrawingScale);
-            }
-            else if (mainData.Settings.PlanSettings.RouteShadingSettings.RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.DivineIntervention)
-            {
-                return GetRouteSectionBrush(mainData, mainData.Routes.GetRouteIndexFromID(aNodeData.AppearanceRouteID), aNodeData.AppearanceRouteSectionIndex);
+                return mainData.ShadingCollection.GetBrushFromName(aNodeData.AppearanceShading, aNodeData.AppearanceColour, (double)DrawingScale) ?? new SolidBrush(aNodeData.AppearanceColour);
             }
             else
             {
@@ -2181,43 +2179,10 @@ namespace TorraVia.Diagrams.Plan
             }
 
             RouteSectionData aRouteSectionData = aRouteData[iRouteSectionIndex];
-            // Under DivineIntervention, a lane type with no case here falls through. The
-            // RouteSection test below then fails, so the route's statShadingColor is used.
-            if (mainData.Settings.PlanSettings.RouteShadingSettings.RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.DivineIntervention)
-            {
-                if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.BusLane)
-                {
-                    return new SolidBrush(mainData.Settings.PlanSettings.DrawingRouteColorBusLane);
-                }
-                else if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.Vehicle)
-                {
-                    return new SolidBrush(mainData.Settings.PlanSettings.DrawingRouteColorVehicleLane);
-                }
-                else if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.Cycle)
-                {
-                    return new SolidBrush(mainData.Settings.PlanSettings.DrawingRouteColorCycleLane);
-                }
-                else if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.Parking)
-                {
-                    return new SolidBrush(mainData.Settings.PlanSettings.DrawingRouteColorParking);
-                }
-                else if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.Pavement)
-                {
-                    return new SolidBrush(mainData.Settings.PlanSettings.DrawingRouteColorPavement);
-                }
-                else if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.Reservation)
-                {
-                    return new SolidBrush(mainData.Settings.PlanSettings.DrawingRouteColorReservation);
-                }
-                else if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.SharedSurface)
-                {
-                    return new SolidBrush(mainData.Settings.PlanSettings.DrawingRouteColorSharedSurface);
-                }
-            }
 
-            if (mainData.Settings.PlanSettings.RouteShadingSettings.RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.RouteSection)
+            if (mainData.Settings.PlanSettings.RouteShadingSettings.RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.Streetscape)
             {
-                return mainData.ShadingCollection.GetBrushFromName(aRouteSectionData.AppearanceShading, aRouteSectionData.AppearanceColor, (double)DrawingScale);
+                return mainData.ShadingCollection.GetBrushFromName(aRouteSectionData.AppearanceShading, aRouteSectionData.AppearanceColor, (double)DrawingScale) ?? new SolidBrush(aRouteSectionData.AppearanceColor);
             }
             else
             {
@@ -2399,7 +2364,7 @@ namespace TorraVia.Diagrams.Plan
             {
                 // The rectangle is Width across and Length along the item's orientation, centred
                 // on Position. Its half extents are rotated before the four corners are built.
-                if (CityItem.AppearanceType == CityItemData.AppearanceTypes.Rectilinear || CityItem.AppearanceType == CityItemData.AppearanceTypes.Archway1 || CityItem.AppearanceType == CityItemData.AppearanceTypes.Archway2)
+                if (CityItem.AppearanceType == CityItemData.AppearanceTypes.Cuboid || CityItem.AppearanceType == CityItemData.AppearanceTypes.Shelter || CityItem.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
                 {
                     // These are half extents. For example, Width 4 gives ±2 along the rotated X
                     // direction.
@@ -2427,9 +2392,9 @@ namespace TorraVia.Diagrams.Plan
                     Object = new GraphicsPath(intVertices, intTypes);
                     Object.Transform(TransformMatrix);
 
-                    // Under Phase, Colour or HatchingHollow block shading, the item's own Color1
+                    // Under Phase, LandUse or Fixed block shading, the item's own Color1
                     // is used. Other shading types use the colour from the item shading settings.
-                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Colour || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.HatchingHollow)
+                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
                     {
                         g.FillPath(new SolidBrush(CityItem.Color1), Object);
                     }
@@ -2440,7 +2405,7 @@ namespace TorraVia.Diagrams.Plan
                     g.DrawPath(aPen, Object);
 
                 }
-                if (CityItem.AppearanceType == CityItemData.AppearanceTypes.Circular)
+                if (CityItem.AppearanceType == CityItemData.AppearanceTypes.Cylinder)
                 {
 
                     // This uses NCylinderAzimuths + 1 points. The last precomputed angle equals
@@ -2459,7 +2424,7 @@ namespace TorraVia.Diagrams.Plan
                     Object = new GraphicsPath(intVertices, intTypes);
                     Object.Transform(TransformMatrix);
 
-                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Colour || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.HatchingHollow)
+                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
                     {
                         g.FillPath(new SolidBrush(CityItem.Color1), Object);
                     }
@@ -2656,37 +2621,7 @@ namespace TorraVia.Diagrams.Plan
 
                 intNewPen = aPen;
 
-                if (aGraphicsObject.ObjectType == GraphicsObjectData.GraphicsObjectTypes.RoadMarkings && aGraphicsObject.PlaceType == GraphicsObjectData.PlaceTypes.YellowLines)
-                {
-                    // Yellow lines are split at the middle of the point list: the first half and
-                    // the second half are stroked as two open lines. With an odd count, the last
-                    // point is left out.
-                    int intLength = (int)(D3Points.Length * 0.5f);
-                    intVertices = new PointF[intLength];
-                    intTypes = new byte[intLength];
-                    for (int i = 0; i <= intLength - 1; ++i)
-                    {
-                        intVertices[i] = new PointF(D3Points[i].X, D3Points[i].Y);
-                        intTypes[i] = intTypeLine;
-                    }
-                    intGraphicsPath = new GraphicsPath(intVertices, intTypes);
-                    intGraphicsPath.Transform(TransformMatrix);
-                    g.DrawPath(intNewPen, intGraphicsPath);
-                    intVertices = new PointF[intLength];
-                    intTypes = new byte[intLength];
-                    for (int i = 0; i <= intLength - 1; ++i)
-                    {
-                        intVertices[i] = new PointF(D3Points[i + intLength].X, D3Points[i + intLength].Y);
-                        intTypes[i] = intTypeLine;
-                    }
-                    intGraphicsPath = new GraphicsPath(intVertices, intTypes);
-                    intGraphicsPath.Transform(TransformMatrix);
-                    g.DrawPath(intNewPen, intGraphicsPath);
-                }
-                else
-                {
-                    g.DrawPath(intNewPen, intGraphicsPath);
-                }
+                g.DrawPath(intNewPen, intGraphicsPath);
             }
         }
 

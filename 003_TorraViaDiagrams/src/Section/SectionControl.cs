@@ -178,7 +178,7 @@ namespace TorraVia.Diagrams.Section
 							}
 							try
 							{
-								iPoint = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, p1, Vector3.Subtract(p2, p1), ref dScale1, ref dScale2);
+								iPoint = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, p1, Vector3.Subtract(p2, p1), out dScale1, out dScale2);
 								// dScale2 is the parameter along the edge p1->p2. Only values from
 								// 0 to 1 count as a crossing, and the height at that point is
 								// interpolated between the two corner Z values.
@@ -196,7 +196,7 @@ namespace TorraVia.Diagrams.Section
 						}
 					}
 					
-					if(mainData.Blocks[i].Type == BlockData.BlockTypes.BicycleRoad || mainData.Blocks[i].Type == BlockData.BlockTypes.PathwayCyclewayTrack)
+					if(mainData.Blocks[i].Type == BlockData.BlockTypes.PerimeterTerraced || mainData.Blocks[i].Type == BlockData.BlockTypes.PerimeterMixedUse)
 					{
 						if (mainData.Blocks[i].InsideCornerPointsArray != null)
 						{
@@ -217,7 +217,7 @@ namespace TorraVia.Diagrams.Section
 										}
 										try
 										{
-											iPoint = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, p1, Vector3.Subtract(p2, p1), ref dScale1, ref dScale2);
+											iPoint = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, p1, Vector3.Subtract(p2, p1), out dScale1, out dScale2);
 											if(dScale2 >= 0 && dScale2 <= 1)
 											{
 												iPoint.Z = p1.Z * (1 - dScale2) + dScale2 * p2.Z;
@@ -256,10 +256,10 @@ namespace TorraVia.Diagrams.Section
 								aSegment.toPosition = unsortedSegmentPositions[j + 1];
 								aSegment.BlockID = mainData.Blocks[i].ID;
 								aSegment.RouteID = -1;
-								if(mainData.Blocks[i].Type != BlockData.BlockTypes.OpenSpace && mainData.Blocks[i].Type != BlockData.BlockTypes.Landscape)
+								if(mainData.Blocks[i].Type != BlockData.BlockTypes.OpenSpace)
 								{
 									// Built blocks are drawn flat at the top of their highest
-									// floor. Open space and landscape follow the fixed base level
+									// floor. Open space follows the fixed base level
 									// if one is set, and the terrain heights at the crossings
 									// otherwise.
 									aSegment.HeightFrom = aSegment.HeightTo = mainData.Blocks[i].GetIndexedFloorTopHeight(mainData.Blocks[i].NumberOfFloors - 1);
@@ -275,9 +275,9 @@ namespace TorraVia.Diagrams.Section
 								}
 								aSegment.iRouteSectionIndex = -1;
 								aSegmentCollection.Add(aSegment);
-								if(mainData.Blocks[i].Type == BlockData.BlockTypes.BicycleRoad || mainData.Blocks[i].Type == BlockData.BlockTypes.PathwayCyclewayTrack)
+								if(mainData.Blocks[i].Type == BlockData.BlockTypes.PerimeterTerraced || mainData.Blocks[i].Type == BlockData.BlockTypes.PerimeterMixedUse)
 								{
-									// For pathway and cycle blocks, the gap between this pair's
+									// For perimeter blocks, the gap between this pair's
 									// exit and the next pair's entry is added at floor-base height
 									// as well, but only when its midpoint lies inside the block.
 									// For example, with points at 0, 2, 5 and 7, the span 2..5 is
@@ -314,7 +314,7 @@ namespace TorraVia.Diagrams.Section
 					{
 						try
 						{
-							iPoint = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, aRoute.fromPosition, Vector3.Subtract(aRoute.toPosition, aRoute.fromPosition), ref dScale1, ref dScale2);
+							iPoint = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, aRoute.fromPosition, Vector3.Subtract(aRoute.toPosition, aRoute.fromPosition), out dScale1, out dScale2);
 							// A route with no sections adds a zero-length segment even when the
 							// crossing lies outside 0..1. In that case iPoint.Z is not
 							// interpolated and keeps whatever the intersection returned.
@@ -355,8 +355,8 @@ namespace TorraVia.Diagrams.Section
 							ad = Distances.Length2D(Vector3.Subtract(temp1, leftFar));
 							try
 							{
-								iFrom = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, leftFar, temp , ref dScale1, ref dF);
-								iTo = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, rightFar, temp , ref dScale1, ref dT);
+								iFrom = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, leftFar, temp , out dScale1, out dF);
+								iTo = Intersections.GetIntersection2D(mainData.Settings.SectionSettings.SectionFromPosition, sU, rightFar, temp , out dScale1, out dT);
 								// This is a full hit: both edge crossings fall within the strip.
 								// Heights are interpolated by dF/ad and dT/ad, so ad must be
 								// positive, which the last test guards.
@@ -499,7 +499,7 @@ namespace TorraVia.Diagrams.Section
 					// A tree is placed when its plan distance from the section line is no more
 					// than its width. It is projected onto the line, keeps its own Z, and is
 					// copied so that later changes do not affect the source tree.
-					if(Distances.PointToLineDistance2D(mainData.Trees[i].Position, mainData.Settings.SectionSettings.SectionFromPosition, sU, ref dScale2) <= mainData.Trees[i].Width)
+					if(Distances.PointToLineDistance2D(mainData.Trees[i].Position, mainData.Settings.SectionSettings.SectionFromPosition, sU, out dScale2) <= mainData.Trees[i].Width)
 					{
 						temp = Vector3.Add(mainData.Settings.SectionSettings.SectionFromPosition, Vector3.Multiply(sU ,dScale2));
 						temp.Z = mainData.Trees[i].Position.Z;

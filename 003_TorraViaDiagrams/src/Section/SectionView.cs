@@ -14,8 +14,8 @@ namespace TorraVia.Diagrams.Section
 {
 	/// <summary>
 	/// Renders a street cross-section from sorted element segments onto a screen bitmap, a scaled
-	/// print preview or a printed page. Screen and print share Draw, so DrawingScale, which
-	/// DrawPrint overwrites, carries over to later screen draws.
+	/// print preview or a printed page. Screen and print share Draw; DrawPrint sets its own
+	/// DrawingScale and gives the screen's back when it is done.
 	/// </summary>
 	public class SectionView
 	{
@@ -203,7 +203,8 @@ namespace TorraVia.Diagrams.Section
 
 			Rectangle DrawingRectangle = new Rectangle(0, 0, FrameWidth, FrameHeight - (int)titleHeight);
 
-			float length = Vector3.Distance(mainData.Settings.SectionSettings.SectionFromPosition2DDrawingCreator, mainData.Settings.SectionSettings.SectionToPosition2DDrawingCreator);
+			float ScreenDrawingScale = DrawingScale;
+			float length = Vector3.Distance(mainData.Settings.SectionSettings.SectionFromPosition, mainData.Settings.SectionSettings.SectionToPosition);
 			if (length > 0)
 			{
 				// By default the whole section line spans the frame width. A zero-length line
@@ -339,6 +340,7 @@ namespace TorraVia.Diagrams.Section
 
 				BorderPen.Dispose();
 			}
+			DrawingScale = ScreenDrawingScale;
 		}
 
 		private void DrawPrintOffscreen(Rectangle PageBounds, Margins PageMargins, SectionControl.ElementSegmentCollection ElementSegments, SectionControl.TreeInsertCollection Trees, MainDataStructure mainData, bool isImperial)
@@ -563,7 +565,7 @@ namespace TorraVia.Diagrams.Section
 
 					if (mainData.Settings.SectionSettings.SectionShowVehicles)
 					{
-						if ((aRouteSectionData.Type == RouteSectionType.Single_car_lane) || (aRouteSectionData.Type == RouteSectionType.Single_bus_lane))
+						if ((aRouteSectionData.Type == RouteSectionType.Carriageway) || (aRouteSectionData.Type == RouteSectionType.BusLane))
 						{
 							// One vehicle is placed per whole 3 m of lane width, centred in equal
 							// slots. Lanes narrower than 3 m get none.
@@ -572,7 +574,7 @@ namespace TorraVia.Diagrams.Section
 							{
 								int mx = (int)(x0 + (j + 0.5) * (x1 - x0) / count);
 								int my = (int)(y0 + (j + 0.5) * (y1 - y0) / count);
-								if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.Single_car_lane)
+								if (aRouteSectionData.Type == RouteSectionData.RouteSectionType.Carriageway)
 								{
 									// Vehicles heading away from the viewer are drawn from behind,
 									// and oncoming ones from the front.
@@ -599,7 +601,7 @@ namespace TorraVia.Diagrams.Section
 							}
 						}
 					}
-					if (mainData.Settings.SectionSettings.SectionShowPedestrians && aRouteSectionData.Type == RouteSectionData.RouteSectionType.Sidewalk)
+					if (mainData.Settings.SectionSettings.SectionShowPedestrians && aRouteSectionData.Type == RouteSectionData.RouteSectionType.Pavement)
 					{
 						// Sidewalks get one figure per whole 1.5 m of width. For example, 4 m
 						// gives 2 slots.
@@ -668,7 +670,7 @@ namespace TorraVia.Diagrams.Section
 						// On verges, or on sidewalks when pedestrians are hidden, a single tree
 						// stands at the segment midpoint. This avoids drawing a tree twice on
 						// sidewalks.
-						if ((aRouteSectionData.Type == RouteSectionData.RouteSectionType.Right_verge) || (aRouteSectionData.Type == RouteSectionData.RouteSectionType.Left_verge) || ((aRouteSectionData.Type == RouteSectionData.RouteSectionType.Sidewalk) && !mainData.Settings.SectionSettings.SectionShowPedestrians))
+						if ((aRouteSectionData.Type == RouteSectionData.RouteSectionType.Reservation) || ((aRouteSectionData.Type == RouteSectionData.RouteSectionType.Pavement) && !mainData.Settings.SectionSettings.SectionShowPedestrians))
 						{
 							if (aRouteSectionData.TreesEnabled)
 							{

@@ -394,7 +394,7 @@ namespace TorraVia.Diagrams.StreetscapePro
 
         /// <summary>
         /// Pedestrians get one 1.5 m slot each on sidewalks, with a tree taking a middle slot when
-        /// enabled. Standalone trees go at the centre of median and border sections, and of
+        /// enabled. Standalone trees go at the centre of reservation sections, and of
         /// sidewalks when pedestrians are hidden.
         /// </summary>
         void DrawPeopleAndTrees(RouteData aRoute, Graphics g, Rectangle DrawingRectangle, double Scale, Pen aPen,
@@ -412,7 +412,7 @@ namespace TorraVia.Diagrams.StreetscapePro
             {
                 for (int i = 0; i <= aRoute.Count - 1; i++)
                 {
-                    if (aRoute[i].Type == RouteSectionData.RouteSectionType.SIDEWALK)
+                    if (aRoute[i].Type == RouteSectionData.RouteSectionType.Pavement)
                     {
                         NobjectsInWidth = (int)Math.Floor(aRoute[i].Width / wPerson);
                         // With trees shown, a sidewalk narrower than one slot still gets one slot,
@@ -462,7 +462,7 @@ namespace TorraVia.Diagrams.StreetscapePro
                                 }
 
                                 j++;
-                                if (j <= NobjectsInWidth & ShowTrees)
+                                if (j <= NobjectsInWidth)
                                 {
                                     Xt = (int)((aRoute.XBarLeft(i) + wt * (j - 0.5)) * Scale) + DrawingRectangle.X;
                                     if (j == iTree)
@@ -484,8 +484,8 @@ namespace TorraVia.Diagrams.StreetscapePro
             {
                 for (int i = 0; i <= aRoute.Count - 1; i++)
                 {
-                    if (aRoute[i].Type == RouteSectionData.RouteSectionType.MEDIAN ||
-                        aRoute[i].Type == RouteSectionData.RouteSectionType.BORDER || (aRoute[i].Type == RouteSectionData.RouteSectionType.SIDEWALK && !ShowPedestrians))
+                    if (aRoute[i].Type == RouteSectionData.RouteSectionType.Reservation ||
+                        (aRoute[i].Type == RouteSectionData.RouteSectionType.Pavement && !ShowPedestrians))
                     {
                         if (aRoute[i].TreesEnabled)
                         {
@@ -513,7 +513,7 @@ namespace TorraVia.Diagrams.StreetscapePro
             int Xt;
             for (int i = 0; i <= aRoute.Count - 1; i++)
             {
-                if (aRoute[i].Type == RouteSectionData.RouteSectionType.CARS)
+                if (aRoute[i].Type == RouteSectionData.RouteSectionType.Carriageway)
                 {
                     NobjectsInWidth = (int)Math.Floor(aRoute[i].Width / wVehicle);
                     if (NobjectsInWidth > 0)
@@ -536,7 +536,7 @@ namespace TorraVia.Diagrams.StreetscapePro
                     }
                 }
 
-                if (aRoute[i].Type == RouteSectionData.RouteSectionType.BUS)
+                if (aRoute[i].Type == RouteSectionData.RouteSectionType.BusLane)
                 {
                     NobjectsInWidth = (int)Math.Floor(aRoute[i].Width / wVehicle);
                     if (NobjectsInWidth > 0)

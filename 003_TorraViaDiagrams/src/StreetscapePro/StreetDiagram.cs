@@ -279,8 +279,7 @@ namespace TorraVia.Diagrams.StreetscapePro
             //Title
             if (this.ShowTitle)
             {
-                // Height still holds the last band's height here, not the 40 pixel title height.
-                this.Title.Draw(aRoute, g, new Rectangle(x, y, Width, Height));
+                this.Title.Draw(aRoute, g, new Rectangle(x, y, Width, TitleHeight));
             }
 
             y = MarginTop + TitleHeight;
@@ -304,7 +303,7 @@ namespace TorraVia.Diagrams.StreetscapePro
 
         /// <summary>
         /// Shows the page outline, the printable area (dashed) and the diagram placement, pink with
-        /// a cross when it is too wide at DrawScale and green when it fits. aRoute.ShowScale is
+        /// a cross when it is too wide at DrawScale and green when it fits. ShowScale is
         /// switched off during this and restored afterwards.
         /// </summary>
         public void DrawPrintPreview(RouteData aRoute, Graphics g, Size DrawingSize, System.Drawing.Printing.PageSettings pgSettings, bool FitToPage, double DrawScale)
@@ -346,8 +345,8 @@ namespace TorraVia.Diagrams.StreetscapePro
             int pgTopLeftX = (int)((DrawingSize.Width - (PageInchesW * scale)) / 2);
             int pgTopLeftY = (int)((DrawingSize.Height - (PageInchesH * scale)) / 2);
 
-            bool originalBackgroundSetting = aRoute.ShowScale;
-            aRoute.ShowScale = false;
+            bool originalBackgroundSetting = ShowScale;
+            ShowScale = false;
 
             if (FitToPage)
             {
@@ -386,7 +385,7 @@ namespace TorraVia.Diagrams.StreetscapePro
 
             try
             {
-                aRoute.ShowScale = originalBackgroundSetting;
+                ShowScale = originalBackgroundSetting;
                 g.DrawRectangle(aPen1, pgTopLeftX + (int)(PVMarginLeft * scale), pgTopLeftY + (int)(PVMarginTop * scale), (int)((PageInchesW - PVMarginLeft - PVMarginRight) * scale), (int)((PageInchesH - PVMarginTop - PVMarginBottom) * scale));
                 g.DrawRectangle(aPen, pgTopLeftX, pgTopLeftY, (int)(PageInchesW * scale), (int)(PageInchesH * scale));
                 aPen1.Dispose();

@@ -70,7 +70,7 @@ namespace TorraVia.Diagrams.StreetscapePro {
                 int Yspacing = 0;
                 for (int i = 0; i <= aRoute.Count - 1; i++) {
                     if (aRoute[i].TreesEnabled && aRoute[i].TreesSpacing > 0) {
-                        if (aRoute[i].Type == RouteSectionData.RouteSectionType.Verge || aRoute[i].Type == RouteSectionData.RouteSectionType.ParkingLane || aRoute[i].Type == RouteSectionData.RouteSectionType.Median) {
+                        if (aRoute[i].Type == RouteSectionData.RouteSectionType.Pavement || aRoute[i].Type == RouteSectionData.RouteSectionType.Parking || aRoute[i].Type == RouteSectionData.RouteSectionType.Reservation) {
                             // This is how many tree spacings fit in the height, with at least one
                             // tree. For example, with Height 400, Scale 10 and spacing 8, N = 5
                             // and Yspacing = 80.
@@ -103,7 +103,7 @@ namespace TorraVia.Diagrams.StreetscapePro {
             }
             for (int i = 0; i <= aRoute.Count - 1; i++) {
                 X1 = DrawingRectangle.Left + (int)(aRoute.XBarRight(i) * Scale);
-                if (aRoute[i].Type == RouteSectionData.RouteSectionType.ParkingBox) {
+                if (aRoute[i].Type == RouteSectionData.RouteSectionType.Parking) {
                     // Parking is centred in the box by starting half of the spare width (section
                     // width minus minimum parking width) in from the section's left edge.
                     DrawParking(aRoute[i], g, aPen1, DrawingRectangle, DrawingRectangle.Left + (int)((aRoute.XBarLeft(i) + 0.5 * (aRoute[i].Width - aRoute[i].GetMinParkingWidth())) * Scale), Scale, aRoute.IsParkingDirectionBackward(i));
@@ -135,11 +135,11 @@ namespace TorraVia.Diagrams.StreetscapePro {
             // These are the offsets of the second row when parking is doubled: the space width for
             // parallel, the space length for perpendicular, and 5 times the sine of the angle for
             // the angled layouts (5·sin60 = 4.330, 5·sin45 = 3.536, 5·sin30 = 2.5).
-            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.ParallelPark) { xShift = (int)(Scale * 2.0); }
-            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.PerpendicularPark) { xShift = (int)(Scale * 5.0); } 
-            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.SixtyDegreePark) { xShift = (int)(Scale * 4.330127019); yShift = -(int)(Scale * 0.3867513459); }
-            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.FortyFiveDegreePark) { xShift = (int)(Scale * 3.535533906); yShift = -(int)(Scale * 0.0); }
-            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.ThirtyDegreePark) { xShift = (int)(Scale * 2.5); yShift = -(int)(Scale*0.6698729811); }
+            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.Parallel) { xShift = (int)(Scale * 2.0); }
+            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.Degree90) { xShift = (int)(Scale * 5.0); } 
+            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.Degree60) { xShift = (int)(Scale * 4.330127019); yShift = -(int)(Scale * 0.3867513459); }
+            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.Degree45) { xShift = (int)(Scale * 3.535533906); yShift = -(int)(Scale * 0.0); }
+            if (aRouteSection.ParkingConfiguration == RouteSectionData.ParkingConfigurationType.Degree30) { xShift = (int)(Scale * 2.5); yShift = -(int)(Scale*0.6698729811); }
 
             // This overrides the earlier SpaceLength. The pitch in pixels is Scale divided by
             // spaces per unit length, so a density of 0.2 gives 5 × Scale.
@@ -186,19 +186,19 @@ namespace TorraVia.Diagrams.StreetscapePro {
         }
 
         private void DrawParkingSpace(System.Drawing.Graphics g, Pen aPen, int X, int Y, double Scale, RouteSectionData.ParkingConfigurationType aParkingConfigurationType, bool isBackwardDiagonal) {
-            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.ParallelPark) {
+            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.Parallel) {
                 DrawParallelSpace(g, aPen, X, Y, Scale);
             }
-            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.PerpendicularPark) {
+            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.Degree90) {
                 Draw90DegreeSpace(g, aPen, X, Y, Scale);
             }
-            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.SixtyDegreePark) {
+            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.Degree60) {
                 Draw60DegreeSpace(g, aPen, X, Y, Scale, isBackwardDiagonal);
             }
-            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.FortyFiveDegreePark) {
+            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.Degree45) {
                 Draw45DegreeSpace(g, aPen, X, Y, Scale, isBackwardDiagonal);
             }
-            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.ThirtyDegreePark) {
+            if (aParkingConfigurationType == RouteSectionData.ParkingConfigurationType.Degree30) {
                 Draw30DegreeSpace(g, aPen, X, Y, Scale, isBackwardDiagonal);
             }
         }
