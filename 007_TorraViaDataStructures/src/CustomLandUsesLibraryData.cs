@@ -427,7 +427,7 @@ namespace TorraVia.DataStructures
             string saveFileName = FileName;
             if (isZipped == true)
             {
-                saveFileName = Path.GetDirectoryName(FileName) + "\\" + Path.GetFileNameWithoutExtension(FileName) + ".tmp";
+                saveFileName = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName) + ".tmp");
                 Stream inFile = File.OpenRead(FileName);
                 Stream outFile = File.Create(saveFileName);
                 using (GZipStream zip = new GZipStream(inFile, CompressionMode.Decompress))

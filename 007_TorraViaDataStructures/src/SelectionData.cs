@@ -192,8 +192,8 @@ namespace TorraVia.DataStructures
         }
 
         /// <summary>
-        /// Like the overload above, but skips any item whose ID no longer resolves in mainData.
-        /// This drops items deleted since fromSelection was taken.
+        /// Like the overload above, but selects the items mainData holds under the same IDs and
+        /// skips any ID that no longer resolves, dropping items deleted since fromSelection was taken.
         /// </summary>
         public void SetFromSelection(SelectionData fromSelection, MainDataStructure mainData)
         {
@@ -201,53 +201,53 @@ namespace TorraVia.DataStructures
 
             for (var i = 0; i <= fromSelection.NodeCollection.Count - 1; i++)
             {
-                // Only the ID is looked up. The instance added is still the one stored in
-                // fromSelection, not the one returned by mainData.
+                // The instance added is the one mainData holds under that ID, so a selection
+                // taken before an undo restore points at the restored objects.
                 if (mainData.Nodes.GetNodeFromID(fromSelection.NodeCollection[i].ID) != null)
                 {
-                    AddNode(fromSelection.NodeCollection[i]);
+                    AddNode(mainData.Nodes.GetNodeFromID(fromSelection.NodeCollection[i].ID));
                 }
             }
             for (var i = 0; i <= fromSelection.RouteCollection.Count - 1; i++)
             {
                 if (mainData.Routes.GetRouteFromID(fromSelection.RouteCollection[i].ID) != null)
                 {
-                    AddRoute(fromSelection.RouteCollection[i]);
+                    AddRoute(mainData.Routes.GetRouteFromID(fromSelection.RouteCollection[i].ID));
                 }
             }
             for (var i = 0; i <= fromSelection.BlockCollection.Count - 1; i++)
             {
                 if (mainData.Blocks.GetBlockFromID(fromSelection.BlockCollection[i].ID) != null)
                 {
-                    AddBlock(fromSelection.BlockCollection[i]);
+                    AddBlock(mainData.Blocks.GetBlockFromID(fromSelection.BlockCollection[i].ID));
                 }
             }
             for (var i = 0; i <= fromSelection.TreeCollection.Count - 1; i++)
             {
                 if (mainData.Trees.GetTreeFromID(fromSelection.TreeCollection[i].ID) != null)
                 {
-                    AddTree(fromSelection.TreeCollection[i]);
+                    AddTree(mainData.Trees.GetTreeFromID(fromSelection.TreeCollection[i].ID));
                 }
             }
             for (var i = 0; i <= fromSelection.CityItemCollection.Count - 1; i++)
             {
                 if (mainData.CityItems.GetCityItemDataFromID(fromSelection.CityItemCollection[i].ID) != null)
                 {
-                    AddCityItem(fromSelection.CityItemCollection[i]);
+                    AddCityItem(mainData.CityItems.GetCityItemDataFromID(fromSelection.CityItemCollection[i].ID));
                 }
             }
             for (var i = 0; i <= fromSelection.GeneralObjects.Count - 1; i++)
             {
                 if (mainData.GeneralObjects.GetGeneralObjectDataFromID(fromSelection.GeneralObjects[i].ID) != null)
                 {
-                    AddGeneralObject(fromSelection.GeneralObjects[i]);
+                    AddGeneralObject(mainData.GeneralObjects.GetGeneralObjectDataFromID(fromSelection.GeneralObjects[i].ID));
                 }
             }
             for (var i = 0; i <= fromSelection.GraphicsObjectCollection.Count - 1; i++)
             {
                 if (mainData.GraphicsObjects.GetGraphicsObjectFromID(fromSelection.GraphicsObjectCollection[i].ID) != null)
                 {
-                    AddGraphicsObject(fromSelection.GraphicsObjectCollection[i]);
+                    AddGraphicsObject(mainData.GraphicsObjects.GetGraphicsObjectFromID(fromSelection.GraphicsObjectCollection[i].ID));
                 }
             }
 

@@ -550,7 +550,7 @@ namespace TorraVia.DataStructures.Actions
             }
             // The occupancy and resource default flags are set directly on the block's
             // FloorDataBlock for these three block types.
-            if (blockData.Type == BlockData.BlockTypes.Building || blockData.Type == BlockData.BlockTypes.OpenSpace || blockData.Type == BlockData.BlockTypes.PerimeterTerraced)
+            if (blockData.Type == BlockData.BlockTypes.Detached || blockData.Type == BlockData.BlockTypes.OpenSpace || blockData.Type == BlockData.BlockTypes.PerimeterTerraced)
             {
                 if (ActionTarget == ActionTargets.IsPopulationDefault)
                 {
@@ -561,7 +561,7 @@ namespace TorraVia.DataStructures.Actions
                     blockData.FloorDataBlock.isResourceUseDefault = BoolValue;
                 }
             }
-            if (blockData.Type == BlockData.BlockTypes.Building)
+            if (blockData.Type == BlockData.BlockTypes.Detached)
             {
                 if (ActionTarget == ActionTargets.GFA)
                 {
@@ -862,9 +862,9 @@ namespace TorraVia.DataStructures.Actions
                         if (ActionTarget == ActionTargets.NFA)
                         {
                             floorData.NetFloorArea = (float)ChangeValue(floorData.NetFloorArea, Value, 0.0, ActionType);
-                            if (floorData.NetFloorArea > 0.0)
+                            if (floorData.GFA > 0.0)
                             {
-                                floorData.NetFloorAreaPercent = floorData.GFA / floorData.NetFloorArea;
+                                floorData.NetFloorAreaPercent = floorData.NetFloorArea / floorData.GFA;
                             }
                             if (floorData.isNumberOfUnitsLocked || floorData.NumberOfUnits > 0.0)
                             {
@@ -1003,7 +1003,7 @@ namespace TorraVia.DataStructures.Actions
                                     mixedUseFloor.NetFloorArea = (float)Math.Min(mixedUseFloor.GFA, ChangeValue(mixedUseFloor.NetFloorArea, Value, 0.0, ActionType));
                                     if (mixedUseFloor.NetFloorArea > 0.0)
                                     {
-                                        mixedUseFloor.NetFloorAreaPercent = mixedUseFloor.GFA / mixedUseFloor.NetFloorArea;
+                                        mixedUseFloor.NetFloorAreaPercent = mixedUseFloor.NetFloorArea / mixedUseFloor.GFA;
                                     }
                                     if (mixedUseFloor.isNumberOfUnitsLocked || mixedUseFloor.NumberOfUnits > 0.0)
                                     {
@@ -1080,7 +1080,7 @@ namespace TorraVia.DataStructures.Actions
                                         mixedUseFloor2.NetFloorArea = (float)Math.Min(mixedUseFloor2.GFA, ChangeValue(mixedUseFloor2.NetFloorArea, Value, 0.0, ActionType));
                                         if (mixedUseFloor2.NetFloorArea > 0.0)
                                         {
-                                            mixedUseFloor2.NetFloorAreaPercent = mixedUseFloor2.GFA / mixedUseFloor2.NetFloorArea;
+                                            mixedUseFloor2.NetFloorAreaPercent = mixedUseFloor2.NetFloorArea / mixedUseFloor2.GFA;
                                         }
                                         if (mixedUseFloor2.isNumberOfUnitsLocked || mixedUseFloor2.NumberOfUnits > 0.0)
                                         {

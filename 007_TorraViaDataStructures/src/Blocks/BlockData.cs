@@ -2406,7 +2406,10 @@ namespace TorraVia.DataStructures.Blocks
 
                 //Set blocks repath outside etc
                 if (Type == BlockTypes.Building)
+                {
                     SetInsideCornerPoints(RouteCollection, NodeCollection, UpdateBlocks);
+                    ConstructRoofPolygon();
+                }
 
                 //Then recompute all variables, including setbacks for conservation value etc
                 foreach (FloorData tempFloorData in GetAllFloorsAndSubdivisions())

@@ -224,7 +224,7 @@ namespace TorraVia.DataStructures.GlobalObjects
 
         /// <summary>
         /// Collects every ViewPoint element anywhere in the file, without the distance filter Load
-        /// applies. Azimuth, zero point and centre come from SettingsData, and default to 90 and
+        /// applies. Azimuth, zero point and centre come from SettingsCoordinatesData, and default to 90 and
         /// the origin.
         /// </summary>
         public static ViewData LoadViewsFromFile(string FileName, bool isZipped, out float NorthAzimuth, out Vector3 ZeroPoint, out Vector3 CentrePoint)
@@ -244,7 +244,7 @@ namespace TorraVia.DataStructures.GlobalObjects
                 // A packed file is unpacked with GZip to a .tmp file beside it, which File.Create
                 // overwrites if it exists. The .tmp file is deleted on both the normal and the
                 // error path.
-                Filename_ = Path.GetDirectoryName(FileName) + "\\" + Path.GetFileNameWithoutExtension(FileName) + ".tmp";
+                Filename_ = Path.Combine(Path.GetDirectoryName(FileName), Path.GetFileNameWithoutExtension(FileName) + ".tmp");
                 using (Stream compressedStream = File.OpenRead(FileName))
                 using (Stream uncompressedStream = File.Create(Filename_))
                 using (GZipStream decompressor = new GZipStream(compressedStream, CompressionMode.Decompress))
@@ -275,7 +275,7 @@ namespace TorraVia.DataStructures.GlobalObjects
                                 ViewPoint aViewPoint = ViewPoint.Load(reader);
                                 aViewData.Add(aViewPoint);
                                 break;
-                            case "SettingsData":
+                            case "SettingsCoordinatesData":
                                 try
                                 {
                                     NorthAzimuth = float.Parse(reader["NorthAzimuth"]);
