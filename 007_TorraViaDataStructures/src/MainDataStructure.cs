@@ -58,6 +58,7 @@ namespace TorraVia.DataStructures
         public MainDataStructure()
         {
             ShadingCollection.PopulateWithHatchStyles();
+            Blocks.DefaultOpenSpaceColors = Defaults.DefaultOpenSpaceColors;
             shadingLibrary.Initialize(this);
         }
 

@@ -1159,15 +1159,18 @@ namespace TorraVia.DataStructures
 
         /// <summary>
         /// Adds all five period totals regardless of include flags. Callers decide whether the
-        /// addition is allowed.
+        /// addition is allowed. Locked, since routes and blocks add into shared totals in parallel.
         /// </summary>
         public void AddTripNumber(MovementData AdditionalMovementData)
         {
-            TripGenerationDaily.statsTotalTripNumber += AdditionalMovementData.TripGenerationDaily.statsTotalTripNumber;
-            TripGenerationAMin.statsTotalTripNumber += AdditionalMovementData.TripGenerationAMin.statsTotalTripNumber;
-            TripGenerationAMout.statsTotalTripNumber += AdditionalMovementData.TripGenerationAMout.statsTotalTripNumber;
-            TripGenerationPMin.statsTotalTripNumber += AdditionalMovementData.TripGenerationPMin.statsTotalTripNumber;
-            TripGenerationPMout.statsTotalTripNumber += AdditionalMovementData.TripGenerationPMout.statsTotalTripNumber;
+            lock (this)
+            {
+                TripGenerationDaily.statsTotalTripNumber += AdditionalMovementData.TripGenerationDaily.statsTotalTripNumber;
+                TripGenerationAMin.statsTotalTripNumber += AdditionalMovementData.TripGenerationAMin.statsTotalTripNumber;
+                TripGenerationAMout.statsTotalTripNumber += AdditionalMovementData.TripGenerationAMout.statsTotalTripNumber;
+                TripGenerationPMin.statsTotalTripNumber += AdditionalMovementData.TripGenerationPMin.statsTotalTripNumber;
+                TripGenerationPMout.statsTotalTripNumber += AdditionalMovementData.TripGenerationPMout.statsTotalTripNumber;
+            }
         }
 
         /// <summary>

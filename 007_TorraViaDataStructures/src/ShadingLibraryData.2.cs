@@ -216,10 +216,7 @@ namespace TorraVia.DataStructures
 
             {
                 AdjustMinMaxWithShading(BlockShadingSettings.BlockShadingType, ref BlockMinVal, ref BlockMaxVal);
-                // Both calls widen the block range; the city item range keeps its merged or raw
-                // values and is never widened here. Together they apply the zero-anchoring or
-                // symmetric rule for either shading type to the block range.
-                AdjustMinMaxWithShading(CityItemShadingSettings.BlockShadingType, ref BlockMinVal, ref BlockMaxVal);
+                AdjustMinMaxWithShading(CityItemShadingSettings.BlockShadingType, ref CityItemMinVal, ref CityItemMaxVal);
             }
             List<string> BLblockColourNames;
             List<System.Drawing.Color> BLblockColours;

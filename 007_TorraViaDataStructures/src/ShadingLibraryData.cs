@@ -734,6 +734,7 @@ namespace TorraVia.DataStructures
                 // fetched.
                 reader.XmlResolver = null;
 
+                reader.MoveToContent();
                 Load(reader);
 
                 if (reader != null)

@@ -128,10 +128,9 @@ namespace TorraVia.DataStructures.Advisor
 		}
 
         /// <summary>
-        /// This constructor leaves BlockIDs, RouteIDs, BlockValues, RouteValues and
-        /// iSubconditionViolated null, so callers must create them before use.
+        /// The match lists are created by the parameterless constructor.
         /// </summary>
-        public AdvisorConditionData(string aName, bool aisEnabled, bool aisMax, double aTriggerValue, AdvisorTriggerVariable aTriggerVariable, bool aisAnyBlock, BlockData.BlockTypes aBlockType)
+        public AdvisorConditionData(string aName, bool aisEnabled, bool aisMax, double aTriggerValue, AdvisorTriggerVariable aTriggerVariable, bool aisAnyBlock, BlockData.BlockTypes aBlockType) : this()
 		{
 			this.Name = aName;
             this.isEnabled = aisEnabled;
