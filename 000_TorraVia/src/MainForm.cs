@@ -1,15 +1,26 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using SharpDX;
 using TorraVia.D3D;
 using TorraVia.DataStructures;
 using TorraVia.DataStructures.Custom;
+using TorraVia.DataStructures.Events;
+using TorraVia.DataStructures.Routes;
+using TorraVia.DataStructures.Settings;
 using TorraVia.DataStructures.URBResource;
+using TorraVia.Diagrams.Legend3D;
+using TorraVia.Diagrams.Plan;
+using TorraVia.Diagrams.Section;
+using TorraVia.Diagrams.StreetscapePro;
 using TorraVia.PluginManager;
+using TorraVia.RenderStructures;
 using TorraVia.Shaders;
 using TorraVia.Textures;
 using TorraVia.Utils;
+using Color = System.Drawing.Color;
 
 namespace TorraVia
 {
@@ -22,6 +33,13 @@ namespace TorraVia
 		public readonly KeyboardDeviceHook keyboard = new KeyboardDeviceHook();
 		private readonly TabControl views = new TabControl { Dock = DockStyle.Fill };
 		private readonly Panel view3D = new Panel { Dock = DockStyle.Fill };
+		private RenderStructure renderStructure;
+		private readonly PlanControl planView = new PlanControl { Dock = DockStyle.Fill, DrawingScale = 2 };
+		private readonly LegendControl planLegend = new LegendControl { Dock = DockStyle.Right, Width = 160 };
+		private readonly SectionControl sectionView = new SectionControl { Dock = DockStyle.Fill };
+		// Unthreaded: the streetscape then draws on the window's thread.
+		private readonly StreetDiagramControl streetView = new StreetDiagramControl(false, false) { Dock = DockStyle.Fill };
+		private readonly Legend3DControl legend3D = new Legend3DControl { Dock = DockStyle.Right, Width = 160 };
 
 		public MainForm(string modelPath)
 		{
@@ -33,6 +51,14 @@ namespace TorraVia
 			PluginManagerInstance plugins = PluginManagerInstance.Instance;
 
 			AddView("3D", view3D);
+			views.TabPages[0].Controls.Add(legend3D);
+			Panel plan = new Panel { Dock = DockStyle.Fill };
+			plan.Controls.Add(planView);
+			plan.Controls.Add(planLegend);
+			AddView("Plan", plan);
+			AddView("Section", sectionView);
+			AddView("Streetscape", streetView);
+			streetView.onVisibleElementsChanged += OnStreetscapeElementsChanged;
 			Controls.Add(views);
 			KeyPreview = true;
 			KeyDown += (s, e) => { SetKey(e.KeyCode, true); keyboard.UpdateNumberString(e.KeyCode); };
@@ -56,7 +82,35 @@ namespace TorraVia
 		public void OpenModel(string path)
 		{
 			mainData = LoadModel(path);
+			Open3DModel();
 			Text = path == null ? "TorraVia" : "TorraVia - " + Path.GetFileName(path);
+			RedrawDiagrams();
+		}
+
+		private void RedrawDiagrams()
+		{
+			// The plan recomputes the shading and fills the legends that the legend control copies.
+			planView.RedrawControl(mainData);
+			planLegend.RedrawControl(mainData);
+			sectionView.ElementSegments = SectionControl.CompileElementSegmentCollection(mainData, out sectionView.Trees);
+			Vector3 from = mainData.Settings.SectionSettings.SectionFromPosition, to = mainData.Settings.SectionSettings.SectionToPosition;
+			sectionView.DrawingScale = Math.Max(1, sectionView.Width) / Math.Max(1f, Vector3.Distance(from, to));
+			sectionView.PointMiddleWorld = (from + to) * 0.5f;
+			sectionView.RedrawControl(mainData);
+			if (mainData.Routes.Count > 0) streetView.Draw(mainData.Routes[0], mainData.ShadingCollection);
+			legend3D.RedrawControl(mainData);
+		}
+
+		// The streetscape's menu toggles change only its own copy of the route; they are kept in the
+		// model's route.
+		private void OnStreetscapeElementsChanged()
+		{
+			if (mainData.Routes.Count == 0) return;
+			RouteData route = mainData.Routes[0];
+			StreetDiagram shown = streetView.aStreetDiagram;
+			route.ShowTitle = shown.ShowTitle; route.ShowCrossSection = shown.ShowCrossSection; route.ShowRuler = shown.ShowRuler;
+			route.ShowTopDown = shown.ShowTopDown; route.ShowScale = shown.ShowScale; route.ShowPedestrians = shown.ShowPedestrians;
+			route.ShowVehicles = shown.ShowVehicles; route.ShowTrees = shown.ShowTrees; route.ShowTreesShaded = shown.ShowTreesShaded;
 		}
 
 		/// <summary>
@@ -80,7 +134,120 @@ namespace TorraVia
 		protected override void OnShown(EventArgs e)
 		{
 			base.OnShown(e);
-			Direct3DDevice.Instance.InitializeGraphics(view3D);
+			// The section's scale follows the control's width, known once the window is shown.
+			RedrawDiagrams();
+			if (!Direct3DDevice.Instance.InitializeGraphics(view3D))
+				return;
+			renderStructure = new RenderStructure(Direct3DDevice.Instance);
+			renderStructure.CreateObjects(Direct3DDevice.Instance);
+			Open3DModel();
+			view3D.Paint += (s, ev) => Render3D();
+			Application.Idle += OnIdle;
+		}
+
+		// Animations (exploded floors, camera fly-to) advance one frame per idle pass; the empty
+		// BeginInvoke brings the next pass.
+		private void OnIdle(object sender, EventArgs e)
+		{
+			if (renderStructure != null && (renderStructure.isAnimating || ViewPoint.Instance.isTransitioning))
+			{
+				Render3D();
+				BeginInvoke((Action)delegate { });
+			}
+		}
+
+		/// <summary>
+		/// A newly opened model: zero point and north on the camera, ground, sky and compass, the
+		/// sky texture, then the whole scene.
+		/// </summary>
+		private void Open3DModel()
+		{
+			if (renderStructure == null)
+				return;
+			SharpDX.Direct3D9.Device dev = Direct3DDevice.Instance.device;
+			RenderStructure rs = renderStructure;
+			SettingsCoordinatesData c = mainData.Settings.CoordinateSettings;
+			SettingsSunSkyData sky = mainData.Settings.SunSkySettings;
+			ViewPoint.Instance.ZeroPoint = c.ZeroPoint;
+			ViewPoint.Instance.ResetViewPoint(c.ZeroPoint, c.NorthAzimuth);
+			rs.groundPlane.ZeroPoint = rs.skyBox.ZeroPoint = rs.compassLetters.ZeroPoint = c.ZeroPoint;
+			rs.groundPlane.NorthAzimuth = rs.skyBox.NorthAzimuth = rs.compassLetters.NorthAzimuth = c.NorthAzimuth;
+			rs.groundPlane.Xdim = c.GroundPlaneWidth;
+			rs.groundPlane.Ydim = c.GroundPlaneHeight;
+			rs.groundPlane.UpdateGroundPlaneMesh(dev);
+			rs.groundPlane.UpdateGridLines(dev);
+			TextureManager.Instance.UpdateSkyBoxTexture(dev, sky.SkyIsGradient, sky.DrawCompass, sky.bottomColor, sky.topColor, sky.BackgroundImage);
+			Update3DModel(null);
+		}
+
+		/// <summary>
+		/// Rebuilds the parts of the scene whose flags are raised (all of them for null), then the
+		/// selection.
+		/// </summary>
+		public void Update3DModel(RenderStructureUpdateFlags f)
+		{
+			if (renderStructure == null)
+				return;
+			SharpDX.Direct3D9.Device dev = Direct3DDevice.Instance.device;
+			RenderStructure rs = renderStructure;
+			MainDataStructure m = mainData;
+			bool all = f == null || f.isUpdateAllRenderStructures;
+			lock (typeof(RenderStructure))
+			{
+				if (all || f.isUpdateRoutes || f.isUpdateNodes)
+					rs.routeCollection.Update(dev, m, m.Routes, m.Nodes);
+				if (all || f.isUpdateBlocks || f.isUpdateRoutes)
+					rs.blockCollection.Update(dev, m, m.Routes, m.Blocks);
+				if (all || f.isUpdateTrees || f.isUpdateRoutes || f.isUpdateBlocks)
+					rs.treeCollection.Update(dev, m.Routes, m.Trees, m.Blocks);
+				if (all || f.isUpdateCityItems || f.isUpdateBlocks)
+				{
+					rs.cityItemCollection.Update(dev, m.CityItems, m.Blocks, m);
+					rs.cityMeshCollection.Update(dev, m.CityItems, m.Blocks, m.GeneralObjects, m);
+				}
+				if (all || f.isUpdateGraphicsObjects)
+					rs.graphicsCollection.Update(m.GraphicsObjects, dev);
+				if (all || f.isUpdateGroundPlaneImages)
+					rs.imagePlaneCollection.Update(dev, Color.White, false, m.ImagePlanes);
+				if (all || f.isUpdateDXFGroundMaps)
+					rs.dxfBaseMapObject.Update(dev, m.DXFBaseMaps);
+				rs.HighlightSelected(dev, m);
+			}
+			if (f != null)
+				f.SetToFalse();
+			view3D.Invalidate();
+		}
+
+		/// <summary>
+		/// One frame: camera, sun light and flare, animation, labels, the scene, then Present.
+		/// </summary>
+		private void Render3D()
+		{
+			if (renderStructure == null)
+				return;
+			Direct3DDevice d3d = Direct3DDevice.Instance;
+			SharpDX.Direct3D9.Device dev = d3d.device;
+			RenderStructure rs = renderStructure;
+			SettingsSunSkyData sun = mainData.Settings.SunSkySettings;
+			lock (typeof(RenderStructure))
+			{
+				ViewPoint.Instance.UpdatePosition();
+				ViewPoint.Instance.UpdateViewPoint(dev);
+				// The sun's azimuth runs clockwise from north, and north lies NorthAzimuth degrees
+				// from +X.
+				double azimuth = (mainData.Settings.CoordinateSettings.NorthAzimuth - sun.SunAzimuth) * Math.PI / 180;
+				Lights.Instance.SetDynamicLight(ViewPoint.Instance.GetViewRectangle(dev, 2000, 500), azimuth, sun.SunAltitude * Math.PI / 180);
+				Lights.Instance.SetupLights(dev, rs.RedShift);
+				Vector3 sunPosition = Vector3.Normalize(Lights.Instance.Position - Lights.Instance.LookAt) * 30000;
+				rs.lensFlareObject.sunPosition = sunPosition;
+				rs.lensFlareRingsObject.sunPosition = sunPosition;
+				if (rs.isAnimating)
+					rs.UpdateAnimation(dev, mainData);
+				rs.LabelsCollection.Update(mainData, dev, Font, Color.Black);
+				TextureManager t = TextureManager.Instance;
+				rs.Render(d3d, t.MainRenderTargetSurface, t.MainDepthStencilSurface, t.ShadowsEnabled, t.isUseSSAO);
+				dev.Present();
+			}
 		}
 
 		private void OnView3DResize(object sender, EventArgs e)
@@ -90,6 +257,7 @@ namespace TorraVia
 				return;
 			d3d.RefreshPresentParameters(view3D);
 			d3d.ResetDevice();
+			view3D.Invalidate();
 		}
 
 		private void SetKey(Keys key, bool down)
