@@ -657,7 +657,7 @@ namespace TorraVia.DataStructures
                 if (block.Type == BlockData.BlockTypes.Building)
                 {
                     block.Stats.statsEnvelope = block.BlockArea +
-                                                block.GetPerimeterLength() *
+                                                block.PerimeterLength *
                                                 (block.GetIndexedFloorTopHeight(block.NumberOfFloors - 1) -
                                                  block.GetIndexedFloorBaseHeight(0));
                 }
