@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Threading;
 using System.Xml;
@@ -59,6 +60,7 @@ namespace TorraVia.DataStructures
         {
             ShadingCollection.PopulateWithHatchStyles();
             Blocks.DefaultOpenSpaceColors = Defaults.DefaultOpenSpaceColors;
+            Blocks.DefaultUseColors = Array.ConvertAll((FloorData.UseTypes[])Enum.GetValues(typeof(FloorData.UseTypes)), Defaults.GetDefaultFloorUseColor);
             shadingLibrary.Initialize(this);
         }
 

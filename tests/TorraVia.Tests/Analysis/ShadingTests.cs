@@ -35,6 +35,8 @@ namespace TorraVia.Tests.Analysis
 			ShadingLibraryData.SetBlockCityItemShading(m, landUse, landUse, routes);
 			Assert.Equal(Color.Green.ToArgb(), park.statShadingColor.ToArgb());
 			Assert.Equal(new[] { "Blocks & City Items: Land Use", "Dwellings (C3)", "Park", "Shops (A1)" }, Names(m.Settings.BlockLegend));
+			// Each use takes its colour from the model's default floors.
+			Assert.Equal(m.Defaults.GetDefaultFloorUseColor(FloorData.UseTypes.A1Retail).ToArgb(), m.Settings.BlockLegend.Single(e => e.Name == "Shops (A1)").BackColor.ToArgb());
 
 			BlockShadingSettingsData storeys = Shading(BlockShadingSettingsData.BlockShadingTypes.NoStoreys);
 			ShadingLibraryData.SetBlockCityItemLabels(m, storeys, routes);
