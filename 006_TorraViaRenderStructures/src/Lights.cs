@@ -99,7 +99,7 @@ namespace TorraVia.RenderStructures
             //create a directional light and apply our setting
             var directionallight = new Light();
             directionallight.Type = LightType.Directional;
-            directionallight.Diffuse = new Color4(Colour.R, Colour.G, Colour.B, 255);
+            directionallight.Diffuse = Colour;
             directionallight.Specular = Color.White;
             directionallight.Ambient = directionallight.Diffuse;
             directionallight.Direction = Direction;

@@ -80,7 +80,7 @@ namespace TorraVia.RenderStructures
             // and the shader paths can draw subsets created by SelectID without matching
             // materials.
             if (materials == null || iSubset < 0 || iSubset >= materials.Length)
-                return (RawColor4)Color.White; // assume white.
+                return new RawColor4(255, 255, 255, 255); // assume white.
 
             return materials[iSubset].Ambient;
         }
@@ -91,7 +91,7 @@ namespace TorraVia.RenderStructures
         private RawColor4 GetMaterialDiffuseColour(int iSubset)
         {
             if (materials == null || iSubset < 0 || iSubset >= materials.Length)
-                return (RawColor4)Color.White; // assume white.
+                return new RawColor4(255, 255, 255, 255); // assume white.
 
             return materials[iSubset].Diffuse;
         }
@@ -102,7 +102,7 @@ namespace TorraVia.RenderStructures
         private RawColor4 GetMaterialEmissiveColour(int iSubset)
         {
             if (materials == null || iSubset < 0 || iSubset >= materials.Length)
-                return (RawColor4)Color.Black; // assume black.
+                return new RawColor4(0, 0, 0, 255); // assume black.
 
             return materials[iSubset].Emissive;
         }
@@ -112,12 +112,10 @@ namespace TorraVia.RenderStructures
         /// </summary>
         private RawColor4 GetMaterialSpecularColour(int iSubset)
         {
-            // The fallback here is dark grey, but when a material exists its Ambient value is
-            // returned.
             if (materials == null || iSubset < 0 || iSubset >= materials.Length)
-                return (RawColor4)Color.DarkGray; // assume dark grey
+                return new RawColor4(169, 169, 169, 255); // assume dark grey
 
-            return materials[iSubset].Ambient;
+            return materials[iSubset].Specular;
         }
 
         /// <summary>

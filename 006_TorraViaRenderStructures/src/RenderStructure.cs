@@ -351,6 +351,7 @@ namespace TorraVia.RenderStructures
                 ModifyTrees.Render(device, effect, viewMatrix, new Vector3(0, 0, 0));
                 ModifyCityItems.Render(device, effect, viewMatrix, new Vector3(0, 0, 0));
                 ModifyCityMesh.Render(device, effect, viewMatrix, new Vector3(0, 0, 0), false);
+                ModifyBlocks.Render(device, effect, viewMatrix);
                 ModifyGraphicsCollection.Render(device, effect, viewMatrix);
             }
 

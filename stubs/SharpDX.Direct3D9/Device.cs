@@ -1,6 +1,6 @@
 // Stand-in for SharpDX.Direct3D9's Direct3D, Capabilities, PresentParameters and Device. There is no
 // Direct3D 9 under Mono: the device draws nothing, but keeps what is set on it (viewport, render
-// states, transforms, stream sources, render targets) and knows the size of its back buffer.
+// states, transforms, stream sources, render targets, lights) and knows the size of its back buffer.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -59,6 +59,7 @@ namespace SharpDX.Direct3D9
 		private readonly Dictionary<TransformState, RawMatrix> transforms = new Dictionary<TransformState, RawMatrix>();
 		private readonly Dictionary<int, VertexBuffer> streamSources = new Dictionary<int, VertexBuffer>();
 		private readonly Dictionary<int, Surface> renderTargets = new Dictionary<int, Surface>();
+		private readonly Dictionary<int, Light> lights = new Dictionary<int, Light>();
 		private Surface depthStencil;
 
 		public Device(Direct3D direct3D, int adapter, DeviceType deviceType, IntPtr controlHandle, CreateFlags createFlags, params PresentParameters[] presentationParameters)
@@ -115,6 +116,7 @@ namespace SharpDX.Direct3D9
 			transforms.Clear();
 			streamSources.Clear();
 			renderTargets.Clear();
+			lights.Clear();
 			depthStencil = null;
 			Viewport = new RawViewport { X = 0, Y = 0, Width = p.BackBufferWidth, Height = p.BackBufferHeight, MinDepth = 0f, MaxDepth = 1f };
 		}
@@ -207,7 +209,10 @@ namespace SharpDX.Direct3D9
 
 		public void EnableLight(int index, bool enable) { }
 
-		public void SetLight(int index, ref Light lightRef) { }
+		public void SetLight(int index, ref Light lightRef)
+		{
+			lights[index] = lightRef;
+		}
 
 		protected override void Dispose(bool disposing) { }
 	}

@@ -470,7 +470,7 @@ namespace TorraVia.RenderStructures.RoadObjects
             nSubsets = 1;
 
             materials[0] = new Material();
-            materials[0].Diffuse = new Color(255, 255, 255);
+            materials[0].Diffuse = new Color4(255, 255, 255, 255);
             materials[0].Ambient = materials[0].Diffuse;
             materials[0].Specular = materials[0].Diffuse;
 

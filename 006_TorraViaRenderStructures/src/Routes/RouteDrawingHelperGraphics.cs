@@ -46,10 +46,6 @@ namespace TorraVia.RenderStructures.Routes
             }
         }
 
-        /// <summary>
-        /// Nothing in this class assigns the font, so the null checks in the reset handlers are
-        /// what keep device resets from failing.
-        /// </summary>
         private SharpDX.Direct3D9.Font font;
 
         private Line lineDrawing;
@@ -77,6 +73,7 @@ namespace TorraVia.RenderStructures.Routes
             lineSnapTo = CreateLine(direct3DDevice.device);
             lineReferenceNode = CreateLine(direct3DDevice.device);
             lineModify = CreateLine(direct3DDevice.device);
+            font = SharpDXUtils.CreateDXFont(direct3DDevice.device, new System.Drawing.Font("Arial", 9));
 
             direct3DDevice.onBeforeDeviceReset += Direct3DDevice_onBeforeDeviceReset;
             direct3DDevice.onAfterDeviceReset += Direct3DDevice_onAfterDeviceReset;
@@ -489,7 +486,7 @@ namespace TorraVia.RenderStructures.Routes
         }
 
         /// <summary>
-        /// Projects each label position inside the lock, but the result is not used here.
+        /// Projects each label position inside the lock and draws the text centred on it.
         /// </summary>
         private void Render(Device device, List<HelperString> strings)
         {
@@ -505,6 +502,7 @@ namespace TorraVia.RenderStructures.Routes
                                 device.Viewport.X, device.Viewport.Y,
                                 device.Viewport.Width, device.Viewport.Height, device.Viewport.MinDepth,
                                 device.Viewport.MaxDepth, drawMatrix * viewMatrix * projectionMatrix);
+                    font.DrawText(null, helperString.text, new SharpDX.Rectangle((int)position.X, (int)position.Y, 1, 1), FontDrawFlags.Center | FontDrawFlags.VerticalCenter | FontDrawFlags.NoClip, helperString.color.ToSharpDXColor());
                 }
             }
         }
