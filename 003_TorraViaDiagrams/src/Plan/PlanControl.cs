@@ -115,8 +115,8 @@ namespace TorraVia.Diagrams.Plan
 
         public bool isUseSmoothing
         {
-            get { return aPlanDiagram.isUseSmoothing; }
-            set { aPlanDiagram.isUseSmoothing = value; this.Invalidate(); }
+            get { return l_mainData.Settings.PlanSettings.DrawingUseSmoothing; }
+            set { l_mainData.Settings.PlanSettings.DrawingUseSmoothing = value; this.Invalidate(); }
         }
 
         public bool isSuspendDetailedDrawing

@@ -47,7 +47,6 @@ namespace TorraVia.Diagrams.Plan
                 l_isSuspendDetailedDrawing = value;
             }
         }
-        public bool isUseSmoothing;
 
         private Pen pen50, pen35, pen25, pen25Route, pen12, pen12Route;
         public float OverdrawFraction = 1.5f;
@@ -725,7 +724,7 @@ namespace TorraVia.Diagrams.Plan
             g.Transform = new Matrix(1, 0, 0, 1, 0, 0);
 
             //Clear legend
-            mainData.Settings.RouteLegend.Clear();
+            if (!isSuspendDetailedDrawing) mainData.Settings.RouteLegend.Clear();
 
             //draw routes
             if (mainData.Settings.PlanSettings.DrawingShowRoutes)

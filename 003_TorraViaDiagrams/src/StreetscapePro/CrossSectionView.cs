@@ -155,7 +155,7 @@ namespace TorraVia.Diagrams.StreetscapePro
                 // These fills repaint buildings and ground over the shadow polygons, leaving
                 // shadow only on open space above the profile. They must come after every
                 // DropShadow call.
-                aBrush = Shadings.GetBrushFromName(aRoute.leftSide.buildingShading, aRoute.leftSide.buildingColor, Scale);
+                aBrush = Shadings.GetBrushFromName(aRoute.leftSide.buildingShading, aRoute.leftSide.buildingColor, Scale) ?? new SolidBrush(aRoute.leftSide.buildingColor);
                 EraseSection(g, DrawingRectangle, 0F, aRoute.leftSide.statBuildingDepth,
                     aRoute.leftSide.statBuildingHeight - HeightMin, Scale, aBrush);
                 EraseSection(g, DrawingRectangle, aRoute.XBarLeft(0) - aRoute.leftSide.buildingOffset,
@@ -172,7 +172,7 @@ namespace TorraVia.Diagrams.StreetscapePro
                 // appears.
                 if (aRoute.rightSide.statBuildingDepth > 0)
                 {
-                    aBrush = Shadings.GetBrushFromName(aRoute.rightSide.buildingShading, aRoute.rightSide.buildingColor, Scale);
+                    aBrush = Shadings.GetBrushFromName(aRoute.rightSide.buildingShading, aRoute.rightSide.buildingColor, Scale) ?? new SolidBrush(aRoute.rightSide.buildingColor);
                 }
                 else
                 {

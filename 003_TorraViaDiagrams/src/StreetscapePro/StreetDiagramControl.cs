@@ -201,6 +201,9 @@ namespace TorraVia.Diagrams.StreetscapePro
 			this.mnu_crossection.Checked = this.aStreetDiagram.ShowCrossSection;
 			this.mnu_title.Checked = this.aStreetDiagram.ShowTitle;
 			this.mnu_trees_shading.Checked = this.aStreetDiagram.ShowTreesShaded;
+			this.mnu_pedestrians.Checked = this.aStreetDiagram.ShowPedestrians;
+			this.mnu_vehicles.Checked = this.aStreetDiagram.ShowVehicles;
+			this.mnu_trees.Checked = this.aStreetDiagram.ShowTrees;
 			}
 
 		private void mnu_copy_Click(object sender, System.EventArgs e)

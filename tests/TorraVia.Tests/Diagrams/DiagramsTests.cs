@@ -11,6 +11,7 @@ using TorraVia.DataStructures.Blocks;
 using TorraVia.DataStructures.Corners;
 using TorraVia.DataStructures.Routes;
 using TorraVia.DataStructures.Settings;
+using TorraVia.Diagrams.CurrentImage;
 using TorraVia.Diagrams.ImagePlacement;
 using TorraVia.Diagrams.Legend3D;
 using TorraVia.Diagrams.LegendLandUse;
@@ -114,11 +115,16 @@ namespace TorraVia.Tests.Diagrams
 		{
 			MainDataStructure md = BuildModel();
 			ShadeByGroup(md);
+			md.Settings.PlanSettings.RouteShadingSettings.RouteShadingType = RouteShadingSettingsData.RouteShadingTypes.Phase;
+			md.Phases[0].ColorPhase = Color.Green;
 			PlanControl plan = new PlanControl { Size = new Size(300, 300), DrawingScale = 2 };
 			plan.RedrawControl(md);
 
 			List<int> expected = LegendSwatchColours(md);
-			Assert.Equal(new[] { Color.Blue.ToArgb(), Color.Orange.ToArgb() }, expected);
+			Assert.Equal(new[] { Color.Blue.ToArgb(), Color.Orange.ToArgb(), Color.Green.ToArgb() }, expected);
+			// A redraw while the host drags keeps the legends of the last full draw.
+			plan.isSuspendDetailedDrawing = true;
+			plan.RedrawControl(md);
 
 			LegendControl legend = new LegendControl { Size = new Size(200, 200) };
 			legend.RedrawControl(md);
@@ -170,6 +176,45 @@ namespace TorraVia.Tests.Diagrams
 
 			// 380 px between the margins for the 12 m route.
 			Assert.Equal(new[] { Color.Red.ToArgb(), Color.Green.ToArgb() }, ColoursDown(bmp, 10 + (int)(4.25 * 380 / 12), 0, 400).Concat(ColoursDown(bmp, 10 + (int)(7.75 * 380 / 12), 0, 400)));
+		}
+
+		[Fact]
+		public void StreetscapeShadowsRepaintABuildingOfUnknownShadingInItsColour()
+		{
+			MainDataStructure md = BuildModel();
+			RouteData route = md.Routes[0];
+			route.isShowShadow = true;
+			route.leftSide.statBuildingDepth = 3;
+			route.leftSide.statBuildingHeight = 9;
+			route.leftSide.buildingShading = "Brick";
+			route.leftSide.buildingColor = Color.Purple;
+
+			StreetDiagramControl street = new StreetDiagramControl(false, false);
+			street.Draw(route, md.ShadingCollection);
+			Bitmap bmp = (Bitmap)street.GetImage(400, 400);
+
+			// 380 px between the margins for the 3 m building and the 12 m route.
+			Assert.Contains(Color.Purple.ToArgb(), ColoursDown(bmp, 10 + 380 / 10, 0, 400));
+		}
+
+		[Fact]
+		public void CurrentImagePageShowsThe3DImageWithinTheMargins()
+		{
+			MainDataStructure md = BuildModel();
+			Rectangle bounds = new Rectangle(0, 0, 850, 1100);
+			Margins margins = new Margins(100, 100, 100, 100);
+			CurrentImageControl page = new CurrentImageControl { Size = new Size(300, 400) };
+			Size shotSize = page.aCurrentImageView.GetRequiredPrintBitmapSize(bounds, margins, md);
+			Bitmap shot = new Bitmap(shotSize.Width, shotSize.Height);
+			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(shot))
+				g.Clear(Color.Red);
+			page.aCurrentImageView.CurrentViewBitmap = shot;
+			page.RedrawControl(md, new PaperSize("Letter", 850, 1100), bounds, margins, false);
+			Bitmap bmp = new Bitmap(300, 400);
+			page.DrawToBitmap(bmp, new Rectangle(0, 0, 300, 400));
+
+			// The 280 px wide page sits from x = 10; its 1 in margins are 33 px.
+			Assert.Equal(new[] { Color.White.ToArgb(), Color.Red.ToArgb(), Color.Red.ToArgb(), Color.White.ToArgb() }, new[] { 30, 60, 230, 270 }.Select(x => bmp.GetPixel(x, 200).ToArgb()));
 		}
 
 		[Fact]
