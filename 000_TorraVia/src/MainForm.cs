@@ -6,8 +6,11 @@ using System.Windows.Forms;
 using SharpDX;
 using TorraVia.D3D;
 using TorraVia.DataStructures;
+using TorraVia.DataStructures.Blocks;
+using TorraVia.DataStructures.Corners;
 using TorraVia.DataStructures.Custom;
 using TorraVia.DataStructures.Events;
+using TorraVia.DataStructures.Network;
 using TorraVia.DataStructures.Routes;
 using TorraVia.DataStructures.Settings;
 using TorraVia.DataStructures.URBResource;
@@ -82,6 +85,19 @@ namespace TorraVia
 		public void OpenModel(string path)
 		{
 			mainData = LoadModel(path);
+			// A saved model does not hold its derived geometry (route links and corners, block
+			// outlines and areas): it is rebuilt before the statistics, which the plan's statistic
+			// shadings read, and the shading library.
+			new NetworkParser().ParseNetwork(mainData.Blocks, mainData.Routes, mainData.Nodes, BlockSettingsDatabase.Instance.DefaultBlocks[0]);
+			foreach (RouteData r in mainData.Routes)
+				r.GenerateAttributes(mainData.Routes, mainData.Nodes, new CornerCollectionData(), mainData.Settings, true, true, false);
+			foreach (BlockData b in mainData.Blocks)
+			{
+				b.SetOutsideCornerPoints(mainData.Routes);
+				b.RecomputeAllVariables(mainData.Routes, mainData.Nodes, mainData.Defaults, true);
+			}
+			StatsData.CalculateAllStatsVariables(mainData);
+			mainData.shadingLibrary.Initialize(mainData);
 			Open3DModel();
 			Text = path == null ? "TorraVia" : "TorraVia - " + Path.GetFileName(path);
 			RedrawDiagrams();

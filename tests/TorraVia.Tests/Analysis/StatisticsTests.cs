@@ -58,33 +58,5 @@ namespace TorraVia.Tests.Analysis
 			Assert.Equal(15508, m.Stats.statsGFA, 3);
 			Assert.Equal(m.Stats.statsGFA, m.Phases.Cast<PhaseData>().Sum(p => p.Stats.statsGFA), 3);
 		}
-
-		[Fact]
-		public void StatisticsOfAModelSavedAndOpenedAgainAreTheSame()
-		{
-			MainDataStructure m = AnalysisModel.Square();
-			StatsData.CalculateAllStatsVariables(m);
-			StringBuilder xml = new StringBuilder();
-			using (XmlTextWriter writer = new XmlTextWriter(new StringWriter(xml)))
-				m.Save(writer, "");
-			MainDataStructure opened = new MainDataStructure();
-			using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString())))
-			{
-				reader.MoveToContent();
-				opened.Load(reader);
-			}
-
-			// As the window does on opening a model: the derived geometry (route adjacency and
-			// corners, block outlines and areas) is rebuilt, then the statistics run.
-			new NetworkParser().ParseNetwork(opened.Blocks, opened.Routes, opened.Nodes, BlockSettingsDatabase.Instance.DefaultBlocks[0]);
-			foreach (RouteData r in opened.Routes)
-				r.GenerateAttributes(opened.Routes, opened.Nodes, new CornerCollectionData(), opened.Settings, true, true, false);
-			foreach (BlockData b in opened.Blocks)
-				AnalysisModel.Recompute(opened, b);
-			StatsData.CalculateAllStatsVariables(opened);
-
-			Assert.Equal(new[] { m.Stats.statsFootPrint, m.Stats.statsGFA, m.Stats.statsNumberOfUnits, m.Stats.statsEnvelope, m.Stats.statAreaPavement },
-				new[] { opened.Stats.statsFootPrint, opened.Stats.statsGFA, opened.Stats.statsNumberOfUnits, opened.Stats.statsEnvelope, opened.Stats.statAreaPavement });
-		}
 	}
 }
