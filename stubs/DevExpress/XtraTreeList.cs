@@ -18,29 +18,12 @@ namespace DevExpress.XtraTreeList
 	{
 		// The column with this field name, or null.
 		public TreeListColumn this[string fieldName] => Find(c => c.FieldName == fieldName);
-
-		public TreeListColumn Add(string fieldName, string caption)
-		{
-			TreeListColumn column = new TreeListColumn { FieldName = fieldName, Caption = caption, VisibleIndex = Count };
-			Add(column);
-			return column;
-		}
 	}
 
 	public class TreeList : Control
 	{
 		public TreeListColumnCollection Columns { get; } = new TreeListColumnCollection();
 		public TreeListNodes Nodes { get; } = new TreeListNodes();
-
-		// Adds a node under parent (or at the top when null) with one value per column, in column order.
-		public TreeListNode AppendNode(object[] values, TreeListNode parent)
-		{
-			TreeListNode node = new TreeListNode();
-			for (int i = 0; i < values.Length && i < Columns.Count; i++)
-				node.SetValue(Columns[i], values[i]);
-			(parent == null ? Nodes : parent.Nodes).Add(node);
-			return node;
-		}
 	}
 }
 
