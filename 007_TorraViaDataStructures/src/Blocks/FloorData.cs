@@ -2557,9 +2557,7 @@ namespace TorraVia.DataStructures.Blocks
                 {
                     foreach (FloorData item in this.Subdivs[i].Data.mixedUseFloors)
                     {
-                        // The recursive call's residential output is discarded and reused as the
-                        // part's total. Its return value is ignored.
-                        item.GetPopulation(Defaults, out population);
+                        population = item.GetPopulation(Defaults, out _);
                         aPopulation += population;
                         if (item.isResidential || (!item.isCustomLandUse && item.Use == UseTypes.LiveWork))
                         {
@@ -2574,7 +2572,7 @@ namespace TorraVia.DataStructures.Blocks
                 {
                     foreach (FloorData item in this.mixedUseFloors)
                     {
-                        item.GetPopulation(Defaults, out population);
+                        population = item.GetPopulation(Defaults, out _);
                         aPopulation += population;
                         if (item.isResidential || (!item.isCustomLandUse && item.Use == UseTypes.LiveWork))
                         {

@@ -39,6 +39,22 @@ namespace TorraVia.Tests.Analysis
 		}
 
 		[Fact]
+		public void OfficePartOfAFloorMakesItsPerPersonTrips()
+		{
+			MainDataStructure m = AnalysisModel.Square();
+			m.Defaults.DefaultMovementFloorData[(int)FloorData.UseTypes.B1Industrial].TripGenerationDaily =
+				new MovementData.TripGenerationData { isTripUseDefault = false, isTripFixed = false, isTripPerPerson = true, TripPerPerson = 2, TripPerPersonPersons = 1 };
+			FloorData floor = m.Blocks[0].Floors[0];
+			floor.Use = FloorData.UseTypes.B1Industrial;
+			floor.mixedUseFloors.Add(new FloorData { Use = FloorData.UseTypes.B1Industrial, isOccupancyEstimated = false, OccupancyNumber = 374 });
+
+			MovementData.RecomputeTripGeneration(m, true);
+
+			// 374 B1 office workers at 2 trips a person a day.
+			Assert.Equal(748, floor.Movement.TripGenerationDaily.statsTotalTripNumber, 6);
+		}
+
+		[Fact]
 		public void TripTotalsOfManyBlocksAddUpOnEveryRun()
 		{
 			// An 8 x 8 grid of 100 m blocks, each 2 x 10 units at 1 trip a unit; blocks are added in parallel.
