@@ -154,7 +154,7 @@ namespace TorraVia.SunPosition
 			Add( "Caloocan, Philippines", 8, 14.65, 120.97 );
 			Add( "Cambridge, UK", 0, 52.21, 0.12 );
 			Add( "Campinas, Brazil", -3, -22.91, -47.06 );
-			Add( "Cape Town, South Africa", 5, -33.92, 18.44 );
+			Add( "Cape Town, South Africa", 2, -33.92, 18.44 );
 			Add( "Caracas, Venezuela", -4.5, 10.49, -66.9 );
 			Add( "Cardiff, UK", 0, 51.48, -3.18 );
 			Add( "Cartagena, Colombia", -5, 10.4, -75.5 );
@@ -167,7 +167,7 @@ namespace TorraVia.SunPosition
 			Add( "Changwon, South Korea", 9, 35.27, 128.66 );
 			Add( "Changzhou, China", 8, 31.78, 119.97 );
 			Add( "Chaoyang, China", 8, 41.58, 120.43 );
-			Add( "Charlotte, NC, USA", 5, 35.22, -80.84 );
+			Add( "Charlotte, NC, USA", -5, 35.22, -80.84 );
 			Add( "Chelyabinsk, Russia", 6, 55.15, 61.38 );
 			Add( "Chemnitz, Germany", 1, 50.83, 12.91 );
 			Add( "Chengdu, China", 8, 30.66, 104.06 );
@@ -285,7 +285,7 @@ namespace TorraVia.SunPosition
 			Add( "Hyderabad, India", 5.5, 17.39, 78.5 );
 			Add( "Ibadan, Nigeria", 1, 7.4, 3.92 );
 			Add( "Incheon, South Korea", 9, 37.48, 126.63 );
-			Add( "Indianapolis, IN, USA", -5, 39.77, 86.16 );
+			Add( "Indianapolis, IN, USA", -5, 39.77, -86.16 );
 			Add( "Indore, India", 5.5, 22.72, 75.86 );
 			Add( "Inverness, UK", 0, 57.48, -4.23 );
 			Add( "Isfahan, Iran", 3.5, 32.63, 51.65 );
@@ -344,7 +344,7 @@ namespace TorraVia.SunPosition
 			Add( "Madrid, Spain", 1, 40.41, -3.69 );
 			Add( "Madurai, India", 5.5, 9.8, 78.1 );
 			Add( "Maiduguri, Nigeria", 1, 11.83, 13.15 );
-			Add( "Manaus, Brazil", -4, 35.25, 115.45 );
+			Add( "Manaus, Brazil", -4, -3.10, -60.02 );
 			Add( "Manama, Bahrain", 3, 26.22, 50.58 );
 			Add( "Manchester, UK", 0, 53.48, -2.24 );
 			Add( "Manila, Phillipines", 8, 14.6, 120.98 );

@@ -15,5 +15,15 @@ namespace TorraVia.Tests.Units
 			Assert.Equal(cities[10].Latitude, cities[names[10]].Latitude);
 			Assert.Equal("Aachen, Germany", cities["Nowhere, Atlantis"].Name);
 		}
+
+		[Fact]
+		public void CitiesHaveTheirTimeZoneAndPosition()
+		{
+			CitiesData cities = new CitiesData();
+			Assert.Equal(2, cities["Cape Town, South Africa"].TimeZoneOffset);
+			CitiesData.CityInformation manaus = cities["Manaus, Brazil"];
+			Assert.Equal(-3.10, manaus.Latitude);
+			Assert.Equal(-60.02, manaus.Longitude);
+		}
 	}
 }
