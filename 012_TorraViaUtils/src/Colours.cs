@@ -290,11 +290,13 @@ namespace TorraVia.Utils
             return GetRandomColor(n);
         }
 
+        private static readonly Random RandomColorSeeds = new Random();
+
         public static Color GetRandomColor()
         {
-            // Seed is only the millisecond part of the clock, so there are only 1000 possible
-            // colours and calls in the same millisecond repeat.
-            return GetRandomColor(DateTime.Now.Millisecond);
+            // Each call takes the next seed from one Random kept for these calls, so successive
+            // calls give different colours.
+            lock (RandomColorSeeds) return GetRandomColor(RandomColorSeeds.Next());
         }
 
         public static Color GetRandomColor(int Seed)

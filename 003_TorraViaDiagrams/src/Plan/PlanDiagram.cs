@@ -1434,7 +1434,7 @@ namespace TorraVia.Diagrams.Plan
                     return new System.Drawing.SolidBrush(mainData.Settings.PlanSettings.DrawingBlockShadingColor); //Default brush
                 }
             }
-            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse)
+            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault)
             {
                 if (aBlockData.Type == BlockData.BlockTypes.Building)
                 {
@@ -1473,7 +1473,7 @@ namespace TorraVia.Diagrams.Plan
                 }
                 return new SolidBrush(DrawingBlockColor);
             }
-            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase)
+            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse)
             {
                 if (aBlockData.Type == BlockData.BlockTypes.Building)
                 {
@@ -1557,7 +1557,7 @@ namespace TorraVia.Diagrams.Plan
                     return mainData.Settings.PlanSettings.DrawingBlockShadingColor; //Default brush
                 }
             }
-            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase)
+            else if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse)
             {
                 return System.Drawing.Color.Gray;
             }
@@ -2391,9 +2391,9 @@ namespace TorraVia.Diagrams.Plan
                     Object = new GraphicsPath(intVertices, intTypes);
                     Object.Transform(TransformMatrix);
 
-                    // Under Phase, LandUse or Fixed block shading, the item's own Color1
+                    // Under LandUse, LandUseDefault or Fixed block shading, the item's own Color1
                     // is used. Other shading types use the colour from the item shading settings.
-                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
+                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
                     {
                         g.FillPath(new SolidBrush(CityItem.Color1), Object);
                     }
@@ -2423,7 +2423,7 @@ namespace TorraVia.Diagrams.Plan
                     Object = new GraphicsPath(intVertices, intTypes);
                     Object.Transform(TransformMatrix);
 
-                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Phase || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
+                    if (mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUse || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault || mainData.Settings.PlanSettings.BlockShadingSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.Fixed)
                     {
                         g.FillPath(new SolidBrush(CityItem.Color1), Object);
                     }

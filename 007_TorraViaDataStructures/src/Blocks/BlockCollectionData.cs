@@ -202,7 +202,7 @@ namespace TorraVia.DataStructures.Blocks
             // i.e. only colour a block if its use floor colour has not been set
 
             // if building
-            if (block.Type == BlockData.BlockTypes.PerimeterTerraced)
+            if (block.Type == BlockData.BlockTypes.PerimeterTerraced || block.Type == BlockData.BlockTypes.Detached)
             {
                 // The single | evaluates both operands. Either a default-coloured block or an
                 // explicit request for the default gives the default colour.
@@ -298,7 +298,7 @@ namespace TorraVia.DataStructures.Blocks
         // ___________________________________________________________________________
         public Color GetUseColour(BlockData aBlock, FloorData aFloor, bool isGetDefaultColour)
         {
-            if (aBlock.Type == BlockData.BlockTypes.PerimeterTerraced)
+            if (aBlock.Type == BlockData.BlockTypes.PerimeterTerraced || aBlock.Type == BlockData.BlockTypes.Detached)
             {
                 if (aBlock.isColorDefault | isGetDefaultColour)
                 {
@@ -503,7 +503,7 @@ namespace TorraVia.DataStructures.Blocks
             float xmin, xmax, ymin, ymax, zmin, zmax;
             foreach (BlockData aBlockData in this)
             {
-                if (aBlockData.Type == BlockData.BlockTypes.PerimeterTerraced ||
+                if (aBlockData.Type == BlockData.BlockTypes.Detached ||
                     aBlockData.Type == BlockData.BlockTypes.OpenSpace ||
                     aBlockData.Type == BlockData.BlockTypes.Mixed)
                 {
@@ -615,7 +615,7 @@ namespace TorraVia.DataStructures.Blocks
 
             foreach (BlockData aBlockData in this)
             {
-                if (aBlockData.Type == BlockData.BlockTypes.PerimeterTerraced ||
+                if (aBlockData.Type == BlockData.BlockTypes.Detached ||
                 aBlockData.Type == BlockData.BlockTypes.OpenSpace ||
                 aBlockData.Type == BlockData.BlockTypes.Mixed)
                 {
@@ -936,7 +936,7 @@ namespace TorraVia.DataStructures.Blocks
             {
                 // ALL BLOCKS - Open space, low rise, mid-rise, high rise, perimeter - are colored this way
 
-                if (this[blockIndex].Type == BlockData.BlockTypes.PerimeterTerraced || this[blockIndex].Type == BlockData.BlockTypes.OpenSpace)
+                if (this[blockIndex].Type == BlockData.BlockTypes.Detached || this[blockIndex].Type == BlockData.BlockTypes.OpenSpace)
                 {
                     // perimeter residential and open space
 
@@ -1051,7 +1051,7 @@ namespace TorraVia.DataStructures.Blocks
             {
                 // ALL BLOCKS - Open space, low rise, mid-rise, high rise, perimeter - are colored this way
 
-                if (this[blockIndex].Type == BlockData.BlockTypes.PerimeterTerraced || this[blockIndex].Type == BlockData.BlockTypes.OpenSpace || this[blockIndex].Type == BlockData.BlockTypes.Mixed)
+                if (this[blockIndex].Type == BlockData.BlockTypes.Detached || this[blockIndex].Type == BlockData.BlockTypes.OpenSpace || this[blockIndex].Type == BlockData.BlockTypes.Mixed)
                 {
                     // perimeter residential, mixed use and open space
 

@@ -111,6 +111,30 @@ namespace TorraVia.Tests.Diagrams
 		}
 
 		[Fact]
+		public void PlanFillsBlocksWithTheirPhaseColourAndDetachedHomesWithTheC3Colour()
+		{
+			MainDataStructure md = BuildModel();
+			BlockData home = new BlockData { ID = md.Blocks.NewBlockID(), Name = "Block B", Type = BlockData.BlockTypes.Detached, GroupID = md.Groups[0].ID, PhaseID = md.Phases.Add(new PhaseData { ID = md.Phases.NewPhaseID() }) };
+			home.Floors.Add(new FloorData { Name = "Ground", Use = FloorData.UseTypes.C3Residential });
+			home.OutsideCornerPoints = new[] { new Vector3(20, -40, 0), new Vector3(40, -40, 0), new Vector3(40, -20, 0), new Vector3(20, -20, 0) };
+			md.Blocks.Add(home);
+			md.Phases[0].ColorPhase = Color.Green;
+			md.Phases[1].ColorPhase = Color.Red;
+			PlanControl plan = new PlanControl { DrawingScale = 4 };
+			PointF[] p = { new PointF(30, 30), new PointF(30, -30) };
+			plan.aPlanDiagram.GetTransformMatrix(new Size(400, 400), md.Settings).TransformPoints(p);
+
+			md.Settings.PlanSettings.BlockShadingSettings.BlockShadingType = BlockShadingSettingsData.BlockShadingTypes.Phase;
+			Bitmap bmp = plan.GetBitmap(400, 400, md);
+			Assert.Equal(new[] { Color.Green.ToArgb(), Color.Red.ToArgb() }, p.Select(q => At(bmp, q).ToArgb()));
+
+			md.Settings.PlanSettings.BlockShadingSettings.BlockShadingType = BlockShadingSettingsData.BlockShadingTypes.LandUse;
+			Color c3 = md.Defaults.GetDefaultFloorUseColor(FloorData.UseTypes.C3Residential);
+			Assert.Equal(c3.ToArgb(), At(plan.GetBitmap(400, 400, md), p[1]).ToArgb());
+			Assert.NotEqual(c3, md.Defaults.GetDefaultFloorUseColor(FloorData.UseTypes.A1Retail));
+		}
+
+		[Fact]
 		public void PlanLegendAnd3DLegendListTheEntriesTheShadingProduced()
 		{
 			MainDataStructure md = BuildModel();
