@@ -11,6 +11,7 @@ using TorraVia.DataStructures.Corners;
 using TorraVia.DataStructures.Custom;
 using TorraVia.DataStructures.Events;
 using TorraVia.DataStructures.Network;
+using TorraVia.DataStructures.RouteObjects;
 using TorraVia.DataStructures.Routes;
 using TorraVia.DataStructures.Settings;
 using TorraVia.DataStructures.URBResource;
@@ -84,10 +85,21 @@ namespace TorraVia
 		/// </summary>
 		public void OpenModel(string path)
 		{
-			mainData = LoadModel(path);
+			MainDataStructure opened;
+			try { opened = LoadModel(path); }
+			catch (Exception e)
+			{
+				// A file that cannot be read as a model: the user is told, and the window keeps the
+				// open model, or opens a new one at the start.
+				MessageBox.Show(e.Message, "TorraVia", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				if (mainData != null) return;
+				opened = new MainDataStructure();
+				path = null;
+			}
+			mainData = opened;
 			// A saved model does not hold its derived geometry (route links and corners, block
-			// outlines and areas): it is rebuilt before the statistics, which the plan's statistic
-			// shadings read, and the shading library.
+			// outlines and areas, city item areas): it is rebuilt before the statistics, which the
+			// plan's statistic shadings read, and the shading library.
 			new NetworkParser().ParseNetwork(mainData.Blocks, mainData.Routes, mainData.Nodes, BlockSettingsDatabase.Instance.DefaultBlocks[0]);
 			foreach (RouteData r in mainData.Routes)
 				r.GenerateAttributes(mainData.Routes, mainData.Nodes, new CornerCollectionData(), mainData.Settings, true, true, false);
@@ -96,11 +108,27 @@ namespace TorraVia
 				b.SetOutsideCornerPoints(mainData.Routes);
 				b.RecomputeAllVariables(mainData.Routes, mainData.Nodes, mainData.Defaults, true);
 			}
+			foreach (CityItemData c in mainData.CityItems)
+				c.RecomputeAllVariables(mainData.Defaults);
 			StatsData.CalculateAllStatsVariables(mainData);
 			mainData.shadingLibrary.Initialize(mainData);
 			Open3DModel();
 			Text = path == null ? "TorraVia" : "TorraVia - " + Path.GetFileName(path);
 			RedrawDiagrams();
+			FitPlanToModel();
+		}
+
+		/// <summary>
+		/// Fits the plan to the screen rectangle of the model's nodes; an empty model keeps the plan
+		/// as it is. The plan's size is known once the window is shown.
+		/// </summary>
+		private void FitPlanToModel()
+		{
+			if (mainData.Nodes.Count == 0 || !Visible) return;
+			PointF[] p = mainData.Nodes.Select(n => new PointF(n.Position.X, n.Position.Y)).ToArray();
+			planView.aPlanDiagram.GetTransformMatrix(planView.Size, mainData.Settings).TransformPoints(p);
+			planView.ZoomToRectangle(System.Drawing.Rectangle.FromLTRB((int)Math.Floor(p.Min(q => q.X)), (int)Math.Floor(p.Min(q => q.Y)),
+				(int)Math.Ceiling(p.Max(q => q.X)), (int)Math.Ceiling(p.Max(q => q.Y))));
 		}
 
 		private void RedrawDiagrams()
@@ -152,6 +180,7 @@ namespace TorraVia
 			base.OnShown(e);
 			// The section's scale follows the control's width, known once the window is shown.
 			RedrawDiagrams();
+			FitPlanToModel();
 			if (!Direct3DDevice.Instance.InitializeGraphics(view3D))
 				return;
 			renderStructure = new RenderStructure(Direct3DDevice.Instance);
