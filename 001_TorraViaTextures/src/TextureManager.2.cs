@@ -369,6 +369,9 @@ namespace TorraVia.Textures
 	                }
 	                catch (Exception)
 	                {
+						ShadowMapTextureSurfaceOld.SafeDispose();
+						ShadowMapTextureOld.SafeDispose();
+						ShadowMapDepthStencilSurfaceOld.SafeDispose();
 						try
 						{
 		                    ShadowMapTextureOld = new Texture(device, ShadowMapSize, ShadowMapSize, 1, Usage.RenderTarget, Format.X8R8G8B8,
@@ -384,11 +387,11 @@ namespace TorraVia.Textures
 		                    // When quality 1 also fails in both formats, shadows are marked
 		                    // unavailable. The loop then ends with quality 0, and the clamp below
 		                    // restores it to 1.
+		                    ShadowMapTextureSurfaceOld.SafeDispose();
+		                    ShadowMapTextureOld.SafeDispose();
+		                    ShadowMapDepthStencilSurfaceOld.SafeDispose();
 		                    if (ShadowQuality == 1)
 		                    {
-			                    ShadowMapTextureSurfaceOld.SafeDispose();
-			                    ShadowMapTextureOld.SafeDispose();
-			                    ShadowMapDepthStencilSurfaceOld.SafeDispose();
 								ShadowsAvailable = false;
 		                    }
 						}

@@ -220,6 +220,8 @@ namespace TorraVia.Textures
             {
                 try
                 {
+                    SafeDispose(MainRenderTargetSurface);
+                    SafeDispose(MainDepthStencilSurface);
                     MainRenderTargetSurface = device.GetRenderTarget(0);
                     MainDepthStencilSurface = device.DepthStencilSurface;
                 }
@@ -316,6 +318,7 @@ namespace TorraVia.Textures
                     }
                     catch
                     {
+                        ReleaseShadowMapTextures();
                         try
                         {
                             DepthTexture = new Texture(device, device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, 1, Usage.RenderTarget, Format.X8R8G8B8, Pool.Default);
@@ -342,8 +345,8 @@ namespace TorraVia.Textures
                         }
                         catch
                         {
-                            // Only after both formats fail at the lowest quality is everything
-                            // released and shadows marked unavailable. The decrement below then
+                            // After both formats fail, whatever was created is released. Only at the
+                            // lowest quality are shadows also marked unavailable. The decrement below then
                             // brings quality to 0 and ends the loop.
                             if (ShadowQuality == 1)
                             {
@@ -362,6 +365,8 @@ namespace TorraVia.Textures
                                 SafeDispose(ShadowMapDisabledTexture);
                                 ShadowsAvaiable = false;
                             }
+                            else
+                                ReleaseShadowMapTextures();
                         }
                     }
                     ShadowQuality--;
@@ -440,6 +445,23 @@ namespace TorraVia.Textures
             }
         }
 
+        private void ReleaseShadowMapTextures()
+        {
+            SafeDispose(this.DepthTextureSurface);
+            SafeDispose(this.DepthTexture);
+            SafeDispose(ShadowMapTextureSurfaceOld);
+            SafeDispose(ShadowMapTextureOld);
+            SafeDispose(ShadowMapDepthStencilSurfaceOld);
+            SafeDispose(ShadowMapTextureSurface);
+            SafeDispose(ShadowMapTexture);
+            SafeDispose(ShadowMapDepthStencilSurface);
+            SafeDispose(ShadowMapDepthStencilTexture);
+            SafeDispose(ShadowMapOcclusionSurface);
+            SafeDispose(ShadowMapOcclusionTexture);
+            SafeDispose(ShadowMapDisabledSurface);
+            SafeDispose(ShadowMapDisabledTexture);
+        }
+
         public void ReleaseAllTextures()
         {
             SafeDispose(this.DefaultSkyBoxTexture);
@@ -456,6 +478,13 @@ namespace TorraVia.Textures
             SafeDispose(this.SSAOScreenSpacePositionSurface);
             SafeDispose(this.SSAOScreenSpaceNormalsSurface);
             SafeDispose(this.SSAOOcclusionSurface);
+            SafeDispose(this.SSAOODepthStencilSurface);
+            ReleaseShadowMapTextures();
+            SafeDispose(this.DashTexture);
+            SafeDispose(this.LensFlareTexture);
+            SafeDispose(this.LensFlareOnionTexture);
+            SafeDispose(this.LensFlareBurstTexture);
+            SafeDispose(this.RandomNormalMap);
             // Road textures are disposed, but the list entries stay in place until the next
             // ResetTextures clears them.
             for (int i = 0; i <= RoadTextures.Count - 1; i++)
