@@ -88,9 +88,12 @@ namespace TorraVia.PluginManager
         {
             // Returns a copy of the keys. Changing the list does not affect the manager.
             List<string> types = new List<string>();
-            foreach (KeyValuePair<string, T1> pair in instances)
+            lock (instances)
             {
-                types.Add(pair.Key);
+                foreach (KeyValuePair<string, T1> pair in instances)
+                {
+                    types.Add(pair.Key);
+                }
             }
             return types;
         }
@@ -104,9 +107,12 @@ namespace TorraVia.PluginManager
         {
             // An unknown type string returns default(T1), which is null for interface and class
             // types.
-            if (instances.ContainsKey(type))
+            lock (instances)
             {
-                return instances[type];
+                if (instances.ContainsKey(type))
+                {
+                    return instances[type];
+                }
             }
             return default(T1);
         }
@@ -176,7 +182,10 @@ namespace TorraVia.PluginManager
                     {
                         // A type string that is already registered makes Add throw. Plugins added
                         // before it stay, and the rest of the assembly is skipped.
-                        instances.Add(typeString, plugin);
+                        lock (instances)
+                        {
+                            instances.Add(typeString, plugin);
+                        }
                     }
                 }
             }
