@@ -59,9 +59,9 @@ namespace TorraVia.Diagrams.LegendLandUse
         {
             g.FillRectangle(Brushes.White, DrawingRectangle);
 
-            // With no block, or too little space, only a white background is left, and DrawnHeight
-            // keeps its last value.
-            if (DrawingRectangle.Width < 10 || DrawingRectangle.Height < 5 || aBlockData == null) return;
+            // With too little space only a white background is left, and with no block only the
+            // warning text, if any; in both cases DrawnHeight keeps its last value.
+            if (DrawingRectangle.Width < 10 || DrawingRectangle.Height < 5) return;
             
             // Draw warning text.
 
@@ -71,6 +71,7 @@ namespace TorraVia.Diagrams.LegendLandUse
                 g.DrawString(WarningText, aFont, Brushes.Black, DrawingRectangle.X + 0.5f * DrawingRectangle.Width - aSzF.Width * 0.5f, 10);
                 return;
             }
+            if (aBlockData == null) return;
 
             int rowval = DrawingRectangle.Y;
             int l0 = DrawingRectangle.X;
