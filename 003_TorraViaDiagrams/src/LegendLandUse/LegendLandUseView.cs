@@ -47,6 +47,7 @@ namespace TorraVia.Diagrams.LegendLandUse
             }
             if (this.OffscreenBitmap.Width != System.Math.Max(DrawingRectangle.Width, 1) || this.OffscreenBitmap.Height != System.Math.Max(DrawingRectangle.Height, 1))
             {
+                this.OffscreenBitmap.Dispose();
                 this.OffscreenBitmap = new Bitmap(System.Math.Max(DrawingRectangle.Width, 1), System.Math.Max(DrawingRectangle.Height, 1));
             }
             Graphics mGraph = Graphics.FromImage(this.OffscreenBitmap);

@@ -256,6 +256,7 @@ namespace TorraVia.Diagrams.Plan
             }
             if (OffscreenBitmap.Width != DrawingSize.Width || OffscreenBitmap.Height != Math.Max(DrawingSize.Height, 1))
             {
+                OffscreenBitmap.Dispose();
                 OffscreenBitmap = new Bitmap(DrawingSize.Width, Math.Max(DrawingSize.Height, 1));
             }
 
@@ -950,7 +951,7 @@ namespace TorraVia.Diagrams.Plan
                                             g.DrawPath(pen12, intGraphicsPath);
                                         }
                                     }
-                                    else
+                                    else if (IsDrawIt)
                                     {
                                         if (isPenDash)
                                         {

@@ -97,6 +97,7 @@ namespace TorraVia.Diagrams.Section
 			// the drawing rectangle one to one.
 			if (OffscreenBitmap.Width != DrawingRectangle.Width || OffscreenBitmap.Height != DrawingRectangle.Height)
 			{
+				OffscreenBitmap.Dispose();
 				OffscreenBitmap = new System.Drawing.Bitmap(DrawingRectangle.Width, DrawingRectangle.Height);
 			}
 			Graphics OffscreenGraphics = System.Drawing.Graphics.FromImage(OffscreenBitmap);
