@@ -691,7 +691,7 @@ namespace TorraVia.Diagrams.Section
 			// is big enough and the section has a direction. worldDistance is the world length
 			// across the full width: for example, 800 px at a scale of 4 px per unit gives 200
 			// units.
-			if(mainData.Settings.SectionSettings.SectionShowScale && DrawingSize.Height > 20 && DrawingSize.Width > 10 && ElementSegments != null && mainData.Settings.SectionSettings.SectionFromPosition != mainData.Settings.SectionSettings.SectionToPosition)
+			if(mainData != null && mainData.Settings.SectionSettings.SectionShowScale && DrawingSize.Height > 20 && DrawingSize.Width > 10 && ElementSegments != null && mainData.Settings.SectionSettings.SectionFromPosition != mainData.Settings.SectionSettings.SectionToPosition)
 			{
 				double worldDistance = DrawingSize.Width/aSectionView.DrawingScale;
 				aScaleView.Draw(MemoryGraphics, new System.Drawing.Rectangle(5,DrawingSize.Height - 20, DrawingSize.Width - 10, 20), aSectionView.DrawingScale, worldDistance, l_isImperial);

@@ -377,7 +377,7 @@ namespace TorraVia.Diagrams.Section
 
 			// With no segments, or when the section line starts and ends at the same point, there
 			// is no direction to project onto. A hint is shown instead.
-			if (ElementSegments == null || mainData.Settings.SectionSettings.SectionFromPosition == mainData.Settings.SectionSettings.SectionToPosition)
+			if (ElementSegments == null || mainData == null || mainData.Settings.SectionSettings.SectionFromPosition == mainData.Settings.SectionSettings.SectionToPosition)
 			{
 				string s = "No cross-section defined.";
 				SizeF szF = g.MeasureString(s, aFont);

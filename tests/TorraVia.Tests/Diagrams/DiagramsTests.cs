@@ -182,6 +182,10 @@ namespace TorraVia.Tests.Diagrams
 			Assert.Equal(profileTop(-10), profileTop(1.75f));
 			Assert.Equal(profileTop(1.75f) - 3, profileTop(3.7f));
 			Assert.Equal(profileTop(1.75f) - 3, profileTop(-3.7f));
+
+			// A section painted before it is given a model shows its hint.
+			using (SectionControl empty = new SectionControl { Size = new Size(300, 200) })
+				empty.DrawToBitmap(new Bitmap(300, 200), new Rectangle(0, 0, 300, 200));
 		}
 
 		[Fact]
