@@ -108,7 +108,10 @@ namespace TorraVia.Diagrams.Section
 		public void DrawOffScreen(Graphics g, Rectangle DrawingRectangle, SectionControl.ElementSegmentCollection ElementSegments, SectionControl.TreeInsertCollection Trees, MainDataStructure mainData)
 		{
 			DrawOffScreen(DrawingRectangle, ElementSegments, Trees, mainData);
-			g.DrawImageUnscaled(OffscreenBitmap, 0, 0, DrawingRectangle.Width, DrawingRectangle.Height);
+			if (OffscreenBitmap != null)
+			{
+				g.DrawImageUnscaled(OffscreenBitmap, 0, 0, DrawingRectangle.Width, DrawingRectangle.Height);
+			}
 		}
 
 		// *************************************************************
