@@ -64,7 +64,7 @@ namespace TorraVia.Diagrams.StreetscapePro
 
             // An altitude of 90 or more would put Tan at or past its pole, so no shadow is drawn
             // then.
-            if (aRoute.isShowShadow && aRoute.SunAltitude < 90)
+            if (aRoute.isShowShadow && aRoute.SunAltitude < 90 && aRoute.SunAltitude > 0)
             {
                 // Horizontal shadow length per unit of height across the street. For example, an
                 // azimuth 90 degrees off the orientation at 45 degrees altitude gives |1 / 1| = 1,
