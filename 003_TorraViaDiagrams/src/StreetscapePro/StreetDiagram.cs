@@ -80,18 +80,19 @@ namespace TorraVia.Diagrams.StreetscapePro
         Bitmap OffscreenBitmap = null;
         /// <summary>
         /// Renders into a cached bitmap, then copies it in one call so the control does not show a
-        /// half-drawn frame. The bitmap is replaced whenever the size changes, and its height is
-        /// kept at least 1 because a Bitmap cannot be zero high.
+        /// half-drawn frame. The bitmap is replaced whenever the size changes, and its width and
+        /// height are kept at least 1 because a Bitmap cannot be zero wide or high.
         /// </summary>
         public void DrawOffScreen(RouteData aRoute, Graphics g, Size DrawingSize)
         {
             if (OffscreenBitmap == null)
             {
-                OffscreenBitmap = new Bitmap(DrawingSize.Width, Math.Max(DrawingSize.Height, 1));
+                OffscreenBitmap = new Bitmap(Math.Max(DrawingSize.Width, 1), Math.Max(DrawingSize.Height, 1));
             }
-            if (OffscreenBitmap.Width != DrawingSize.Width || OffscreenBitmap.Height != Math.Max(DrawingSize.Height, 1))
+            if (OffscreenBitmap.Width != Math.Max(DrawingSize.Width, 1) || OffscreenBitmap.Height != Math.Max(DrawingSize.Height, 1))
             {
-                OffscreenBitmap = new Bitmap(DrawingSize.Width, Math.Max(DrawingSize.Height, 1));
+                OffscreenBitmap.Dispose();
+                OffscreenBitmap = new Bitmap(Math.Max(DrawingSize.Width, 1), Math.Max(DrawingSize.Height, 1));
             }
 
             Graphics BitGraphics = Graphics.FromImage(OffscreenBitmap);
@@ -358,6 +359,7 @@ namespace TorraVia.Diagrams.StreetscapePro
                     g.DrawImage(bmp, pgTopLeftX, pgTopLeftY);
                 }
                 catch { }
+                bmp.Dispose();
             }
             else
             {
@@ -414,6 +416,7 @@ namespace TorraVia.Diagrams.StreetscapePro
             gfx.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
             gfx.DrawImage(CachedBmp, new RectangleF(0, 0, ImageWidth, ImageHeight), new RectangleF(0.5f, 0.5f, CachedBmp.Width - 1, CachedBmp.Height - 1), GraphicsUnit.Pixel);
             gfx.Dispose();
+            CachedBmp.Dispose();
 
             return ResizedImage;
         }

@@ -204,6 +204,10 @@ namespace TorraVia.Tests.Diagrams
 
 			// 380 px between the margins for the 12 m route.
 			Assert.Equal(new[] { Color.Red.ToArgb(), Color.Green.ToArgb() }, ColoursDown(bmp, 10 + (int)(4.25 * 380 / 12), 0, 400).Concat(ColoursDown(bmp, 10 + (int)(7.75 * 380 / 12), 0, 400)));
+
+			// A control collapsed to no width still draws.
+			street.Width = 0;
+			street.Draw(route, md.ShadingCollection);
 		}
 
 		[Fact]
