@@ -46,7 +46,7 @@ namespace TorraVia.Diagrams.CurrentImage
             l_isLandscape = isLandscape;
             l_PaperSize = PaperSize;
 
-            this.DrawPrintPreview(this.CreateGraphics(), this.Size, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape, l_mainData);
+            using (Graphics g = this.CreateGraphics()) this.DrawPrintPreview(g, this.Size, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape, l_mainData);
         }
 
         protected override void OnPaint(PaintEventArgs pe)

@@ -102,7 +102,7 @@ namespace TorraVia.Diagrams.ImagePlacement
             set
             {
                 l_PointMiddleWorld = value;
-                this.DrawOffScreen(this.CreateGraphics(), new Rectangle(0, 0, this.Width, this.Height));
+                using (Graphics g = this.CreateGraphics()) this.DrawOffScreen(g, new Rectangle(0, 0, this.Width, this.Height));
             }
         }
 
@@ -221,7 +221,7 @@ namespace TorraVia.Diagrams.ImagePlacement
             pointMiddleWorld.Y -= (float)(dY / this.DrawingScale);
             this.PointMiddleWorld = pointMiddleWorld;
 
-            this.DrawOffScreen(this.CreateGraphics(), new Rectangle(0, 0, this.Width, this.Height));
+            using (Graphics g = this.CreateGraphics()) this.DrawOffScreen(g, new Rectangle(0, 0, this.Width, this.Height));
         }
 
         /// <summary>
@@ -243,6 +243,7 @@ namespace TorraVia.Diagrams.ImagePlacement
             l_PointMiddleWorld.X -= (float)(this.Width * 0.5f - (aZoomRectangle.Left + 0.5f * aZoomRectangle.Width)) / l_DrawingScale;
             l_PointMiddleWorld.Y -= (float)(this.Height * 0.5f - (aZoomRectangle.Top + 0.5f * aZoomRectangle.Height)) / l_DrawingScale;
             l_DrawingScale *= (float)Math.Min((float)this.Width / aZoomRectangle.Width, (float)this.Height / aZoomRectangle.Height);
+            MainGraphics.Dispose();
 
             this.DrawOffScreen(MainGraphics, new Rectangle(0, 0, this.Width, this.Height));
             MainGraphics.Dispose();

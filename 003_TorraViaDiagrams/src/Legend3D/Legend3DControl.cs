@@ -53,7 +53,7 @@ namespace TorraVia.Diagrams.Legend3D
 
             l_mainData = mainData;
             
-            DrawOffScreen(CreateGraphics(), new Rectangle(0,0,Width,Height), mainData);
+            using (Graphics g = CreateGraphics()) DrawOffScreen(g, new Rectangle(0,0,Width,Height), mainData);
         }
 
         protected override void OnPaint(PaintEventArgs e)

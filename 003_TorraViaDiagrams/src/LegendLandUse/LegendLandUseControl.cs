@@ -72,7 +72,7 @@ namespace TorraVia.Diagrams.LegendLandUse
                     l_DefaultLandUseColors[i] = aDefaultLandUseColors[i];
                 }
             }
-            DrawOffScreen(CreateGraphics(), new Rectangle(0,0,Width,Height), l_BlockData, l_DefaultLandUseColors);
+            using (Graphics g = CreateGraphics()) DrawOffScreen(g, new Rectangle(0,0,Width,Height), l_BlockData, l_DefaultLandUseColors);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace TorraVia.Diagrams.LegendLandUse
         public void RedrawControl(string WarningText)
         {
             l_WarningText = WarningText;
-            DrawOffScreen(CreateGraphics(), new Rectangle(0, 0, Width, Height), l_BlockData, l_DefaultLandUseColors);
+            using (Graphics g = CreateGraphics()) DrawOffScreen(g, new Rectangle(0, 0, Width, Height), l_BlockData, l_DefaultLandUseColors);
         }
 
         protected override void OnPaint(PaintEventArgs e)

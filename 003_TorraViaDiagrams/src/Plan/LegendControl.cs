@@ -54,7 +54,7 @@ namespace TorraVia.Diagrams.Plan
         {
             this.l_mainData = mainData;
             aLegendView.CompileLegendArrays(l_mainData);
-            this.DrawOffScreen(CreateGraphics(), new Rectangle(0, 0, Width, Height), mainData);
+            using (Graphics g = CreateGraphics()) this.DrawOffScreen(g, new Rectangle(0, 0, Width, Height), mainData);
         }
 
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)

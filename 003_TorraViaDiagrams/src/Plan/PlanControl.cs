@@ -104,11 +104,11 @@ namespace TorraVia.Diagrams.Plan
                 // Recentering repaints at once in whichever mode is active.
                 if (isPrintPreview)
                 {
-                    this.DrawPrintPreview(CreateGraphics(), Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
+                    using (Graphics g = CreateGraphics()) this.DrawPrintPreview(g, Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
                 }
                 else
                 {
-                    this.DrawOffScreen(CreateGraphics(), Size, l_mainData);
+                    using (Graphics g = CreateGraphics()) this.DrawOffScreen(g, Size, l_mainData);
                 }
             }
         }
@@ -136,7 +136,7 @@ namespace TorraVia.Diagrams.Plan
             this.aPlanDiagram.PointMiddleWorld.X -= dX / aPlanDiagram.DrawingScale;
             this.aPlanDiagram.PointMiddleWorld.Y -= dY / aPlanDiagram.DrawingScale;
 
-            this.DrawOffScreen(CreateGraphics(), Size, l_mainData);
+            using (Graphics g = CreateGraphics()) this.DrawOffScreen(g, Size, l_mainData);
         }
 
         public void DrawZoomRectangle(Rectangle aZoomRectangle)
@@ -207,11 +207,11 @@ namespace TorraVia.Diagrams.Plan
 
             if (isPrintPreview)
             {
-                this.DrawPrintPreview(CreateGraphics(), Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
+                using (Graphics g = CreateGraphics()) this.DrawPrintPreview(g, Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
             }
             else
             {
-                this.DrawOffScreen(CreateGraphics(), Size, l_mainData);
+                using (Graphics g = CreateGraphics()) this.DrawOffScreen(g, Size, l_mainData);
             }
 
 
@@ -222,17 +222,17 @@ namespace TorraVia.Diagrams.Plan
 
             if (isPrintPreview)
             {
-                this.DrawPrintPreview(CreateGraphics(), Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
+                using (Graphics g = CreateGraphics()) this.DrawPrintPreview(g, Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
             }
             else
             {
-                this.DrawOffScreen(CreateGraphics(), Size, l_mainData);
+                using (Graphics g = CreateGraphics()) this.DrawOffScreen(g, Size, l_mainData);
             }
         }
 
         public void RefreshControl()
         {
-            this.aPlanDiagram.RefreshOffScreen(CreateGraphics());
+            using (Graphics g = CreateGraphics()) this.aPlanDiagram.RefreshOffScreen(g);
         }
 
 

@@ -537,7 +537,7 @@ namespace TorraVia.Diagrams.Section
 			// centre slides along the line. dY is ignored.
 			aSectionView.PointMiddleWorld.X -= dX * sU.X / aSectionView.DrawingScale; 
             aSectionView.PointMiddleWorld.Y -= dX * sU.Y / aSectionView.DrawingScale;
-			DrawOffScreen(CreateGraphics(), Size, l_mainData );
+			using (Graphics g = CreateGraphics()) DrawOffScreen(g, Size, l_mainData );
 		}
 		
 		public void DrawZoomRectangle(System.Drawing.Rectangle aZoomRectangle)
@@ -624,11 +624,11 @@ namespace TorraVia.Diagrams.Section
 			// overload can redraw the preview without being given them again.
 			if(isPrintPreview)
 			{
-				DrawPrintPreview(CreateGraphics(), Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
+				using (Graphics g = CreateGraphics()) DrawPrintPreview(g, Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
 			}
 			else
 			{
-				DrawOffScreen(CreateGraphics(), Size, l_mainData );
+				using (Graphics g = CreateGraphics()) DrawOffScreen(g, Size, l_mainData );
 			}
 			
 		}
@@ -638,11 +638,11 @@ namespace TorraVia.Diagrams.Section
 			l_mainData = mainData;		
 			if(isPrintPreview)
 			{
-				DrawPrintPreview(CreateGraphics(), Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
+				using (Graphics g = CreateGraphics()) DrawPrintPreview(g, Size, l_mainData, l_PaperSize, l_PageBounds, l_PageMargins, l_isLandscape);
 			}
 			else
 			{
-				DrawOffScreen(CreateGraphics(), Size, l_mainData );
+				using (Graphics g = CreateGraphics()) DrawOffScreen(g, Size, l_mainData );
 			}
 		}
 #endregion

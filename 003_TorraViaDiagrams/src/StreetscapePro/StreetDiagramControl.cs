@@ -39,7 +39,8 @@ namespace TorraVia.Diagrams.StreetscapePro
 					}
 				else if (value)
 					{
-					aStreetDiagram.DrawOffScreen(l_RouteData, this.CreateGraphics(), new Size(this.Width, this.Height));
+					using (Graphics g = this.CreateGraphics())
+						aStreetDiagram.DrawOffScreen(l_RouteData, g, new Size(this.Width, this.Height));
 					}
 				}
 			}
@@ -422,7 +423,8 @@ namespace TorraVia.Diagrams.StreetscapePro
 					// causes one more pass instead of being lost.
 					this.isRedrawRequired = false;
 
-					aStreetDiagram.DrawOffScreen(l_RouteData, this.CreateGraphics(),new Size(this.Width,this.Height));
+					using (Graphics g = this.CreateGraphics())
+						aStreetDiagram.DrawOffScreen(l_RouteData, g,new Size(this.Width,this.Height));
 					}
 				// Polls every 50 ms, so a redraw can lag a request by up to about that long.
 				Thread.Sleep(50);
