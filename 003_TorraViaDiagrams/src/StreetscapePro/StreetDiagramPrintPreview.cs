@@ -63,6 +63,8 @@ namespace TorraVia.Diagrams.StreetscapePro
 				if (this.RedrawRequired && this.Created)
                     {
                     this.RedrawRequired = false;
+                    lock (typeof(RouteData))
+                    {
                     // The view options are taken from the copied route on every pass, so the
                     // preview always follows the route's settings and not any values set on
                     // aStreetDiagram directly.
@@ -76,7 +78,11 @@ namespace TorraVia.Diagrams.StreetscapePro
                     aStreetDiagram.ShowTreesShaded = l_RouteData.ShowTreesShaded;
                     aStreetDiagram.ShowVehicles = l_RouteData.ShowVehicles;
 
-                    aStreetDiagram.DrawPrintPreview(l_RouteData, this.CreateGraphics(), new Size(this.Width, this.Height), PageSettings, l_RouteData.PrintFitToPage, l_RouteData.PrintScale);
+                    using (Graphics l_Graphics = this.CreateGraphics())
+                        {
+                        aStreetDiagram.DrawPrintPreview(l_RouteData, l_Graphics, new Size(this.Width, this.Height), PageSettings, l_RouteData.PrintFitToPage, l_RouteData.PrintScale);
+                        }
+                    }
                     }
                 Thread.Sleep(200);
                 }
@@ -90,7 +96,7 @@ namespace TorraVia.Diagrams.StreetscapePro
         public void Draw(RouteData aRoute, System.Drawing.Printing.PageSettings pgSettings)
             {
             // Copy and page settings are swapped under a lock on the RouteData type. The draw loop
-            // reads them without taking this lock.
+            // reads them under the same lock.
             lock (typeof(RouteData))
                 {
 				RouteData.Copy(aRoute,l_RouteData);
