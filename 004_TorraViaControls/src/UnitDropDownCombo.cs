@@ -251,6 +251,15 @@ namespace TorraVia.Controls
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                TorraVia.Units.UnitService.Instance.onUnitSystemChanged -= Instance_onUnitSystemChanged;
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// This method is called when the input has changed. An input verification is performed.
         /// </summary>

@@ -21,7 +21,7 @@ namespace TorraVia.Controls
         };
 
         /// <summary>Holds the label type (Text and unit / Text only / Unit only).</summary>
-        private LabelTypes l_LabelType = LabelTypes.UnitOnly;
+        private LabelTypes l_LabelType = LabelTypes.TextAndUnit;
 
         public enum SeparatorTypes
         {
@@ -33,7 +33,7 @@ namespace TorraVia.Controls
         };
 
         /// <summary>Holds the separator type (Brackets / Comma / Space / Dash / Doublecolon).</summary>
-        private SeparatorTypes l_SeparatorType = SeparatorTypes.Space;
+        private SeparatorTypes l_SeparatorType = SeparatorTypes.Comma;
 
         /// <summary>Holds the name of the measurement attached to this label.</summary>
         private string l_MeasurementName = "";
@@ -129,7 +129,7 @@ namespace TorraVia.Controls
                 //Offset the label from the actual window
                 this.Padding = new System.Windows.Forms.Padding(this.Padding.Left + 3, this.Padding.Top, this.Padding.Right, this.Padding.Bottom);
                 // The constructor runs before designer properties are set, so this first pass
-                // shows only the default measurement's unit.
+                // shows the label with its default settings.
                 this.UpdateText();
             }
             catch
@@ -139,6 +139,10 @@ namespace TorraVia.Controls
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                TorraVia.Units.UnitService.Instance.onUnitSystemChanged -= Instance_onUnitSystemChanged;
+            }
             base.Dispose(disposing);
         }
 

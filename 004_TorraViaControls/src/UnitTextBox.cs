@@ -120,6 +120,15 @@ namespace TorraVia.Controls
 			}
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				UnitService.Instance.onUnitSystemChanged -= new UnitService.UnitSystemChanged(this.Instance_onUnitSystemChanged);
+			}
+			base.Dispose(disposing);
+		}
+
 		protected string prevText = "";
 		protected int prevPosition = 0;
 		

@@ -109,6 +109,15 @@ namespace TorraVia.Controls
 			}
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				UnitService.Instance.onUnitSystemChanged -= new UnitService.UnitSystemChanged(this.Instance_onUnitSystemChanged);
+			}
+			base.Dispose(disposing);
+		}
+
 		private void UnitUpDown_TextChanged(object sender, EventArgs e)
 		{
 			if (!l_UpdateLocked)

@@ -17,6 +17,10 @@ namespace TorraVia.Controls
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                TorraVia.Units.UnitService.Instance.onUnitSystemChanged -= Instance_onUnitSystemChanged;
+            }
             base.Dispose(disposing);
         }
 
