@@ -212,8 +212,8 @@ namespace TorraVia.Units
 			}
 		}
 		/// <summary>
-		/// The symbol only selects the first measurement containing it. The conversion then uses
-		/// that measurement's current unit, not the unit carrying the symbol.
+		/// The symbol selects the first unit carrying it. The conversion then uses that unit,
+		/// not the measurement's current unit.
 		/// </summary>
 		public double ConvertToSISymbol(double Val, string unitSymbol)
 		{
@@ -223,14 +223,14 @@ namespace TorraVia.Units
 				{
 					if(u.Symbol == unitSymbol )
 					{
-						return (Val-m.CurrentUnit.Offset)/m.CurrentUnit.Scale;
+						return (Val-u.Offset)/u.Scale;
 					}
 				}
 			}
 			return Val;
 		}
 		/// <summary>
-		/// As in ConvertToSISymbol, the matched measurement's current unit does the conversion.
+		/// As in ConvertToSISymbol, the unit carrying the symbol does the conversion.
 		/// </summary>
 		public double ConvertFromSISymbol(double ValSI, string unitSymbol)
 		{
@@ -240,7 +240,7 @@ namespace TorraVia.Units
 				{
 					if(u.Symbol == unitSymbol )
 					{
-						return ValSI*m.CurrentUnit.Scale+m.CurrentUnit.Offset;
+						return ValSI*u.Scale+u.Offset;
 					}
 				}
 			}

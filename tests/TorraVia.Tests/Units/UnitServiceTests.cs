@@ -22,6 +22,9 @@ namespace TorraVia.Tests.Units
 			Assert.Equal(2.5, units.ConvertFromSI(2.5, "Length"), 9);
 			Assert.Equal(2.5, units.ConvertFromSI(25000, "LargeArea"), 9);
 			Assert.True(units.isCurrentSystemMetric());
+			// A symbol converts by its own unit, whatever the current system.
+			Assert.Equal(3.048, units.ConvertToSISymbol(10.0, "ft"), 6);
+			Assert.Equal(10.0, units.ConvertFromSISymbol(3.048, "ft"), 6);
 
 			units.SetUnitSystem("Imperial");
 			Assert.Equal("ft", units.GetCurrentSymbol("Length"));
