@@ -233,11 +233,11 @@ namespace TorraVia.RenderStructures.Blocks
             // The colour strip must be set before Clear and the builders run. Every u coordinate
             // below is index / NColours.
             colorStrip = blockCollection.SetColorArray(mainData.Settings.BlockShading3DSettings.BlockShadingType);
-            int NColours = colorStrip.Length;
             this.Clear();
 
             if (colorStrip == null)
                 return;
+            int NColours = colorStrip.Length;
 
             // Perimeter sides and tops, building sides and tops, open spaces, then setbacks. The
             // builders append new RenderObjects, which is why SetMaterials runs last.
@@ -371,6 +371,8 @@ namespace TorraVia.RenderStructures.Blocks
                         {
                             // Wraps the last point back to the first so the outline is closed.
                             int jp1 = j == block.RoofPolygon.Length - 1 ? 0 : j + 1;
+                            baseheight = block.FloorBaseHeight(0);
+                            if (block.NumberOfBasements > 0) baseheight = block.BasementBaseHeight(block.NumberOfBasements - 1);
                             // Ground strip from min(base, 0) up to the lowest base. It closes the
                             // gap under a raised block and is flat when the base is below zero. u
                             // of 1.5 / NColours samples the centre of texel 1.
@@ -459,11 +461,12 @@ namespace TorraVia.RenderStructures.Blocks
                                         for (int j = 0; j < block.InsideCornerPointsArray[p].Length; j++)
                                         {
                                             int jp1 = j == block.InsideCornerPointsArray[p].Length - 1 ? 0 : j + 1;
+                                            baseheight = block.FloorBaseHeight(0);
+                                            if (block.NumberOfBasements > 0) baseheight = block.BasementBaseHeight(block.NumberOfBasements - 1);
 
                                             // The ground strip here samples u = 1 / NColours, the
                                             // edge between texels 0 and 1, unlike the 1.5 /
-                                            // NColours of outer walls. baseheight is whatever
-                                            // value the outer-wall loop left it at.
+                                            // NColours of outer walls.
                                             floatToByteConverter.WritePositionNormalTexturedVertex(i, new Vector3(block.InsideCornerPointsArray[p][j].X, block.InsideCornerPointsArray[p][j].Y, Math.Min(baseheight, 0)), new Vector3(), 1.0f / NColours, 0.0f); i++;
                                             floatToByteConverter.WritePositionNormalTexturedVertex(i, new Vector3(block.InsideCornerPointsArray[p][j].X, block.InsideCornerPointsArray[p][j].Y, baseheight), new Vector3(), 1.0f / NColours, 1.0f); i++;
 
@@ -1008,6 +1011,7 @@ namespace TorraVia.RenderStructures.Blocks
                     ro.FloorIndexThresholds.Clear();
 
                     int i = 0;
+                    int k = 0;
 
                     for (int nRP = 0; nRP < blocksAllObjects[nmo].Count; nRP++)
                     {
@@ -1016,10 +1020,11 @@ namespace TorraVia.RenderStructures.Blocks
                         Vector3[] triangulatedRoofPolygon = polygonsAll[nmo][nRP];
                         float colourindex = (float)((colourAll[nmo][nRP] + 0.5f) / colorStrip.Length);
 
-                        // All thresholds for setbacks are written at triangle 0.
-                        ro.BlockIDThresholds.Add(new RenderObject.AttributeThreshold(block.ID, 0));
-                        ro.GroupIDThresholds.Add(new RenderObject.AttributeThreshold(block.GroupID, 0));
-                        ro.PhaseIDThresholds.Add(new RenderObject.AttributeThreshold(block.PhaseID, 0));
+                        // Thresholds for setbacks are written at the block's first triangle.
+                        ro.BlockIDThresholds.Add(new RenderObject.AttributeThreshold(block.ID, k));
+                        ro.GroupIDThresholds.Add(new RenderObject.AttributeThreshold(block.GroupID, k));
+                        ro.PhaseIDThresholds.Add(new RenderObject.AttributeThreshold(block.PhaseID, k));
+                        k += triangulatedRoofPolygon.Length - 2;
 
                         for (int n = 0; n < triangulatedRoofPolygon.Length; n++)
                         {
