@@ -438,7 +438,7 @@ namespace TorraVia.RenderStructures
 
             // Models are converted to the left-handed convention that Direct3D 9 uses, and the
             // winding is flipped so front faces stay front-facing.
-            Assimp.Scene scene = context.ImportFile(fileName, Assimp.PostProcessSteps.MakeLeftHanded | Assimp.PostProcessSteps.FlipWindingOrder);
+            Assimp.Scene scene = context.ImportFile(fileName, Assimp.PostProcessSteps.MakeLeftHanded | Assimp.PostProcessSteps.FlipWindingOrder | Assimp.PostProcessSteps.Triangulate);
 
             context.Dispose();
 
@@ -477,7 +477,7 @@ namespace TorraVia.RenderStructures
 
                 // The ".x" hint tells the importer the stream's format, so the stream is expected
                 // to hold that format.
-                scene = context.ImportFileFromStream(fs, Assimp.PostProcessSteps.MakeLeftHanded | Assimp.PostProcessSteps.FlipWindingOrder, ".x");
+                scene = context.ImportFileFromStream(fs, Assimp.PostProcessSteps.MakeLeftHanded | Assimp.PostProcessSteps.FlipWindingOrder | Assimp.PostProcessSteps.Triangulate, ".x");
             }
             
 

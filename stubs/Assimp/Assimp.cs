@@ -12,6 +12,7 @@ namespace Assimp
     public enum PostProcessSteps
     {
         MakeLeftHanded = 0x4,
+        Triangulate = 0x8,
         FlipWindingOrder = 0x1000000
     }
 
