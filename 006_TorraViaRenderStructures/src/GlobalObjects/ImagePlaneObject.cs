@@ -78,6 +78,7 @@ namespace TorraVia.RenderStructures.GlobalObjects
             }
 
             //create quad plane mesh
+            if (objectMesh != null && !objectMesh.IsDisposed) objectMesh.Dispose();
             this.objectMesh = new CustomMesh(2, 4, MeshFlags.Managed, VertexFormat.Position | VertexFormat.Normal | VertexFormat.Texture1, device);
             using (var vertices = this.objectMesh.VertexBuffer.Lock(0, 0, 0))
             {
