@@ -97,8 +97,8 @@ namespace TorraVia.RenderStructures.GraphicsObjects
             sinIsovist = new float[nIsovistMarkerAzimuths];
             for (int i = 0; i < nIsovistMarkerAzimuths; i++)
             {
-                cosIsovist[i] = (float)Math.Sin(2 * Math.PI * i / nIsovistMarkerAzimuths);
-                sinIsovist[i] = (float)Math.Cos(2 * Math.PI * i / nIsovistMarkerAzimuths);
+                cosIsovist[i] = (float)Math.Cos(2 * Math.PI * i / nIsovistMarkerAzimuths);
+                sinIsovist[i] = (float)Math.Sin(2 * Math.PI * i / nIsovistMarkerAzimuths);
             }
         }
 
