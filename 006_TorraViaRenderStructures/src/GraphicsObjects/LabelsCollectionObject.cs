@@ -58,7 +58,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
             }
 
             // The font is built on the first call and rebuilt only when the font description
-            // changes, which is compared through ToString.
+            // changes, which is compared through Equals.
             if(font == null)
             {
                 font = SharpDXUtils.CreateDXFont(device, labelsFont);
@@ -67,7 +67,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                 lastUsedFont = (System.Drawing.Font)labelsFont.Clone();
             }
 
-            if (lastUsedFont != null && lastUsedFont.ToString() != labelsFont.ToString())
+            if (lastUsedFont != null && !lastUsedFont.Equals(labelsFont))
             {
                 if (font != null && !font.IsDisposed)
                 {
@@ -100,6 +100,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                     // Project returns viewport pixels; the cast truncates, so a label can be off
                     // by up to one pixel.
                     projectedVector = Vector3.Project(projectedVector, device.Viewport.X, device.Viewport.Y, device.Viewport.Width, device.Viewport.Height, device.Viewport.MinDepth, device.Viewport.MaxDepth, matWorld * matView * matProjection);
+                    if (projectedVector.Z < device.Viewport.MinDepth || projectedVector.Z > device.Viewport.MaxDepth) continue;
                     positions.Add(new System.Drawing.Point((int)projectedVector.X, (int)projectedVector.Y));
                     labels.Add(block.statLabelText);
                 }
@@ -114,6 +115,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                 {
                     projectedVector = cityItem.Position;
                     projectedVector = Vector3.Project(projectedVector, device.Viewport.X, device.Viewport.Y, device.Viewport.Width, device.Viewport.Height, device.Viewport.MinDepth, device.Viewport.MaxDepth, matWorld * matView * matProjection);
+                    if (projectedVector.Z < device.Viewport.MinDepth || projectedVector.Z > device.Viewport.MaxDepth) continue;
                     positions.Add(new System.Drawing.Point((int)projectedVector.X, (int)projectedVector.Y));
                     labels.Add(cityItem.CityItemBlockData.statLabelText);
                 }
@@ -129,6 +131,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                     projectedVector = Vector3.Add(route.fromPosition, route.toPosition);
                     projectedVector = Vector3.Multiply(projectedVector, 0.5f);
                     projectedVector = Vector3.Project(projectedVector, device.Viewport.X, device.Viewport.Y, device.Viewport.Width, device.Viewport.Height, device.Viewport.MinDepth, device.Viewport.MaxDepth, matWorld * matView * matProjection);
+                    if (projectedVector.Z < device.Viewport.MinDepth || projectedVector.Z > device.Viewport.MaxDepth) continue;
                     positions.Add(new System.Drawing.Point((int)projectedVector.X, (int)projectedVector.Y));
                     labels.Add(route.statLabelText);
                 }
