@@ -15,10 +15,10 @@ namespace TorraVia.RenderStructures
         {
             VertexBuffer.Lock(0, 0, LockFlags.None)
                 .WriteRange(new CustomVertex.PositionColored[] {
-                    new CustomVertex.PositionColored(new Vector3(-1,-1,0), new SharpDX.Color(1,0,0,1) ),
-                    new CustomVertex.PositionColored(new Vector3(-1,1,0), new SharpDX.Color(0,1,0,1) ),
-                    new CustomVertex.PositionColored(new Vector3(1,1,0), new SharpDX.Color(0,0,1,1) ),
-                    new CustomVertex.PositionColored(new Vector3(1,-1,0), new SharpDX.Color(1,1,1,1) ),
+                    new CustomVertex.PositionColored(new Vector3(-1,-1,0), new SharpDX.Color(1f,0f,0f,1f) ),
+                    new CustomVertex.PositionColored(new Vector3(-1,1,0), new SharpDX.Color(0f,1f,0f,1f) ),
+                    new CustomVertex.PositionColored(new Vector3(1,1,0), new SharpDX.Color(0f,0f,1f,1f) ),
+                    new CustomVertex.PositionColored(new Vector3(1,-1,0), new SharpDX.Color(1f,1f,1f,1f) ),
                 });
             VertexBuffer.Unlock();
 
