@@ -1102,7 +1102,7 @@ namespace TorraVia.RenderStructures
             // Corners are taken back to world space with the inverse camera orientation, so
             // frustumCornersWS is overwritten here and read by the centre sum and the light
             // transform below.
-            Vector3.TransformCoordinate(frustumCornersWS, ref invCam, splitFrustumCornersVS);
+            Vector3.TransformCoordinate(splitFrustumCornersVS, ref invCam, frustumCornersWS);
 
             Vector3 frustumCenter = new Vector3(0, 0, 0);
             for (int i = 0; i < 8; i++)
