@@ -324,6 +324,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                                     ColorIndex[l] = TreeCollectionObject.AddColorToArrayList(this.ColorArray, RouteCollection[s][t].TreesCanopyColor);
                                     TrunkColorIndex[l] = TreeCollectionObject.AddColorToArrayList(this.ColorArray, RouteCollection[s][t].TreesTrunkColor);
                                     this.RouteIDPerTree[l] = RouteCollection[s].ID;
+                                    this.TreeIDPerTree[l] = 0;
                                     this.PhaseIDPerTree[l] = RouteCollection[s].PhaseID;
                                     this.GroupIDPerTree[l] = RouteCollection[s].GroupID;
                                     l++;
@@ -346,6 +347,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                                         ColorIndex[l] = TreeCollectionObject.AddColorToArrayList(this.ColorArray, RouteCollection[s][t].TreesCanopyColor);
                                         TrunkColorIndex[l] = TreeCollectionObject.AddColorToArrayList(this.ColorArray, RouteCollection[s][t].TreesTrunkColor);
                                         this.RouteIDPerTree[l] = RouteCollection[s].ID;
+                                        this.TreeIDPerTree[l] = 0;
                                         this.GroupIDPerTree[l] = RouteCollection[s].GroupID;
                                         this.PhaseIDPerTree[l] = RouteCollection[s].PhaseID;
                                         l++;
@@ -366,6 +368,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                 ColorIndex[l] = TreeCollectionObject.AddColorToArrayList(this.ColorArray, TreeCollection[v].Color);
                 TrunkColorIndex[l] = TreeCollectionObject.AddColorToArrayList(this.ColorArray, TreeCollection[v].TrunkColor);
                 this.TreeIDPerTree[l] = TreeCollection[v].ID;
+                this.RouteIDPerTree[l] = 0;
                 this.GroupIDPerTree[l] = TreeCollection[v].GroupID;
                 this.PhaseIDPerTree[l] = TreeCollection[v].PhaseID;
                 l++;
@@ -391,6 +394,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                                 // HighlightTrees adds selected block IDs to the node list, so
                                 // selecting a block highlights its trees.
                                 this.TreeIDPerTree[l] = BlockCollection[w].ID;
+                                this.RouteIDPerTree[l] = 0;
                                 GroupIDPerTree[l] = BlockCollection[w].GroupID;
                                 this.PhaseIDPerTree[l] = BlockCollection[w].PhaseID;
                                 l++;
