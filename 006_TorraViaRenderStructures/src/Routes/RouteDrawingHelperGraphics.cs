@@ -129,12 +129,12 @@ namespace TorraVia.RenderStructures.Routes
         /// </summary>
         public void ClearAll()
         {
-            linesDrawing.Clear();
-            linesSelected.Clear();
-            linesSnapTo.Clear();
-            helperStringSnaps.Clear();
-            linesModify.Clear();
-            linesReferenceNode.Clear();
+            lock (linesDrawing) linesDrawing.Clear();
+            lock (linesSelected) linesSelected.Clear();
+            lock (linesSnapTo) linesSnapTo.Clear();
+            lock (helperStringSnaps) helperStringSnaps.Clear();
+            lock (linesModify) linesModify.Clear();
+            lock (linesReferenceNode) linesReferenceNode.Clear();
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace TorraVia.RenderStructures.Routes
         /// </summary>
         public void UpdateReferenceNode(Device device, Vector3 nodePosition)
         {
-            linesReferenceNode.Clear();
+            lock (linesReferenceNode) linesReferenceNode.Clear();
 
             int segments = 24;
             float innerRadius = 0.6f;
@@ -181,7 +181,7 @@ namespace TorraVia.RenderStructures.Routes
 
         public void UpdateModify(Device device, ModifyData modifyData)
         {
-            linesModify.Clear();
+            lock (linesModify) linesModify.Clear();
 
             if (modifyData == null)
             {
@@ -196,7 +196,7 @@ namespace TorraVia.RenderStructures.Routes
 
         public void UpdateDrawing(Device device, MainDataStructure mainData, RouteData drawingRoute)
         {
-            linesDrawing.Clear();
+            lock (linesDrawing) linesDrawing.Clear();
 
             if (drawingRoute != null)
             {
@@ -211,8 +211,8 @@ namespace TorraVia.RenderStructures.Routes
         /// </summary>
         public void UpdateSnapTo(Device device, MainDataStructure mainData, RouteData snapToRoute, Vector3 snapPoint, bool isPerpendicular, double conversionFactor)
         {
-            linesSnapTo.Clear();
-            helperStringSnaps.Clear();
+            lock (linesSnapTo) linesSnapTo.Clear();
+            lock (helperStringSnaps) helperStringSnaps.Clear();
 
             if (snapToRoute != null)
             {
@@ -296,8 +296,8 @@ namespace TorraVia.RenderStructures.Routes
         /// </summary>
         public void UpdateSnapToReferenceNode(Device device, MainDataStructure mainData, Vector3 referenceNodePosition, Vector3 snapPoint)
         {
-            linesSnapTo.Clear();
-            helperStringSnaps.Clear();
+            lock (linesSnapTo) linesSnapTo.Clear();
+            lock (helperStringSnaps) helperStringSnaps.Clear();
 
             AddLine(device, linesSnapTo, referenceNodePosition, snapPoint, SharpDX.Color.White);
 
@@ -349,8 +349,8 @@ namespace TorraVia.RenderStructures.Routes
         /// </summary>
         public void UpdateSnapTo(Device device, MainDataStructure mainData, Vector3 snapPoint, string drawingDirection)
         {
-            linesSnapTo.Clear();
-            helperStringSnaps.Clear();
+            lock (linesSnapTo) linesSnapTo.Clear();
+            lock (helperStringSnaps) helperStringSnaps.Clear();
 
             Vector3 snapLine = Vector3.Subtract(snapPoint, mainData.Defaults.DefaultRoute.fromPosition);
 
@@ -374,8 +374,8 @@ namespace TorraVia.RenderStructures.Routes
         /// </summary>
         public void UpdateSnapTo(Device device, MainDataStructure mainData, Vector3 snapPoint, RouteData snapToRoute, string drawingDirection)
         {
-            linesSnapTo.Clear();
-            helperStringSnaps.Clear();
+            lock (linesSnapTo) linesSnapTo.Clear();
+            lock (helperStringSnaps) helperStringSnaps.Clear();
 
             Vector3 snapLine = Vector3.Subtract(snapPoint, mainData.Defaults.DefaultRoute.fromPosition);
 
@@ -395,8 +395,8 @@ namespace TorraVia.RenderStructures.Routes
         /// </summary>
         public void UpdateSnapToOffsetRoute(Device device, Vector3 anchorPoint, Vector3 anchorPointOffset, RouteData offsetRoute, double conversionFactor)
         {
-            linesSnapTo.Clear();
-            helperStringSnaps.Clear();
+            lock (linesSnapTo) linesSnapTo.Clear();
+            lock (helperStringSnaps) helperStringSnaps.Clear();
 
             AddLine(device, linesSnapTo, anchorPoint, anchorPointOffset, SharpDX.Color.White);
 
@@ -410,7 +410,7 @@ namespace TorraVia.RenderStructures.Routes
 
         public void UpdateSelected(Device device, MainDataStructure mainData)
         {
-            linesSelected.Clear();
+            lock (linesSelected) linesSelected.Clear();
 
             for (int i = 0; i < mainData.Selection.RouteCollection.Count; i++)
             {
