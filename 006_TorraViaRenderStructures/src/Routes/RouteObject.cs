@@ -396,7 +396,7 @@ namespace TorraVia.RenderStructures.Routes
                 TransLinearray[currentLine++].Position = new Vector3(routeData.toPosition.X, routeData.toPosition.Y, routeData.toPosition.Z + 0);
 
                 // Buffer size is 3 lines * 2 vertices * the PositionOnly stride.
-                vbBoundaryNormal = new VertexBuffer(device, numberOfBoundaryLinesNormal * 2 * CustomVertex.PositionOnly.StrideSize, Usage.Dynamic, CustomVertex.PositionOnly.Format, Pool.Managed);
+                vbBoundaryNormal = new VertexBuffer(device, numberOfBoundaryLinesNormal * 2 * CustomVertex.PositionOnly.StrideSize, Usage.WriteOnly, CustomVertex.PositionOnly.Format, Pool.Managed);
                 using (DataStream data = vbBoundaryNormal.Lock(0, 0, LockFlags.None))
                 {
                     data.WriteRange(TransLinearray);
