@@ -171,6 +171,8 @@ namespace TorraVia.RenderStructures.Subdivs
             }
 
             // Old buffers are dropped and rebuilt on every call; nothing is kept between updates.
+            if (this.vbRoutes != null) this.vbRoutes.Dispose();
+            if (this.vbRoutesSelected != null) this.vbRoutesSelected.Dispose();
             this.vbRoutes = null;
             this.vbRoutesSelected = null;
             CustomVertex.PositionColored[] vertices = null;
@@ -273,6 +275,7 @@ namespace TorraVia.RenderStructures.Subdivs
                 }
             }
 
+            if (this.vbRoutes != null) this.vbRoutes.Dispose();
             this.vbRoutes = null;
             CustomVertex.PositionColored[] vertices = null;
             if (nRoutes > 0)
@@ -322,7 +325,7 @@ namespace TorraVia.RenderStructures.Subdivs
                             {
                                 // The bound stops writes past the array when the node count has
                                 // grown since the last Update.
-                                for (int j = 0; j < Math.Min(this.isHighlighted.Length, building.SubdivNodesAll.Count); j++)
+                                for (int j = 0; j < building.SubdivNodesAll.Count && index < this.isHighlighted.Length; j++)
                                 {
                                     this.isHighlighted[index] = building.SubdivNodesAll[j].isHighlighted;
                                     index++;
