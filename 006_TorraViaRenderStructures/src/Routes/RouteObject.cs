@@ -449,6 +449,7 @@ namespace TorraVia.RenderStructures.Routes
                                                           boundaryLineColorNormal.G / 255f,
                                                           boundaryLineColorNormal.B / 255f,
                                                           boundaryLineColorNormal.A / 255f);
+                    device.VertexFormat = CustomVertex.PositionOnly.Format;
                     device.SetStreamSource(0, vbBoundaryNormal, 0, CustomVertex.PositionOnly.StrideSize);
                     // LineList draws one line per vertex pair, so the primitive count is the line
                     // count.

@@ -414,6 +414,7 @@ namespace TorraVia.RenderStructures.Subdivs
                 material2.Specular = material2.Diffuse;
                 device.Material = material2;
                 device.SetTransform(TransformState.World, SharpDX.Matrix.Identity);
+                device.VertexFormat = CustomVertex.PositionColored.Format;
                 device.SetStreamSource(0, vbRoutes, 0, CustomVertex.PositionColored.StrideSize);
                 device.DrawPrimitives(PrimitiveType.LineList, 0, nRoutes);
             }
@@ -429,6 +430,7 @@ namespace TorraVia.RenderStructures.Subdivs
                 material3.Emissive = material3.Diffuse;
                 device.Material = material3;
                 device.SetTransform(TransformState.World, SharpDX.Matrix.Identity);
+                device.VertexFormat = CustomVertex.PositionColored.Format;
                 device.SetStreamSource(0, vbRoutesSelected, 0, CustomVertex.PositionColored.StrideSize);
                 device.DrawPrimitives(PrimitiveType.LineList, 0, nRoutesSelected);
             }

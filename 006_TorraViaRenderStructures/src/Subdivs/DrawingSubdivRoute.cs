@@ -59,6 +59,7 @@ namespace TorraVia.RenderStructures.Subdivs
             vertices[1].Color = (ColorBGRA)(LineColor);
 
             // A new buffer is made on every call instead of rewriting the old one.
+            if (this.vb != null) this.vb.Dispose();
             this.vb = new VertexBuffer(device, 2 * CustomVertex.PositionColored.StrideSize, Usage.WriteOnly, CustomVertex.PositionColored.Format, Pool.Managed);
             using (SharpDX.DataStream verticesStream = vb.Lock(0, 0, LockFlags.None))
             {
@@ -98,6 +99,7 @@ namespace TorraVia.RenderStructures.Subdivs
             material.Emissive = material.Diffuse;
             device.Material = material;
             device.SetTransform(TransformState.World, SharpDX.Matrix.Identity);
+            device.VertexFormat = CustomVertex.PositionColored.Format;
             device.SetStreamSource(0, vb, 0, CustomVertex.PositionColored.StrideSize);
             device.DrawPrimitives(PrimitiveType.LineList, 0, 1);
         }
