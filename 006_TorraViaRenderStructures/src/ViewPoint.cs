@@ -250,18 +250,18 @@ namespace TorraVia.RenderStructures
         public float[] GetViewRectangle(SharpDX.Direct3D9.Device device, float MaxDistance, float Offset)
         {
             float[] center = new float[4];
-            // Fallback is a square of side Offset, shifted by half its side from the camera (or
-            // centre-screen) ground point.
-            center[0] = Position.X - Offset / 2;
-            center[1] = Position.Y - Offset / 2;
+            // Fallback is a square of side Offset centred on the camera (or centre-screen) ground
+            // point.
+            center[0] = Position.X;
+            center[1] = Position.Y;
             center[2] = Offset;
             center[3] = Offset;
 
             Vector3 newcenter = GetXYInterceptFromScreenCoords(device, device.Viewport.X + device.Viewport.Width / 2f, device.Viewport.Y + device.Viewport.Height / 2f);
             if (newcenter != Vector3.Zero)
             {
-                center[0] = newcenter.X - Offset / 2;
-                center[1] = newcenter.Y - Offset / 2;
+                center[0] = newcenter.X;
+                center[1] = newcenter.Y;
             }
 
             int offsety = 10;
@@ -541,7 +541,7 @@ namespace TorraVia.RenderStructures
             Vector3 curpt = new Vector3(0, 0, 0);
             // Centre-screen ground point. When forward is not downward, forward is scaled by
             // -Position.Z / 0.1 and flattened to Z = 0, so a point is always returned.
-            if (front.Z < 0.00001)
+            if (front.Z < -0.00001)
             {
                 axis = Vector3.Multiply(axis, -Position.Z / front.Z);
                 

@@ -39,6 +39,12 @@ namespace TorraVia.Tests.Render
 				Assert.False(camera.isTransitioning);
 				AssertNear(new Vector3(100, 100, 50), camera.Position);
 				AssertNear(new Vector3(100, 200, 0), camera.GetXYPointCenterScreen());
+
+				// A level camera still gives a finite ground point.
+				camera.SetViewPoint(new Vector3(0, 0, 100), new Vector3(100, 0, 100));
+				camera.UpdateViewPoint(device);
+				Vector3 level = camera.GetXYPointCenterScreen();
+				Assert.False(float.IsNaN(level.X + level.Y) || float.IsInfinity(level.X + level.Y), level.ToString());
 			}
 		}
 	}
