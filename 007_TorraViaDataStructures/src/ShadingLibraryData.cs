@@ -569,10 +569,12 @@ namespace TorraVia.DataStructures
             }
             catch
             {
-                // Errors are not passed on to the caller. The writer is closed and execution
-                // continues to the culture restore below.
+                // Errors are passed on to the caller after the writer is closed and the culture
+                // restored.
                 if (tw != null)
                     tw.Close();
+                System.Threading.Thread.CurrentThread.CurrentCulture = oldCI;
+                throw;
             }
             tw = null;
 

@@ -143,6 +143,8 @@ namespace TorraVia.DataStructures.Actions
                 {
                     writer.Close();
                 }
+                Thread.CurrentThread.CurrentCulture = current;
+                throw;
             }
             writer = null;
 

@@ -152,7 +152,7 @@ namespace TorraVia.DataStructures.RouteObjects
 
 		/// <summary>
 		/// Writes only user types, because embedded types come from the assembly resource. An
-		/// existing file is overwritten, and failures are swallowed.
+		/// existing file is overwritten, and failures are passed on to the caller.
 		/// </summary>
 		public void SaveUserTreeTypes(string FileName)
 		{
@@ -182,6 +182,8 @@ namespace TorraVia.DataStructures.RouteObjects
 			catch
 			{
 				if (writer != null) writer.Close();
+				Thread.CurrentThread.CurrentCulture = currCulture;
+				throw;
 			}
 			writer = null;
 			Thread.CurrentThread.CurrentCulture = currCulture;

@@ -171,8 +171,8 @@ namespace TorraVia.DataStructures.Settings
 
 
         /// <summary>
-        /// Overwrites the file. Failures are swallowed, so the caller cannot tell whether the save
-        /// succeeded, and a partly written file may remain.
+        /// Overwrites the file. Failures are passed on to the caller; a partly written file may
+        /// remain.
         /// </summary>
         public void Save(string FileName)
         {
@@ -207,6 +207,8 @@ namespace TorraVia.DataStructures.Settings
             {
                 if (writer != null)
                     writer.Close();
+                Thread.CurrentThread.CurrentCulture = savedCI;
+                throw;
             }
             writer = null;
 
