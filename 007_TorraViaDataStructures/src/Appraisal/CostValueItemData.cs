@@ -734,9 +734,8 @@ namespace TorraVia.DataStructures.Appraisal
 
         /// <summary>
         /// This is the aggregate form, used for the main data, groups, phases and blocks, and reads
-        /// pre-computed Stats. Note that the per and percent choice always comes from ValuePerType
-        /// and ValuePercentType, even for capitalised items, while the amounts and the value type
-        /// switch to the capitalised fields.
+        /// pre-computed Stats. For capitalised items the amounts, the value type and the per and
+        /// percent choice switch to the capitalised fields.
         /// </summary>
         private static double ComputeValue(CostValueItemData aCostValueItemData, CostValueItemCollectionData ParentCostValueItemCollection, StatsData Stats, MovementData Movement)
         {
@@ -747,6 +746,8 @@ namespace TorraVia.DataStructures.Appraisal
             double aValuePer = 0;
             double aValuePercentage = 0;
             CostValueItemData.ItemValueTypes aValueType = aCostValueItemData.ValueType;
+            PerTypes aPerType = aCostValueItemData.ValuePerType;
+            PercentTypes aPercentType = aCostValueItemData.ValuePercentType;
             if (aCostValueItemData.Type == CostValueItemData.ItemTypes.CapitalizedValue)
             {
                 // A capitalised value is the yearly amount divided by the yield, so 50,000 at 0.05
@@ -760,6 +761,8 @@ namespace TorraVia.DataStructures.Appraisal
                 aValuePer = aCostValueItemData.ValueCapitalizedPer;
                 aValuePercentage = aCostValueItemData.ValueCapitalizedPercentage;
                 aValueType = aCostValueItemData.ValueCapitalizedType;
+                aPerType = aCostValueItemData.ValueCapitalizedPerType;
+                aPercentType = aCostValueItemData.ValueCapitalizedPercentType;
             }
             else
             {
@@ -773,71 +776,71 @@ namespace TorraVia.DataStructures.Appraisal
                 return capFactor * aValueFixed;
             if (aValueType == ItemValueTypes.Per)
             {
-                if (aCostValueItemData.ValuePerType == PerTypes.GFA)
+                if (aPerType == PerTypes.GFA)
                     return capFactor * Stats.statsGFA * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.NFA)
+                if (aPerType == PerTypes.NFA)
                     return capFactor * Stats.statsNFA * aValuePer;
 
                 // Footprint and LargeFootprint both read statsFootPrint. Only the unit used to
                 // display them differs.
-                if (aCostValueItemData.ValuePerType == PerTypes.Footprint)
+                if (aPerType == PerTypes.Footprint)
                     return capFactor * Stats.statsFootPrint * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.LargeFootprint)
+                if (aPerType == PerTypes.LargeFootprint)
                     return capFactor * Stats.statsFootPrint * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.ResUnit)
+                if (aPerType == PerTypes.ResUnit)
                     return capFactor * Stats.statsNumberOfResUnits * aValuePer;
                 // Non-residential units and people are worked out as total minus residential, so
                 // they are zero or more only if the stats keep total at least equal to
                 // residential.
-                if (aCostValueItemData.ValuePerType == PerTypes.NonResUnit)
+                if (aPerType == PerTypes.NonResUnit)
                     return capFactor * (Stats.statsNumberOfUnits - Stats.statsNumberOfResUnits) * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.Unit)
+                if (aPerType == PerTypes.Unit)
                     return capFactor * (Stats.statsNumberOfUnits) * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.ResPerson)
+                if (aPerType == PerTypes.ResPerson)
                     return capFactor * Stats.statsResPopulation * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.NonResPerson)
+                if (aPerType == PerTypes.NonResPerson)
                     return capFactor * (Stats.statsPopulation - Stats.statsResPopulation) * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.Person)
+                if (aPerType == PerTypes.Person)
                     return capFactor * (Stats.statsPopulation) * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.HabRooms)
+                if (aPerType == PerTypes.HabRooms)
                     return capFactor * Stats.statsHabRooms * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ParkingSpace)
+                if (aPerType == PerTypes.ParkingSpace)
                     return capFactor * Stats.statsParkingSpaces * aValuePer;
                 // CarTrip needs a non-null Movement; the other Per branches here do not use it.
-                if (aCostValueItemData.ValuePerType == PerTypes.CarTrip)
+                if (aPerType == PerTypes.CarTrip)
                     return capFactor * (Movement.TripGenerationDaily.statsTotalTripNumber) * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.EmbodiedCO2)
+                if (aPerType == PerTypes.EmbodiedCO2)
                     return capFactor * Stats.statsEmbodiedCO2 * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.ActivityHour)
+                if (aPerType == PerTypes.ActivityHour)
                     return capFactor * StatsData.GetHoursOfActivity(Stats.statsOccupancyFlag) * aValuePer;
 
 
-                if (aCostValueItemData.ValuePerType == PerTypes.RouteLength)
+                if (aPerType == PerTypes.RouteLength)
                     return capFactor * Stats.statsRouteLength * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.TotalLengthVehicleRoutes)
+                if (aPerType == PerTypes.TotalLengthVehicleRoutes)
                     return capFactor * Stats.statsVehicleRouteLength * aValuePer;
 
                 // The yearly types multiply a daily figure by 365, so a daily 2.0 at a rate of 10
                 // gives 7,300 a year.
-                if (aCostValueItemData.ValuePerType == PerTypes.CO2EmissionsPerYear)
+                if (aPerType == PerTypes.CO2EmissionsPerYear)
                     return capFactor * Stats.statsCO2Emissions * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceElecUsePerYear)
+                if (aPerType == PerTypes.ResourceElecUsePerYear)
                     return capFactor * Stats.statsResourceUseData.Electrical * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceGasUsePerYear)
+                if (aPerType == PerTypes.ResourceGasUsePerYear)
                     return capFactor * Stats.statsResourceUseData.Gas * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceOtherUsePerYear)
+                if (aPerType == PerTypes.ResourceOtherUsePerYear)
                     return capFactor * Stats.statsResourceUseData.Other * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceGeneratedPerYear)
+                if (aPerType == PerTypes.ResourceGeneratedPerYear)
                     return capFactor * Stats.statsResourceUseData.OnSite * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceWaterPerYear)
+                if (aPerType == PerTypes.ResourceWaterPerYear)
                     return capFactor * Stats.statsResourceUseData.Water * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceRefusePerYear)
+                if (aPerType == PerTypes.ResourceRefusePerYear)
                     return capFactor * Stats.statsResourceUseData.Refuse * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceRecycledPerYear)
+                if (aPerType == PerTypes.ResourceRecycledPerYear)
                     return capFactor * Stats.statsRecycledRefuse * 365 * aValuePer;
 
             }
@@ -846,13 +849,13 @@ namespace TorraVia.DataStructures.Appraisal
                 // A percentage is a fraction, so 0.05 of a construction total of 2,000,000 gives
                 // 100,000. The collection totals must be filled in before percentage items are
                 // valued.
-                if (aCostValueItemData.ValuePercentType == PercentTypes.ConstructionCost)
+                if (aPercentType == PercentTypes.ConstructionCost)
                     return capFactor * ParentCostValueItemCollection.statTotalConstruction * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.RentalValue)
+                if (aPercentType == PercentTypes.RentalValue)
                     return capFactor * ParentCostValueItemCollection.statTotalRental * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.SaleValue)
+                if (aPercentType == PercentTypes.SaleValue)
                     return capFactor * ParentCostValueItemCollection.statTotalSale * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.SaleAndRentalValue)
+                if (aPercentType == PercentTypes.SaleAndRentalValue)
                     return capFactor * ((ParentCostValueItemCollection.statTotalSale + ParentCostValueItemCollection.statTotalRental) * aValuePercentage);
             }
             return 0;
@@ -876,6 +879,8 @@ namespace TorraVia.DataStructures.Appraisal
             double aValuePer = 0;
             double aValuePercentage = 0;
             CostValueItemData.ItemValueTypes aValueType = aCostValueItemData.ValueType;
+            PerTypes aPerType = aCostValueItemData.ValuePerType;
+            PercentTypes aPercentType = aCostValueItemData.ValuePercentType;
             if (aCostValueItemData.Type == CostValueItemData.ItemTypes.CapitalizedValue)
             {
                 if (aCostValueItemData.Capitalization > 0)
@@ -886,6 +891,8 @@ namespace TorraVia.DataStructures.Appraisal
                 aValuePer = aCostValueItemData.ValueCapitalizedPer;
                 aValuePercentage = aCostValueItemData.ValueCapitalizedPercentage;
                 aValueType = aCostValueItemData.ValueCapitalizedType;
+                aPerType = aCostValueItemData.ValueCapitalizedPerType;
+                aPercentType = aCostValueItemData.ValueCapitalizedPercentType;
             }
             else
             {
@@ -921,30 +928,30 @@ namespace TorraVia.DataStructures.Appraisal
                 return capFactor * aValueFixed;
             if (aValueType == ItemValueTypes.Per)
             {
-                if (aCostValueItemData.ValuePerType == PerTypes.ParkingSpace)
+                if (aPerType == PerTypes.ParkingSpace)
                     return capFactor * aNpv * aValuePer;
                 // aMovement stays null when both node and route are null, so CarTrip needs one of
                 // them to be given.
-                if (aCostValueItemData.ValuePerType == PerTypes.CarTrip)
+                if (aPerType == PerTypes.CarTrip)
                     return capFactor * (aMovement.TripGenerationDaily.statsTotalTripNumber) * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.RouteLength)
+                if (aPerType == PerTypes.RouteLength)
                     return capFactor * aLjs * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.TotalLengthVehicleRoutes)
+                if (aPerType == PerTypes.TotalLengthVehicleRoutes)
                     return capFactor * aRlt * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.CO2EmissionsPerYear)
+                if (aPerType == PerTypes.CO2EmissionsPerYear)
                     return capFactor * aC02 * 365 * aValuePer;
             }
             if (aValueType == ItemValueTypes.Percentage)
             {
-                if (aCostValueItemData.ValuePercentType == PercentTypes.ConstructionCost)
+                if (aPercentType == PercentTypes.ConstructionCost)
                     return capFactor * ParentCostValueItemCollection.statTotalConstruction * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.RentalValue)
+                if (aPercentType == PercentTypes.RentalValue)
                     return capFactor * ParentCostValueItemCollection.statTotalRental * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.SaleValue)
+                if (aPercentType == PercentTypes.SaleValue)
                     return capFactor * ParentCostValueItemCollection.statTotalSale * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.SaleAndRentalValue)
+                if (aPercentType == PercentTypes.SaleAndRentalValue)
                     return capFactor * ((ParentCostValueItemCollection.statTotalSale + ParentCostValueItemCollection.statTotalRental) * aValuePercentage);
             }
             return 0;
@@ -960,6 +967,7 @@ namespace TorraVia.DataStructures.Appraisal
             double aValueFixed = 0;
             double aValuePercentage = 0;
             CostValueItemData.ItemValueTypes aValueType = aCostValueItemData.ValueType;
+            PercentTypes aPercentType = aCostValueItemData.ValuePercentType;
             if (aCostValueItemData.Type == CostValueItemData.ItemTypes.CapitalizedValue)
             {
                 if (aCostValueItemData.Capitalization > 0)
@@ -969,6 +977,7 @@ namespace TorraVia.DataStructures.Appraisal
                 aValueFixed = aCostValueItemData.ValueCapitalizedFixed;
                 aValuePercentage = aCostValueItemData.ValueCapitalizedPercentage;
                 aValueType = aCostValueItemData.ValueCapitalizedType;
+                aPercentType = aCostValueItemData.ValueCapitalizedPercentType;
             }
             else
             {
@@ -983,13 +992,13 @@ namespace TorraVia.DataStructures.Appraisal
 
             if (aValueType == ItemValueTypes.Percentage)
             {
-                if (aCostValueItemData.ValuePercentType == PercentTypes.ConstructionCost)
+                if (aPercentType == PercentTypes.ConstructionCost)
                     return capFactor * ParentCostValueItemCollection.statTotalConstruction * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.RentalValue)
+                if (aPercentType == PercentTypes.RentalValue)
                     return capFactor * ParentCostValueItemCollection.statTotalRental * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.SaleValue)
+                if (aPercentType == PercentTypes.SaleValue)
                     return capFactor * ParentCostValueItemCollection.statTotalSale * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.SaleAndRentalValue)
+                if (aPercentType == PercentTypes.SaleAndRentalValue)
                     return capFactor * ((ParentCostValueItemCollection.statTotalSale + ParentCostValueItemCollection.statTotalRental) * aValuePercentage);
             }
             return 0;
@@ -1006,6 +1015,8 @@ namespace TorraVia.DataStructures.Appraisal
             double aValuePer = 0;
             double aValuePercentage = 0;
             CostValueItemData.ItemValueTypes aValueType = aCostValueItemData.ValueType;
+            PerTypes aPerType = aCostValueItemData.ValuePerType;
+            PercentTypes aPercentType = aCostValueItemData.ValuePercentType;
             if (aCostValueItemData.Type == CostValueItemData.ItemTypes.CapitalizedValue)
             {
                 if (aCostValueItemData.Capitalization > 0)
@@ -1016,6 +1027,8 @@ namespace TorraVia.DataStructures.Appraisal
                 aValuePer = aCostValueItemData.ValueCapitalizedPer;
                 aValuePercentage = aCostValueItemData.ValueCapitalizedPercentage;
                 aValueType = aCostValueItemData.ValueCapitalizedType;
+                aPerType = aCostValueItemData.ValueCapitalizedPerType;
+                aPercentType = aCostValueItemData.ValueCapitalizedPercentType;
             }
             else
             {
@@ -1029,52 +1042,52 @@ namespace TorraVia.DataStructures.Appraisal
                 return capFactor * aValueFixed;
             if (aValueType == ItemValueTypes.Per)
             {
-                if (aCostValueItemData.ValuePerType == PerTypes.GFA)
+                if (aPerType == PerTypes.GFA)
                     return capFactor * aFloorData.GFA * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.NFA)
+                if (aPerType == PerTypes.NFA)
                     return capFactor * aFloorData.NetFloorArea * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.Footprint)
+                if (aPerType == PerTypes.Footprint)
                     return capFactor * aFloorData.floorArea * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.LargeFootprint)
+                if (aPerType == PerTypes.LargeFootprint)
                     return capFactor * aFloorData.floorArea * aValuePer;
 
 
                 // Residential units count only on residential floors and non-residential units
                 // only on other floors, so the two together add up to Unit.
-                if (aCostValueItemData.ValuePerType == PerTypes.ResUnit)
+                if (aPerType == PerTypes.ResUnit)
                 {
                     if (aFloorData.isResidential)
                         return capFactor * aFloorData.NumberOfUnits * aValuePer;
                     else
                         return 0;
                 }
-                if (aCostValueItemData.ValuePerType == PerTypes.NonResUnit)
+                if (aPerType == PerTypes.NonResUnit)
                 {
                     if (!aFloorData.isResidential)
                         return capFactor * aFloorData.NumberOfUnits * aValuePer;
                     else
                         return 0;
                 }
-                if (aCostValueItemData.ValuePerType == PerTypes.Unit)
+                if (aPerType == PerTypes.Unit)
                     return capFactor * aFloorData.NumberOfUnits * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.ResPerson)
+                if (aPerType == PerTypes.ResPerson)
                 {
                     double tempPop = aFloorData.GetPopulation(Defaults, out double tempPopRes);
                     return capFactor * (tempPopRes) * aValuePer;
                 }
-                if (aCostValueItemData.ValuePerType == PerTypes.NonResPerson)
+                if (aPerType == PerTypes.NonResPerson)
                 {
                     double tempPop = aFloorData.GetPopulation(Defaults, out double tempPopRes);
                     return capFactor * (tempPop - tempPopRes) * aValuePer;
                 }
-                if (aCostValueItemData.ValuePerType == PerTypes.Person)
+                if (aPerType == PerTypes.Person)
                 {
                     double tempPop = aFloorData.GetPopulation(Defaults, out double tempPopRes);
                     return capFactor * (tempPop) * aValuePer;
                 }
-                if (aCostValueItemData.ValuePerType == PerTypes.HabRooms)
+                if (aPerType == PerTypes.HabRooms)
                 {
                     double tempValue = 0;
                     // Habitable rooms are units times rooms per unit, on residential floors only.
@@ -1084,44 +1097,44 @@ namespace TorraVia.DataStructures.Appraisal
                     return capFactor * (tempValue) * aValuePer;
                 }
 
-                if (aCostValueItemData.ValuePerType == PerTypes.ParkingSpace)
+                if (aPerType == PerTypes.ParkingSpace)
                 {
                     return capFactor * aFloorData.GetTotalNumberOfParkingSpaces(null, Defaults) * aValuePer;
                 }
-                if (aCostValueItemData.ValuePerType == PerTypes.CarTrip)
+                if (aPerType == PerTypes.CarTrip)
                     return capFactor * (aFloorData.Movement.TripGenerationDaily.statsTotalTripNumber) * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.EmbodiedCO2)
+                if (aPerType == PerTypes.EmbodiedCO2)
                     return capFactor * aFloorData.GetEmbodiedCO2() * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.ActivityHour)
+                if (aPerType == PerTypes.ActivityHour)
                     return capFactor * StatsData.GetHoursOfActivity(StatsData.GetOccupancyFlagArray(aFloorData, aBlockData, Defaults)) * aValuePer;
 
 
-                if (aCostValueItemData.ValuePerType == PerTypes.RouteLength)
+                if (aPerType == PerTypes.RouteLength)
                     return 0;//do not allow for buildings
 
-                if (aCostValueItemData.ValuePerType == PerTypes.TotalLengthVehicleRoutes)
+                if (aPerType == PerTypes.TotalLengthVehicleRoutes)
                     return 0;//do not allow for buildings
 
 
-                if (aCostValueItemData.ValuePerType == PerTypes.CO2EmissionsPerYear)
+                if (aPerType == PerTypes.CO2EmissionsPerYear)
                     return capFactor * StatsData.GetCO2Emissions(Settings, Defaults, aFloorData) * 365 * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceElecUsePerYear)
+                if (aPerType == PerTypes.ResourceElecUsePerYear)
                     return capFactor * aFloorData.ResourceTotal.Electrical * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceGasUsePerYear)
+                if (aPerType == PerTypes.ResourceGasUsePerYear)
                     return capFactor * aFloorData.ResourceTotal.Gas * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceOtherUsePerYear)
+                if (aPerType == PerTypes.ResourceOtherUsePerYear)
                     return capFactor * aFloorData.ResourceTotal.Other * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceGeneratedPerYear)
+                if (aPerType == PerTypes.ResourceGeneratedPerYear)
                     return capFactor * aFloorData.ResourceTotal.OnSite * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceWaterPerYear)
+                if (aPerType == PerTypes.ResourceWaterPerYear)
                     return capFactor * aFloorData.ResourceTotal.Water * 365 * aValuePer;
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceRefusePerYear)
+                if (aPerType == PerTypes.ResourceRefusePerYear)
                     return capFactor * aFloorData.ResourceTotal.Refuse * 365 * aValuePer;
 
-                if (aCostValueItemData.ValuePerType == PerTypes.ResourceRecycledPerYear)
+                if (aPerType == PerTypes.ResourceRecycledPerYear)
                 {
                     double tempValue = 0;
                     // The recycled share depends on the use of the floor: residential, the listed
@@ -1142,13 +1155,13 @@ namespace TorraVia.DataStructures.Appraisal
             }
             if (aValueType == ItemValueTypes.Percentage)
             {
-                if (aCostValueItemData.ValuePercentType == PercentTypes.ConstructionCost)
+                if (aPercentType == PercentTypes.ConstructionCost)
                     return capFactor * ParentCostValueItemCollection.statTotalConstruction * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.RentalValue)
+                if (aPercentType == PercentTypes.RentalValue)
                     return capFactor * ParentCostValueItemCollection.statTotalRental * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.SaleValue)
+                if (aPercentType == PercentTypes.SaleValue)
                     return capFactor * ParentCostValueItemCollection.statTotalSale * aValuePercentage;
-                if (aCostValueItemData.ValuePercentType == PercentTypes.SaleAndRentalValue)
+                if (aPercentType == PercentTypes.SaleAndRentalValue)
                     return capFactor * ((ParentCostValueItemCollection.statTotalSale + ParentCostValueItemCollection.statTotalRental) * aValuePercentage);
             }
             return 0;
