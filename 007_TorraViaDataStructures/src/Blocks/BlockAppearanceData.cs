@@ -287,6 +287,10 @@ namespace TorraVia.DataStructures.Blocks
                 for (int i = 0; i < aBlockAppearanceData.ModelMeshID.Length; i++)
                 {
                     newHashKey += aBlockAppearanceData.ModelMeshID[i];
+                    if (aBlockAppearanceData.isModelMeshEmbedded[i])
+                    {
+                        newHashKey += 13 * (i + 1);
+                    }
                 }
                 // Weights like 3, 5 and 7 spread the inputs apart so a change in one is less
                 // likely to be cancelled by an equal change in another; the sum stays a cheap
