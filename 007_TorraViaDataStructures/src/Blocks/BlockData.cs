@@ -1218,7 +1218,7 @@ namespace TorraVia.DataStructures.Blocks
                     else
                     {
                         //transfer units by increasing number of floors
-                        NumberOfFloors = toBlock.NumberOfFloors = (int)Math.Ceiling(defaultBlock.GFA / toBlock.MaxFloorArea - NumberOfBasements);
+                        NumberOfFloors = toBlock.NumberOfFloors = (int)Math.Ceiling(toBlock.GFA / toBlock.MaxFloorArea - NumberOfBasements);
                         bool isDepthAbsolute;
                         float Depth = (float)toBlock.GetDepthFromFloorArea(toBlock.GFA / (NumberOfBasements + NumberOfFloors), toBlock.LeftDepths, toBlock.RightDepths, out isDepthAbsolute);
                         toBlock.ChangeBlockDepth(Depth, isDepthAbsolute, routeCollection);
@@ -1477,7 +1477,7 @@ namespace TorraVia.DataStructures.Blocks
                     total += newMixedBlockPercentage;
 
                     //recompute area
-                    floorDestination.MixedBlockAreaAbsolute = floorSource.MixedBlockPercentage * toBlock.BlockArea;
+                    floorDestination.MixedBlockAreaAbsolute = newMixedBlockPercentage * toBlock.BlockArea;
                     floorDestination.MixedBlockPercentage = newMixedBlockPercentage;
 
                     if (floorSource.isDefaultMixedBlockGFA)
@@ -1514,9 +1514,8 @@ namespace TorraVia.DataStructures.Blocks
                     {
                         //use default to compute net floor area fraction
                         floorDestination.NetFloorArea = Math.Min(floorSource.NetFloorArea, floorDestination.GFA);
-                        // The share is computed from the uncapped source net area, so it can
-                        // exceed 1 when the default net area is larger than this layer's GFA.
-                        floorDestination.NetFloorAreaPercent = floorSource.NetFloorArea / floorDestination.GFA;
+                        // The share is computed from the capped net area.
+                        floorDestination.NetFloorAreaPercent = floorDestination.GFA > 0 ? floorDestination.NetFloorArea / floorDestination.GFA : floorSource.NetFloorAreaPercent;
                     }
                     else
                     {
@@ -2449,13 +2448,14 @@ namespace TorraVia.DataStructures.Blocks
         public void RecomputeAllVariables(FloorData aFloorData, double EstimatedOccupancy, bool isKeepNumberOfUnitsConstByDefault)
         {
             // A floor that has mixed-use layers is the sum of those layers. Its own unit count,
-            // net area and live-work employment area are reset and then accumulated.
+            // net area and live-work areas are reset and then accumulated.
             if (aFloorData.mixedUseFloors.Count > 0)
             {
                 //Recompute all variables of mixed use floor data
                 aFloorData.NumberOfUnits = 0;
                 aFloorData.NetFloorArea = 0;
                 aFloorData.LiveWorkEmploymentArea = 0;
+                aFloorData.LiveWorkResidentialArea = 0;
                 for (int i = 0; i < aFloorData.mixedUseFloors.Count; i++)
                 {
                     //Recompute anything we can and add relevant values to this floor
@@ -2638,11 +2638,11 @@ namespace TorraVia.DataStructures.Blocks
                         tempFloorData.GFA = 0; //Accumulator for all mixed use floors
                         foreach (FloorData mixedFloorData in tempFloorData.mixedUseFloors)
                         {
-                            // A locked absolute layer GFA sets its share of the block FloorArea;
+                            // A locked absolute layer GFA sets its share of the level's floor area;
                             // otherwise the GFA follows the share. Example: a share of 0.4 on a
                             // 500 m² floor gives 200 m².
                             if (mixedFloorData.isMixedFloorGFAAbsoluteLocked && tempFloorData.floorArea > 0)
-                                mixedFloorData.mixedFloorGFAFraction = mixedFloorData.GFA / FloorArea;
+                                mixedFloorData.mixedFloorGFAFraction = mixedFloorData.GFA / tempFloorData.floorArea;
                             else
                                 mixedFloorData.GFA = (float)(tempFloorData.floorArea * mixedFloorData.mixedFloorGFAFraction);
 
@@ -3204,7 +3204,7 @@ namespace TorraVia.DataStructures.Blocks
                 BlockAppearance.TreeLocations.GenerateTreeLocations(this, BlockAppearance, InsideCornerPointsArrayTrees);
             }
 
-            if (BlockNodesID.Length >= 3)
+            if (BlockNodesID != null && BlockNodesID.Length >= 3)
             {
                 NodePoints = new Vector3[BlockNodesID.Length];
                 LeftOffsets = new float[BlockNodesID.Length];
