@@ -574,14 +574,16 @@ namespace TorraVia.DataStructures.Blocks
             }
             catch
             {
+                Thread.CurrentThread.CurrentCulture = CurrentCI;
                 if (outfile != null)
                 {
                     outfile.Close();
                 }
+                throw;
             }
             outfile = null;
 
-            // Restored after both the normal and the failed path.
+            // Restored here after the normal path; the failed path restores it before rethrowing.
             Thread.CurrentThread.CurrentCulture = CurrentCI;
         }
     }
