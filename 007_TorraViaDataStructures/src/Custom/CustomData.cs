@@ -175,9 +175,14 @@ namespace TorraVia.DataStructures.Custom
             {
                 // Only the additional project's objects are rewritten; the core project's values
                 // keep their IDs. With a null AdditionalMainData only the descriptions are merged.
+                long tempIDBase = CustomVariableIDsAdditional.Concat(CustomVariableIDsNew).DefaultIfEmpty(0).Max() + 1;
                 for (int i = 0; i < CustomVariableIDsAdditional.Count; i++)
                 {
-                    ReplaceCustomVariableID(CustomVariableIDsAdditional[i], CustomVariableIDsNew[i], AdditionalMainData);
+                    ReplaceCustomVariableID(CustomVariableIDsAdditional[i], tempIDBase + i, AdditionalMainData);
+                }
+                for (int i = 0; i < CustomVariableIDsAdditional.Count; i++)
+                {
+                    ReplaceCustomVariableID(tempIDBase + i, CustomVariableIDsNew[i], AdditionalMainData);
                 }
             }
 
