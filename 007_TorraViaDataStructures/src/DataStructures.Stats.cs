@@ -1426,8 +1426,16 @@ namespace TorraVia.DataStructures
             {
                 mainData.Trees[i].CostsValues.ClearStats();
                 ComputeAppraisalValues(mainData.Trees[i].CostsValues, mainData.Trees[i].DefaultCostsValues, mainData.Trees[i], true, mainData, mainData.Trees[i].PhaseID);
-                mainData.Groups.GetGroupFromID(mainData.Trees[i].GroupID).CostsValues.AddStats(mainData.Trees[i].CostsValues, true, false);
-                mainData.Phases.GetPhaseFromID(mainData.Trees[i].PhaseID).CostsValues.AddStats(mainData.Trees[i].CostsValues, true, false);
+                GroupData treeGroup = mainData.Groups.GetGroupFromID(mainData.Trees[i].GroupID);
+                if (treeGroup != null)
+                {
+                    treeGroup.CostsValues.AddStats(mainData.Trees[i].CostsValues, true, false);
+                }
+                PhaseData treePhase = mainData.Phases.GetPhaseFromID(mainData.Trees[i].PhaseID);
+                if (treePhase != null)
+                {
+                    treePhase.CostsValues.AddStats(mainData.Trees[i].CostsValues, true, false);
+                }
                 mainData.CostsValues.AddStats(mainData.Trees[i].CostsValues, true, false);
             }
 
@@ -1648,8 +1656,16 @@ namespace TorraVia.DataStructures
             for (int iTree = 0; iTree <= mainData.Trees.Count - 1; iTree++)
             {
                 ComputeAppraisalValues(mainData.Trees[iTree].CostsValues, mainData.Trees[iTree].DefaultCostsValues, mainData.Trees[iTree], false, mainData, mainData.Trees[iTree].PhaseID);
-                mainData.Groups.GetGroupFromID(mainData.Trees[iTree].GroupID).CostsValues.AddStats(mainData.Trees[iTree].CostsValues, false, true);
-                mainData.Phases.GetPhaseFromID(mainData.Trees[iTree].PhaseID).CostsValues.AddStats(mainData.Trees[iTree].CostsValues, false, true);
+                GroupData treeGroup = mainData.Groups.GetGroupFromID(mainData.Trees[iTree].GroupID);
+                if (treeGroup != null)
+                {
+                    treeGroup.CostsValues.AddStats(mainData.Trees[iTree].CostsValues, false, true);
+                }
+                PhaseData treePhase = mainData.Phases.GetPhaseFromID(mainData.Trees[iTree].PhaseID);
+                if (treePhase != null)
+                {
+                    treePhase.CostsValues.AddStats(mainData.Trees[iTree].CostsValues, false, true);
+                }
                 mainData.CostsValues.AddStats(mainData.Trees[iTree].CostsValues, false, true);
             }
 
@@ -2201,6 +2217,39 @@ namespace TorraVia.DataStructures
                                     }
                                 }
                             }
+                        }
+                    }
+                }
+                else if (mainData.Blocks[iBlock].Type == BlockData.BlockTypes.Mixed)
+                {
+                    foreach (FloorData pMixedFloor in mainData.Blocks[iBlock].MixedUseFloorData)
+                    {
+                        for (int i = 0; i < pMixedFloor.CostsValues.Count; i++)
+                        {
+                            if (pMixedFloor.CostsValues[i].isResidualized)
+                            {
+                                AccessParentBlock = mainData.Blocks[iBlock];
+                                AccessParentObject = pMixedFloor;
+                                AccessBasementIndex = 0;
+                                CVI = pMixedFloor.CostsValues[i];
+                            }
+                        }
+                    }
+                }
+            }
+
+            for (int iCityItem = 0; iCityItem < mainData.CityItems.Count; iCityItem++)
+            {
+                foreach (FloorData pMixedFloor in mainData.CityItems[iCityItem].CityItemBlockData.MixedUseFloorData)
+                {
+                    for (int i = 0; i < pMixedFloor.CostsValues.Count; i++)
+                    {
+                        if (pMixedFloor.CostsValues[i].isResidualized)
+                        {
+                            AccessParentBlock = mainData.CityItems[iCityItem].CityItemBlockData;
+                            AccessParentObject = pMixedFloor;
+                            AccessBasementIndex = 0;
+                            CVI = pMixedFloor.CostsValues[i];
                         }
                     }
                 }

@@ -1,6 +1,8 @@
 using System;
 using TorraVia.DataStructures;
 using TorraVia.DataStructures.Appraisal;
+using TorraVia.DataStructures.Blocks;
+using TorraVia.DataStructures.RouteObjects;
 using TorraVia.DataStructures.Settings;
 using Xunit;
 
@@ -75,6 +77,39 @@ namespace TorraVia.Tests.Analysis
 			Assert.Equal("N/A", description);
 			m.Triggers[0].TargetValueSI = 20000;
 			Assert.Equal(DateTime.MaxValue, TriggerPointData.ComputeTriggerDate(m, m.Triggers[0]));
+		}
+
+		[Fact]
+		public void AppraisalTakesTreesOfADeletedGroupAndCapitalisedPerTypes()
+		{
+			MainDataStructure m = AnalysisModel.Square();
+			m.Trees.Add(new TreeData { ID = m.Trees.NewTreeID(), GroupID = 12345, PhaseID = 54321 });
+			// 1000 a residential unit a year at a 5% yield: 20 units on the block, 10 on its first floor.
+			CostValueItemData onBlock = Capitalised(), onFloor = Capitalised();
+			m.Blocks[0].CostsValues.Add(onBlock);
+			m.Blocks[0].Floors[0].CostsValues.Add(onFloor);
+			StatsData.CalculateAllStatsVariables(m);
+			Assert.Equal(15488, m.Stats.statsGFA, 3);
+			Assert.Equal(20 * 1000 / 0.05, onBlock.statsTotalValue, 2);
+			Assert.Equal(10 * 1000 / 0.05, onFloor.statsTotalValue, 2);
+		}
+
+		static CostValueItemData Capitalised()
+		{
+			return new CostValueItemData(CostValueItemData.ItemTypes.CapitalizedValue)
+				{ ValueCapitalizedType = CostValueItemData.ItemValueTypes.Per, ValueCapitalizedPerType = CostValueItemData.PerTypes.ResUnit, ValueCapitalizedPer = 1000, Capitalization = 0.05 };
+		}
+
+		[Fact]
+		public void ResidualOnACityItemFloorIsSolved()
+		{
+			MainDataStructure m = AnalysisModel.HomesParkKiosk(out BlockData homes, out BlockData park, out CityItemData kiosk);
+			FloorData shop = kiosk.CityItemBlockData.MixedUseFloorData[0];
+			shop.CostsValues.Add(new CostValueItemData(CostValueItemData.ItemTypes.Cost) { ValueFixed = 100000 });
+			shop.CostsValues.Add(new CostValueItemData(CostValueItemData.ItemTypes.Sale) { ValueFixed = 1, isResidualized = true });
+			m.Settings.AppraisalSettings.AppraisalTargetType = SettingsAppraisalData.AppraisalTargetTypes.NetPresentValue;
+			StatsData.CalculateAllStatsVariables(m);
+			Assert.Equal(100000, StatsData.ComputeAppraisalResidualCVI(m, out string description, out double npv), 0);
 		}
 	}
 }
