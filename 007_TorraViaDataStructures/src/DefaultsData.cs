@@ -1064,11 +1064,10 @@ namespace TorraVia.DataStructures
                 ShadowColor = Color.LightGray;
             }
             isShowShadow = Utils.XML.LoadBool("isShowShadow", true, reader);
-            // A missing attribute defaults to true here, while the constructor starts with false,
-            // and the occupancy values default to 0 instead of 2 and 7.
-            isOccupancySimple = Utils.XML.LoadBool("isOccupancySimple", true, reader);
-            OccupancyC3Simple = Utils.XML.LoadDouble("OccupancyC3Simple", 0, reader);
-            OccupancyLiveWork = Utils.XML.LoadDouble("OccupancyLiveWork", 0, reader);
+            // A missing attribute takes the same value as the constructor: false, 2 and 7.
+            isOccupancySimple = Utils.XML.LoadBool("isOccupancySimple", false, reader);
+            OccupancyC3Simple = Utils.XML.LoadDouble("OccupancyC3Simple", 2d, reader);
+            OccupancyLiveWork = Utils.XML.LoadDouble("OccupancyLiveWork", 7d, reader);
             for (i = 0; i <= DefaultOpenSpaceColors.Length - 1; i++)
                 try
                 {
