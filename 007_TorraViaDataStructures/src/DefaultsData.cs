@@ -1098,8 +1098,10 @@ namespace TorraVia.DataStructures
             // The subtree is walked with a new reader; an element name not listed here is ignored,
             // and elements may come in any order.
             newReader = reader.ReadSubtree();
-            while (newReader.Read())
+            bool bAdvanced = false;
+            while (bAdvanced || newReader.Read())
             {
+                bAdvanced = false;
                 if (newReader.NodeType == XmlNodeType.Element)
                 {
                     switch (newReader.Name)
@@ -1155,6 +1157,7 @@ namespace TorraVia.DataStructures
                             break;
                         case "DefaultGeneralObject":
                             DefaultGeneralObject.Load(newReader);
+                            bAdvanced = true;
                             break;
                         case "DefaultCostValueItemsCity":
                             DefaultCostValueItemsCity.Load(newReader);

@@ -330,14 +330,17 @@ namespace TorraVia.DataStructures.GeneralObjects
         {
             ClearAll();
             reader = reader.ReadSubtree();
-            while (reader.Read())
+            bool bAdvanced = false;
+            while (bAdvanced || reader.Read())
             {
+                bAdvanced = false;
                 if (reader.NodeType == XmlNodeType.Element)
                     if (reader.Name == "GeneralObjectData")
                     {
                         GeneralObjectData aGeneralObject = new GeneralObjectData();
                         aGeneralObject.Load(reader);
                         Add(aGeneralObject);
+                        bAdvanced = true;
                     }
             }
         }
@@ -618,7 +621,7 @@ namespace TorraVia.DataStructures.GeneralObjects
                             t /= det;
                             u /= det;
                             v /= det;
-                            if (Math.Abs(t) < MinDistanceToCityItem)
+                            if ((t >= 0) && (t < MinDistanceToCityItem))
                             {
                                 MinDistanceToCityItem = t;
                             }

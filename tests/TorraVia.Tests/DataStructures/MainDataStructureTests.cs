@@ -32,6 +32,7 @@ namespace TorraVia.Tests.DataStructures
 			// A library (file) mesh that only a general object uses is kept with the model.
 			m.CityObjectMeshesFile.Add(new CityObjectMeshData { ID = 5, Name = "Bench" });
 			m.GeneralObjects.Add(new GeneralObjectData { ID = 9, MeshID = 5, isAppearanceDefault = false, isMeshEmbedded = false });
+			m.GeneralObjects.Add(new GeneralObjectData { ID = 10, MeshID = 5, isAppearanceDefault = false, isMeshEmbedded = false });
 			m.Settings.BlockShading3DSettings.BlockShadingType = BlockShadingSettingsData.BlockShadingTypes.Group;
 			return m;
 		}
