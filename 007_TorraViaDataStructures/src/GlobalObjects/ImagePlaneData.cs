@@ -61,10 +61,10 @@ namespace TorraVia.DataStructures.GlobalObjects
         /// </summary>
         private string GetNewFileName() { if(CachedImagesFolder == "") { return Path.GetTempFileName(); } string name = ""; do { name = CachedImagesFolder + Path.DirectorySeparatorChar + Path.GetRandomFileName(); } while (File.Exists(name)); return name;}
         /// <summary>
-        /// File.Copy without overwrite. A pre-created temp file would already exist at
+        /// File.Copy with overwrite, since a pre-created temp file may already exist at
         /// fileNameFull.
         /// </summary>
-        public void SetFromFile(string sourceFileName) { Reset(); fileNameFull = GetNewFileName(); File.Copy(sourceFileName, fileNameFull); SetupPropertiesAndRenderImage(); }
+        public void SetFromFile(string sourceFileName) { Reset(); fileNameFull = GetNewFileName(); File.Copy(sourceFileName, fileNameFull, true); SetupPropertiesAndRenderImage(); }
         public void LoadImage(XmlReader reader)
         {
             Reset();
@@ -114,6 +114,7 @@ namespace TorraVia.DataStructures.GlobalObjects
                 widthRender = img2.Width; heightRender = img2.Height;
                 fileNameRender = GetNewFileName();
                 img2.Save(fileNameRender);
+                img2.Dispose();
             }
             else
             {
@@ -122,6 +123,7 @@ namespace TorraVia.DataStructures.GlobalObjects
                 widthRender = widthFull;
                 heightRender = heightFull;
             }
+            img.Dispose();
         }
         public void Save(XmlTextWriter writer)
         {
@@ -134,7 +136,7 @@ namespace TorraVia.DataStructures.GlobalObjects
             if (File.Exists(fileNameFull))
             {
                 FileInfo fIn = new FileInfo(fileNameFull);
-                FileStream inFile = new FileStream(fileNameFull, FileMode.OpenOrCreate);
+                FileStream inFile = new FileStream(fileNameFull, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 // Length is written before the content. LoadImage reads nothing when Length is 0.
                 writer.WriteAttributeString("Length", fIn.Length.ToString());
                 try

@@ -6,6 +6,7 @@ using SharpDX;
 using TorraVia.DataStructures;
 using TorraVia.DataStructures.Blocks;
 using TorraVia.DataStructures.GeneralObjects;
+using TorraVia.DataStructures.GlobalObjects;
 using TorraVia.DataStructures.RouteObjects;
 using TorraVia.DataStructures.Routes;
 using TorraVia.DataStructures.Settings;
@@ -66,6 +67,19 @@ namespace TorraVia.Tests.DataStructures
 				loaded.Load(reader);
 			}
 			Assert.Equal(Summary(model), Summary(loaded));
+		}
+
+		[Fact]
+		public void ImageForAnImagePlaneIsCopiedAndSized()
+		{
+			string png = Path.GetTempFileName();
+			using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(20, 10))
+				bmp.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			CachedImage image = new CachedImage();
+			image.SetFromFile(png);
+			Assert.Equal(20, image.widthFull);
+			Assert.Equal(10, image.heightFull);
+			File.Delete(png);
 		}
 
 		[Fact]
