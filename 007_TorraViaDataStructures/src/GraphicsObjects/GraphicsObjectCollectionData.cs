@@ -201,7 +201,8 @@ namespace TorraVia.DataStructures.GraphicsObjects
 									tv3IntersectPnt = tv3IntersectPnt + ViewPosition;
 									
 									tfD = Vector3.Distance(ViewPosition, tv3IntersectPnt);
-									if(Intersections.PointLiesInsidePolygon2D(tv3IntersectPnt, tv3PolyList, true) 
+									if((tfZ - ViewPosition.Z)/ViewLineDirection.Z >= 0
+										&& Intersections.PointLiesInsidePolygon2D(tv3IntersectPnt, tv3PolyList, true) 
 										&& tfD < MinDistanceToGraphicsObject)
 									{
 										MinDistanceToGraphicsObject = tfD;
@@ -216,7 +217,8 @@ namespace TorraVia.DataStructures.GraphicsObjects
 									tv3IntersectPnt = tv3IntersectPnt + ViewPosition;
 									
 									tfD = Vector3.Distance(ViewPosition, tv3IntersectPnt);
-									if(Intersections.PointLiesInsidePolygon2D(tv3IntersectPnt, tv3PolyList, true) 
+									if((tfZ - ViewPosition.Z)/ViewLineDirection.Z >= 0
+										&& Intersections.PointLiesInsidePolygon2D(tv3IntersectPnt, tv3PolyList, true) 
 										&& tfD < MinDistanceToGraphicsObject)
 									{
 										MinDistanceToGraphicsObject = tfD;
