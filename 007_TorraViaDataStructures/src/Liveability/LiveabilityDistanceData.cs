@@ -263,7 +263,7 @@ namespace TorraVia.DataStructures.Liveability
                         {
                             foreach (FloorData aSubFloor in aFloor.mixedUseFloors)
                                 for (int m = 0; m < LandUses.Length; m++)
-                                    if (LandUses[m] == aSubFloor.Use && !aFloor.isCustomLandUse)
+                                    if (LandUses[m] == aSubFloor.Use && !aSubFloor.isCustomLandUse)
                                         if (LandUses[m] != FloorData.UseTypes.D1Other || D1Subtype == FloorData.OtherD1Types.None || aSubFloor.OtherD1Type == D1Subtype)
                                             if (RetailSubType == FloorData.RetailTypes.None || RetailSubType == aSubFloor.RetailType)
                                                 if (!HasEmergencyDept || aSubFloor.isHealthEmergencyDepartment)
