@@ -1022,6 +1022,8 @@ namespace TorraVia.DataStructures
 
         public bool isExpanded;
 
+        private static readonly object tripTotalsLock = new object();
+
         public ParkingStandardsData VehicleParking;
         public ParkingStandardsData CycleParking;
 
@@ -1280,7 +1282,7 @@ namespace TorraVia.DataStructures
                 route.Movement.SetTotalTripNumber(route, mainData);
                 // As with nodes, a route always adds to the scheme total, and its include flag
                 // only decides the group and phase totals.
-                mainData.Movement.AddTripNumber(route.Movement);
+                lock (tripTotalsLock) mainData.Movement.AddTripNumber(route.Movement);
 
                 if (isIncludeTakenIntoAccount == false || route.Movement.isIncludeTripGeneration == true)
                 {
@@ -1289,12 +1291,12 @@ namespace TorraVia.DataStructures
 
                     if (myGroup != null)
                     {
-                        myGroup.Movement.AddTripNumber(route.Movement);
+                        lock (tripTotalsLock) myGroup.Movement.AddTripNumber(route.Movement);
                     }
 
                     if (myPhase != null)
                     {
-                        myPhase.Movement.AddTripNumber(route.Movement);
+                        lock (tripTotalsLock) myPhase.Movement.AddTripNumber(route.Movement);
                     }
                 }
             });
@@ -1369,19 +1371,19 @@ namespace TorraVia.DataStructures
                 // totals.
                 if (isIncludeTakenIntoAccount == false || block.Movement.isIncludeTripGeneration == true)
                 {
-                    mainData.Movement.AddTripNumber(block.Movement);
+                    lock (tripTotalsLock) mainData.Movement.AddTripNumber(block.Movement);
 
                     GroupData myGroup = mainData.Groups.GetGroupFromID(block.GroupID);
                     PhaseData myPhase = mainData.Phases.GetPhaseFromID(block.PhaseID);
 
                     if (myGroup != null)
                     {
-                        myGroup.Movement.AddTripNumber(block.Movement);
+                        lock (tripTotalsLock) myGroup.Movement.AddTripNumber(block.Movement);
                     }
 
                     if (myPhase != null)
                     {
-                        myPhase.Movement.AddTripNumber(block.Movement);
+                        lock (tripTotalsLock) myPhase.Movement.AddTripNumber(block.Movement);
                     }
                 }
             });
