@@ -216,12 +216,14 @@ namespace TorraVia.DataStructures.Network
                 }
             }
 
-            // Assumes sNodes is in the same order as nodeCollection and is not null, which
-            // AssignRoutesNodes provides for non-empty input. Degree 1 gives End, degree 2 gives
-            // Link, and every other degree, including 0, gives Junction.
+            // Assumes sNodes is in the same order as nodeCollection. A null sNodes, as left when
+            // there are no routes, counts as degree 0 for every node. Degree 1 gives End, degree 2
+            // gives Link, and every other degree, including 0, gives Junction.
             for (int i = 0; i < nodeCollection.Count; ++i)
             {
                 nodeCollection[i].Type = "Junction";
+                if (sNodes == null)
+                { continue; }
                 if (sNodes[i].RoutesID.Length == 1)
                 { nodeCollection[i].Type = "End"; }
                 if (sNodes[i].RoutesID.Length == 2)

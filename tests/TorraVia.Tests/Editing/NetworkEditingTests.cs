@@ -5,6 +5,7 @@ using TorraVia.DataStructures;
 using TorraVia.DataStructures.Blocks;
 using TorraVia.DataStructures.Corners;
 using TorraVia.DataStructures.Network;
+using TorraVia.DataStructures.Nodes;
 using TorraVia.DataStructures.Routes;
 using Xunit;
 
@@ -102,6 +103,16 @@ namespace TorraVia.Tests.Editing
 			new NetworkParser().ParseNetwork(floor.Subdivs, floor.SubdivRoutesAll, floor.SubdivNodesAll);
 			Assert.Equal(2, floor.Subdivs.Count);
 			Assert.All(Enumerable.Range(0, 2), i => Assert.Equal(4, floor.Subdivs[i].SubdivNodesID.Length));
+		}
+
+		[Fact]
+		public void NodeWithoutRoutesParsesAsAJunction()
+		{
+			MainDataStructure m = new MainDataStructure();
+			m.Nodes.Add(new NodeData(1, Vector3.Zero));
+			new NetworkParser().ParseNetwork(m.Blocks, m.Routes, m.Nodes, new BlockData());
+			Assert.Equal("Junction", m.Nodes[0].Type);
+			Assert.Equal(0, m.Blocks.Count);
 		}
 	}
 }
