@@ -379,7 +379,8 @@ namespace TorraVia.DataStructures.Network
                 }
                 if (!nodeBelongsToWalkB)
                 {
-                    return false;
+                    NodeNotBelongingToWalkB = walkA.NodesIndex[ii];
+                    break;
                 }
             }
             
