@@ -419,9 +419,9 @@ namespace TorraVia.DataStructures.RouteObjects {
                             t1 = (t1 / d);
                             t2 = (t2 / d);
 
-                            // The absolute value is compared but the signed t3 is stored, so a hit
-                            // behind the viewer (negative t3) can become the minimum.
-                            if (Math.Abs(t3) < MinDistanceToCityItem) {
+                            // Only hits in front of the viewer (non-negative t3) can become the
+                            // minimum.
+                            if (t3 >= 0 && t3 < MinDistanceToCityItem) {
                                 MinDistanceToCityItem = t3;
                             }
                         }
