@@ -321,14 +321,14 @@ namespace TorraVia.DataStructures.Routes
                             }
                         }
                     }
-                    // Unlike the from end, the to end does not check Count > 0 before indexing
+                    // Like the from end, the to end checks Count > 0 before indexing
                     // this[i][0], and writes a provisional radius of 20 that the branch below
                     // always overwrites.
                     if (this[i].toNodeID == NodeID)
                     {
 
 
-                        if (this[i].CornerLeftTo != null)
+                        if (this[i].CornerLeftTo != null && this[i].Count > 0)
                         {
                             this[i].CornerLeftTo.CurbType = DataStructures.Corners.CornerData.CornerType.Radiused;
                             this[i].CornerLeftTo.CurbRadiusInput = 20;
@@ -347,7 +347,7 @@ namespace TorraVia.DataStructures.Routes
                             }
                         }
 
-                        if (this[i].CornerRightTo != null)
+                        if (this[i].CornerRightTo != null && this[i].Count > 0)
                         {
                             this[i].CornerRightTo.CurbType = DataStructures.Corners.CornerData.CornerType.Radiused;
                             this[i].CornerRightTo.CurbRadiusInput = 20;
