@@ -2617,6 +2617,7 @@ namespace TorraVia.DataStructures.Routes
             writer.WriteStartElement(Title);
             //RouteParameters
             writer.WriteAttributeString("Name", this.Name);
+            writer.WriteAttributeString("Notes", this.Notes);
             writer.WriteAttributeString("GroupID", this.GroupID.ToString());
             writer.WriteAttributeString("PhaseID", this.PhaseID.ToString());
             writer.WriteAttributeString("Type", this.Type);
@@ -2841,6 +2842,14 @@ namespace TorraVia.DataStructures.Routes
             catch
             {
                 this.ShowVehicles = true;
+            }
+            try
+            {
+                this.ShowTrees = bool.Parse(reader["ShowTrees"]);
+            }
+            catch
+            {
+                this.ShowTrees = true;
             }
             try
             {

@@ -22,7 +22,7 @@ namespace TorraVia.Tests.DataStructures
 		static MainDataStructure BuildModel()
 		{
 			MainDataStructure m = new MainDataStructure();
-			m.Routes.AddNewRoute(new RouteData { Name = "Main", fromPosition = new Vector3(-50, 0, 0), toPosition = new Vector3(50, 0, 0) }, m.Nodes, 1.0);
+			m.Routes.AddNewRoute(new RouteData { Name = "Main", Notes = "Resurface", ShowTrees = false, fromPosition = new Vector3(-50, 0, 0), toPosition = new Vector3(50, 0, 0) }, m.Nodes, 1.0);
 			m.Routes.AddNewRoute(new RouteData { Name = "Cross", fromPosition = new Vector3(0, -50, 0), toPosition = new Vector3(0, 50, 0) }, m.Nodes, 1.0);
 			BlockData block = new BlockData { ID = m.Blocks.NewBlockID(), Name = "Block A" };
 			block.Floors[0].Use = FloorData.UseTypes.A1Retail;
@@ -40,7 +40,7 @@ namespace TorraVia.Tests.DataStructures
 
 		static string Summary(MainDataStructure m)
 		{
-			return string.Join(";", m.Routes.Cast<RouteData>().Select(r => r.ID + ":" + r.Name + ":" + r.fromNodeID + "-" + r.toNodeID)) + "|"
+			return string.Join(";", m.Routes.Cast<RouteData>().Select(r => r.ID + ":" + r.Name + ":" + r.Notes + ":" + r.ShowTrees + ":" + r.fromNodeID + "-" + r.toNodeID)) + "|"
 				+ string.Join(";", m.Nodes.Select(n => n.ID)) + "|"
 				+ string.Join(";", m.Blocks.Cast<BlockData>().Select(b => b.ID + ":" + b.Name + ":" + b.Floors[0].Use + ":" + b.Floors[0].ResourcePerArea.Electrical)) + "|"
 				+ string.Join(";", m.Trees.Cast<TreeData>().Select(t => t.ID + ":" + t.Name + ":" + t.Position)) + "|"
