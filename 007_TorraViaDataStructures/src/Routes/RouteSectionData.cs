@@ -436,13 +436,13 @@ namespace TorraVia.DataStructures.Routes
                     return false;
                 if (Section1.TreesCanopyWidth != Section2.TreesCanopyWidth)
                     return false;
-                if (Section1.TreesCanopyColor != Section2.TreesCanopyColor)
+                if (Section1.TreesCanopyColor.ToArgb() != Section2.TreesCanopyColor.ToArgb())
                     return false;
                 if (Section1.TreesTrunkHeight != Section2.TreesTrunkHeight)
                     return false;
                 if (Section1.TreesTrunkWidth != Section2.TreesTrunkWidth)
                     return false;
-                if (Section1.TreesTrunkColor != Section2.TreesTrunkColor)
+                if (Section1.TreesTrunkColor.ToArgb() != Section2.TreesTrunkColor.ToArgb())
                     return false;
             }
 
@@ -464,7 +464,7 @@ namespace TorraVia.DataStructures.Routes
 
             if (Section1.AppearanceDefault != Section2.AppearanceDefault)
                 return false;
-            if (Section1.AppearanceColor != Section2.AppearanceColor)
+            if (Section1.AppearanceColor.ToArgb() != Section2.AppearanceColor.ToArgb())
                 return false;
             if (Section1.AppearanceShading != Section2.AppearanceShading)
                 return false;
