@@ -242,8 +242,11 @@ namespace TorraVia.DataStructures.Routes
             }
             catch
             {
-                // Errors are swallowed. Whatever was written before the failure stays in the file.
+                // Errors are passed on to the caller after the writer is closed. Whatever was written
+                // before the failure stays in the file.
                 if (field_Writer != null) field_Writer.Close();
+                System.Threading.Thread.CurrentThread.CurrentCulture = field_OldCulture;
+                throw;
             }
             field_Writer = null;
             //change back to users culture
