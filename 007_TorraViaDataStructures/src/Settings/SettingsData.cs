@@ -257,7 +257,7 @@ namespace TorraVia.DataStructures.Settings
                 DrawingBlockLineColor = Color.FromArgb(int.Parse(reader["DrawingBlockLineColor"]));
                 DrawingBlockFloorIndex = int.Parse(reader["DrawingBlockFloorIndex"]);
                 DrawingBlockShadingColor = Color.FromArgb(int.Parse(reader["DrawingBlockShadingColor"]));
-                DrawingBlockHatchStyle = reader["DrawingBlockHatchStyle"];
+                DrawingBlockHatchStyle = reader["DrawingBlockHatchStyle"] ?? "Solid";
                 DrawingBlockShowDottedOutlinesOfHiddenBlocks = bool.Parse(reader["DrawingBlockShowDottedOutlinesOfHiddenBlocks"]);
                 DrawingBlockShadingUseTopFloor = bool.Parse(reader["DrawingBlockShadingUseTopFloor"]);
 
@@ -487,7 +487,7 @@ namespace TorraVia.DataStructures.Settings
         /// <summary>
         /// Reads in the same order as Save, inside one try that swallows all errors. The first
         /// missing or bad attribute stops the load, and the fields after it keep their current
-        /// values. There are no per-field fallbacks, unlike the plan settings.
+        /// values. Only the hatch style has a fallback, unlike the plan settings.
         /// </summary>
         public void Load(XmlReader reader)
         {
@@ -502,8 +502,8 @@ namespace TorraVia.DataStructures.Settings
                 SectionLineColor = Color.FromArgb(int.Parse(reader["SectionLineColor"]));
                 SectionLineweight = int.Parse(reader["SectionLineweight"]);
                 SectionShadingColor = Color.FromArgb(int.Parse(reader["SectionShadingColor"]));
-                // A missing attribute assigns null here without throwing, and the load carries on.
-                SectionHatchStyle = reader["SectionHatchStyle"];
+                // A missing attribute falls back to "Solid" here without throwing, and the load carries on.
+                SectionHatchStyle = reader["SectionHatchStyle"] ?? "Solid";
                 SectionExtendShading = int.Parse(reader["SectionExtendShading"]);
                 
                 SectionShowTrees = bool.Parse(reader["SectionShowTrees"]);
