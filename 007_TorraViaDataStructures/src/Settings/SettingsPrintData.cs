@@ -68,9 +68,9 @@ namespace TorraVia.DataStructures.Settings
             // same culture to parse them back.
             writer.WriteAttributeString("DrawingPrintScale", DrawingPrintScale.ToString());
             writer.WriteAttributeString("DrawingPrintAddTitle", DrawingPrintAddTitle.ToString());
-            writer.WriteAttributeString("DrawingPrintTitle1", DrawingPrintTitle1.ToString());
-            writer.WriteAttributeString("DrawingPrintTitle2", DrawingPrintTitle2.ToString());
-            writer.WriteAttributeString("DrawingPrintTitle3", DrawingPrintTitle3.ToString());
+            writer.WriteAttributeString("DrawingPrintTitle1", DrawingPrintTitle1 ?? "");
+            writer.WriteAttributeString("DrawingPrintTitle2", DrawingPrintTitle2 ?? "");
+            writer.WriteAttributeString("DrawingPrintTitle3", DrawingPrintTitle3 ?? "");
             writer.WriteAttributeString("DrawingPrintAddLegend", DrawingPrintAddLegend.ToString());
 
             XML.SaveXML("DrawingPrintFont1", DrawingPrintFont1, writer);
@@ -94,7 +94,7 @@ namespace TorraVia.DataStructures.Settings
         /// <summary>
         /// Parsing stops at the first missing or bad attribute. Fields read before it keep their
         /// new values, and later ones keep their previous values. A missing title attribute sets
-        /// that title to null.
+        /// that title to "".
         /// </summary>
         public void Load(XmlReader reader)
         {
@@ -103,9 +103,9 @@ namespace TorraVia.DataStructures.Settings
                 DrawingFitToPage = bool.Parse(reader["DrawingFitToPage"]);
                 DrawingPrintScale = double.Parse(reader["DrawingPrintScale"]);
                 DrawingPrintAddTitle = bool.Parse(reader["DrawingPrintAddTitle"]);
-                DrawingPrintTitle1 = reader["DrawingPrintTitle1"];
-                DrawingPrintTitle2 = reader["DrawingPrintTitle2"];
-                DrawingPrintTitle3 = reader["DrawingPrintTitle3"];
+                DrawingPrintTitle1 = reader["DrawingPrintTitle1"] ?? "";
+                DrawingPrintTitle2 = reader["DrawingPrintTitle2"] ?? "";
+                DrawingPrintTitle3 = reader["DrawingPrintTitle3"] ?? "";
                 DrawingPrintAddLegend = bool.Parse(reader["DrawingPrintAddLegend"]);
 
                 // Each font is read by the name it was saved under, so these names must match
