@@ -22,8 +22,8 @@ namespace TorraVia.DataStructures.Settings
             public void Save(XmlTextWriter writer)
             {
                 writer.WriteStartElement("ShadingRangeEntryData");
-                writer.WriteAttributeString("MinValue", minValue.ToString());
-                writer.WriteAttributeString("MaxValue", maxValue.ToString());
+                writer.WriteAttributeString("MinValue", minValue.ToString("R"));
+                writer.WriteAttributeString("MaxValue", maxValue.ToString("R"));
                 writer.WriteAttributeString("Colour", colour.ToArgb().ToString());
                 writer.WriteEndElement();
             }

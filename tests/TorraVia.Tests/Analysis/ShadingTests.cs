@@ -96,6 +96,8 @@ namespace TorraVia.Tests.Analysis
 			ShadingVisualisationSettingsData storeys = library.GetBlockShadingData(Shading(BlockShadingSettingsData.BlockShadingTypes.NoStoreys)).shadingVisualisationSettings;
 			storeys.shadingVisualisationType = ShadingVisualisationSettingsData.ShadingVisualisationTypes.DiscreteRanges;
 			storeys.shadingRanges.Add(new ShadingVisualisationSettingsData.ShadingRangeEntryData { minValue = 1, maxValue = 3, colour = Color.FromArgb(10, 20, 30) });
+			// A range left open at the top keeps the largest double as its limit.
+			storeys.shadingRanges.Add(new ShadingVisualisationSettingsData.ShadingRangeEntryData { minValue = 3, colour = Color.FromArgb(40, 50, 60) });
 
 			string file = Path.GetTempFileName();
 			library.Save(file);
@@ -108,6 +110,7 @@ namespace TorraVia.Tests.Analysis
 			ShadingVisualisationSettingsData back = loaded.GetBlockShadingData(Shading(BlockShadingSettingsData.BlockShadingTypes.NoStoreys)).shadingVisualisationSettings;
 			Assert.Equal(ShadingVisualisationSettingsData.ShadingVisualisationTypes.DiscreteRanges, back.shadingVisualisationType);
 			Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), back.GetColourFromValue(2, 0, 0).ToArgb());
+			Assert.Equal(Color.FromArgb(40, 50, 60).ToArgb(), back.GetColourFromValue(50, 0, 0).ToArgb());
 			Assert.Throws<FileNotFoundException>(() => new ShadingLibraryData().Load(file));
 		}
 	}
