@@ -163,14 +163,18 @@ namespace TorraVia.DataStructures
         {
 
             // Older files keep these values as attributes on the SettingsData element itself, so
-            // they are read from the reader's current position before the subtree is walked. Newer
+            // they are read from a copy of the element before the subtree is walked. Newer
             // files also go through here; each missing value falls back to a default instead of
             // stopping the load.
-            LoadLegacy(reader);
+            var doc = new XmlDocument();
+            doc.Load(reader.ReadSubtree());
+            var legacyReader = new XmlNodeReader(doc.DocumentElement);
+            legacyReader.Read();
+            LoadLegacy(legacyReader);
 
             // ReadSubtree confines reading to this element and its children, so a section's own
             // Load cannot read past the end of SettingsData.
-            var subReader = reader.ReadSubtree();
+            var subReader = new XmlNodeReader(doc.DocumentElement);
 
             while (subReader.Read())
             {

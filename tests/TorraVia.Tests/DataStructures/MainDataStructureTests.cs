@@ -70,6 +70,31 @@ namespace TorraVia.Tests.DataStructures
 		}
 
 		[Fact]
+		public void SettingsOfTheOlderLayoutLoad()
+		{
+			SettingsData settings = new SettingsData();
+			settings.PlanSettings.DrawingLineweight = 7;
+			settings.PrintSettings.DrawingPrintScale = 250;
+			StringBuilder xml = new StringBuilder();
+			using (XmlTextWriter writer = new XmlTextWriter(new StringWriter(xml)))
+				settings.Save(writer);
+			// Older files keep the plan settings as attributes of the SettingsData element itself.
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(xml.ToString());
+			foreach (XmlAttribute a in doc.DocumentElement.SelectSingleNode("Settings2DPlanData").Attributes)
+				doc.DocumentElement.SetAttribute(a.Name, a.Value);
+
+			SettingsData loaded = new SettingsData();
+			using (XmlReader reader = new XmlNodeReader(doc))
+			{
+				reader.MoveToContent();
+				loaded.Load(reader);
+			}
+			Assert.Equal(7, loaded.PlanSettings.DrawingLineweight);
+			Assert.Equal(250, loaded.PrintSettings.DrawingPrintScale);
+		}
+
+		[Fact]
 		public void ImageForAnImagePlaneIsCopiedAndSized()
 		{
 			string png = Path.GetTempFileName();
