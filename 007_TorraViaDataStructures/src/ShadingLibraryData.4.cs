@@ -382,7 +382,6 @@ namespace TorraVia.DataStructures
                         if (MaxVal == MinVal)
                         {
                             MaxVal = MaxVal - 1;
-                            MinVal = MinVal - 1;
                         }
                         Bd.statShadingColor = Utils.Colours.InterpolateColorWithHue((Bd.statShadingValue - MinVal) / (MaxVal - MinVal), 220, 120, 0, 200);
                     }
