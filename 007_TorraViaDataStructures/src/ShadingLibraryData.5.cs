@@ -668,7 +668,7 @@ namespace TorraVia.DataStructures
 
                         if (MaxVal == MinVal)
                         {
-                            MaxVal = MaxVal - 1;
+                            MaxVal = MaxVal + 1;
                             MinVal = MinVal - 1;
                         }
                         floorData.statShadingColor = Colours.InterpolateColorWithHue((floorData.statShadingValue - MinVal) / (MaxVal - MinVal), 220, 120, 0, 200);
