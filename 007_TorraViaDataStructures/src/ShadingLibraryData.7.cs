@@ -427,7 +427,7 @@ namespace TorraVia.DataStructures
                                 }
                                 else
                                 {
-                                    mainData.CityItems[i].CityItemBlockData.statShadingColor = Colours.GetRandomColor(mainData.Blocks[i].statShadingString);
+                                    mainData.CityItems[i].CityItemBlockData.statShadingColor = Colours.GetRandomColor(mainData.CityItems[i].CityItemBlockData.statShadingString);
                                 }
                             }
                             else
