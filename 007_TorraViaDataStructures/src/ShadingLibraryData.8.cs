@@ -141,14 +141,12 @@ namespace TorraVia.DataStructures
                     mainData.Routes[n].statShadingValue = 0;
                     if (customVariableDesciptionData.DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                     {
-                        // The description ID is matched against the user variable list, and the
-                        // same index i is then read from the route's own CustomVariables, so this
-                        // relies on routes storing variables in the same order as
-                        // UserCustomVariables. The i < Count check avoids reading past a shorter
-                        // route list.
-                        for (int i = 0; i < CustomData.Instance.UserCustomVariables.Count; i++)
+                        // The description ID is matched against the IDdescription of each of the
+                        // route's own CustomVariables, so variable order in the route does not
+                        // matter.
+                        for (int i = 0; i < mainData.Routes[n].CustomVariables.Count; i++)
                         {
-                            if(CustomData.Instance.UserCustomVariables[i].ID == customVariableDesciptionData.ID && i < mainData.Routes[n].CustomVariables.Count)
+                            if(mainData.Routes[n].CustomVariables[i].IDdescription == customVariableDesciptionData.ID)
                             {
                                 mainData.Routes[n].statShadingValue = mainData.Routes[n].CustomVariables[i].DoubleValue;
                                 break;
@@ -170,15 +168,15 @@ namespace TorraVia.DataStructures
                 if (RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.AppraisalTotalIncome)
                 { mainData.Nodes[n].statShadingValue = mainData.Nodes[n].CostsValues.statTotalIncome; }
 
-                // Same index-aligned lookup as for routes, applied to node CustomVariables.
+                // Same IDdescription lookup as for routes, applied to node CustomVariables.
                 if (RouteShadingType == RouteShadingSettingsData.RouteShadingTypes.Custom && customVariableDesciptionData != null)
                 {
                     mainData.Nodes[n].statShadingValue = 0;
                     if (customVariableDesciptionData.DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                     {
-                        for (int i = 0; i < CustomData.Instance.UserCustomVariables.Count; i++)
+                        for (int i = 0; i < mainData.Nodes[n].CustomVariables.Count; i++)
                         {
-                            if (CustomData.Instance.UserCustomVariables[i].ID == customVariableDesciptionData.ID && i < mainData.Nodes[n].CustomVariables.Count)
+                            if (mainData.Nodes[n].CustomVariables[i].IDdescription == customVariableDesciptionData.ID)
                             {
                                 mainData.Nodes[n].statShadingValue = mainData.Nodes[n].CustomVariables[i].DoubleValue;
                                 break;
