@@ -179,11 +179,13 @@ namespace TorraVia.DataStructures.URBResource
             {
                 if (writer != null)
                     writer.Close();
+                Thread.CurrentThread.CurrentCulture = oldCultureInfo;
+                throw;
             }
             writer = null;
 
-            // The culture is restored only after the try/catch, so it is also reset when the write
-            // fails.
+            // The culture is restored after the try/catch; when the write fails, the catch
+            // restores it before rethrowing.
             Thread.CurrentThread.CurrentCulture = oldCultureInfo;
 
             if (isZipped)
@@ -213,6 +215,7 @@ namespace TorraVia.DataStructures.URBResource
                     if (t != null)
                         t.Close();
 
+                    throw;
                 }
             }
         }
