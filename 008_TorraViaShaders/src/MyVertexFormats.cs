@@ -9,8 +9,8 @@ namespace TorraVia.Shaders
     public class MyVertexFormats
     {
         /// <summary>
-        /// Field order fixes the sequential memory layout: eight floats (32 bytes) then a 4-byte
-        /// colour, 36 bytes per vertex.
+        /// Field order fixes the sequential memory layout: six floats (24 bytes), a 4-byte
+        /// colour, then two texture floats, 36 bytes per vertex.
         /// </summary>
         public struct PositionNormalTexturedColored
         {
@@ -37,22 +37,22 @@ namespace TorraVia.Shaders
             public float nX;
             public float nY;
             public float nZ;
+            public int Color;
             public float Tu;
             public float Tv;
-            public int Color;
 
             public static readonly VertexFormat Format = VertexFormat.Normal | VertexFormat.Position | VertexFormat.Texture1 | VertexFormat.Diffuse;
 
             /// <summary>
-            /// Offsets follow the field sizes: position 0–11, normal 12–23, two texture floats
-            /// 24–31, colour at 32.
+            /// Offsets follow the field sizes: position 0–11, normal 12–23, colour at 24, two
+            /// texture floats 28–35.
             /// </summary>
             public static readonly VertexElement[] Declarator = new[]
             {
                 new VertexElement(0, 0, DeclarationType.Float3, DeclarationMethod.Default, DeclarationUsage.Position, 0),
                 new VertexElement(0, 12, DeclarationType.Float3, DeclarationMethod.Default, DeclarationUsage.Normal, 0),
-                new VertexElement(0, 24, DeclarationType.Float2, DeclarationMethod.Default, DeclarationUsage.TextureCoordinate, 0),
-                new VertexElement(0, 32, DeclarationType.Color, DeclarationMethod.Default, DeclarationUsage.Color, 0),
+                new VertexElement(0, 28, DeclarationType.Float2, DeclarationMethod.Default, DeclarationUsage.TextureCoordinate, 0),
+                new VertexElement(0, 24, DeclarationType.Color, DeclarationMethod.Default, DeclarationUsage.Color, 0),
                 VertexElement.VertexDeclarationEnd
             };
 
