@@ -241,6 +241,7 @@ namespace TorraVia.D3D {
 
             // A string with no '+' gives a single part, which is read as the main key only.
             string[] kcstrings = KeyCombinationString.Split('+');
+            for (int i = 0; i < kcstrings.Length - 1; i++) if (kcstrings[i] == "Control") kcstrings[i] = "Ctrl";
 
             // Exact, case-sensitive match on the Key enum name. Key.F1 is the "unset" marker, so
             // text naming F1 as the main key is rejected and gives null.
@@ -253,7 +254,7 @@ namespace TorraVia.D3D {
             //check for modifiers
             if (kcstrings.Length > 1) {
                 // Modifier text must be "Ctrl", "Shift" or "Alt" as produced by
-                // ModifierKeyToString, so "Control" from GetAllowedKeys leaves the slot at F1. The
+                // ModifierKeyToString; "Control" from GetAllowedKeys is read as "Ctrl" above. The
                 // last matching enum value wins, so only one of the left/right keys is stored,
                 // which is enough since both sides are checked when pressed.
                 foreach (Key keycode in Enum.GetValues(typeof(Key)))if (ModifierKeyToString(keycode) == kcstrings[0]) {
