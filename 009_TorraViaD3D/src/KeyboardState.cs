@@ -5,7 +5,7 @@ namespace TorraVia.D3D
     using System.Windows.Forms;
 
     /// <summary>
-    /// Holds one pressed flag per entry of the Keys enumeration, indexed by key code and all false
+    /// Holds one pressed flag per key code of the Keys enumeration, indexed by key code and all false
     /// at start.
     /// </summary>
     public class KeyboardState : CollectionBase
@@ -14,7 +14,14 @@ namespace TorraVia.D3D
 
         public KeyboardState()
         {
-            this.NKeys = Enum.GetValues(typeof(Keys)).Length;
+            this.NKeys = 0;
+            foreach (Keys key in Enum.GetValues(typeof(Keys)))
+            {
+                if (((key & ~Keys.KeyCode) == Keys.None) && (key != Keys.KeyCode) && ((int)key >= this.NKeys))
+                {
+                    this.NKeys = (int)key + 1;
+                }
+            }
             for (int i = 0; i <= (this.NKeys - 1); i++)
             {
                 this.List.Add(false);
@@ -41,7 +48,7 @@ namespace TorraVia.D3D
             }
             set
             {
-                // Codes at or above the number of Keys names, such as modifier flag values, are
+                // Codes beyond the highest key code, such as modifier flag values, are
                 // ignored on write.
                 if (((int)k >= 0) && ((int)k <= (this.NKeys - 1)))
                 {

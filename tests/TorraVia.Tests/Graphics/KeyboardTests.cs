@@ -33,6 +33,9 @@ namespace TorraVia.Tests.Graphics
 			state[Keys.RControlKey] = true;
 			Assert.False(shiftUp.isPressed(state));
 			Assert.True(ctrlShiftUp.isPressed(state));
+			// Key codes run past the number of key names.
+			state[Keys.OemOpenBrackets] = true;
+			Assert.True(state[Keys.OemOpenBrackets]);
 		}
 
 		[Fact]
