@@ -287,16 +287,20 @@ namespace TorraVia.Utils
 			float result2 = Distances.LineToLineDistance(a1, b1, out lambda1, out p1, x1, vector, out lambda2, out p2);
 			// When the closest point on the infinite second line falls outside the section, the
 			// nearer end point is used. That is a point-to-line distance, and lambda1 is refreshed
-			// to match it. p1 is left as set by LineToLineDistance.
+			// to match it. p1 is recomputed from the refreshed lambda1.
 			if (lambda2 < 0f)
 			{
 				p2 = x1;
-				return Distances.PointToLineDistance(x1, a1, b1, out lambda1);
+				float result3 = Distances.PointToLineDistance(x1, a1, b1, out lambda1);
+				p1 = new Vector3(a1.X + lambda1 * b1.X, a1.Y + lambda1 * b1.Y, a1.Z + lambda1 * b1.Z);
+				return result3;
 			}
 			if (lambda2 > 1f)
 			{
 				p2 = x2;
-				return Distances.PointToLineDistance(x2, a1, b1, out lambda1);
+				float result3 = Distances.PointToLineDistance(x2, a1, b1, out lambda1);
+				p1 = new Vector3(a1.X + lambda1 * b1.X, a1.Y + lambda1 * b1.Y, a1.Z + lambda1 * b1.Z);
+				return result3;
 			}
 			return result2;
 		}
