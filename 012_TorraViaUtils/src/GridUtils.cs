@@ -33,7 +33,7 @@ namespace TorraVia.Utils
                 }
             }
 
-            Clipboard.SetText(str.ToString());
+            Clipboard.SetData(DataFormats.UnicodeText, str.ToString());
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace TorraVia.Utils
                 }
             }
 
-            Clipboard.SetText(str.ToString());
+            Clipboard.SetData(DataFormats.UnicodeText, str.ToString());
         }
 
         private static List<int> GetVisibleColumnIndices(TreeList grid)
