@@ -100,7 +100,7 @@ namespace TorraVia.Utils
 
                 if (Math.Abs(e) >= tol1 && Math.Abs(fa) > Math.Abs(fb))
                 {  //attempt inverse quadratic
-                    s = fa / fb;
+                    s = fb / fa;
                     if (a == c)
                     {
                         p = 2.0 * xm * s;
@@ -140,7 +140,7 @@ namespace TorraVia.Utils
                 }
                 a = b;
                 fa = fb;  //move last best guess to a
-                b += d;
+                b += Math.Abs(d) > tol1 || !isConvergeOnArgument ? d : (xm >= 0.0 ? tol1 : -tol1);
                 // A step too small to change b in double precision means no further progress is
                 // possible.
                 if (b == a && d != 0)
