@@ -10,16 +10,16 @@ namespace TorraVia.Utils
             this.value2 = value2;
         }
         /// <summary>
-        /// Equality compares both values, but the hash stays reference based, so equal pairs can
-        /// hash differently in dictionaries and sets.
+        /// Equality compares both values, and the hash is built from both values, so equal pairs
+        /// hash the same in dictionaries and sets.
         /// </summary>
         public override bool Equals(object obj)
         {
             if (obj != null && obj.GetType() == typeof(Pair<T, R>))
             {
                 Pair<T, R> p = obj as Pair<T, R>;
-                // A null value1 or value2 in the other pair throws here.
-                return p.value1.Equals(this.value1) && p.value2.Equals(this.value2);
+                // A null value1 or value2 in either pair compares without throwing.
+                return object.Equals(p.value1, this.value1) && object.Equals(p.value2, this.value2);
             }
             else
             {
@@ -28,7 +28,9 @@ namespace TorraVia.Utils
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int h1 = value1 == null ? 0 : value1.GetHashCode();
+            int h2 = value2 == null ? 0 : value2.GetHashCode();
+            return unchecked(h1 * 31 + h2);
         }
     }
 }
