@@ -23,6 +23,9 @@ namespace TorraVia.Utils
         public const string tabWithSpace = "\\tab ";
 
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteEnhMetaFile(IntPtr _hEmf);
+
         [DllImport("gdiplus.dll")]
         private static extern uint GdipEmfToWmfBits(
             IntPtr _hEmf,
@@ -114,6 +117,8 @@ namespace TorraVia.Utils
                 _buffer,
                 MM_ANISOTROPIC,
                 EmfToWmfBitsFlags.EmfToWmfBitsFlagsDefault);
+
+                DeleteEnhMetaFile(_hEmf);
 
                 if (sw!=null)
                 {
