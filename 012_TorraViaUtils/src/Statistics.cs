@@ -19,6 +19,7 @@ namespace TorraVia.Utils
 					nActive++;
 					for (int j=0;j<=Data.Length-1;j++)
 					{
+						if (AcceptOnlyPositive && Data[j]<=0) continue;
 						if (Data[j]<Data[i]) CountSmaller[i]+=1;
 						if (Data[j]>Data[i]) CountGreater[i]+=1;
 					}
@@ -28,7 +29,7 @@ namespace TorraVia.Utils
 
 			for (int i=0;i<=Data.Length-1;i++)
 			{
-                if (CountSmaller[i] < 0.01 * PercentageDiscarded * nActive || CountGreater[i] < 0.005 * PercentageDiscarded * nActive || (AcceptOnlyPositive && Data[i] <= 0))
+                if (CountSmaller[i] < 0.005 * PercentageDiscarded * nActive || CountGreater[i] < 0.005 * PercentageDiscarded * nActive || (AcceptOnlyPositive && Data[i] <= 0))
                 {
                     Data[i] = double.NaN;
                 }
