@@ -372,28 +372,28 @@ namespace TorraVia.Controls
         protected void UpdateText(double val)
         {
             if (this.IsDisposed == true) { return; }
-            string zeroIdentifier = "";
+            string format = "";
             // "0" forces a digit so zero shows as "0"; "#" lets zero format as an empty string.
             if (this.l_ShowZero)
             {
-                zeroIdentifier = "0";
+                format = "0";
             }
             else
             {
-                zeroIdentifier = "#";
+                format = "#";
             }
-            if (this.l_DecimalPlaces == 1) { zeroIdentifier += ".#"; }
-            if (this.l_DecimalPlaces == 2) { zeroIdentifier += ".##"; }
-            if (this.l_DecimalPlaces == 3) { zeroIdentifier += ".###"; }
-            if (this.l_DecimalPlaces == 4) { zeroIdentifier += ".####"; }
+            if (this.l_DecimalPlaces == 1) { format += ".#"; }
+            if (this.l_DecimalPlaces == 2) { format += ".##"; }
+            if (this.l_DecimalPlaces == 3) { format += ".###"; }
+            if (this.l_DecimalPlaces == 4) { format += ".####"; }
             // Example with 3 places: 2.5 formats as "2.5", 1.23456 as "1.235". Values of 0 or
             // below give no decimals.
-            if (this.l_DecimalPlaces >= 5) { zeroIdentifier += ".#####"; }
+            if (this.l_DecimalPlaces >= 5) { format += ".#####"; }
 
             int tempPos = this.SelectionStart;
             // Setting Text runs TextHasChanged; callers set l_UpdateLocked first so it is not
             // parsed back as input.
-            this.Text = val.ToString(zeroIdentifier);
+            this.Text = val.ToString(format);
             if (tempPos <= this.Text.Length) { this.SelectionStart = tempPos; }
             this.Invalidate();
         }

@@ -483,17 +483,17 @@ namespace TorraVia.Utils
             //Convert any color to an AutoCAD color index
 
             int minDistance = int.MaxValue;
-            int R;
+            int distance;
             int ACI = 0;
 
             for (int i = 0; i < AcadColors.Length; i++)
             {
-                R = ((AcadColors[i].R - aColor.R) * (AcadColors[i].R - aColor.R)) +
+                distance = ((AcadColors[i].R - aColor.R) * (AcadColors[i].R - aColor.R)) +
                     ((AcadColors[i].G - aColor.G) * (AcadColors[i].G - aColor.G)) +
                     ((AcadColors[i].B - aColor.B) * (AcadColors[i].B - aColor.B));
-                if (R < minDistance)
+                if (distance < minDistance)
                 {
-                    minDistance = R;
+                    minDistance = distance;
                     ACI = i;
                 }
             }

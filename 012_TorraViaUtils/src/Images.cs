@@ -133,17 +133,16 @@ namespace TorraVia.Utils {
 		/// Changes the opacity of an image.
 		/// </summary>
 		/// <param name="img">The img.</param>
-		/// <param name="opacityPerc">The opacity.</param>
+		/// <param name="opacity">The opacity.</param>
 		/// <returns></returns>
-		public static Bitmap ChangeAlpha(Image img, float opacityPerc)
+		public static Bitmap ChangeAlpha(Image img, float opacity)
 		{
 			Bitmap bmp = new Bitmap(img.Width, img.Height, PixelFormat.Format32bppArgb);
 			using (Graphics gfx = Graphics.FromImage(bmp))
 			{
 				ColorMatrix matrix = new ColorMatrix();
-				// Matrix33 scales alpha, so 0.5 halves the opacity. Despite the name, the value is
-				// a 0-1 fraction.
-				matrix.Matrix33 = opacityPerc;
+				// Matrix33 scales alpha, so 0.5 halves the opacity.
+				matrix.Matrix33 = opacity;
 				ImageAttributes attributes = new ImageAttributes();
 				attributes.SetColorMatrix(matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				gfx.DrawImage(img, new Rectangle(0, 0, bmp.Width, bmp.Height), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel, attributes);

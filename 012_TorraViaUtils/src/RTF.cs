@@ -46,8 +46,8 @@ namespace TorraVia.Utils
         {
             StringBuilder _prefix = new StringBuilder();
 
-            int imageWidthMM = (int)Math.Round(TargetWidthInCM * 1000);
-            int imageHeightMM = (int)Math.Round(TargetWidthInCM * 1000 * _image.Height / _image.Width);
+            int imageWidthHMM = (int)Math.Round(TargetWidthInCM * 1000);
+            int imageHeightHMM = (int)Math.Round(TargetWidthInCM * 1000 * _image.Height / _image.Width);
 
 
             int desWidthTWIPS = (int)(1440 * TargetWidthInCM / 2.54);
@@ -59,9 +59,9 @@ namespace TorraVia.Utils
             _prefix.Append("{");
             _prefix.Append("\\pict\\wmetafile8");
             _prefix.Append("\\picw");
-            _prefix.Append(imageWidthMM);
+            _prefix.Append(imageWidthHMM);
             _prefix.Append("\\pich");
-            _prefix.Append(imageHeightMM);
+            _prefix.Append(imageHeightHMM);
             _prefix.Append("\\picwgoal");
             _prefix.Append(desWidth);
             _prefix.Append("\\pichgoal");
