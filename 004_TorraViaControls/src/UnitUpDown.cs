@@ -167,7 +167,7 @@ namespace TorraVia.Controls
 		{
 			// The value is clamped into [Minimum, Maximum], because assigning outside the range
 			// throws ArgumentOutOfRangeException.
-			this.Value = (decimal)Math.Min(Math.Max(Minimum, (decimal)val), Maximum);
+			this.Value = Math.Min(Math.Max(Minimum, (decimal)val), Maximum);
 		}
 	}
 }

@@ -317,7 +317,7 @@ namespace TorraVia.Units
 		{
 			// Requires at least one built-in system. Custom systems start as copies of the first
 			// one, so measurements absent from the file keep its units.
-			CustomUnitSystems.Load(CustomUnitSystemsPath,(UnitSystem)UnitSystems[0]);
+			CustomUnitSystems.Load(CustomUnitSystemsPath,UnitSystems[0]);
 		}
 		
 		public void Save(string CustomUnitSystemsPath)

@@ -149,8 +149,7 @@ namespace TorraVia.D3D
         /// </summary>
         public double GetNumberStringValue()
         {
-            double Arg = double.NaN;
-            return this.GetNumberStringValue(out double Arg2, out Arg);
+            return this.GetNumberStringValue(out _, out _);
         }
 
         public double GetNumberStringValue(out double Arg2, out double Arg3)

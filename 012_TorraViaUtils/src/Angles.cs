@@ -50,7 +50,7 @@ namespace TorraVia.Utils
 
         public static float GetAngle(Vector3 v)
         {
-            return (float)GetAngle(v.X, v.Y);
+            return GetAngle(v.X, v.Y);
         }
 
         public static float GetAngle(Vector3 v1, Vector3 v2)

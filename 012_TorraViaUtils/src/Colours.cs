@@ -332,7 +332,7 @@ namespace TorraVia.Utils
             for (int i = 0; i <= Length - 1; i++)
             {
                 for (int j = 0; j < 3; j++)
-                    G.DrawLine(new Pen(new SolidBrush(Colors[i])), ((int)(i * 3 + j)), 0, ((int)(i * 3 + j)), 1);
+                    G.DrawLine(new Pen(new SolidBrush(Colors[i])), i * 3 + j, 0, i * 3 + j, 1);
             }
             G.Dispose();
             return A;

@@ -125,8 +125,7 @@ namespace TorraVia.Utils {
 
 		public static Bitmap CreateBitmapCopy(Bitmap SourceBitmap)
 		{
-			Bitmap result = new Bitmap(SourceBitmap, SourceBitmap.Size);
-			return result;
+			return new Bitmap(SourceBitmap, SourceBitmap.Size);
 		}
 
 		/// <summary>

@@ -53,9 +53,6 @@ namespace TorraVia.Utils
             int desWidthTWIPS = (int)(1440 * TargetWidthInCM / 2.54);
             int desHeightTWIPS = (int)((double)(desWidthTWIPS * _image.Height) / (double)(_image.Width));
 
-            int desWidth = desWidthTWIPS;
-            int desHeight = desHeightTWIPS;
-
             _prefix.Append("{");
             _prefix.Append("\\pict\\wmetafile8");
             _prefix.Append("\\picw");
@@ -63,9 +60,9 @@ namespace TorraVia.Utils
             _prefix.Append("\\pich");
             _prefix.Append(imageHeightHMM);
             _prefix.Append("\\picwgoal");
-            _prefix.Append(desWidth);
+            _prefix.Append(desWidthTWIPS);
             _prefix.Append("\\pichgoal");
-            _prefix.Append(desHeight);
+            _prefix.Append(desHeightTWIPS);
             _prefix.Append(" ");
 
             return _prefix.ToString();

@@ -15,9 +15,8 @@ namespace TorraVia.Utils
             fd.FaceName = sourceFont.Name;
             // Height is the line spacing in pixels, not the point size, so the character height is
             // what gets matched.
-            fd.Height = (int)sourceFont.Height;
-            SharpDX.Direct3D9.Font rval = new SharpDX.Direct3D9.Font(device, fd);
-            return rval;
+            fd.Height = sourceFont.Height;
+            return new SharpDX.Direct3D9.Font(device, fd);
         }
 
         /// <summary>

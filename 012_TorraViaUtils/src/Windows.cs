@@ -22,9 +22,8 @@ namespace TorraVia.Utils
 		{
 			const int nChars = 256;
 			StringBuilder Buff = new StringBuilder(nChars);
-			IntPtr handle =  (IntPtr) GetForegroundWindow();
 
-			if (GetWindowText((int)handle, Buff, nChars) > 0)
+			if (GetWindowText(GetForegroundWindow(), Buff, nChars) > 0)
 			{
 				return Buff.ToString();
 			}
