@@ -38,11 +38,11 @@ namespace TorraVia.Textures
                 // and the fraction runs from 1 at k = 0 down to 0.01 at k = 99. Row 0 therefore
                 // gets TopColor and row 99 gets nearly BottomColor, so the parameter names are
                 // swapped relative to image rows.
-                if (k < 100 * Gradient_End_Point_Scale_Factor_Bottom) InterpolationFraction = 1.0;
-                else if (k > 100 * Gradient_End_Point_Scale_Factor_Top) InterpolationFraction = 0.0f;
+                if (k < SKYBOX_TEXTURE_HEIGHT * Gradient_End_Point_Scale_Factor_Bottom) InterpolationFraction = 1.0;
+                else if (k > SKYBOX_TEXTURE_HEIGHT * Gradient_End_Point_Scale_Factor_Top) InterpolationFraction = 0.0f;
                 else InterpolationFraction = 1 - 
-                        (((k) - 100 * Gradient_End_Point_Scale_Factor_Bottom) /
-                         (100 * Gradient_End_Point_Scale_Factor_Top - 100 * Gradient_End_Point_Scale_Factor_Bottom));
+                        (((k) - SKYBOX_TEXTURE_HEIGHT * Gradient_End_Point_Scale_Factor_Bottom) /
+                         (SKYBOX_TEXTURE_HEIGHT * Gradient_End_Point_Scale_Factor_Top - SKYBOX_TEXTURE_HEIGHT * Gradient_End_Point_Scale_Factor_Bottom));
                 
                 // Example: at k = 50 the fraction is 0.5, so each channel lands halfway, e.g. red
                 // 0 and 255 give 127 after truncation.
@@ -54,7 +54,7 @@ namespace TorraVia.Textures
                 TemporaryPen = new Pen(new SolidBrush(TemporaryColor));
 
                 // The line spans x = 0 to 2, which covers all three pixels of the width.
-                TemporaryGraphics.DrawLine(TemporaryPen, 0, k, 2, k);
+                TemporaryGraphics.DrawLine(TemporaryPen, 0, k, SKYBOX_TEXTURE_WIDTH - 1, k);
             }
 
             // This relies on the loop running at least once; SKYBOX_TEXTURE_HEIGHT is 100, so

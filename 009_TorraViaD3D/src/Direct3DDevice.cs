@@ -179,8 +179,8 @@ namespace TorraVia.D3D
             device.SetRenderState(RenderState.ZEnable, true);
             device.SetRenderState(RenderState.Lighting, false);
             device.SetRenderState(RenderState.AlphaBlendEnable, true);
-            device.SetRenderState(RenderState.SourceBlend, 5);
-            device.SetRenderState(RenderState.DestinationBlend, 6);
+            device.SetRenderState(RenderState.SourceBlend, Blend.SourceAlpha);
+            device.SetRenderState(RenderState.DestinationBlend, Blend.InverseSourceAlpha);
             if (this.isAAEnabled)
             {
                 device.SetRenderState(RenderState.MultisampleAntialias, true);

@@ -80,7 +80,7 @@ namespace TorraVia.Utils
             {
                 if (columnIndex > 0)
                 {
-                    str.Append("\t");
+                    str.Append(separator);
                 }
 
                 str.Append(grid.Columns[visibleColumnIndices[columnIndex]].Caption);
@@ -101,7 +101,7 @@ namespace TorraVia.Utils
             {
                 if (columnIndex > 0)
                 {
-                    str.Append("\t");
+                    str.Append(separator);
                 }
 
                 // Uses display text, so values come out formatted as shown in the grid.

@@ -50,7 +50,7 @@ namespace TorraVia.Utils
             int imageHeightHMM = (int)Math.Round(TargetWidthInCM * 1000 * _image.Height / _image.Width);
 
 
-            int desWidthTWIPS = (int)(1440 * TargetWidthInCM / 2.54);
+            int desWidthTWIPS = (int)(TWIPS_PER_INCH * TargetWidthInCM / 2.54);
             int desHeightTWIPS = (int)((double)(desWidthTWIPS * _image.Height) / (double)(_image.Width));
 
             _prefix.Append("{");
