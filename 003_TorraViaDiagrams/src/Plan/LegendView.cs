@@ -162,7 +162,7 @@ namespace TorraVia.Diagrams.Plan
 
         /// <summary>
         /// Draws a vertical colour ramp with MaxVal at the top and MinVal at the bottom, plus tick
-        /// labels to its right. Margin1 is the number of colour bands and Margin2 the number of
+        /// labels to its right. BandCount is the number of colour bands and TickCount the number of
         /// ticks.
         /// </summary>
         public static void DrawGraduatedScale(Graphics g, Rectangle DrawingRectangle, bool isBreakAtZero, bool isInterpolateWithHue, Color ColorMin, Color ColorMax, Color ColorZero, double MinVal, double MaxVal, double ZeroVal, string Name)
@@ -170,18 +170,18 @@ namespace TorraVia.Diagrams.Plan
             Font LegendFont = new Font("Microsoft Sans Serif", 7);
             Pen aPen = Pens.Black;
 
-            int Margin1 = 3;
-            int Margin2 = 3;
+            int BandCount = 3;
+            int TickCount = 3;
 
             int Top = DrawingRectangle.Top;
             int Height = DrawingRectangle.Height;
 
-            // Taller scales get more bands and ticks. Margin1 is never below 3, so Margin1 - 1 is
+            // Taller scales get more bands and ticks. BandCount is never below 3, so BandCount - 1 is
             // never zero in the divisions below.
-            if (Height > 10) Margin1 = 5;
-            if (Height > 20) Margin1 = 11;
-            if (Height > 50) Margin2 = 5;
-            if (Height > 100) { Margin2 = 7; Margin1 = 21; }
+            if (Height > 10) BandCount = 5;
+            if (Height > 20) BandCount = 11;
+            if (Height > 50) TickCount = 5;
+            if (Height > 100) { TickCount = 7; BandCount = 21; }
 
             int X = DrawingRectangle.Left + 2;
             int Y1;
@@ -199,10 +199,10 @@ namespace TorraVia.Diagrams.Plan
             Color aColor;
             double Chainage;
             double Factor;
-            for (int i = 0; i < Margin1; i++)
+            for (int i = 0; i < BandCount; i++)
             {
-                Y1 = Top + (int)(i * (double)Height / Margin1);
-                if (i == Margin1 - 1)
+                Y1 = Top + (int)(i * (double)Height / BandCount);
+                if (i == BandCount - 1)
                 {
                     // The last band is stretched to the bottom edge so truncation leaves no
                     // unfilled row.
@@ -210,7 +210,7 @@ namespace TorraVia.Diagrams.Plan
                 }
                 else
                 {
-                    Y2 = Top + (int)((i + 1) * (double)Height / Margin1);
+                    Y2 = Top + (int)((i + 1) * (double)Height / BandCount);
                 }
                 // ZeroVal is clamped into [min(MinVal, MaxVal), max(MinVal, MaxVal)] so the break
                 // point lies on the scale.
@@ -223,7 +223,7 @@ namespace TorraVia.Diagrams.Plan
                     // The band value runs from MaxVal at i = 0 to MinVal at the last band. With
                     // Min -10, Max 30, Zero 0 and 11 bands, band 5 is 10, on the Max side, giving
                     // Factor 10/30 = 0.33.
-                    Chainage = MaxVal + (i / (double)(Margin1 - 1)) * (MinVal - MaxVal);
+                    Chainage = MaxVal + (i / (double)(BandCount - 1)) * (MinVal - MaxVal);
                     // A non-negative product means the value is on the same side of ZeroVal as
                     // MaxVal, so it blends ColorZero toward ColorMax. Otherwise it blends toward
                     // ColorMin.
@@ -272,7 +272,7 @@ namespace TorraVia.Diagrams.Plan
                 {
                     // Without a break, the blend runs 0..1 from ColorMax at the top to ColorMin at
                     // the bottom.
-                    Chainage = Math.Abs(i / (double)(Margin1 - 1));
+                    Chainage = Math.Abs(i / (double)(BandCount - 1));
                     if (isInterpolateWithHue)
                     {
                         aColor = Utils.Colours.InterpolateColorWithHueLum(Chainage, 220, MaxV, MinV, MaxH, MinH);
@@ -331,12 +331,12 @@ namespace TorraVia.Diagrams.Plan
 
             // Inner ticks only, since both ends are labelled above. With 5 ticks, Max 100 and Min
             // 0, the labels are 75, 50 and 25, and each is vertically centred on its tick.
-            for (int i = 1; i < Margin2 - 1; i++)
+            for (int i = 1; i < TickCount - 1; i++)
             {
-                Y1 = (int)(Top + i * Height / (double)((Margin2 - 1)));
+                Y1 = (int)(Top + i * Height / (double)((TickCount - 1)));
 
                 g.DrawLine(aPen, X, Y1, X + 3, Y1);
-                Chainage = MaxVal + i * (MinVal - MaxVal) / (double)(Margin2 - 1);
+                Chainage = MaxVal + i * (MinVal - MaxVal) / (double)(TickCount - 1);
                 if (double.IsInfinity(Chainage) || double.IsNaN(Chainage))
                 {
                     g.DrawString("0", LegendFont, Brushes.Black, X + 4, Y1 - (int)(TextHeight * 0.5));

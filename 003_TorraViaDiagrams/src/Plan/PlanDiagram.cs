@@ -286,26 +286,26 @@ namespace TorraVia.Diagrams.Plan
             int intTopMargin = 10;
             // PaperSize is in hundredths of an inch, and 0.000254 turns these into metres. For
             // example, 827 (A4 width) gives about 0.21.
-            double PageHeightInMM = 0.000254 * PaperSize.Height;
-            double PageWidthInMM = 0.000254 * PaperSize.Width;
+            double PageHeightMetres = 0.000254 * PaperSize.Height;
+            double PageWidthMetres = 0.000254 * PaperSize.Width;
             // In landscape the reported paper size is not swapped, so width and height are swapped
             // here. The two expressions give the same factor.
             if (isLandscape)
             {
-                PageWidthInMM = PageHeightInMM;
-                PageHeightInMM = 0.0254 * PaperSize.Width / 100;
+                PageWidthMetres = PageHeightMetres;
+                PageHeightMetres = 0.0254 * PaperSize.Width / 100;
             }
             // Pixels per metre of page, chosen so that the whole page fits inside the padding on
             // both axes.
-            double drawingScaleForPrintPreview = Math.Min((DrawingSize.Height - intTopMargin * 2) / PageHeightInMM, ((DrawingSize.Width - PrintPadding * 2) / PageWidthInMM));
+            double drawingScaleForPrintPreview = Math.Min((DrawingSize.Height - intTopMargin * 2) / PageHeightMetres, ((DrawingSize.Width - PrintPadding * 2) / PageWidthMetres));
             // Margins are read with Left giving the horizontal offset and Top the vertical offset
             // of the dotted rectangle, Right and Bottom the far sides.
-            double leftMargin = 0.000254 * PageMargins.Top;
-            double rightMargin = 0.000254 * PageMargins.Bottom;
-            double topMargin = 0.000254 * PageMargins.Left;
-            double rightMargin2 = 0.000254 * PageMargins.Right;
-            int originX = (int)((DrawingSize.Width - PageWidthInMM * drawingScaleForPrintPreview) / 2);
-            int originY = (int)((DrawingSize.Height - PageHeightInMM * drawingScaleForPrintPreview) / 2);
+            double marginTop = 0.000254 * PageMargins.Top;
+            double marginBottom = 0.000254 * PageMargins.Bottom;
+            double marginLeft = 0.000254 * PageMargins.Left;
+            double marginRight = 0.000254 * PageMargins.Right;
+            int originX = (int)((DrawingSize.Width - PageWidthMetres * drawingScaleForPrintPreview) / 2);
+            int originY = (int)((DrawingSize.Height - PageHeightMetres * drawingScaleForPrintPreview) / 2);
             Pen borderPen = Pens.Black;
             Pen dottedBorderPen = new Pen(Brushes.Black, 1.0f);
             dottedBorderPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
@@ -322,24 +322,24 @@ namespace TorraVia.Diagrams.Plan
                 new RectangleF(
                     (float)originX,
                     (float)originY,
-                    (float)(int)(PageWidthInMM * drawingScaleForPrintPreview),
-                    (float)(int)(PageHeightInMM * drawingScaleForPrintPreview)),
+                    (float)(int)(PageWidthMetres * drawingScaleForPrintPreview),
+                    (float)(int)(PageHeightMetres * drawingScaleForPrintPreview)),
                 new RectangleF(0.5f, 0.5f, this.OffscreenBitmapPrint.Width - 1, this.OffscreenBitmapPrint.Height - 1),
                 GraphicsUnit.Pixel);
 
             g.DrawRectangle(
                 dottedBorderPen,
-                originX + (int)(topMargin * drawingScaleForPrintPreview),
-                originY + (int)(leftMargin * drawingScaleForPrintPreview),
-                (int)((PageWidthInMM - topMargin - rightMargin2) * drawingScaleForPrintPreview),
-                (int)((PageHeightInMM - leftMargin - rightMargin) * drawingScaleForPrintPreview));
+                originX + (int)(marginLeft * drawingScaleForPrintPreview),
+                originY + (int)(marginTop * drawingScaleForPrintPreview),
+                (int)((PageWidthMetres - marginLeft - marginRight) * drawingScaleForPrintPreview),
+                (int)((PageHeightMetres - marginTop - marginBottom) * drawingScaleForPrintPreview));
 
             g.DrawRectangle(
                 borderPen,
                 originX,
                 originY,
-                (int)(PageWidthInMM * drawingScaleForPrintPreview),
-                (int)(PageHeightInMM * drawingScaleForPrintPreview));
+                (int)(PageWidthMetres * drawingScaleForPrintPreview),
+                (int)(PageHeightMetres * drawingScaleForPrintPreview));
 
             dottedBorderPen.Dispose();
         }
@@ -1976,7 +1976,7 @@ namespace TorraVia.Diagrams.Plan
                     // The wedge runs from the junction position to the route edges at the
                     // trail-off line. Where a corner connects pavement, the edge is pulled inward
                     // by the outer section's width, so the wedge covers only the carriageway.
-                    SharpDX.Vector3 intConvertTow = aRouteData.fromPosition;
+                    SharpDX.Vector3 intJunctionPosition = aRouteData.fromPosition;
                     if (aRouteData.CornerLeftFrom.ConnectPavement)
                     {
                         intFromLeft = aRouteData.CornerLeftFrom.CornerCurb;
@@ -1999,7 +1999,7 @@ namespace TorraVia.Diagrams.Plan
                     }
                     intVertices = new PointF[2];
                     intTypes = new byte[2];
-                    intVertices[0] = new PointF(intConvertTow.X, intConvertTow.Y);
+                    intVertices[0] = new PointF(intJunctionPosition.X, intJunctionPosition.Y);
                     intVertices[1] = new PointF(intFromRight.X, intFromRight.Y);
                     intTypes[0] = intTypeLine;
                     intTypes[1] = intTypeLine;
@@ -2021,7 +2021,7 @@ namespace TorraVia.Diagrams.Plan
                     intVertices = new PointF[4];
                     intTypes = new byte[4];
                     intVertices[0] = new PointF(intToRight.X, intToRight.Y);
-                    intVertices[1] = new PointF(intConvertTow.X, intConvertTow.Y);
+                    intVertices[1] = new PointF(intJunctionPosition.X, intJunctionPosition.Y);
                     intVertices[2] = new PointF(intFromRight.X, intFromRight.Y);
                     intVertices[3] = new PointF(intToRight.X, intToRight.Y);
                     for (int i = 0; i <= 3; ++i)
@@ -2033,7 +2033,7 @@ namespace TorraVia.Diagrams.Plan
 
                     intVertices = new PointF[2];
                     intTypes = new byte[2];
-                    intVertices[0] = new PointF(intConvertTow.X, intConvertTow.Y);
+                    intVertices[0] = new PointF(intJunctionPosition.X, intJunctionPosition.Y);
                     intVertices[1] = new PointF(intToRight.X, intToRight.Y);
                     intTypes[0] = (byte)PathPointType.Line;
                     intTypes[1] = (byte)PathPointType.Line;
@@ -2060,7 +2060,7 @@ namespace TorraVia.Diagrams.Plan
             if (aRouteData.toRouteLeft != null && aRouteData.toRouteRight != null)
             {
                 {
-                    SharpDX.Vector3 intConvertTow = aRouteData.toPosition;
+                    SharpDX.Vector3 intJunctionPosition = aRouteData.toPosition;
                     if (aRouteData.CornerLeftTo.ConnectPavement)
                     {
                         intFromRight = aRouteData.ToTrailoffPoint + aRouteData.TransverseUnitVector * (aRouteData.Width / 2 - aRouteData[0].Width);
@@ -2083,7 +2083,7 @@ namespace TorraVia.Diagrams.Plan
                     }
                     intVertices = new PointF[2];
                     intTypes = new byte[2];
-                    intVertices[0] = new PointF(intConvertTow.X,intConvertTow.Y);
+                    intVertices[0] = new PointF(intJunctionPosition.X,intJunctionPosition.Y);
                     intVertices[1] = new PointF(intFromRight.X,intFromRight.Y);
                     intTypes[0] = intTypeLine;
                     intTypes[1] = intTypeLine;
@@ -2101,7 +2101,7 @@ namespace TorraVia.Diagrams.Plan
                     intVertices = new PointF[4];
                     intTypes = new byte[4];
                     intVertices[0] = new PointF(intToRight.X, intToRight.Y);
-                    intVertices[1] = new PointF(intConvertTow.X, intConvertTow.Y);
+                    intVertices[1] = new PointF(intJunctionPosition.X, intJunctionPosition.Y);
                     intVertices[2] = new PointF(intFromRight.X, intFromRight.Y);
                     intVertices[3] = new PointF(intToRight.X, intToRight.Y);
                     for (int i = 0; i <= 3; ++i) {
@@ -2111,7 +2111,7 @@ namespace TorraVia.Diagrams.Plan
                     intGraphicsPath.AddPath(intGraphicsPath2, false);
                     intVertices = new PointF[2];
                     intTypes = new byte[2];
-                    intVertices[0] = new PointF(intConvertTow.X, intConvertTow.Y);
+                    intVertices[0] = new PointF(intJunctionPosition.X, intJunctionPosition.Y);
                     intVertices[1] = new PointF(intToRight.X, intToRight.Y);
                     intTypes[0] = (byte)PathPointType.Line;
                     intTypes[1] = (byte)PathPointType.Line;

@@ -319,13 +319,13 @@ namespace TorraVia.Diagrams.StreetscapePro
             int PageMarginY = 10;
 
             //Page dimensions
-            double PageInchesH = 0.000254 * pgSettings.PaperSize.Height;
-            double PageInchesW = 0.000254 * pgSettings.PaperSize.Width;
+            double PageHeightMetres = 0.000254 * pgSettings.PaperSize.Height;
+            double PageWidthMetres = 0.000254 * pgSettings.PaperSize.Width;
             if (pgSettings.Landscape)
             {
                 // In landscape the sides are swapped, and both branches give the same units.
-                PageInchesW = PageInchesH;
-                PageInchesH = (0.0254 * pgSettings.PaperSize.Width) / 100;
+                PageWidthMetres = PageHeightMetres;
+                PageHeightMetres = (0.0254 * pgSettings.PaperSize.Width) / 100;
             }
 
             //Page margins
@@ -340,18 +340,18 @@ namespace TorraVia.Diagrams.StreetscapePro
 
             // Pixels per page unit, chosen so the whole page fits inside a 10 pixel border on both
             // axes.
-            double scale = Math.Min((((double)(DrawingSize.Height - PageMarginY * 2)) / PageInchesH), (((double)(DrawingSize.Width - PageMarginX * 2)) / PageInchesW));
+            double scale = Math.Min((((double)(DrawingSize.Height - PageMarginY * 2)) / PageHeightMetres), (((double)(DrawingSize.Width - PageMarginX * 2)) / PageWidthMetres));
 
             //Top left corner of page
-            int pgTopLeftX = (int)((DrawingSize.Width - (PageInchesW * scale)) / 2);
-            int pgTopLeftY = (int)((DrawingSize.Height - (PageInchesH * scale)) / 2);
+            int pgTopLeftX = (int)((DrawingSize.Width - (PageWidthMetres * scale)) / 2);
+            int pgTopLeftY = (int)((DrawingSize.Height - (PageHeightMetres * scale)) / 2);
 
-            bool originalBackgroundSetting = ShowScale;
+            bool originalShowScale = ShowScale;
             ShowScale = false;
 
             if (FitToPage)
             {
-                System.Drawing.Bitmap bmp = DrawPrint(aRoute, pgSettings, (int)(PageInchesW * scale), (int)(PageInchesH * scale));
+                System.Drawing.Bitmap bmp = DrawPrint(aRoute, pgSettings, (int)(PageWidthMetres * scale), (int)(PageHeightMetres * scale));
 
                 try
                 {
@@ -366,30 +366,30 @@ namespace TorraVia.Diagrams.StreetscapePro
                 g.FillRectangle(Brushes.White, g.VisibleClipBounds);
                 double routeDiagramWidth = (aRoute.XBarRight(aRoute.Count - 1) + aRoute.rightSide.buildingOffset + aRoute.rightSide.statBuildingDepth) / Math.Max(DrawScale, 1);
 
-                if (routeDiagramWidth > (PageInchesW - PVMarginLeft - PVMarginRight))
+                if (routeDiagramWidth > (PageWidthMetres - PVMarginLeft - PVMarginRight))
                 {
-                    int margin = (int)Math.Max((double)pgTopLeftX + 2, (double)pgTopLeftX + (PageInchesW - routeDiagramWidth) * scale / 2);
-                    int max = (int)Math.Min((double)pgTopLeftX + PageInchesW * scale, (double)pgTopLeftX + (PageInchesW + routeDiagramWidth) * scale / 2);
+                    int margin = (int)Math.Max((double)pgTopLeftX + 2, (double)pgTopLeftX + (PageWidthMetres - routeDiagramWidth) * scale / 2);
+                    int max = (int)Math.Min((double)pgTopLeftX + PageWidthMetres * scale, (double)pgTopLeftX + (PageWidthMetres + routeDiagramWidth) * scale / 2);
 
-                    g.FillRectangle(new SolidBrush(System.Drawing.Color.Pink), margin, pgTopLeftY + (int)(PVMarginTop * scale), max - margin, (int)((PageInchesH - PVMarginTop - PVMarginBottom) * scale));
+                    g.FillRectangle(new SolidBrush(System.Drawing.Color.Pink), margin, pgTopLeftY + (int)(PVMarginTop * scale), max - margin, (int)((PageHeightMetres - PVMarginTop - PVMarginBottom) * scale));
 
                     Pen aPen2 = new Pen(new SolidBrush(System.Drawing.Color.Red), 2.0f);
-                    g.DrawLine(aPen2, margin, pgTopLeftY + (int)(PVMarginTop * scale), max, pgTopLeftY + (int)((PageInchesH - PVMarginBottom) * scale));
-                    g.DrawLine(aPen2, max, pgTopLeftY + (int)(PVMarginTop * scale), margin, pgTopLeftY + (int)((PageInchesH - PVMarginBottom) * scale));
+                    g.DrawLine(aPen2, margin, pgTopLeftY + (int)(PVMarginTop * scale), max, pgTopLeftY + (int)((PageHeightMetres - PVMarginBottom) * scale));
+                    g.DrawLine(aPen2, max, pgTopLeftY + (int)(PVMarginTop * scale), margin, pgTopLeftY + (int)((PageHeightMetres - PVMarginBottom) * scale));
                     aPen2.Dispose();
                 }
                 else
                 {
-                    int middle = (int)(pgTopLeftX + ((PageInchesW + PVMarginLeft - PVMarginRight) * 0.5 * scale));
-                    g.FillRectangle(new SolidBrush(System.Drawing.Color.LightGreen), middle - (int)(routeDiagramWidth * scale / 2), pgTopLeftY + (int)(PVMarginTop * scale), (int)(routeDiagramWidth * scale), (int)((PageInchesH - PVMarginTop - PVMarginBottom) * scale));
+                    int middle = (int)(pgTopLeftX + ((PageWidthMetres + PVMarginLeft - PVMarginRight) * 0.5 * scale));
+                    g.FillRectangle(new SolidBrush(System.Drawing.Color.LightGreen), middle - (int)(routeDiagramWidth * scale / 2), pgTopLeftY + (int)(PVMarginTop * scale), (int)(routeDiagramWidth * scale), (int)((PageHeightMetres - PVMarginTop - PVMarginBottom) * scale));
                 }
             }
 
             try
             {
-                ShowScale = originalBackgroundSetting;
-                g.DrawRectangle(aPen1, pgTopLeftX + (int)(PVMarginLeft * scale), pgTopLeftY + (int)(PVMarginTop * scale), (int)((PageInchesW - PVMarginLeft - PVMarginRight) * scale), (int)((PageInchesH - PVMarginTop - PVMarginBottom) * scale));
-                g.DrawRectangle(aPen, pgTopLeftX, pgTopLeftY, (int)(PageInchesW * scale), (int)(PageInchesH * scale));
+                ShowScale = originalShowScale;
+                g.DrawRectangle(aPen1, pgTopLeftX + (int)(PVMarginLeft * scale), pgTopLeftY + (int)(PVMarginTop * scale), (int)((PageWidthMetres - PVMarginLeft - PVMarginRight) * scale), (int)((PageHeightMetres - PVMarginTop - PVMarginBottom) * scale));
+                g.DrawRectangle(aPen, pgTopLeftX, pgTopLeftY, (int)(PageWidthMetres * scale), (int)(PageHeightMetres * scale));
                 aPen1.Dispose();
             }
             catch { }
@@ -426,12 +426,12 @@ namespace TorraVia.Diagrams.StreetscapePro
             Rectangle sz = pgSettings.Bounds; //total page size
 
             //Page dimensions (for scaling etc)
-            double PageInchesH = 0.000254 * pgSettings.PaperSize.Height;
-            double PageInchesW = 0.000254 * pgSettings.PaperSize.Width;
+            double PageHeightMetres = 0.000254 * pgSettings.PaperSize.Height;
+            double PageWidthMetres = 0.000254 * pgSettings.PaperSize.Width;
             if (pgSettings.Landscape)
             {
-                PageInchesW = PageInchesH;
-                PageInchesH = (0.0254 * pgSettings.PaperSize.Width) / 100;
+                PageWidthMetres = PageHeightMetres;
+                PageHeightMetres = (0.0254 * pgSettings.PaperSize.Width) / 100;
             }
 
             //Page margins
@@ -441,9 +441,9 @@ namespace TorraVia.Diagrams.StreetscapePro
             double PVMarginRight = 0.000254 * pgSettings.Margins.Right;
 
 
-            //Physical print is scaled at PixelsPerInchX, so "TotalWidth" needs to be scaled by this:
-            double pixelsPerInch = sz.Width / PageInchesW;
-            double RouteDiagramWidth = ((double)PageInchesW) - PVMarginLeft - PVMarginRight;
+            //Physical print is scaled at pixelsPerMetre, so "TotalWidth" needs to be scaled by this:
+            double pixelsPerMetre = sz.Width / PageWidthMetres;
+            double RouteDiagramWidth = ((double)PageWidthMetres) - PVMarginLeft - PVMarginRight;
 
             if (!aRouteData.PrintFitToPage)
             {
@@ -470,13 +470,13 @@ namespace TorraVia.Diagrams.StreetscapePro
             int DrawingHeight = 0, DrawingWidth = 0;
             if (!aRouteData.PrintFitToPage)
             {
-                DrawingWidth = (int)(RouteDiagramWidth * pixelsPerInch);
-                DrawingHeight = (int)((PageInchesH - PVMarginTop - PVMarginBottom) * pixelsPerInch);
+                DrawingWidth = (int)(RouteDiagramWidth * pixelsPerMetre);
+                DrawingHeight = (int)((PageHeightMetres - PVMarginTop - PVMarginBottom) * pixelsPerMetre);
             }
             else
             {
-                DrawingWidth = (int)((PageInchesW - PVMarginLeft - PVMarginRight) * pixelsPerInch);
-                DrawingHeight = (int)((PageInchesH - PVMarginTop - PVMarginBottom) * pixelsPerInch);
+                DrawingWidth = (int)((PageWidthMetres - PVMarginLeft - PVMarginRight) * pixelsPerMetre);
+                DrawingHeight = (int)((PageHeightMetres - PVMarginTop - PVMarginBottom) * pixelsPerMetre);
             }
 
             /// calculate the text to add to the table for the supported area
@@ -503,17 +503,17 @@ namespace TorraVia.Diagrams.StreetscapePro
 
             if (!aRouteData.PrintFitToPage)
             {
-                int PageCenterX = (int)((PageInchesW + PVMarginLeft - PVMarginRight) * 0.5 * pixelsPerInch);
+                int PageCenterX = (int)((PageWidthMetres + PVMarginLeft - PVMarginRight) * 0.5 * pixelsPerMetre);
 
                 // At a fixed scale the diagram is centred between the page margins. The table sits
                 // 20 pixels below it, given a generous 1000 pixel height.
-                Draw(aRouteData, g, new Point(PageCenterX - (int)(RouteDiagramWidth * 0.5 * pixelsPerInch), (int)(pixelsPerInch * PVMarginTop)), new Size(DrawingWidth, DrawingHeight - DVHeight));
-                aDataView.Draw(g, new Rectangle(new Point(PageCenterX - (int)(RouteDiagramWidth * 0.5 * pixelsPerInch), (int)(pixelsPerInch * PVMarginTop + DrawingHeight - DVHeight) + 20), new Size(DrawingWidth, 1000)), strData, sText, "TorraVia");
+                Draw(aRouteData, g, new Point(PageCenterX - (int)(RouteDiagramWidth * 0.5 * pixelsPerMetre), (int)(pixelsPerMetre * PVMarginTop)), new Size(DrawingWidth, DrawingHeight - DVHeight));
+                aDataView.Draw(g, new Rectangle(new Point(PageCenterX - (int)(RouteDiagramWidth * 0.5 * pixelsPerMetre), (int)(pixelsPerMetre * PVMarginTop + DrawingHeight - DVHeight) + 20), new Size(DrawingWidth, 1000)), strData, sText, "TorraVia");
             }
             else
             {
-                Draw(aRouteData, g, new Point((int)(pixelsPerInch * PVMarginLeft), (int)(pixelsPerInch * PVMarginTop)), new Size(DrawingWidth, DrawingHeight - DVHeight));
-                aDataView.Draw(g, new Rectangle(new Point((int)(pixelsPerInch * PVMarginLeft), (int)(pixelsPerInch * PVMarginTop + DrawingHeight - DVHeight) + 20), new Size(DrawingWidth, 1000)), strData, sText, "TorraVia");
+                Draw(aRouteData, g, new Point((int)(pixelsPerMetre * PVMarginLeft), (int)(pixelsPerMetre * PVMarginTop)), new Size(DrawingWidth, DrawingHeight - DVHeight));
+                aDataView.Draw(g, new Rectangle(new Point((int)(pixelsPerMetre * PVMarginLeft), (int)(pixelsPerMetre * PVMarginTop + DrawingHeight - DVHeight) + 20), new Size(DrawingWidth, 1000)), strData, sText, "TorraVia");
             }
             return;
         }
