@@ -723,8 +723,8 @@ namespace TorraVia.RenderStructures
             effect.SetValue("g_mProj", ViewPoint.Instance.Projection);
             Vector4 lightDirection = new Vector4(Lights.Instance.Direction.X, Lights.Instance.Direction.Y, Lights.Instance.Direction.Z, 1);
             effect.SetValue("g_vLightDirection", lightDirection);
-            Vector4 spherePosition = new Vector4(ViewPoint.Instance.Position.X, ViewPoint.Instance.Position.Y, ViewPoint.Instance.Position.Z, 1);
-            effect.SetValue("g_vViewPosition", spherePosition);
+            Vector4 viewPosition = new Vector4(ViewPoint.Instance.Position.X, ViewPoint.Instance.Position.Y, ViewPoint.Instance.Position.Z, 1);
+            effect.SetValue("g_vViewPosition", viewPosition);
             Vector4 lightAmbient = new Vector4(0.5f, 0.5f, 0.5f, 1.0f);
             effect.SetValue("g_vLightAmbient", lightAmbient);
 
@@ -844,7 +844,7 @@ namespace TorraVia.RenderStructures
         {
             Device device = direct3DDevice.device;
 
-            RawViewport nextViewPort = device.Viewport;
+            RawViewport originalViewport = device.Viewport;
 
             // If the position target has been disposed, SSAO is turned off for good and no pass
             // runs.
@@ -900,7 +900,7 @@ namespace TorraVia.RenderStructures
             modelDepthEffect.SetValue("g_bias", 0.6f);
             device.SetRenderTarget(0, TextureManager.Instance.SSAOOcclusionSurface);
             device.DepthStencilSurface = TextureManager.Instance.SSAOODepthStencilSurface;
-            device.Viewport = nextViewPort;
+            device.Viewport = originalViewport;
             modelDepthEffect.Technique = "RenderOcclusion";
             modelDepthEffect.CommitChanges();
             device.Clear(ClearFlags.Target | ClearFlags.ZBuffer, Color.White, 1.0f, 0);
@@ -933,7 +933,7 @@ namespace TorraVia.RenderStructures
 
             // restore effects
             TextureManager.Instance.ModelEffect = modelEffectOrig;
-            device.Viewport = nextViewPort;
+            device.Viewport = originalViewport;
         }
 
         private void RenderToShadowMapOrig(Direct3DDevice direct3DDevice)

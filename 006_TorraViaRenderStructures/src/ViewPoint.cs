@@ -48,7 +48,7 @@ namespace TorraVia.RenderStructures
         private DateTime StartTransitionTime;
         private Utils.HighPerformanceTimer HPT;
         private Utils.HighPerformanceTimer HPT2;
-        private long Twicks = 1;
+        private long TransitionFrame = 1;
         /// <summary>
         /// Frames per timer unit, re-estimated after every finished transition.
         /// </summary>
@@ -655,7 +655,7 @@ namespace TorraVia.RenderStructures
 
             HPT.Start();
             HPT2.Start();
-            Twicks = 1;
+            TransitionFrame = 1;
             // Sized for 100 frame intervals, the window of the rolling average.
             FrameRates = new double[100]; // Specify how many we want the rolling average to calculate            
         }
@@ -675,21 +675,21 @@ namespace TorraVia.RenderStructures
             else
             {
 
-                // Only the first FrameRates.Length intervals are recorded; slot Twicks - 1
+                // Only the first FrameRates.Length intervals are recorded; slot TransitionFrame - 1
                 // receives the time since the previous frame before the interval timer restarts.
-                if (Twicks <= FrameRates.Length)
+                if (TransitionFrame <= FrameRates.Length)
                 {
-                    FrameRates[Twicks - 1] = HPT2.GetCurrentElapsed();
+                    FrameRates[TransitionFrame - 1] = HPT2.GetCurrentElapsed();
                     HPT2.Stop();
                     HPT2.Start();
                 }
                 // Progress is counted in frames, not elapsed time. The expected frame count is
                 // AverageFrameRate * TransitionDuration; with the defaults that is 0.06 * 600 =
                 // 36, so frame 36 reaches 1 and ends the flight.
-                float times = (float)(Twicks / (AverageFrameRate * TransitionDuration));
+                float times = (float)(TransitionFrame / (AverageFrameRate * TransitionDuration));
                 if (times < 1.000000)
                 {
-                    Twicks++;
+                    TransitionFrame++;
                     Vector3 newpos = Vector3.Add(StartPosition, Vector3.Multiply(Vector3.Subtract(TargetPosition, StartPosition), times));
                     Vector3 newlookat = Vector3.Add(StartLookAt, Vector3.Multiply(Vector3.Subtract(TargetLookAt, StartLookAt), times));
                     SetViewPoint(newpos, newlookat); //a manual set function to update the view matrices

@@ -1953,14 +1953,14 @@ namespace TorraVia.RenderStructures.Blocks
                 }
             }
 
-            long cFloorIndex = 0;
-            int cFloorIndex1 = int.MinValue;
+            long selectedSubdivID = 0;
+            int selectedFloorIndex = int.MinValue;
             // A floor and subdivision are picked only for a single homogeneous selection.
             // Otherwise the floor index stays int.MinValue and the subdivision stays 0.
             if (mainData.Selection.BlockCollection.Count == 1 && mainData.Selection.isHomogeneous)
             {
-                cFloorIndex1 = mainData.Blocks.GetBlockFromID(mainData.Selection.BlockCollection[0].ID).SelectedFloorIndex;
-                cFloorIndex = mainData.Blocks.GetBlockFromID(mainData.Selection.BlockCollection[0].ID).SelectedSubdivID;
+                selectedFloorIndex = mainData.Blocks.GetBlockFromID(mainData.Selection.BlockCollection[0].ID).SelectedFloorIndex;
+                selectedSubdivID = mainData.Blocks.GetBlockFromID(mainData.Selection.BlockCollection[0].ID).SelectedSubdivID;
             }
 
             List<long> HiddenGroupIDs = new List<long>();
@@ -1983,39 +1983,39 @@ namespace TorraVia.RenderStructures.Blocks
 
             // Subset 3 is the WhiteSmoke hidden material at HiddenAlpha. With HiddenAlpha at zero
             // or below, 4 is passed instead.
-            short colToSet;
+            short hiddenSubset;
             if(HiddenAlpha > 0)
             {
-                colToSet = 3;
+                hiddenSubset = 3;
             }
             else
             {
-                colToSet = 4;
+                hiddenSubset = 4;
             }
 
             foreach (RenderObject ro in ROCBlocks)
             {
-                ro.SelectID(device, null, null, SelectedIDs, cFloorIndex1, cFloorIndex, HiddenGroupIDs, HiddenPhaseIDs, colToSet);
+                ro.SelectID(device, null, null, SelectedIDs, selectedFloorIndex, selectedSubdivID, HiddenGroupIDs, HiddenPhaseIDs, hiddenSubset);
             }
             foreach (RenderObject ro in ROCBlockTops)
             {
-                ro.SelectID(device, null, null, SelectedIDs, cFloorIndex1, cFloorIndex, HiddenGroupIDs, HiddenPhaseIDs, colToSet);
+                ro.SelectID(device, null, null, SelectedIDs, selectedFloorIndex, selectedSubdivID, HiddenGroupIDs, HiddenPhaseIDs, hiddenSubset);
             }
             foreach (RenderObject ro in ROCPerimeterBlocks)
             {
-                ro.SelectID(device, null, null, SelectedIDs, cFloorIndex1, cFloorIndex, HiddenGroupIDs, HiddenPhaseIDs, colToSet);
+                ro.SelectID(device, null, null, SelectedIDs, selectedFloorIndex, selectedSubdivID, HiddenGroupIDs, HiddenPhaseIDs, hiddenSubset);
             }
             foreach (RenderObject ro in ROCPerimeterBlockTops)
             {
-                ro.SelectID(device, null, null, SelectedIDs, cFloorIndex1, cFloorIndex, HiddenGroupIDs, HiddenPhaseIDs, colToSet);
+                ro.SelectID(device, null, null, SelectedIDs, selectedFloorIndex, selectedSubdivID, HiddenGroupIDs, HiddenPhaseIDs, hiddenSubset);
             }
             foreach (RenderObject ro in ROCOpenSpaces)
             {
-                ro.SelectID(device, null, null, SelectedIDs, cFloorIndex1, cFloorIndex, HiddenGroupIDs, HiddenPhaseIDs, colToSet);
+                ro.SelectID(device, null, null, SelectedIDs, selectedFloorIndex, selectedSubdivID, HiddenGroupIDs, HiddenPhaseIDs, hiddenSubset);
             }
             foreach (RenderObject ro in ROCSetbacks)
             {
-                ro.SelectID(device, null, null, SelectedIDs, cFloorIndex1, cFloorIndex, HiddenGroupIDs, HiddenPhaseIDs, colToSet);
+                ro.SelectID(device, null, null, SelectedIDs, selectedFloorIndex, selectedSubdivID, HiddenGroupIDs, HiddenPhaseIDs, hiddenSubset);
             }
         }
     }

@@ -47,23 +47,21 @@ namespace TorraVia.RenderStructures.GlobalObjects
 
                 Matrix mSend = Matrix.Multiply(mWorld, mImage);
 
-                Vector3 maxWorldPosition = new Vector3(0, 0, 0);
-                Vector3 minWorldPosition = new Vector3(imagePlane.image.widthFull, 0, 0);
+                Vector3 topLeftWorldPosition = new Vector3(0, 0, 0);
+                Vector3 topRightWorldPosition = new Vector3(imagePlane.image.widthFull, 0, 0);
                 Vector3 bottomRightWorldPosition = new Vector3(imagePlane.image.widthFull, imagePlane.image.heightFull, 0);
-                Vector3 topLeftWorldPosition = new Vector3(0, imagePlane.image.heightFull, 0);
+                Vector3 bottomLeftWorldPosition = new Vector3(0, imagePlane.image.heightFull, 0);
 
                 //calculate where corner markers would be given image marker positions
-                maxWorldPosition = Vector3.Add(MatrixMultiply(mSend, Vector3.Subtract(maxWorldPosition, imagePlane.Marker1PositionImage)), imagePlane.Marker1PositionWorld);
-                minWorldPosition = Vector3.Add(MatrixMultiply(mSend, Vector3.Subtract(minWorldPosition, imagePlane.Marker1PositionImage)), imagePlane.Marker1PositionWorld);
-                bottomRightWorldPosition = Vector3.Add(MatrixMultiply(mSend, Vector3.Subtract(bottomRightWorldPosition, imagePlane.Marker1PositionImage)), imagePlane.Marker1PositionWorld);
                 topLeftWorldPosition = Vector3.Add(MatrixMultiply(mSend, Vector3.Subtract(topLeftWorldPosition, imagePlane.Marker1PositionImage)), imagePlane.Marker1PositionWorld);
+                topRightWorldPosition = Vector3.Add(MatrixMultiply(mSend, Vector3.Subtract(topRightWorldPosition, imagePlane.Marker1PositionImage)), imagePlane.Marker1PositionWorld);
+                bottomRightWorldPosition = Vector3.Add(MatrixMultiply(mSend, Vector3.Subtract(bottomRightWorldPosition, imagePlane.Marker1PositionImage)), imagePlane.Marker1PositionWorld);
+                bottomLeftWorldPosition = Vector3.Add(MatrixMultiply(mSend, Vector3.Subtract(bottomLeftWorldPosition, imagePlane.Marker1PositionImage)), imagePlane.Marker1PositionWorld);
 
-                // The names do not match the positions; going by the values, vertices 0-3 are
-                // image corners (0,0), (w,0), (w,h) and (0,h).
-                positions[0] = new CustomVertex.PositionNormalTextured(maxWorldPosition, new Vector3(0, 0, 1), 0, 0);
-                positions[1] = new CustomVertex.PositionNormalTextured(minWorldPosition, new Vector3(0, 0, 1), 1, 0);
+                positions[0] = new CustomVertex.PositionNormalTextured(topLeftWorldPosition, new Vector3(0, 0, 1), 0, 0);
+                positions[1] = new CustomVertex.PositionNormalTextured(topRightWorldPosition, new Vector3(0, 0, 1), 1, 0);
                 positions[2] = new CustomVertex.PositionNormalTextured(bottomRightWorldPosition, new Vector3(0, 0, 1), 1, 1);
-                positions[3] = new CustomVertex.PositionNormalTextured(topLeftWorldPosition, new Vector3(0, 0, 1), 0, 1);
+                positions[3] = new CustomVertex.PositionNormalTextured(bottomLeftWorldPosition, new Vector3(0, 0, 1), 0, 1);
             }
             else
             {
@@ -109,7 +107,7 @@ namespace TorraVia.RenderStructures.GlobalObjects
 
         public void UpdateTexture(Device device, ImagePlaneData imagePlane)
         {
-            var fileExtension = imagePlane.image.fileNameRender;
+            var fileName = imagePlane.image.fileNameRender;
 
             // The old texture is disposed before the file check, so a missing file leaves the
             // plane with no usable texture.
@@ -118,14 +116,14 @@ namespace TorraVia.RenderStructures.GlobalObjects
                 objectTexture.Dispose();
             }
 
-            if (!File.Exists(fileExtension))
+            if (!File.Exists(fileName))
             {
                 return;
             }
 
             try
             {
-                objectTexture = Texture.FromFile(device, fileExtension);
+                objectTexture = Texture.FromFile(device, fileName);
             }
             catch {} //if it fails just carry on e.g. file not supported file type
 

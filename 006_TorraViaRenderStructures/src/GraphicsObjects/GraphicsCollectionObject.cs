@@ -308,7 +308,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
             int nVerticesTotal = 0;
 
             float pivotZ, pivotCircleWidth, innerCircleWidth;
-            double angleDeg, angleNext, angleStart;
+            double angleRad, angleNext, angleStart;
 
             int nArrowSegments, iVertexBufferPosition, iIndexBufferPosition;
 
@@ -323,7 +323,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                 Vector3 unitVec;
                 Vector3 pos1, pos2, pos3, pos4, pos5, pos6, to1, to2, to3, to4, to5, to6;
                     
-                float arrowAngle;
+                float dotRadius;
 
                 // The size block below must give exactly the face and vertex counts that the later
                 // vertex and index passes write. The mesh is created from these totals.
@@ -645,12 +645,12 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             {
                                 // The name says degrees, but this value is in radians; GetCos and
                                 // GetSin take radians.
-                                angleDeg = 2 * Math.PI * i / placePointRadialLinesPerSector;
+                                angleRad = 2 * Math.PI * i / placePointRadialLinesPerSector;
                                 // Each ring stores one inner and one outer vertex per step. Index
                                 // triangles join step j to step j + 1 and wrap the last step back
                                 // to step 0.
-                                footprintVertices[iVertexBufferPosition + i * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + i * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + i * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + i * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                             }
                             // Each ring takes 200 slots, and the index pass advances by the same 2
                             // per step.
@@ -658,26 +658,26 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                             // Outer wall
                             for (int i = 0; i < placePointRadialLinesPerSector; i++)
                             {
-                                angleDeg = 2 * Math.PI * i / placePointRadialLinesPerSector;
-                                footprintVertices[iVertexBufferPosition + i * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + i * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                angleRad = 2 * Math.PI * i / placePointRadialLinesPerSector;
+                                footprintVertices[iVertexBufferPosition + i * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + i * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                             }
                             iVertexBufferPosition = iVertexBufferPosition + placePointRadialLinesPerSector * 2;
                             // Top ring
                             for (int i = 0; i < placePointRadialLinesPerSector; i++)
                             {
-                                angleDeg = 2 * Math.PI * i / placePointRadialLinesPerSector;
-                                footprintVertices[iVertexBufferPosition + i * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + i * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                angleRad = 2 * Math.PI * i / placePointRadialLinesPerSector;
+                                footprintVertices[iVertexBufferPosition + i * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + i * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                             }
                             iVertexBufferPosition = iVertexBufferPosition + placePointRadialLinesPerSector * 2;
 
                             // Inner wall
                             for (int i = 0; i < placePointRadialLinesPerSector; i++)
                             {
-                                angleDeg = 2 * Math.PI * i / placePointRadialLinesPerSector;
-                                footprintVertices[iVertexBufferPosition + i * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + i * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                angleRad = 2 * Math.PI * i / placePointRadialLinesPerSector;
+                                footprintVertices[iVertexBufferPosition + i * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + i * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                             }
                             iVertexBufferPosition = iVertexBufferPosition + placePointRadialLinesPerSector * 2;
 
@@ -707,9 +707,9 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                                 {
                                     // Orientation is added to every angle, which rotates the whole
                                     // dashed ring.
-                                    angleDeg = angleStart + (angleNext - angleStart) * j / (double)placeRadialSectors + gOb.Orientation;
-                                    footprintVertices[iVertexBufferPosition + j * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                    footprintVertices[iVertexBufferPosition + j * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                    angleRad = angleStart + (angleNext - angleStart) * j / (double)placeRadialSectors + gOb.Orientation;
+                                    footprintVertices[iVertexBufferPosition + j * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                    footprintVertices[iVertexBufferPosition + j * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                                 }
                                 // This skips the steps + 1 vertex pairs just written.
                                 iVertexBufferPosition = iVertexBufferPosition + placeRadialSectors * 2 + 2;
@@ -717,44 +717,44 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                                 // Outer wall
                                 for (int j = 0; j <= placeRadialSectors; j++)
                                 {
-                                    angleDeg = angleStart + (angleNext - angleStart) * j / (double)placeRadialSectors + gOb.Orientation;
-                                    footprintVertices[iVertexBufferPosition + j * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                    footprintVertices[iVertexBufferPosition + j * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                    angleRad = angleStart + (angleNext - angleStart) * j / (double)placeRadialSectors + gOb.Orientation;
+                                    footprintVertices[iVertexBufferPosition + j * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                    footprintVertices[iVertexBufferPosition + j * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                                 }
                                 iVertexBufferPosition = iVertexBufferPosition + placeRadialSectors * 2 + 2;
 
                                 // Top strip
                                 for (int j = 0; j <= placeRadialSectors; j++)
                                 {
-                                    angleDeg = angleStart + (angleNext - angleStart) * j / (double)placeRadialSectors + gOb.Orientation;
-                                    footprintVertices[iVertexBufferPosition + j * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                    footprintVertices[iVertexBufferPosition + j * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                    angleRad = angleStart + (angleNext - angleStart) * j / (double)placeRadialSectors + gOb.Orientation;
+                                    footprintVertices[iVertexBufferPosition + j * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                    footprintVertices[iVertexBufferPosition + j * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                                 }
                                 iVertexBufferPosition = iVertexBufferPosition + placeRadialSectors * 2 + 2;
 
                                 // Inner wall
                                 for (int j = 0; j <= placeRadialSectors; j++)
                                 {
-                                    angleDeg = angleStart + (angleNext - angleStart) * j / (double)placeRadialSectors + gOb.Orientation;
-                                    footprintVertices[iVertexBufferPosition + j * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                    footprintVertices[iVertexBufferPosition + j * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                    angleRad = angleStart + (angleNext - angleStart) * j / (double)placeRadialSectors + gOb.Orientation;
+                                    footprintVertices[iVertexBufferPosition + j * 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                    footprintVertices[iVertexBufferPosition + j * 2 + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                                 }
                                 iVertexBufferPosition = iVertexBufferPosition + placeRadialSectors * 2 + 2;
 
                                 // Start cap
-                                angleDeg = angleStart + gOb.Orientation;
-                                footprintVertices[iVertexBufferPosition] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + 3] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                angleRad = angleStart + gOb.Orientation;
+                                footprintVertices[iVertexBufferPosition] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + 3] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
                                 iVertexBufferPosition = iVertexBufferPosition + 4;
 
                                 // End cap
-                                angleDeg = angleNext + gOb.Orientation;
-                                footprintVertices[iVertexBufferPosition] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleDeg), pY + innerCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                footprintVertices[iVertexBufferPosition + 3] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleDeg), pY + pivotCircleWidth * GetSin(angleDeg), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                angleRad = angleNext + gOb.Orientation;
+                                footprintVertices[iVertexBufferPosition] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + 1] = new CustomVertex.PositionNormalTextured(new Vector3(pX + innerCircleWidth * GetCos(angleRad), pY + innerCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + 2] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pZ), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                footprintVertices[iVertexBufferPosition + 3] = new CustomVertex.PositionNormalTextured(new Vector3(pX + pivotCircleWidth * GetCos(angleRad), pY + pivotCircleWidth * GetSin(angleRad), pivotZ), new Vector3(0, 0, -1), iColorIndex1, 0);
 
                                 // Each segment uses 4·(steps + 1)·2 + 8 vertices, which matches
                                 // the size block.
@@ -1095,7 +1095,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                                     else
                                     {
                                         // Determines the visuals of the dotted middle arrow shape.
-                                        arrowAngle = (float)gOb.ArrowWidth * 0.5f;
+                                        dotRadius = (float)gOb.ArrowWidth * 0.5f;
                                         for (int i = 0; i < nArrowSegments; i++)
                                         {
                                             to1 = Vector3.Add(pos1, Vector3.Multiply(unitVec, (float)((i + 0.5) * arrowPosition)));
@@ -1107,7 +1107,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                                             iVertexBufferPosition = iVertexBufferPosition + 1;
                                             for (int j = 0; j < nArrowDotAzimuths; j++)
                                             {
-                                                footprintVertices[iVertexBufferPosition + j] = new CustomVertex.PositionNormalTextured(new Vector3((to1.X + cosDot[j] * arrowAngle), (to1.Y + sinDot[j] * arrowAngle), to1.Z),  new Vector3(0, 0, -1), iColorIndex1, 0);
+                                                footprintVertices[iVertexBufferPosition + j] = new CustomVertex.PositionNormalTextured(new Vector3((to1.X + cosDot[j] * dotRadius), (to1.Y + sinDot[j] * dotRadius), to1.Z),  new Vector3(0, 0, -1), iColorIndex1, 0);
                                             }
                                             iVertexBufferPosition = iVertexBufferPosition + nArrowDotAzimuths;
 
@@ -1115,14 +1115,14 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                                             iVertexBufferPosition = iVertexBufferPosition + 1;
                                             for (int j = 0; j < nArrowDotAzimuths; j++)
                                             {
-                                                footprintVertices[iVertexBufferPosition + j] = new CustomVertex.PositionNormalTextured(new Vector3((to1.X + cosDot[j] * arrowAngle), (to1.Y + sinDot[j] * arrowAngle), to1.Z + thickness), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                                footprintVertices[iVertexBufferPosition + j] = new CustomVertex.PositionNormalTextured(new Vector3((to1.X + cosDot[j] * dotRadius), (to1.Y + sinDot[j] * dotRadius), to1.Z + thickness), new Vector3(0, 0, -1), iColorIndex1, 0);
                                             }
                                             iVertexBufferPosition = iVertexBufferPosition + nArrowDotAzimuths;
 
                                             for (int j = 0; j < nArrowDotAzimuths; j++)
                                             {
-                                                footprintVertices[iVertexBufferPosition + 2 * j] = new CustomVertex.PositionNormalTextured(new Vector3((to1.X + cosDot[j] * arrowAngle), (to1.Y + sinDot[j] * arrowAngle), to1.Z), new Vector3(0, 0, -1), iColorIndex1, 0);
-                                                footprintVertices[iVertexBufferPosition + 2 * j + 1] = new CustomVertex.PositionNormalTextured(new Vector3((to1.X + cosDot[j] * arrowAngle), (to1.Y + sinDot[j] * arrowAngle), to1.Z + thickness), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                                footprintVertices[iVertexBufferPosition + 2 * j] = new CustomVertex.PositionNormalTextured(new Vector3((to1.X + cosDot[j] * dotRadius), (to1.Y + sinDot[j] * dotRadius), to1.Z), new Vector3(0, 0, -1), iColorIndex1, 0);
+                                                footprintVertices[iVertexBufferPosition + 2 * j + 1] = new CustomVertex.PositionNormalTextured(new Vector3((to1.X + cosDot[j] * dotRadius), (to1.Y + sinDot[j] * dotRadius), to1.Z + thickness), new Vector3(0, 0, -1), iColorIndex1, 0);
                                             }
                                             iVertexBufferPosition = iVertexBufferPosition + nArrowDotAzimuths * 2;
                                         }

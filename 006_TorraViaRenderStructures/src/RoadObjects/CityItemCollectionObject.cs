@@ -154,10 +154,10 @@ namespace TorraVia.RenderStructures.RoadObjects
 
             Clear();
 
-            int iVertex, iIndex, colourCount;
+            int faceCount, vertexCount, colourCount;
             int iIDCounter = 0;
 
-            iVertex = iIndex = 0;
+            faceCount = vertexCount = 0;
 
             if (this.colorArray == null)
             {
@@ -183,31 +183,31 @@ namespace TorraVia.RenderStructures.RoadObjects
                     if (currentItem.AppearanceType == CityItemData.AppearanceTypes.Cuboid)
                     {
                         // Cuboid: six quads of four vertices each need 24 slots in the vertex
-                        // array, but iVertex counts 12 per shape; the per-shape sizes here must
+                        // array and make 12 triangles (faces); the per-shape sizes here must
                         // match what AddCityItemMeshDataToGS and AddCityItemMeshDataToIndexBuffer
                         // write.
-                        iVertex += 12;
-                        iIndex += 24;
+                        faceCount += 12;
+                        vertexCount += 24;
                     }
 
                     if (currentItem.AppearanceType == CityItemData.AppearanceTypes.Shelter)
                     {
-                        iVertex += 4;
-                        iIndex += 8;
+                        faceCount += 4;
+                        vertexCount += 8;
                     }
 
                     if (currentItem.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
                     {
-                        iVertex += 8;
-                        iIndex += 16;
+                        faceCount += 8;
+                        vertexCount += 16;
                     }
 
                     if (currentItem.AppearanceType == CityItemData.AppearanceTypes.Cylinder)
                     {
                         // Cylinder: 2 rings of side vertices plus a bottom and a top cap ring, 4 *
                         // nCylinderAzimuths in all; with 40 azimuths that is 160.
-                        iVertex += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
-                        iIndex += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
+                        faceCount += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
+                        vertexCount += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
                     }
 
                     if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault)
@@ -251,23 +251,23 @@ namespace TorraVia.RenderStructures.RoadObjects
                                 {
                                     if (objectMesh.DefaultCityItemData.AppearanceType == CityItemData.AppearanceTypes.Cuboid)
                                     {
-                                        iVertex += 12;
-                                        iIndex += 24;
+                                        faceCount += 12;
+                                        vertexCount += 24;
                                     }
                                     else if (objectMesh.DefaultCityItemData.AppearanceType == CityItemData.AppearanceTypes.Shelter)
                                     {
-                                        iVertex += 4;
-                                        iIndex += 8;
+                                        faceCount += 4;
+                                        vertexCount += 8;
                                     }
                                     else if (objectMesh.DefaultCityItemData.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
                                     {
-                                        iVertex += 8;
-                                        iIndex += 16;
+                                        faceCount += 8;
+                                        vertexCount += 16;
                                     }
                                     else if (objectMesh.DefaultCityItemData.AppearanceType == CityItemData.AppearanceTypes.Cylinder)
                                     {
-                                        iVertex += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
-                                        iIndex += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
+                                        faceCount += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
+                                        vertexCount += 2 * this.nCylinderAzimuths + 2 * this.nCylinderAzimuths;
                                     }
 
                                     if (mainData.Settings.BlockShading3DSettings.BlockShadingType == BlockShadingSettingsData.BlockShadingTypes.LandUseDefault)
@@ -290,13 +290,13 @@ namespace TorraVia.RenderStructures.RoadObjects
 
             // Nothing is built when no shape qualifies, leaving the object cleared with no texture
             // or mesh.
-            if (iVertex > 0 && iIndex > 0)
+            if (faceCount > 0 && vertexCount > 0)
             {
                 int[] colorIndices = this.colorIndicesAL.ToArray();
                 int colorCounter = 0;
 
-                float mirroredAngle = 0.0f;
-                Vector3 tVector;
+                float savedOrientation = 0.0f;
+                Vector3 savedPosition;
 
                 colourCount = this.colorArray.Count;
                 // One texture column per distinct colour; vertices pick their colour through the U
@@ -310,10 +310,8 @@ namespace TorraVia.RenderStructures.RoadObjects
                 GroupIDThresholds.Clear();
                 PhaseIDThresholds.Clear();
                 
-                // The array is sized by the index count, which is always twice the vertex count,
-                // so it has room for every vertex written; only the first iVertex entries matter
-                // to the mesh.
-                CustomVertex.PositionNormalTextured[] vertices = new CustomVertex.PositionNormalTextured[iIndex];
+                // The array is sized by vertexCount, so it has room for every vertex written.
+                CustomVertex.PositionNormalTextured[] vertices = new CustomVertex.PositionNormalTextured[vertexCount];
                 int iVert = 0;
                 foreach (CityItemData currentItem in cityItemCollection)
                 {
@@ -359,8 +357,8 @@ namespace TorraVia.RenderStructures.RoadObjects
                                         // only for the duration of the vertex build and restored
                                         // afterwards, so the mesh store keeps its own position and
                                         // orientation.
-                                        mirroredAngle = objectMesh.DefaultCityItemData.Orientation;
-                                        tVector = objectMesh.DefaultCityItemData.Position;
+                                        savedOrientation = objectMesh.DefaultCityItemData.Orientation;
+                                        savedPosition = objectMesh.DefaultCityItemData.Position;
 
                                         objectMesh.DefaultCityItemData.Orientation = modelLocationData.Orientation;
                                         objectMesh.DefaultCityItemData.Position = modelLocationData.Position;
@@ -386,8 +384,8 @@ namespace TorraVia.RenderStructures.RoadObjects
                                         // Restore must happen even for later locations reusing the
                                         // same mesh ID, otherwise the next placement would start
                                         // from this one's transform.
-                                        objectMesh.DefaultCityItemData.Orientation = mirroredAngle;
-                                        objectMesh.DefaultCityItemData.Position = tVector;
+                                        objectMesh.DefaultCityItemData.Orientation = savedOrientation;
+                                        objectMesh.DefaultCityItemData.Position = savedPosition;
                                         colorCounter++;
                                     }
                                 }
@@ -397,8 +395,8 @@ namespace TorraVia.RenderStructures.RoadObjects
                 }
 
                 this.objectMesh = new CustomMesh(
-                    iVertex,
-                    iIndex,
+                    faceCount,
+                    vertexCount,
                     SharpDX.Direct3D9.MeshFlags.Managed,
                     SharpDX.Direct3D9.VertexFormat.Position | SharpDX.Direct3D9.VertexFormat.Normal | SharpDX.Direct3D9.VertexFormat.Texture1,
                     device);
@@ -412,7 +410,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                 this.objectMesh.VertexBuffer.Unlock();
 
                 // Write indices to buffer
-                uint[] indices = new uint[3 * iVertex];
+                uint[] indices = new uint[3 * faceCount];
                 int iIndexCounter = 0;
                 uint iVertexCounter = 0;
                 // Index pass repeats the same item and block order as the vertex pass so each
@@ -603,20 +601,20 @@ namespace TorraVia.RenderStructures.RoadObjects
                 , vertex2
                 , vertex3
                 , vertex4
-                , xDirH
-                , yDirH;
+                , yDirH
+                , xDirH;
 
             if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.Cuboid)
             {
                 // Width spans the local X axis and Length the local Y axis, both rotated by
                 // Orientation in the XY plane; Height is added along Z.
-                yDirH = Vectors.RotateVectorXY(new Vector3(cityItemData.Width * 0.5f, 0, 0), cityItemData.Orientation, true);
-                xDirH = Vectors.RotateVectorXY(new Vector3(0, cityItemData.Length * 0.5f, 0), cityItemData.Orientation, true);
+                xDirH = Vectors.RotateVectorXY(new Vector3(cityItemData.Width * 0.5f, 0, 0), cityItemData.Orientation, true);
+                yDirH = Vectors.RotateVectorXY(new Vector3(0, cityItemData.Length * 0.5f, 0), cityItemData.Orientation, true);
 
-                vertex1 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, -1f), Vector3.Multiply(yDirH, -1f)));
-                vertex2 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, -1f), Vector3.Multiply(yDirH, 1f)));
-                vertex3 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, 1f), Vector3.Multiply(yDirH, 1f)));
-                vertex4 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, 1f), Vector3.Multiply(yDirH, -1f)));
+                vertex1 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, -1f), Vector3.Multiply(xDirH, -1f)));
+                vertex2 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, -1f), Vector3.Multiply(xDirH, 1f)));
+                vertex3 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, 1f), Vector3.Multiply(xDirH, 1f)));
+                vertex4 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, 1f), Vector3.Multiply(xDirH, -1f)));
 
                 // U samples the centre of the colour's texture column: with 4 colours and index 2,
                 // U = 2.5 / 4 = 0.625.
@@ -781,13 +779,13 @@ namespace TorraVia.RenderStructures.RoadObjects
 
             if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.Shelter)
             {
-                yDirH = Vectors.RotateVectorXY(new Vector3(cityItemData.Width * 0.5f, 0, 0), cityItemData.Orientation, true);
-                xDirH = Vectors.RotateVectorXY(new Vector3(0, cityItemData.Length * 0.5f, 0), cityItemData.Orientation, true);
+                xDirH = Vectors.RotateVectorXY(new Vector3(cityItemData.Width * 0.5f, 0, 0), cityItemData.Orientation, true);
+                yDirH = Vectors.RotateVectorXY(new Vector3(0, cityItemData.Length * 0.5f, 0), cityItemData.Orientation, true);
 
-                vertex1 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, -1f), Vector3.Multiply(yDirH, -1f)));
-                vertex2 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, -1f), Vector3.Multiply(yDirH, 1f)));
-                vertex3 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, 1f), Vector3.Multiply(yDirH, 1f)));
-                vertex4 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, 1f), Vector3.Multiply(yDirH, -1f)));
+                vertex1 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, -1f), Vector3.Multiply(xDirH, -1f)));
+                vertex2 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, -1f), Vector3.Multiply(xDirH, 1f)));
+                vertex3 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, 1f), Vector3.Multiply(xDirH, 1f)));
+                vertex4 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, 1f), Vector3.Multiply(xDirH, -1f)));
 
                 verts[iVert++] = new CustomVertex.PositionNormalTextured(
                     vertex2.X,
@@ -848,13 +846,13 @@ namespace TorraVia.RenderStructures.RoadObjects
 
             if (cityItemData.AppearanceType == CityItemData.AppearanceTypes.SubwayEntrance)
             {
-                yDirH = Vectors.RotateVectorXY(new Vector3(cityItemData.Width * 0.5f, 0, 0), cityItemData.Orientation, true);
-                xDirH = Vectors.RotateVectorXY(new Vector3(0, cityItemData.Length * 0.5f, 0), cityItemData.Orientation, true);
+                xDirH = Vectors.RotateVectorXY(new Vector3(cityItemData.Width * 0.5f, 0, 0), cityItemData.Orientation, true);
+                yDirH = Vectors.RotateVectorXY(new Vector3(0, cityItemData.Length * 0.5f, 0), cityItemData.Orientation, true);
 
-                vertex1 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, -1f), Vector3.Multiply(yDirH, -1f)));
-                vertex2 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, -1f), Vector3.Multiply(yDirH, 1f)));
-                vertex3 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, 1f), Vector3.Multiply(yDirH, 1f)));
-                vertex4 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(xDirH, 1f), Vector3.Multiply(yDirH, -1f)));
+                vertex1 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, -1f), Vector3.Multiply(xDirH, -1f)));
+                vertex2 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, -1f), Vector3.Multiply(xDirH, 1f)));
+                vertex3 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, 1f), Vector3.Multiply(xDirH, 1f)));
+                vertex4 = Vector3.Add(cityItemData.Position, Vector3.Add(Vector3.Multiply(yDirH, 1f), Vector3.Multiply(xDirH, -1f)));
 
                 // This quad uses colour 0 instead of colorIndex.
                 verts[iVert++] = new CustomVertex.PositionNormalTextured(
@@ -1076,15 +1074,15 @@ namespace TorraVia.RenderStructures.RoadObjects
 
             // Dim mode 2 is used when hidden shapes keep some alpha, 3 when hiddenAlpha is zero or
             // below.
-            short dimAlpha = 2;
+            short hiddenSubset = 2;
 
             if (this.hiddenAlpha > 0)
             {
-                dimAlpha = 2;
+                hiddenSubset = 2;
             }
             else
             {
-                dimAlpha = 3;
+                hiddenSubset = 3;
             }
 
             this.SelectID(
@@ -1094,7 +1092,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                 null,
                 hiddenGroupIDs,
                 hiddenPhaseIDs,
-                dimAlpha);
+                hiddenSubset);
         }
     }
 }

@@ -765,10 +765,10 @@ namespace TorraVia.RenderStructures.RoadObjects
             }
 
             // Passes 2 when HiddenAlpha is positive and 3 otherwise.
-            short alpha = this.HiddenAlpha > 0 ? (short)2 : (short)3;
+            short hiddenSubset = this.HiddenAlpha > 0 ? (short)2 : (short)3;
             for (int c = 0; c < treeRenderObjects.Count; c++)
             {
-                treeRenderObjects[c].SelectID(device, routeIDs, NodeIDs, null, groupHides, phaseHides, alpha);
+                treeRenderObjects[c].SelectID(device, routeIDs, NodeIDs, null, groupHides, phaseHides, hiddenSubset);
             }
         }
 

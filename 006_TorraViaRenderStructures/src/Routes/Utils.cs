@@ -1696,9 +1696,8 @@ namespace TorraVia.RenderStructures.Routes
 
             int iAddedTriangles = 0;
 
-            // The name suggests a UV, but this value is passed as the vertex normal. Every outside
-            // corner wall gets the fixed normal (1, 0, 0) whatever way the wall faces.
-            Vector3 v2OldUV = new Vector3(1, 0, 0);
+            // Every outside corner wall gets the fixed normal (1, 0, 0) whatever way the wall faces.
+            Vector3 vNormal = new Vector3(1, 0, 0);
             float dLenX = 0;
 
             // One four-vertex quad per outside segment. The top edge is at the point's own Z and
@@ -1714,13 +1713,13 @@ namespace TorraVia.RenderStructures.Routes
                 {
                     if (ColorIndex < 0)
                     {
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j + 1].X, aCornerData.CornerOutsidePoints[j + 1].Y, 0), v2OldUV, NewLenX / TextureWidth, 0);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j + 1].X, aCornerData.CornerOutsidePoints[j + 1].Y, 0), vNormal, NewLenX / TextureWidth, 0);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j + 1], v2OldUV, NewLenX / TextureWidth, aCornerData.CornerOutsidePoints[j + 1].Z / TextureHeight);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j + 1], vNormal, NewLenX / TextureWidth, aCornerData.CornerOutsidePoints[j + 1].Z / TextureHeight);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j], v2OldUV, dLenX / TextureWidth, aCornerData.CornerOutsidePoints[j].Z / TextureHeight);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j], vNormal, dLenX / TextureWidth, aCornerData.CornerOutsidePoints[j].Z / TextureHeight);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j].X, aCornerData.CornerOutsidePoints[j].Y, 0), v2OldUV, dLenX / TextureWidth, 0);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j].X, aCornerData.CornerOutsidePoints[j].Y, 0), vNormal, dLenX / TextureWidth, 0);
                         iCurrentIndex++;
 
                         iAddedTriangles += 2;
@@ -1728,13 +1727,13 @@ namespace TorraVia.RenderStructures.Routes
                     }
                     else
                     {
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j + 1].X, aCornerData.CornerOutsidePoints[j + 1].Y, 0), v2OldUV, ColorIndex, 0);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j + 1].X, aCornerData.CornerOutsidePoints[j + 1].Y, 0), vNormal, ColorIndex, 0);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j + 1], v2OldUV, ColorIndex, 1);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j + 1], vNormal, ColorIndex, 1);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j], v2OldUV, ColorIndex, 1);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j], vNormal, ColorIndex, 1);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j].X, aCornerData.CornerOutsidePoints[j].Y, 0), v2OldUV, ColorIndex, 0);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j].X, aCornerData.CornerOutsidePoints[j].Y, 0), vNormal, ColorIndex, 0);
                         iCurrentIndex++;
 
                         iAddedTriangles += 2;
@@ -1744,26 +1743,26 @@ namespace TorraVia.RenderStructures.Routes
                 {
                     if (ColorIndex < 0)
                     {
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j].X, aCornerData.CornerOutsidePoints[j].Y, 0), v2OldUV, dLenX / TextureWidth, 0);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j].X, aCornerData.CornerOutsidePoints[j].Y, 0), vNormal, dLenX / TextureWidth, 0);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j], v2OldUV, dLenX / TextureWidth, aCornerData.CornerOutsidePoints[j].Z / TextureHeight);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j], vNormal, dLenX / TextureWidth, aCornerData.CornerOutsidePoints[j].Z / TextureHeight);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j + 1], v2OldUV, NewLenX / TextureWidth, aCornerData.CornerOutsidePoints[j + 1].Z / TextureHeight);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j + 1], vNormal, NewLenX / TextureWidth, aCornerData.CornerOutsidePoints[j + 1].Z / TextureHeight);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j + 1].X, aCornerData.CornerOutsidePoints[j + 1].Y, 0), v2OldUV, NewLenX / TextureWidth, 0);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j + 1].X, aCornerData.CornerOutsidePoints[j + 1].Y, 0), vNormal, NewLenX / TextureWidth, 0);
                         iCurrentIndex++;
 
                         iAddedTriangles += 2;
                     }
                     else
                     {
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j].X, aCornerData.CornerOutsidePoints[j].Y, 0), v2OldUV, ColorIndex, 0);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j].X, aCornerData.CornerOutsidePoints[j].Y, 0), vNormal, ColorIndex, 0);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j], v2OldUV, ColorIndex, 1);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j], vNormal, ColorIndex, 1);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j + 1], v2OldUV, ColorIndex, 1);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, aCornerData.CornerOutsidePoints[j + 1], vNormal, ColorIndex, 1);
                         iCurrentIndex++;
-                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j + 1].X, aCornerData.CornerOutsidePoints[j + 1].Y, 0), v2OldUV, ColorIndex, 0);
+                        aFloatToByteConverter.WritePositionNormalTexturedVertex(iCurrentIndex, new Vector3(aCornerData.CornerOutsidePoints[j + 1].X, aCornerData.CornerOutsidePoints[j + 1].Y, 0), vNormal, ColorIndex, 0);
                         iCurrentIndex++;
 
                         iAddedTriangles += 2;
