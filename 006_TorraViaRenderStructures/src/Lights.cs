@@ -59,13 +59,13 @@ namespace TorraVia.RenderStructures
 
             // Unit vector from azimuth and altitude, placed 4 * size away from the centre.
             this.Position = new Vector3((float)(Math.Cos(AzimuthRad) * Math.Cos(AltitudeRad)), (float)(Math.Sin(AzimuthRad) * Math.Cos(AltitudeRad)), (float)Math.Sin(AltitudeRad));
-            this.Position = Vector3.Multiply(this.Position, LensFactor * (float)Math.Max(ViewRectangle[2], ViewRectangle[2]));
+            this.Position = Vector3.Multiply(this.Position, LensFactor * Math.Max(ViewRectangle[2], ViewRectangle[2]));
             this.Position = Vector3.Add(this.Position, this.LookAt);
 
             // The near and far planes bracket the centre. With size 50 the light stands 200 away,
             // near is 150 and far is 300.
-            this.MinZ = (LensFactor-1) * (float)Math.Max(ViewRectangle[2], ViewRectangle[2]);
-            this.MaxZ = (LensFactor+2) * (float)Math.Max(ViewRectangle[2], ViewRectangle[2]);
+            this.MinZ = (LensFactor-1) * Math.Max(ViewRectangle[2], ViewRectangle[2]);
+            this.MaxZ = (LensFactor+2) * Math.Max(ViewRectangle[2], ViewRectangle[2]);
             this.Width = ViewRectangle[2];
             this.Height = ViewRectangle[2];
             // Diagonal of the square, kept at 10 or more so the ortho width never shrinks below

@@ -236,10 +236,10 @@ namespace TorraVia.RenderStructures
 
                     center[0] = newcenter.X;
                     center[1] = newcenter.Y;
-                    center[2] = (float) Math.Max(center[2], Vector3.Subtract(bottomleft, newcenter).Length());
-                    center[2] = (float)Math.Max(center[2], Vector3.Subtract(bottomright, newcenter).Length());
-                    center[2] = (float)Math.Max(center[2], Vector3.Subtract(topleft, newcenter).Length());
-                    center[2] = (float)Math.Max(center[2], Vector3.Subtract(topright, newcenter).Length());
+                    center[2] = Math.Max(center[2], Vector3.Subtract(bottomleft, newcenter).Length());
+                    center[2] = Math.Max(center[2], Vector3.Subtract(bottomright, newcenter).Length());
+                    center[2] = Math.Max(center[2], Vector3.Subtract(topleft, newcenter).Length());
+                    center[2] = Math.Max(center[2], Vector3.Subtract(topright, newcenter).Length());
                     
                 }
             }
@@ -313,8 +313,8 @@ namespace TorraVia.RenderStructures
                     center[0] = (xRight + xLeft) / 2;
                     center[1] = (yRight + yLeft) / 2;
                     
-                    center[2] = (float)Math.Max(xRight - xLeft, yRight - yLeft);
-                    center[3] = (float)Math.Max(xRight - xLeft, yRight - yLeft);
+                    center[2] = Math.Max(xRight - xLeft, yRight - yLeft);
+                    center[3] = Math.Max(xRight - xLeft, yRight - yLeft);
                     
                 }
             }
@@ -349,11 +349,11 @@ namespace TorraVia.RenderStructures
         }
         public float Min4(float X1, float X2, float X3, float X4)
         {
-            return (float) Math.Min(X1, Math.Min(X2, Math.Min(X3, X4)));
+            return Math.Min(X1, Math.Min(X2, Math.Min(X3, X4)));
         }
         public float Max4(float X1, float X2, float X3, float X4)
         {
-            return (float)Math.Max(X1, Math.Max(X2, Math.Max(X3, X4)));
+            return Math.Max(X1, Math.Max(X2, Math.Max(X3, X4)));
         }
         public Vector3 GetXYUnitVector()
         {

@@ -217,8 +217,8 @@ namespace TorraVia.Diagrams.ImagePlacement
         public void MoveScreen(int dX, int dY)
         {
             PointF pointMiddleWorld = this.PointMiddleWorld;
-            pointMiddleWorld.X -= (float)(dX / this.DrawingScale);
-            pointMiddleWorld.Y -= (float)(dY / this.DrawingScale);
+            pointMiddleWorld.X -= dX / this.DrawingScale;
+            pointMiddleWorld.Y -= dY / this.DrawingScale;
             this.PointMiddleWorld = pointMiddleWorld;
 
             using (Graphics g = this.CreateGraphics()) this.DrawOffScreen(g, new Rectangle(0, 0, this.Width, this.Height));
@@ -240,9 +240,9 @@ namespace TorraVia.Diagrams.ImagePlacement
 
             // The centre must move before the scale changes, because the shift is converted with
             // the old scale.
-            l_PointMiddleWorld.X -= (float)(this.Width * 0.5f - (aZoomRectangle.Left + 0.5f * aZoomRectangle.Width)) / l_DrawingScale;
-            l_PointMiddleWorld.Y -= (float)(this.Height * 0.5f - (aZoomRectangle.Top + 0.5f * aZoomRectangle.Height)) / l_DrawingScale;
-            l_DrawingScale *= (float)Math.Min((float)this.Width / aZoomRectangle.Width, (float)this.Height / aZoomRectangle.Height);
+            l_PointMiddleWorld.X -= (this.Width * 0.5f - (aZoomRectangle.Left + 0.5f * aZoomRectangle.Width)) / l_DrawingScale;
+            l_PointMiddleWorld.Y -= (this.Height * 0.5f - (aZoomRectangle.Top + 0.5f * aZoomRectangle.Height)) / l_DrawingScale;
+            l_DrawingScale *= Math.Min((float)this.Width / aZoomRectangle.Width, (float)this.Height / aZoomRectangle.Height);
             MainGraphics.Dispose();
 
             this.DrawOffScreen(MainGraphics, new Rectangle(0, 0, this.Width, this.Height));

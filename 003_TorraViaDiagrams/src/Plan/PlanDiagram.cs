@@ -410,7 +410,7 @@ namespace TorraVia.Diagrams.Plan
 
                     // Page width over the world width in page units. For example, a plan 500 units
                     // wide at scale 2 gives 500 / (2 × 500 × 0.000254) ≈ 1969.
-                    PrintToPageScale = (float)(intDrawingRectangle.Width / (DrawingScale * intWidth * 0.000254f));
+                    PrintToPageScale = intDrawingRectangle.Width / (DrawingScale * intWidth * 0.000254f);
                 }
 
                 if (!mainData.Settings.PrintSettings.DrawingFitToPage)
@@ -1212,7 +1212,7 @@ namespace TorraVia.Diagrams.Plan
                                                     intZeroCheck = intTotalVector.Length();
                                                     for (int intRTW = 0; intRTW <= intNumTrees - 1; intRTW++)
                                                     {
-                                                        SharpDX.Vector3 intTreeLocation = mainData.Routes[iRoute].FromTrailoffPoint + (intTotalVector) * (float)((mainData.Routes[iRoute][iRouteSection].TreesOffset + intRTW * intInterTreeSpacing) / intZeroCheck);
+                                                        SharpDX.Vector3 intTreeLocation = mainData.Routes[iRoute].FromTrailoffPoint + (intTotalVector) * ((mainData.Routes[iRoute][iRouteSection].TreesOffset + intRTW * intInterTreeSpacing) / intZeroCheck);
                                                         intTreeLocation += mainData.Routes[iRoute].TransverseUnitVector * (mainData.Routes[iRoute].XLeft(iRouteSection) - (mainData.Routes[iRoute][iRouteSection].Width * 0.5f));
                                                         intTreeLocation.Z = 0;
 

@@ -216,7 +216,7 @@ namespace TorraVia.Diagrams.Section
 				DrawingScale = DrawingRectangle.Width / length;
 			}
 
-			PrintToPageScale = (float)(DrawingRectangle.Width / (DrawingScale * FrameWidth * 2.54e-2f * 0.01f));
+			PrintToPageScale = DrawingRectangle.Width / (DrawingScale * FrameWidth * 2.54e-2f * 0.01f);
 
 			if (!mainData.Settings.PrintSettings.DrawingFitToPage)
 			{
@@ -227,7 +227,7 @@ namespace TorraVia.Diagrams.Section
 					// length shown. For example, scale 100 and FrameWidth 750 give 100 × 750 ×
 					// 0.000254 = 19.05 m, so DrawingScale ≈ 39.4 units per metre.
 					length = (float)(mainData.Settings.PrintSettings.DrawingPrintScale * FrameWidth * 0.000254f);
-					DrawingScale = FrameWidth / (float)length;
+					DrawingScale = FrameWidth / length;
 				}
 			}
 

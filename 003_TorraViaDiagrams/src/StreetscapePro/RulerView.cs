@@ -23,8 +23,8 @@ namespace TorraVia.Diagrams.StreetscapePro
         {
             // Crosses scale with the band height, so a 60 pixel ruler gets 15 pixel arms and 7
             // pixel crosses.
-            int crossArmLength = (int)(DrawingRectangle.Height / 4);
-            int crossLength = (int)(DrawingRectangle.Height / 8);
+            int crossArmLength = DrawingRectangle.Height / 4;
+            int crossLength = DrawingRectangle.Height / 8;
             int lineY = DrawingRectangle.Y + DrawingRectangle.Height / 2;
             int textY = DrawingRectangle.Y + 6 * DrawingRectangle.Height / 10;
             int x = DrawingRectangle.X;

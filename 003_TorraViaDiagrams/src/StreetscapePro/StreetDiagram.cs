@@ -443,7 +443,7 @@ namespace TorraVia.Diagrams.StreetscapePro
 
             //Physical print is scaled at pixelsPerMetre, so "TotalWidth" needs to be scaled by this:
             double pixelsPerMetre = sz.Width / PageWidthMetres;
-            double RouteDiagramWidth = ((double)PageWidthMetres) - PVMarginLeft - PVMarginRight;
+            double RouteDiagramWidth = PageWidthMetres - PVMarginLeft - PVMarginRight;
 
             if (!aRouteData.PrintFitToPage)
             {

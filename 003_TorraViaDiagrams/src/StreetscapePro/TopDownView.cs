@@ -148,7 +148,7 @@ namespace TorraVia.Diagrams.StreetscapePro {
                 // One extra space is allowed beyond what fits, plus one more loop pass. The guard
                 // stops drawing once a space would start past the bottom, so the last partial
                 // space still appears clipped at the edge.
-                n = (int)(DrawingRectangle.Height / SpaceLength) + 1;
+                n = DrawingRectangle.Height / SpaceLength + 1;
                 for (int i = 0; i < n+1; i++) {
                     if (curY - SpaceLength < DrawingRectangle.Bottom) {
                         DrawParkingSpace(g, aPen, XLeft, curY, Scale, aRouteSection.ParkingConfiguration, isBackwardDiagonal);

@@ -1224,7 +1224,7 @@ namespace TorraVia.RenderStructures.Blocks
                                                 surfaceAll[MainObjectIndex].Add(fp1.Subdivs[m].RoofPolygon[j2 == 0 ? fp1.Subdivs[m].RoofPolygon.Length - 1 : j2 - 1]);
                                                 surfaceAll[MainObjectIndex].Add(fp1.Subdivs[m].RoofPolygon[j2]);
 
-                                                colourAll[MainObjectIndex].Add((int)fp1.Subdivs[m].Data.iColorIndex);
+                                                colourAll[MainObjectIndex].Add(fp1.Subdivs[m].Data.iColorIndex);
                                                 heightAll[MainObjectIndex].Add(cHeight);
                                                 topHeightAll[MainObjectIndex].Add(cHeightT);
                                                 buildingBlockIDAllObjects[MainObjectIndex].Add(blockCollection[i].ID);
@@ -1262,11 +1262,11 @@ namespace TorraVia.RenderStructures.Blocks
 
                                         if (fp1.Subdivs.GetSubdivFromRoute(fp1.SubdivRoutesAll[m]) != null)
                                         {
-                                            colourAll[MainObjectIndex].Add((int)fp1.Subdivs.GetSubdivFromRoute(fp1.SubdivRoutesAll[m]).Data.iColorIndex);
+                                            colourAll[MainObjectIndex].Add(fp1.Subdivs.GetSubdivFromRoute(fp1.SubdivRoutesAll[m]).Data.iColorIndex);
                                         }
                                         else
                                         {
-                                            colourAll[MainObjectIndex].Add((int)fp1.Subdivs[0].Data.iColorIndex);
+                                            colourAll[MainObjectIndex].Add(fp1.Subdivs[0].Data.iColorIndex);
                                         }
                                         heightAll[MainObjectIndex].Add(cHeight);
                                         topHeightAll[MainObjectIndex].Add(cHeightT);
@@ -1304,7 +1304,7 @@ namespace TorraVia.RenderStructures.Blocks
                             {
                                 surfaceAll[MainObjectIndex].Add(blockCollection[i].SubdivRoutesPerimeter[m].fromPosition);
                                 surfaceAll[MainObjectIndex].Add(blockCollection[i].SubdivRoutesPerimeter[m].toPosition);
-                                colourAll[MainObjectIndex].Add((int)fp1.iColorIndex);
+                                colourAll[MainObjectIndex].Add(fp1.iColorIndex);
                                 heightAll[MainObjectIndex].Add(cHeight);
                                 topHeightAll[MainObjectIndex].Add(cHeightT);
                                 buildingBlockIDAllObjects[MainObjectIndex].Add(blockCollection[i].ID);
@@ -1572,19 +1572,19 @@ namespace TorraVia.RenderStructures.Blocks
                         // the gap opens in proportion to progress.
                         if (animationProgress >= 0.999)
                         {
-                            fheight += (float)block.ExplodedHeight;
+                            fheight += block.ExplodedHeight;
                         }
                         else
                         {
                             if (block.ExplodedFloorIndex == block.ExplodedFloorIndexPrevious)
                             {
-                                fheight += (float)(block.ExplodedHeight);
+                                fheight += block.ExplodedHeight;
                             }
                             else
                             {
                                 if (block.ExplodedFloorIndex > block.ExplodedFloorIndexPrevious)
                                 {
-                                    fheight += (float)(block.ExplodedHeight);
+                                    fheight += block.ExplodedHeight;
                                 }
                                 else
                                 {
@@ -1607,7 +1607,7 @@ namespace TorraVia.RenderStructures.Blocks
                             if (block.ExplodedFloorIndex < block.ExplodedFloorIndexPrevious && block.ExplodedFloorIndexPrevious < block.NumberOfFloors - 1)
                             {
                                 renderTop = true;
-                                fheight += (float)block.ExplodedHeight;
+                                fheight += block.ExplodedHeight;
                             }
                             if (block.ExplodedFloorIndex > block.ExplodedFloorIndexPrevious && block.ExplodedFloorIndexPrevious < block.NumberOfFloors - 1)
                             {
@@ -1861,11 +1861,11 @@ namespace TorraVia.RenderStructures.Blocks
                             traingulatedRoof.Add(roof);
                             if (floorData.Subdivs[m].Data.CustomLandUseID >= 0 || floorData.Subdivs[m].Data.Use != FloorData.UseTypes.None)
                             {
-                                colourIndices.Add((int)floorData.Subdivs[m].Data.iColorIndex);
+                                colourIndices.Add(floorData.Subdivs[m].Data.iColorIndex);
                             }
                             else
                             {
-                                colourIndices.Add((int)blockData.iColorIndexSetback);
+                                colourIndices.Add(blockData.iColorIndexSetback);
                             }
                             topHeights.Add(Height);
                             buildingBlocks.Add(blockData);
@@ -1882,7 +1882,7 @@ namespace TorraVia.RenderStructures.Blocks
                 if (roof != null)
                 {
                     traingulatedRoof.Add(roof);
-                    colourIndices.Add((int)floorData.iColorIndex);
+                    colourIndices.Add(floorData.iColorIndex);
                     topHeights.Add(Height);
                     buildingBlocks.Add(blockData);
                     SubdivIDs.Add(0);

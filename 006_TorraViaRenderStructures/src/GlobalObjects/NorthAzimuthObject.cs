@@ -31,7 +31,7 @@ namespace TorraVia.RenderStructures.GlobalObjects
             {
                 // The direction angle is converted from radians to degrees and shifted by -90 so
                 // that the grid turns with the from-to direction.
-                float azi = -90 + (float)(TorraVia.Utils.Angles.GetAngle(Vector3.Subtract(toPosition, fromPosition))) * 180 / (float)Math.PI;
+                float azi = -90 + TorraVia.Utils.Angles.GetAngle(Vector3.Subtract(toPosition, fromPosition)) * 180 / (float)Math.PI;
                 if (UseImperial)
                 {
                     grid10yd.Render(device, Color.Black, fromPosition, azi);

@@ -1201,7 +1201,7 @@ namespace TorraVia.RenderStructures.GraphicsObjects
                         // radius is a fifteenth of the height.
                         r = (float)(2 + (gOb.Range - 50) * (50 - 2) / (500 - 50));
                         r = Math.Max(2, Math.Min(r, 50));
-                        r2 = (float)r / 15;
+                        r2 = r / 15;
 
                         // A hidden marker collapses to a point instead of being left out, so the
                         // vertex and face counts stay fixed.

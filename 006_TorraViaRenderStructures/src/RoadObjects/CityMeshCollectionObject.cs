@@ -615,7 +615,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                 int i = cityItemDescription.iMeshObjectIndex;
                 if (i >= 0 && i < Count)
                 {
-                    this[i].Yaw = (float)cityItemDescription.orientation;
+                    this[i].Yaw = cityItemDescription.orientation;
                     // Parameter shading turns textures off and tints with the item's colour.
                     // Otherwise the texture is shown under a neutral WhiteSmoke material.
                     if (isParameterColoured)

@@ -617,7 +617,7 @@ namespace TorraVia.RenderStructures.RoadObjects
             //  colours are index into texture along x: vertex.colour = {index + 0.5)/ (nColours)
             //  indices run 0-> nColours -1
 
-            UInt32[] g_iIndexBuffer = new UInt32[(int)(3 * NumberOfFaces)];
+            UInt32[] g_iIndexBuffer = new UInt32[3 * NumberOfFaces];
 
            
 
