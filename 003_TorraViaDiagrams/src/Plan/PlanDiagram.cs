@@ -1396,9 +1396,7 @@ namespace TorraVia.Diagrams.Plan
                 }
                 intTypes[i] = intTypeLine;
             }
-            GraphicsPath intGraphicsPath = new GraphicsPath(intVertices, intTypes);
-
-            return intGraphicsPath;
+            return new GraphicsPath(intVertices, intTypes);
         }
 
         /// <summary>
@@ -2597,7 +2595,6 @@ namespace TorraVia.Diagrams.Plan
             byte[] intTypes;
             byte intTypeLine = (byte)PathPointType.Line;
             GraphicsPath intGraphicsPath;
-            Pen intNewPen;
             var intComplexBoundingPolygon = aGraphicsObject.GetComplexBoundingPolygon();
 
             for (int intCurrentPolygon = 0; intCurrentPolygon <= intComplexBoundingPolygon.Count - 1; intCurrentPolygon++)
@@ -2619,9 +2616,7 @@ namespace TorraVia.Diagrams.Plan
                 // Transparency is used as the alpha value, so it must lie between 0 and 255.
                 g.FillPath(new SolidBrush(Color.FromArgb(aGraphicsObject.Transparency, aGraphicsObject.Color1)), intGraphicsPath);
 
-                intNewPen = aPen;
-
-                g.DrawPath(intNewPen, intGraphicsPath);
+                g.DrawPath(aPen, intGraphicsPath);
             }
         }
 

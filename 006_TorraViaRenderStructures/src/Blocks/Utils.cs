@@ -113,8 +113,7 @@ namespace TorraVia.RenderStructures.Blocks
       if (Collision.PlaneIntersectsPoint(ref surface, ref point) == PlaneIntersectionType.Intersecting)
         throw new Exception();
       Vector3 vNormal = Vector3.Normalize(surface.Normal);
-      Vector3 reflection = point + vNormal * far;
-      return reflection;
+      return point + vNormal * far;
     }
     #endregion
   }
