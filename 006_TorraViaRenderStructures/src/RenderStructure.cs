@@ -496,7 +496,7 @@ namespace TorraVia.RenderStructures
 
             if (nodeCollection == null)
             {
-                nodeCollection = new NodeCollectionObject(device, 0.4f, 11f, System.Drawing.Color.LightGray);
+                nodeCollection = new NodeCollectionObject(device, NodeObject.DEFAULT_RADIUS, NodeObject.DEFAULT_HEIGHT, System.Drawing.Color.LightGray);
             }
 
             if(drawingRoute == null)
@@ -614,7 +614,7 @@ namespace TorraVia.RenderStructures
             {
                 // Clipboard nodes use the same size and colour as scene nodes, while ModifyNodes
                 // below are yellow to mark the edit in progress.
-                clipboardNodes = new NodeCollectionObject(device, 0.4f, 11f, System.Drawing.Color.LightGray);
+                clipboardNodes = new NodeCollectionObject(device, NodeObject.DEFAULT_RADIUS, NodeObject.DEFAULT_HEIGHT, System.Drawing.Color.LightGray);
             }
 
             if(clipboardRoutes == null)
@@ -650,7 +650,7 @@ namespace TorraVia.RenderStructures
             /* Used for modifying existing road objects */
             if(ModifyNodes == null)
             {
-                ModifyNodes = new NodeCollectionObject(device, 0.4f, 11f, System.Drawing.Color.Yellow);
+                ModifyNodes = new NodeCollectionObject(device, NodeObject.DEFAULT_RADIUS, NodeObject.DEFAULT_HEIGHT, System.Drawing.Color.Yellow);
             }
 
             if(ModifyRoutes == null)
