@@ -869,8 +869,8 @@ namespace TorraVia.DataStructures.Appraisal
         private static double ComputeValue(CostValueItemData aCostValueItemData, CostValueItemCollectionData ParentCostValueItemCollection, NodeData aNodeData, RouteData aRouteData, SettingsData Settings)
         {
             MovementData aMovement = null;
-            double aNpv = 0; //locals for main processing for speed
-            double aLjs = 0;
+            double aParkingSpaces = 0; //locals for main processing for speed
+            double aRouteLength = 0;
             double aRlt = 0;
             double aC02 = 0;
 
@@ -914,12 +914,12 @@ namespace TorraVia.DataStructures.Appraisal
             {
                 // need to use what is given, as aNodeData is passed as null
                 aMovement = aRouteData.Movement;
-                aNpv = aRouteData.GetNumberOfParkingSpaces();
-                aLjs = aRouteData.GetLength();
+                aParkingSpaces = aRouteData.GetNumberOfParkingSpaces();
+                aRouteLength = aRouteData.GetLength();
                 aRlt = 0;
                 // Only vehicle routes count toward TotalLengthVehicleRoutes; other routes add 0.
                 if (aRouteData.isVehicleRoute)
-                    aRlt = aLjs;
+                    aRlt = aRouteLength;
                 aC02 = StatsData.GetCO2Emissions(Settings, aRouteData.Movement);
             }
 
@@ -929,13 +929,13 @@ namespace TorraVia.DataStructures.Appraisal
             if (aValueType == ItemValueTypes.Per)
             {
                 if (aPerType == PerTypes.ParkingSpace)
-                    return capFactor * aNpv * aValuePer;
+                    return capFactor * aParkingSpaces * aValuePer;
                 // aMovement stays null when both node and route are null, so CarTrip needs one of
                 // them to be given.
                 if (aPerType == PerTypes.CarTrip)
                     return capFactor * (aMovement.TripGenerationDaily.statsTotalTripNumber) * aValuePer;
                 if (aPerType == PerTypes.RouteLength)
-                    return capFactor * aLjs * aValuePer;
+                    return capFactor * aRouteLength * aValuePer;
 
                 if (aPerType == PerTypes.TotalLengthVehicleRoutes)
                     return capFactor * aRlt * aValuePer;

@@ -3018,24 +3018,24 @@ namespace TorraVia.DataStructures.Blocks
         public double GetNumberOfEntrances(DataStructures.Routes.RouteCollectionData RouteCollection)
         {
             double TempNumberOfEntrances = 0;
-            double GroundFloorFootN;
+            double leftEntrances;
 
             //Loop through all blocks
             foreach (DataStructures.Routes.RouteData tempRouteData in RouteCollection)
             {
                 if (tempRouteData.leftSide.blockID == ID)
                 {
-                    // The left side takes the ground-floor entrance count and the right side takes
-                    // the total minus the ground-floor count, so the same route gives each side a
+                    // The left side takes the left entrance count and the right side takes
+                    // the total minus the left count, so the same route gives each side a
                     // different share.
-                    double GroundFloor = tempRouteData.GetNumberOfEntrances(out GroundFloorFootN);
-                    TempNumberOfEntrances += GroundFloorFootN;
+                    tempRouteData.GetNumberOfEntrances(out leftEntrances);
+                    TempNumberOfEntrances += leftEntrances;
                 }
 
                 if (tempRouteData.rightSide.blockID == ID)
                 {
-                    double RoofTops = tempRouteData.GetNumberOfEntrances(out GroundFloorFootN);
-                    TempNumberOfEntrances += RoofTops - GroundFloorFootN;
+                    double routeEntrancesTotal = tempRouteData.GetNumberOfEntrances(out leftEntrances);
+                    TempNumberOfEntrances += routeEntrancesTotal - leftEntrances;
                 }
             }
             return TempNumberOfEntrances;

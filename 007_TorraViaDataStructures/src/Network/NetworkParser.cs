@@ -786,16 +786,16 @@ namespace TorraVia.DataStructures.Network
         /// </summary>
         private int GetNextRouteIndex(int NodeIndex, int inRouteIndex)
         {
-            int maxRoutesID = sNodes[NodeIndex].RoutesID.GetLength(0);
+            int routeCount = sNodes[NodeIndex].RoutesID.GetLength(0);
 
-            if (maxRoutesID <= 1)
+            if (routeCount <= 1)
             { return inRouteIndex; }
 
-            for (int i = 0; i < maxRoutesID; i++)
+            for (int i = 0; i < routeCount; i++)
             {
                 if (this.sNodes[NodeIndex].RoutesIndex[i] == inRouteIndex)
                 {
-                    if (i == maxRoutesID - 1)
+                    if (i == routeCount - 1)
                     {
                         return sNodes[NodeIndex].RoutesIndex[0];
                     }

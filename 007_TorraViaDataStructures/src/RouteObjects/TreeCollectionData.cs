@@ -388,22 +388,21 @@ namespace TorraVia.DataStructures.RouteObjects
 		/// </summary>
 		public String GetNextAvailableTreeName()
 		{
-			bool isAvailable = false;
+			bool NameExists = false;
 			String Name = "";
 			for (int j = 1; j <= 1000; j++)
 			{
 				Name = "Tree " + j.ToString();
-				isAvailable = false;
+				NameExists = false;
 				for (int i = 0; i <= Count-1; i++)
 				{
 					if (this[i].Name == Name)
 					{					
-						// True here means the name is already taken.
-						isAvailable = true;
+						NameExists = true;
 						break;
 					}
 				}
-				if (!isAvailable)
+				if (!NameExists)
 				{
 					return Name;
 				}

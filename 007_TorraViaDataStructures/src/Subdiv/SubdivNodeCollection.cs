@@ -253,9 +253,9 @@ namespace TorraVia.DataStructures.Subdiv
         public int ClosestNodeIndex(float Tolerance, float Height, SharpDX.Vector3 ViewPosition, SharpDX.Vector3 ViewLineDirection)
         {
             int minIndex = -1;
-            float minDist2 = float.MaxValue;
+            float minDist = float.MaxValue;
 
-            float dist2, t;
+            float dist, t;
             SharpDX.Vector3 v;
 
             for (int i = 0; i <= Count - 1; i++)
@@ -266,11 +266,10 @@ namespace TorraVia.DataStructures.Subdiv
                 if ((Distances.PointToLineDistance(v, ViewPosition,
                     ViewLineDirection, out t) < Tolerance) && t > 0)
                 {
-                    // Despite its name, minDist2 holds the plain, unsquared length here.
-                    dist2 = SharpDX.Vector3.Subtract(v, ViewPosition).Length();
-                    if (dist2 < minDist2)
+                    dist = SharpDX.Vector3.Subtract(v, ViewPosition).Length();
+                    if (dist < minDist)
                     {
-                        minDist2 = dist2;
+                        minDist = dist;
                         minIndex = i;
                     }
                 }

@@ -374,8 +374,8 @@ namespace TorraVia.DataStructures.Subdiv
             float dInt;
             float dFromIntSq;
             float dToIntSq;
-            float fromTPLSq = 0f;
-            float toTPLSq = 0f;
+            float fromLambda = 0f;
+            float toLambda = 0f;
 
             int NumIntersections = 0;
             // Routes appended while the new one is built sit past this index. The intersection
@@ -408,16 +408,16 @@ namespace TorraVia.DataStructures.Subdiv
             {
                 // If not, we snap to a route.
                 ClosestDist = float.MaxValue;
-                float TPLSq = 0f;
+                float lambda = 0f;
                 for (int j = 0; j <= Count - 1; j++)
                 {
-                    dInt = Distances.PointToLineSegmentDistanceSquared2D(fromPosition, this[j].fromPosition, this[j].toPosition, out TPLSq);
+                    dInt = Distances.PointToLineSegmentDistanceSquared2D(fromPosition, this[j].fromPosition, this[j].toPosition, out lambda);
                     if (dInt < SnapRadius * SnapRadius)
                     {
                         if (dInt < ClosestDist)
                         {
                             ClosestDist = dInt;
-                            fromTPLSq = TPLSq;
+                            fromLambda = lambda;
                             ClosestIndex = j;
                         }
                     }
@@ -425,12 +425,12 @@ namespace TorraVia.DataStructures.Subdiv
 
                 if (ClosestIndex >= 0)
                 {
-                    // fromTPLSq is the parameter along route j that
+                    // fromLambda is the parameter along route j that
                     // PointToLineSegmentDistanceSquared2D returns, and the start is moved to that
                     // point. For example, a parameter of 0.25 on a route from (0,0) to (8,0) gives
                     // (2,0).
                     fromPosition = Vector3.Add(this[ClosestIndex].fromPosition,
-                        Vector3.Multiply(Vector3.Subtract(this[ClosestIndex].toPosition, this[ClosestIndex].fromPosition), fromTPLSq));
+                        Vector3.Multiply(Vector3.Subtract(this[ClosestIndex].toPosition, this[ClosestIndex].fromPosition), fromLambda));
                 }
             }
 
@@ -457,16 +457,16 @@ namespace TorraVia.DataStructures.Subdiv
             else
             {
                 ClosestDist = float.MaxValue;
-                float TPLSq = 0f;
+                float lambda = 0f;
                 for (int j = 0; j <= Count - 1; j++)
                 {
-                    dInt = Distances.PointToLineSegmentDistanceSquared2D(toPosition, this[j].fromPosition, this[j].toPosition, out TPLSq);
+                    dInt = Distances.PointToLineSegmentDistanceSquared2D(toPosition, this[j].fromPosition, this[j].toPosition, out lambda);
                     if (dInt < SnapRadius * SnapRadius)
                     {
                         if (dInt < ClosestDist)
                         {
                             ClosestDist = dInt;
-                            toTPLSq = TPLSq;
+                            toLambda = lambda;
                             ClosestIndex = j;
                         }
                     }
@@ -475,7 +475,7 @@ namespace TorraVia.DataStructures.Subdiv
                 if (ClosestIndex >= 0)
                 {
                     toPosition = Vector3.Add(this[ClosestIndex].fromPosition,
-                        Vector3.Multiply(Vector3.Subtract(this[ClosestIndex].toPosition, this[ClosestIndex].fromPosition), toTPLSq));
+                        Vector3.Multiply(Vector3.Subtract(this[ClosestIndex].toPosition, this[ClosestIndex].fromPosition), toLambda));
                 }
             }
 
@@ -562,17 +562,17 @@ namespace TorraVia.DataStructures.Subdiv
                  *
                  */
                 // try to snap the ends of the polylines to the sides and route ends
-                dFromIntSq = Distances.PointToLineDistance2D(sr.fromPosition, fromPosition, lineAB, out fromTPLSq);
-                dToIntSq = Distances.PointToLineDistance2D(sr.toPosition, fromPosition, lineAB, out toTPLSq);
+                dFromIntSq = Distances.PointToLineDistance2D(sr.fromPosition, fromPosition, lineAB, out fromLambda);
+                dToIntSq = Distances.PointToLineDistance2D(sr.toPosition, fromPosition, lineAB, out toLambda);
 
-                if (fromTPLSq >= -0.00001 && fromTPLSq < 1.00001 && dFromIntSq < SnapRadius)
+                if (fromLambda >= -0.00001 && fromLambda < 1.00001 && dFromIntSq < SnapRadius)
                 {
                     IntersectedNodeIDs[NumIntersections] = sr.fromSubdivNodeID;
                     DistanceToIntersection[NumIntersections] = Distances.LengthSquared2D(Vector3.Subtract(sr.fromPosition, fromPosition));
                     NumIntersections++;
                 }
 
-                if (toTPLSq > -0.00001 && toTPLSq < 1.00001 && dToIntSq < SnapRadius)
+                if (toLambda > -0.00001 && toLambda < 1.00001 && dToIntSq < SnapRadius)
                 {
                     IntersectedNodeIDs[NumIntersections] = sr.toSubdivNodeID;
                     DistanceToIntersection[NumIntersections] = Distances.LengthSquared2D(Vector3.Subtract(sr.toPosition, fromPosition));
