@@ -2410,7 +2410,7 @@ namespace TorraVia.DataStructures
                 double dUnCapitalize = 0;
                 if (CVI.Capitalization > 0)
                 {
-                    dUnCapitalize =((double)(1)) / ((double)(CVI.Capitalization));
+                    dUnCapitalize =((double)(1)) / CVI.Capitalization;
                 }
                 if (dUnCapitalize == 0)
                 {

@@ -394,7 +394,7 @@ namespace TorraVia.DataStructures
                 {
                     if (TripPerUnitUnit > 0.0)
                     {
-                        myNumber += TripPerUnit * (double)(Units) / TripPerUnitUnit;
+                        myNumber += TripPerUnit * Units / TripPerUnitUnit;
                     }
                 }
 
@@ -1012,7 +1012,7 @@ namespace TorraVia.DataStructures
                 {
                     if (ParkingPerUnitUnit > 0.0)
                     {
-                        myNumber += ParkingPerUnit * (double)(Units) / ParkingPerUnitUnit;
+                        myNumber += ParkingPerUnit * Units / ParkingPerUnitUnit;
                     }
                 }
 

@@ -373,7 +373,7 @@ namespace TorraVia.DataStructures
                                     fd.statShadingString = fd.Stats.GetStringVariableForBlockShading(mainData, shadingType, shadingvariable);
                                     if (shadingType == BlockShadingSettingsData.BlockShadingTypes.Conservation)
                                     {
-                                        fd.statShadingValue = (int)fd.ConservationValue.GetHashCode();
+                                        fd.statShadingValue = fd.ConservationValue.GetHashCode();
                                     }
                                     MinVal = Math.Min(MinVal, fd.statShadingValue);
                                     MaxVal = Math.Max(MaxVal, fd.statShadingValue);
@@ -387,7 +387,7 @@ namespace TorraVia.DataStructures
                                 fd.statShadingString = fd.Stats.GetStringVariableForBlockShading(mainData, shadingType, shadingvariable);
                                 if (shadingType == BlockShadingSettingsData.BlockShadingTypes.Conservation)
                                 {
-                                    fd.statShadingValue = (int)fd.ConservationValue.GetHashCode();
+                                    fd.statShadingValue = fd.ConservationValue.GetHashCode();
                                 }
                                 MinVal = Math.Min(MinVal, fd.statShadingValue);
                                 MaxVal = Math.Max(MaxVal, fd.statShadingValue);

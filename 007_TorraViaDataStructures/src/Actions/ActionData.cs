@@ -695,7 +695,7 @@ namespace TorraVia.DataStructures.Actions
                     // Depth is derived from the area per level, GFA divided by floors plus
                     // basements, so the level count must be nonzero at this point. The setback
                     // flag returned by the depth calculation is passed on.
-                    blockData.ChangeBlockDepth((float)blockData.GetDepthFromFloorArea(blockData.GFA / (blockData.NumberOfFloors + blockData.NumberOfBasements), blockData.LeftDepths, blockData.RightDepths, out var isChangeSetBack), isChangeSetBack, mainData.Routes);
+                    blockData.ChangeBlockDepth(blockData.GetDepthFromFloorArea(blockData.GFA / (blockData.NumberOfFloors + blockData.NumberOfBasements), blockData.LeftDepths, blockData.RightDepths, out var isChangeSetBack), isChangeSetBack, mainData.Routes);
                     names.Add(blockData.Name);
                 }
                 else if (ActionTarget == ActionTargets.BlockDepth)
@@ -935,7 +935,7 @@ namespace TorraVia.DataStructures.Actions
                     {
                         blockData.NumberOfFloors = (int)Math.Ceiling((float)blockData.GFA / blockData.MaxFloorArea - (float)blockData.NumberOfBasements);
                     }
-                    float depth = (float)blockData.GetDepthFromFloorArea(blockData.GFA / (blockData.NumberOfFloors + blockData.NumberOfBasements), blockData.LeftDepths, blockData.RightDepths, out var isChangeSetBack);
+                    float depth = blockData.GetDepthFromFloorArea(blockData.GFA / (blockData.NumberOfFloors + blockData.NumberOfBasements), blockData.LeftDepths, blockData.RightDepths, out var isChangeSetBack);
                     blockData.ChangeBlockDepth(depth, isChangeSetBack, mainData.Routes);
                     names.Add(blockData.Name);
                 }

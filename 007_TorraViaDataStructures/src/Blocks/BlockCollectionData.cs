@@ -837,7 +837,7 @@ namespace TorraVia.DataStructures.Blocks
 
                 if (aBlock.Type == BlockData.BlockTypes.Building)
                 {
-                    height = (float)aBlock.GetExplodedFloorTopHeight();
+                    height = aBlock.GetExplodedFloorTopHeight();
                     aSubdivRouteCollection = aBlock.GetExplodedFloorData().SubdivRoutesAll;
                     for (int SubdivRouteIndex = 0; SubdivRouteIndex <= aSubdivRouteCollection.Count - 1; SubdivRouteIndex++)
                     {

@@ -1212,7 +1212,7 @@ namespace TorraVia.DataStructures.Blocks
                     {
                         //set depth to maximum allowed
                         bool isDepthAbsolute;
-                        float Depth = (float)toBlock.GetDepthFromFloorArea(toBlock.GFA / (NumberOfBasements + NumberOfFloors), toBlock.LeftDepths, toBlock.RightDepths, out isDepthAbsolute);
+                        float Depth = toBlock.GetDepthFromFloorArea(toBlock.GFA / (NumberOfBasements + NumberOfFloors), toBlock.LeftDepths, toBlock.RightDepths, out isDepthAbsolute);
                         toBlock.ChangeBlockDepth(Depth, isDepthAbsolute, routeCollection);
                     }
                     else
@@ -1220,7 +1220,7 @@ namespace TorraVia.DataStructures.Blocks
                         //transfer units by increasing number of floors
                         NumberOfFloors = toBlock.NumberOfFloors = (int)Math.Ceiling(toBlock.GFA / toBlock.MaxFloorArea - NumberOfBasements);
                         bool isDepthAbsolute;
-                        float Depth = (float)toBlock.GetDepthFromFloorArea(toBlock.GFA / (NumberOfBasements + NumberOfFloors), toBlock.LeftDepths, toBlock.RightDepths, out isDepthAbsolute);
+                        float Depth = toBlock.GetDepthFromFloorArea(toBlock.GFA / (NumberOfBasements + NumberOfFloors), toBlock.LeftDepths, toBlock.RightDepths, out isDepthAbsolute);
                         toBlock.ChangeBlockDepth(Depth, isDepthAbsolute, routeCollection);
                     }
                     // FloorArea is set to the target share per level rather than read back from
@@ -2236,7 +2236,7 @@ namespace TorraVia.DataStructures.Blocks
                     //Adjust block depth to equal GFA
                     bool isDepthAbsolute;
                     // The depth is then solved so that each level carries GFA / levels.
-                    float Depth = (float)GetDepthFromFloorArea(GFA / (NumberOfFloors + NumberOfBasements), LeftDepths, RightDepths, out isDepthAbsolute);
+                    float Depth = GetDepthFromFloorArea(GFA / (NumberOfFloors + NumberOfBasements), LeftDepths, RightDepths, out isDepthAbsolute);
                     ChangeBlockDepth(Depth, isDepthAbsolute, RouteCollection);
 
                     //Set blocks repath outside etc

@@ -649,8 +649,8 @@ namespace TorraVia.DataStructures.GraphicsObjects
 						double astep = ang1 + (ang2 - ang1) * i / d + Orientation;
 						float f1 = Angles.GetCos(astep);
 						float f2 = Angles.GetSin(astep);
-						circ[i] = new Vector3((float)(this.Position.X + y * f1), (float)(this.Position.Y + y * f2), (float)(this.Position.Z));
-						circ[2 * d + 1 - i] = new Vector3((float)(this.Position.X + x * f1), (float)(this.Position.Y + x * f2), (float)(this.Position.Z));
+						circ[i] = new Vector3(this.Position.X + y * f1, this.Position.Y + y * f2, this.Position.Z);
+						circ[2 * d + 1 - i] = new Vector3(this.Position.X + x * f1, this.Position.Y + x * f2, this.Position.Z);
 					}
 					cp.Add(circ);
 				}
@@ -681,7 +681,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 				//create the beginning shape
 				if (this.ArrowBeginningStyle == ArrowEndStyles.Arrow)
 				{
-					p1 = Vector3.Multiply(Vectors.RotateVectorXY(n, (float)(tAng * 0.5f), false), (float)(multiplier));
+					p1 = Vector3.Multiply(Vectors.RotateVectorXY(n, tAng * 0.5f, false), multiplier);
 					p1 = Vector3.Add(pt1, p1);
 
 					p2 = Vector3.Multiply(Vectors.RotateVectorXY(n, (float)(tAng * 0.5f - Math.PI / 2), false), (float)(this.ArrowWidth));
@@ -691,7 +691,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 					p3 = Vector3.Add(pt1, p3);
 
 					//respectively
-					p4 = Vector3.Multiply(Vectors.RotateVectorXY(n, (float)(tAng * 0.5f), true), (float)(multiplier));
+					p4 = Vector3.Multiply(Vectors.RotateVectorXY(n, tAng * 0.5f, true), multiplier);
 					p4 = Vector3.Add(pt1, p4);
 
 					ep2 = Vector3.Multiply(Vectors.RotateVectorXY(n, (float)(tAng * 0.5f - Math.PI / 2), true), (float)(this.ArrowWidth));
@@ -730,7 +730,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 				if (this.ArrowEndStyle == ArrowEndStyles.Arrow)
 				{
 					pt1 = this.ArrowToPosition;
-					p1 = Vector3.Multiply(Vectors.RotateVectorXY(n * -1, (float)(tAng * 0.5f), true), (float)(multiplier));
+					p1 = Vector3.Multiply(Vectors.RotateVectorXY(n * -1, tAng * 0.5f, true), multiplier);
 					p1 = Vector3.Add(pt1, p1);
 
 					p2 = Vector3.Multiply(Vectors.RotateVectorXY(n * -1, (float)(tAng * 0.5f - Math.PI / 2), true), (float)(this.ArrowWidth));
@@ -740,7 +740,7 @@ namespace TorraVia.DataStructures.GraphicsObjects
 					p3 = Vector3.Add(pt1, p3);
 
 					//respectively
-					p4 = Vector3.Multiply(Vectors.RotateVectorXY(n * -1, (float)(tAng * 0.5f), false), (float)(multiplier));
+					p4 = Vector3.Multiply(Vectors.RotateVectorXY(n * -1, tAng * 0.5f, false), multiplier);
 					p4 = Vector3.Add(pt1, p4);
 
 					ep2 = Vector3.Multiply(Vectors.RotateVectorXY(n * -1, (float)(tAng * 0.5f - Math.PI / 2), false), (float)(this.ArrowWidth));
@@ -831,14 +831,14 @@ namespace TorraVia.DataStructures.GraphicsObjects
 						// overlap a head.
 						if (this.ArrowBeginningStyle == ArrowEndStyles.Arrow)
 						{
-							pt1 += Vector3.Multiply(n, (float)tl);
+							pt1 += Vector3.Multiply(n, tl);
 						}
 						Vector3 pt2 = this.ArrowToPosition;
 						if (this.ArrowEndStyle == ArrowEndStyles.Arrow)
 						{
-							pt2 -= Vector3.Multiply(n, (float)tl);
+							pt2 -= Vector3.Multiply(n, tl);
 						}
-						Vector3 tdir = Vectors.RotateVectorXY(n, (float)(tAng), false);
+						Vector3 tdir = Vectors.RotateVectorXY(n, tAng, false);
 
 						if (this.ArrowMiddleStyle == ArrowMiddleStyles.Dashed)
 						{

@@ -29,7 +29,7 @@ namespace TorraVia.DataStructures.Subdiv
         public SubdivNode this[int i]
         {
             get { return (SubdivNode)List[i]; }
-            set { List[i] = (SubdivNode)value; }
+            set { List[i] = value; }
         }
 
         public SubdivNode this[long i]
@@ -37,7 +37,7 @@ namespace TorraVia.DataStructures.Subdiv
             // The long is a list position, not a node ID; it is cast to int, so values beyond int
             // range do not map to a valid position.
             get { return (SubdivNode)List[(int)i]; }
-            set { List[(int)i] = (SubdivNode)value; }
+            set { List[(int)i] = value; }
         }
 
         // Updated the array of hash keys, indexed by node ID.
