@@ -907,8 +907,7 @@ namespace TorraVia.DataStructures
             // Scheme CO2 replaces the summed CO2 with one computed from the summed resources and
             // the scheme's movement, then adds the annual extra spread over 365 days, giving a
             // daily figure.
-            double dTripTot = GetCO2Emissions(mainData.Settings, mainData.Movement, mainData.Stats);
-            mainData.Stats.statsCO2Emissions = dTripTot;
+            mainData.Stats.statsCO2Emissions = GetCO2Emissions(mainData.Settings, mainData.Movement, mainData.Stats);
 
             mainData.Stats.statsCO2Emissions += mainData.Settings.EnvironmentalSettings.EnviroCO2AdditionalPerYear / 365;
 

@@ -714,9 +714,6 @@ namespace TorraVia.DataStructures
         /// </summary>
         public void Load(string FileName)
         {
-            CustomLandUsesLibraryData customLandUseLibrary = new CustomLandUsesLibraryData();
-            customLandUseLibrary.Clear();
-
             XmlTextReader reader = null;
             System.IO.FileStream fs = null;
 

@@ -245,8 +245,7 @@ namespace TorraVia.DataStructures.Nodes
 			// 100).
 			Vector3 Offset = Vectors.RotateVectorXY(new Vector3(1.0f, 0, 0), (float)(NorthAzimuth * Math.PI / 180.0), false);
 			Offset.Z = 1.0f;
-			Vector3 ViewPoint = Vector3.Add(TargetPoint, Vector3.Multiply(Offset, 100.0f));
-			return ViewPoint;
+			return Vector3.Add(TargetPoint, Vector3.Multiply(Offset, 100.0f));
 
 		}
 
