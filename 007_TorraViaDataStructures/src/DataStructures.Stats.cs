@@ -866,7 +866,7 @@ namespace TorraVia.DataStructures
                         mainData.CityItems[i].CityItemBlockData.BlockArea * mainData.CityItems[i].CityItemBlockData.MixedUseFloorData[j].MixedBlockPercentage;
 
                     bool[] OccupancyFlag = GetOccupancyFlagArray(mainData.CityItems[i].CityItemBlockData.MixedUseFloorData[j], mainData.CityItems[i].CityItemBlockData, mainData.Defaults);
-                    for (int iFlag = 0; iFlag <= 47; iFlag++)
+                    for (int iFlag = 0; iFlag < N_OCCUPANCY_FLAG_POINTS; iFlag++)
                     {
                         mainData.CityItems[i].CityItemBlockData.Stats.statsOccupancyFlag[iFlag] = mainData.CityItems[i].CityItemBlockData.Stats.statsOccupancyFlag[iFlag] || OccupancyFlag[iFlag];
                         mainData.CityItems[i].CityItemBlockData.MixedUseFloorData[j].Stats.statsOccupancyFlag[iFlag] = OccupancyFlag[iFlag];

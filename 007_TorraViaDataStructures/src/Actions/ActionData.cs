@@ -1171,7 +1171,7 @@ namespace TorraVia.DataStructures.Actions
                     // infinity, and stays within 0 to 400. With the top at 30, a floor height of 3
                     // and a new top of 37, the difference is 7 / 3 = 2.33, so 2 floors are added.
                     // With a new top of 25, -5 / 3 = -1.67 floors to -2, so 2 floors are removed.
-                    blockData.NumberOfFloors = Math.Max(0, Math.Min(400, blockData.NumberOfFloors + (int)Math.Floor((newTopHeight - indexedFloorTopHeight) / floorHeight)));
+                    blockData.NumberOfFloors = Math.Max(0, Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, blockData.NumberOfFloors + (int)Math.Floor((newTopHeight - indexedFloorTopHeight) / floorHeight)));
                 }
             }
             // Custom variables on the block's FloorDataBlock are set only for block-wide

@@ -523,7 +523,7 @@ namespace TorraVia.DataStructures.Liveability
             double distTo;
             // Only the exact name "Generic Shape" selects predefined shapes. Any other name
             // matches only non-predefined items whose mesh name is equal to it.
-            bool isPredefinedShape = CityItemMeshName == "Generic Shape" ? true : false;
+            bool isPredefinedShape = CityItemMeshName == RouteObjects.CityItemData.PREDEFINED_SHAPE_NAME ? true : false;
 
             for (int i = 0; i < mainData.CityItems.Count; i++)
                 if (mainData.CityItems[i].isPredefinedShape == isPredefinedShape && CityItemMeshName == mainData.CityItems[i].GetMeshDataName(mainData))
