@@ -1168,7 +1168,7 @@ namespace TorraVia.DataStructures.Appraisal
 
         }
         /// <summary>
-        /// Velit dolor quod neque itaque non labore. Quis adipisci/ consectetur. Est tempora/ voluptatem neque pariatur porro quisquam/ ut. Voluptatem non/ dolore neque/ ut est numquam ipsum./ 
+        /// Returns the date the item falls on (its specific date, its phase start, end or middle, or its trigger point date, else StartingDate), moved by TimingAdjustDays.
         /// </summary>
         public static DateTime ComputeDate(CostValueItemData aCostValueItemData, TriggerPointCollectionData Triggers, PhaseCollectionData Phases, DateTime StartingDate, long ParentPhaseID)
         {
@@ -1286,7 +1286,7 @@ namespace TorraVia.DataStructures.Appraisal
             return 0;
         }
         /// <summary>
-        /// Minus eos hic. Occaecati rerum deleniti deserunt fugiat laboriosam aut. Praesentium quam error error cupiditate. Atque culpa in ab alias ducimus exercitationem quibusdam. Quia vero enim harum dolor ea culpa. Doloremque voluptatem eveniet voluptas corrupti./ 
+        /// Clears the residualization flags in every cost and value collection of the scheme, down to block floors and subdivisions.
         /// </summary>
         public static void ClearResidualizationFlags(MainDataStructure mainData)
         {
