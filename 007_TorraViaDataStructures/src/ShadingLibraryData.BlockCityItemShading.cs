@@ -359,7 +359,7 @@ namespace TorraVia.DataStructures
                                             // For conservation shading, the value is replaced with
                                             // the hash code of ConservationValue, so the value is
                                             // an identifier, not a measured amount.
-                                            fd.Subdivs[h].Data.statShadingValue = (int)fd.Subdivs[h].Data.ConservationValue.GetHashCode();
+                                            fd.Subdivs[h].Data.statShadingValue = fd.Subdivs[h].Data.ConservationValue.GetHashCode();
                                         }
                                         MinVal = Math.Min(MinVal, fd.Subdivs[h].Data.statShadingValue);
                                         MaxVal = Math.Max(MaxVal, fd.Subdivs[h].Data.statShadingValue);

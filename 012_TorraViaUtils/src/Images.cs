@@ -87,7 +87,7 @@ namespace TorraVia.Utils {
 		public static Bitmap ResizeBitmap(Bitmap b, int nWidth, int nHeight) 
 		{
 			Bitmap result = new Bitmap(nWidth, nHeight, PixelFormat.Format24bppRgb);
-			using(Graphics g = Graphics.FromImage((Image)result))
+			using(Graphics g = Graphics.FromImage(result))
 			{
 				g.CompositingQuality = CompositingQuality.HighSpeed;
 				g.InterpolationMode = InterpolationMode.HighQualityBicubic;
