@@ -172,8 +172,8 @@ namespace TorraVia.DataStructures
             legacyReader.Read();
             LoadLegacy(legacyReader);
 
-            // ReadSubtree confines reading to this element and its children, so a section's own
-            // Load cannot read past the end of SettingsData.
+            // The copy holds only this element and its children, so a section's own Load cannot
+            // read past the end of SettingsData.
             var subReader = new XmlNodeReader(doc.DocumentElement);
 
             while (subReader.Read())

@@ -68,9 +68,9 @@ namespace TorraVia.DataStructures.Settings
             // same culture to parse them back.
             writer.WriteAttributeString("DrawingPrintScale", DrawingPrintScale.ToString());
             writer.WriteAttributeString("DrawingPrintAddTitle", DrawingPrintAddTitle.ToString());
-            writer.WriteAttributeString("DrawingPrintTitle1", DrawingPrintTitle1 ?? "");
-            writer.WriteAttributeString("DrawingPrintTitle2", DrawingPrintTitle2 ?? "");
-            writer.WriteAttributeString("DrawingPrintTitle3", DrawingPrintTitle3 ?? "");
+            writer.WriteAttributeString("DrawingPrintTitle1", DrawingPrintTitle1.ToString());
+            writer.WriteAttributeString("DrawingPrintTitle2", DrawingPrintTitle2.ToString());
+            writer.WriteAttributeString("DrawingPrintTitle3", DrawingPrintTitle3.ToString());
             writer.WriteAttributeString("DrawingPrintAddLegend", DrawingPrintAddLegend.ToString());
 
             XML.SaveXML("DrawingPrintFont1", DrawingPrintFont1, writer);
