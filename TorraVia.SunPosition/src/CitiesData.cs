@@ -132,7 +132,7 @@ namespace TorraVia.SunPosition
 			Add( "Birmingham, UK", 0, 52.48, -1.9 );
 			Add( "Bishkek, Kyrgyzstan", 6, 42.87, 74.61 );
 			Add( "Bogor, Indonesia", 7, -6.6, 106.8 );
-			Add( "Bogota, Bolivia", -5, -74.08, -74.08 );
+			Add( "Bogota, Bolivia", -5, 4.61, -74.08 );
 			Add( "Boston, MT, USA", -5, 42.33, -71.08 );
 			Add( "Bozhou, China", 8, 33.87, 115.75 );
 			Add( "Brasilia, Brazil", -3, -15.78, -47.89 );
@@ -273,7 +273,7 @@ namespace TorraVia.SunPosition
 			Add( "Hengyang, China", 8, 26.9, 112.6 );
 			Add( "Heze, China", 8, 35.25, 115.45 );
 			Add( "Hezhou, China", 8, 24.42, 111.55 );
-			Add( "Hiroshima, Japan", 8, 34.4, 132.48 );
+			Add( "Hiroshima, Japan", 9, 34.4, 132.48 );
 			Add( "Ho Chi Minh City, Vietnam", 7, 10.76, 106.66 );
 			Add( "Hohhot, China", 8, 40.82, 111.65 );
 			Add( "Hong Kong, China", 8, 22.28, 114.17 );
@@ -426,10 +426,10 @@ namespace TorraVia.SunPosition
 			Add( "Recife, Brazil", -3, -8.07, -34.91 );
 			Add( "Reykjavik, Iceland", 0, 64.14, -21.9 );
 			Add( "Rio de Janeiro, Brazil", -3, -22.9, -43.19 );
-			Add( "Riyadh, Saudi Arabia", 4, 24.64, 46.72 );
+			Add( "Riyadh, Saudi Arabia", 3, 24.64, 46.72 );
 			Add( "Rizhao, China", 8, 35.42, 119.43 );
 			Add( "Rome, Italy", 1, 41.9, 12.48 );
-			Add( "Saint Louis, USA", -7, 38.63, -90.18 );
+			Add( "Saint Louis, USA", -6, 38.63, -90.18 );
 			Add( "San Antonio, TX, USA", -6, 29.42, -98.49 );
 			Add( "Salt Lake City, UT, USA", -7, 40.77, -111.88 );
 			Add( "Salvador, Brazil", -3, -12.99, -38.51 );

@@ -24,6 +24,10 @@ namespace TorraVia.Tests.Units
 			CitiesData.CityInformation manaus = cities["Manaus, Brazil"];
 			Assert.Equal(-3.10, manaus.Latitude);
 			Assert.Equal(-60.02, manaus.Longitude);
+			Assert.Equal(4.61, cities["Bogota, Bolivia"].Latitude);
+			Assert.Equal(9, cities["Hiroshima, Japan"].TimeZoneOffset);
+			Assert.Equal(3, cities["Riyadh, Saudi Arabia"].TimeZoneOffset);
+			Assert.Equal(-6, cities["Saint Louis, USA"].TimeZoneOffset);
 		}
 	}
 }
