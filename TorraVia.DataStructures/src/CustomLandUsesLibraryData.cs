@@ -133,10 +133,10 @@ namespace TorraVia.DataStructures
                 iIndex++;
                 if (aKey == ID)
                 {
-                    break;
+                    return iIndex;
                 }
             }
-            return iIndex;
+            return -1;
         }
 
         public CustomLandUsesLibraryData.CustomLandUseData GetLandUseFromIndex(int Index)

@@ -98,10 +98,10 @@ namespace TorraVia.DataStructures
                     }
                     if (customVariableDescription != null)
                     {
-                        if (customVariableDescription.DataType == CustomVariableDesciptionData.CustomDataTypes.StringArray)
+                        if (customVariableDescription.DataType == CustomVariableDesciptionData.CustomDataTypes.Double)
                         {
-                            // Enum variables are shaded first so statShadingValue holds a value.
-                            // Other numeric types reuse whatever statShadingValue already holds.
+                            // Number variables are shaded first so statShadingValue holds the
+                            // value that the labels below show.
                             ShadingLibraryData.SetBlockCityItemShading(mainData, blockLabelSettings, blockLabelSettings, RouteShadingSettings);
                         }
 

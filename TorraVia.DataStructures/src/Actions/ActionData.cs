@@ -866,7 +866,7 @@ namespace TorraVia.DataStructures.Actions
                             {
                                 floorData.NetFloorAreaPercent = floorData.NetFloorArea / floorData.GFA;
                             }
-                            if (floorData.isNumberOfUnitsLocked || floorData.NumberOfUnits > 0.0)
+                            if (floorData.NumberOfUnits > 0.0)
                             {
                                 floorData.UnitFloorArea = floorData.NetFloorArea / floorData.NumberOfUnits;
                             }
@@ -879,7 +879,7 @@ namespace TorraVia.DataStructures.Actions
                         {
                             floorData.NetFloorAreaPercent = (float)ChangeValue(floorData.NetFloorAreaPercent, Value, 0.0, ActionType);
                             floorData.NetFloorArea = floorData.GFA * floorData.NetFloorAreaPercent;
-                            if (floorData.isNumberOfUnitsLocked || floorData.NumberOfUnits > 0.0)
+                            if (floorData.NumberOfUnits > 0.0)
                             {
                                 floorData.UnitFloorArea = floorData.NetFloorArea / floorData.NumberOfUnits;
                             }
@@ -960,12 +960,13 @@ namespace TorraVia.DataStructures.Actions
             }
             if (blockData.Type == BlockData.BlockTypes.Building || blockData.Type == BlockData.BlockTypes.PerimeterMixedUse)
             {
-                if (ActionTarget == ActionTargets.NoStoreys)
+                // PerimeterMixedUse blocks have had their storeys and basements changed above.
+                if (ActionTarget == ActionTargets.NoStoreys && blockData.Type == BlockData.BlockTypes.Building)
                 {
                     blockData.NumberOfFloors = (int)Math.Min(1000.0, ChangeValue(blockData.NumberOfFloors, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
                 }
-                if (ActionTarget == ActionTargets.NoBasements)
+                if (ActionTarget == ActionTargets.NoBasements && blockData.Type == BlockData.BlockTypes.Building)
                 {
                     blockData.NumberOfBasements = (int)Math.Min(1000.0, ChangeValue(blockData.NumberOfBasements, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
@@ -1005,7 +1006,7 @@ namespace TorraVia.DataStructures.Actions
                                     {
                                         mixedUseFloor.NetFloorAreaPercent = mixedUseFloor.NetFloorArea / mixedUseFloor.GFA;
                                     }
-                                    if (mixedUseFloor.isNumberOfUnitsLocked || mixedUseFloor.NumberOfUnits > 0.0)
+                                    if (mixedUseFloor.NumberOfUnits > 0.0)
                                     {
                                         mixedUseFloor.UnitFloorArea = mixedUseFloor.NetFloorArea / mixedUseFloor.NumberOfUnits;
                                     }
@@ -1020,7 +1021,7 @@ namespace TorraVia.DataStructures.Actions
                                     // With a GFA of 500 and 0.8, the NFA is 400.
                                     mixedUseFloor.NetFloorAreaPercent = (float)Math.Min(1.0, ChangeValue(mixedUseFloor.NetFloorAreaPercent, Value, 0.0, ActionType));
                                     mixedUseFloor.NetFloorArea = mixedUseFloor.GFA * mixedUseFloor.NetFloorAreaPercent;
-                                    if (mixedUseFloor.isNumberOfUnitsLocked || mixedUseFloor.NumberOfUnits > 0.0)
+                                    if (mixedUseFloor.NumberOfUnits > 0.0)
                                     {
                                         mixedUseFloor.UnitFloorArea = mixedUseFloor.NetFloorArea / mixedUseFloor.NumberOfUnits;
                                     }
@@ -1082,7 +1083,7 @@ namespace TorraVia.DataStructures.Actions
                                         {
                                             mixedUseFloor2.NetFloorAreaPercent = mixedUseFloor2.NetFloorArea / mixedUseFloor2.GFA;
                                         }
-                                        if (mixedUseFloor2.isNumberOfUnitsLocked || mixedUseFloor2.NumberOfUnits > 0.0)
+                                        if (mixedUseFloor2.NumberOfUnits > 0.0)
                                         {
                                             mixedUseFloor2.UnitFloorArea = mixedUseFloor2.NetFloorArea / mixedUseFloor2.NumberOfUnits;
                                         }
@@ -1095,7 +1096,7 @@ namespace TorraVia.DataStructures.Actions
                                     {
                                         mixedUseFloor2.NetFloorAreaPercent = (float)Math.Min(1.0, ChangeValue(mixedUseFloor2.NetFloorAreaPercent, Value, 0.0, ActionType));
                                         mixedUseFloor2.NetFloorArea = mixedUseFloor2.GFA * mixedUseFloor2.NetFloorAreaPercent;
-                                        if (mixedUseFloor2.isNumberOfUnitsLocked || mixedUseFloor2.NumberOfUnits > 0.0)
+                                        if (mixedUseFloor2.NumberOfUnits > 0.0)
                                         {
                                             mixedUseFloor2.UnitFloorArea = mixedUseFloor2.NetFloorArea / mixedUseFloor2.NumberOfUnits;
                                         }

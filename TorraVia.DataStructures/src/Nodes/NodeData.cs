@@ -215,15 +215,16 @@ namespace TorraVia.DataStructures.Nodes
 
 		public NodeData(long aID, Vector3 aPosition, NodeData fromNode)
 		{
-            // Movement and the cost collections are created before Copy because Copy fills them in
-            // place; ID and Position from the arguments then override the copied ones.
+            // Movement, the cost collections and the custom variables are created before Copy
+            // because Copy fills them in place; ID and Position from the arguments then override
+            // the copied ones.
             Movement = new MovementData();
             CostsValues = new CostValueItemCollectionData();
             DefaultCostsValues = new CostValueItemCollectionData();
+            CustomVariables = new CustomVariableDataCollection();
 			NodeData.Copy(fromNode, this);
 			ID = aID;
 			Position = aPosition;
-            CustomVariables = new CustomVariableDataCollection();
             Stats = new StatsData();
             
 		}

@@ -5,6 +5,7 @@ using System.Linq;
 using SharpDX;
 using TorraVia.DataStructures;
 using TorraVia.DataStructures.Blocks;
+using TorraVia.DataStructures.Custom;
 using TorraVia.DataStructures.RouteObjects;
 using TorraVia.DataStructures.Routes;
 using TorraVia.DataStructures.Settings;
@@ -66,6 +67,29 @@ namespace TorraVia.Tests.Analysis
 			Assert.Equal(0, electricity.MinVal);
 			Assert.Equal(5 * 365, electricity.MaxVal, 6);
 			Assert.Equal(electricity.ColorMax.ToArgb(), kiosk.CityItemBlockData.statShadingColor.ToArgb());
+		}
+
+		// Labels by a number variable show each block's own value.
+		[Fact]
+		public void BlocksAreLabelledByACustomNumber()
+		{
+			MainDataStructure m = AnalysisModel.HomesParkKiosk(out BlockData homes, out BlockData park, out CityItemData kiosk);
+			CustomVariableDesciptionCollectionData own = CustomData.Instance.UserCustomVariables;
+			try
+			{
+				own.Add(new CustomVariableDesciptionData { Name = "Rating", ID = 7, DataType = CustomVariableDesciptionData.CustomDataTypes.Double });
+				CustomData.Instance.CustomDataChange(m);
+				homes.FloorDataBlock.CustomVariables[0].Value = 12.5;
+				StatsData.CalculateAllStatsVariables(m);
+				BlockShadingSettingsData rating = new BlockShadingSettingsData { BlockShadingType = BlockShadingSettingsData.BlockShadingTypes.Custom, isBlockShadingCustomVariableUser = true, BlockShadingCustomVariableID = 7 };
+				ShadingLibraryData.SetBlockCityItemLabels(m, rating, m.Settings.PlanSettings.RouteShadingSettings);
+				Assert.Equal("12.5", homes.statLabelText);
+				Assert.Equal("0", park.statLabelText);
+			}
+			finally
+			{
+				own.Clear();
+			}
 		}
 
 		[Fact]

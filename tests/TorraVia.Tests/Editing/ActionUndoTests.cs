@@ -35,18 +35,30 @@ namespace TorraVia.Tests.Editing
 			Assert.Equal(0f, selected.NumberOfUnits);	// never below zero
 		}
 
+		[Fact]
+		public void StoreysOfAPerimeterMixedUseBlockChangeOnce()
+		{
+			MainDataStructure m = NetworkEditingTests.Built(NetworkEditingTests.Square(), BlockData.BlockTypes.PerimeterMixedUse);
+			BlockData block = m.Blocks[0];
+			int floors = block.NumberOfFloors;
+			m.Selection.AddBlock(block);
+			new ActionData { ActionTarget = ActionData.ActionTargets.NoStoreys, ActionType = ActionData.ActionTypes.increase, Value = 1 }.ApplyAction(m);
+			Assert.Equal(floors + 1, block.NumberOfFloors);
+		}
+
 		// NFA of a floor's mixed-use part is stored with its share of the GFA, which the next
 		// recompute multiplies back.
 		[Fact]
 		public void NetFloorAreaActionKeepsTheShareOfGrossArea()
 		{
 			MainDataStructure m = NetworkEditingTests.Built(NetworkEditingTests.Square(), BlockData.BlockTypes.Building);
-			FloorData part = new FloorData { GFA = 1000, NetFloorArea = 900 };
+			FloorData part = new FloorData { GFA = 1000, NetFloorArea = 900, isNumberOfUnitsLocked = true };
 			m.Blocks[0].Floors[0].mixedUseFloors.Add(part);
 			m.Selection.AddBlock(m.Blocks[0]);
 			new ActionData { ActionTarget = ActionData.ActionTargets.NFA, Value = 600 }.ApplyAction(m);
 			Assert.Equal(600, part.NetFloorArea);
 			Assert.Equal(0.6, part.NetFloorAreaPercent, 6);
+			Assert.Equal(0, part.UnitFloorArea);	// no units to share it
 		}
 
 		[Fact]
