@@ -198,16 +198,25 @@ namespace TorraVia.RenderStructures
 		public struct PositionNormalColored
 		{
 			/// <summary>
-			/// The fields are declared as Color, then normal, then position. Direct3D9 FVF order is
-			/// position, normal, diffuse, so this declaration order is what the flags map onto
-			/// memory. Do not reorder the fields without checking how the buffer is filled.
+			/// The FVF flags must match the field order and size of this struct: position, then
+			/// normal, then color.
 			/// </summary>
 			public const VertexFormat Format = VertexFormat.Position | VertexFormat.Normal | VertexFormat.Diffuse;
 
 			/// <summary>
-			/// Color.
+			/// Position X.
 			/// </summary>
-			public int Color;
+			public float X;
+
+			/// <summary>
+			/// Position Y.
+			/// </summary>
+			public float Y;
+
+			/// <summary>
+			/// Position Z.
+			/// </summary>
+			public float Z;
 
 			/// <summary>
 			/// Normal X.
@@ -225,19 +234,9 @@ namespace TorraVia.RenderStructures
 			public float Nz;
 
 			/// <summary>
-			/// Position X.
+			/// Color.
 			/// </summary>
-			public float X;
-
-			/// <summary>
-			/// Position Y.
-			/// </summary>
-			public float Y;
-
-			/// <summary>
-			/// Position Z.
-			/// </summary>
-			public float Z;
+			public int Color;
 
 			/// <summary>
 			/// Initialize a CustomVertex.PositionNormalColored.
@@ -290,8 +289,8 @@ namespace TorraVia.RenderStructures
 		public struct PositionNormalColored2
 		{
 			/// <summary>
-			/// The same flags as PositionNormalColored, but here the fields are declared in FVF
-			/// order: position, normal, then color.
+			/// The same flags and field order as PositionNormalColored: position, normal, then
+			/// color.
 			/// </summary>
 			public const VertexFormat Format = VertexFormat.Position | VertexFormat.Normal | VertexFormat.Diffuse;
 

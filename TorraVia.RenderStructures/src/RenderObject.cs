@@ -469,13 +469,12 @@ namespace TorraVia.RenderStructures
 
             device.SetTransform(TransformState.World, mWorld);
 
-            // Texture colour is modulated with the vertex specular colour, and texture alpha is
-            // turned off.
+            // Texture colour is modulated with the diffuse colour, and texture alpha is turned off.
             if (objectTexture != null && isTextured)
             {
                 device.SetTexture(0, objectTexture);
                 device.SetTextureStageState(0, TextureStage.ColorOperation, TextureOperation.Modulate);
-                device.SetTextureStageState(0, TextureStage.ColorArg1, TextureArgument.Specular);
+                device.SetTextureStageState(0, TextureStage.ColorArg1, TextureArgument.Texture);
                 device.SetTextureStageState(0, TextureStage.ColorArg2, TextureArgument.Diffuse);
                 device.SetTextureStageState(0, TextureStage.AlphaOperation, TextureOperation.Disable);
             }

@@ -49,7 +49,7 @@ namespace SharpDX.Direct3D9
 
 	public enum TextureOperation { Disable = 1, Modulate = 4 }
 
-	public enum TextureArgument { Diffuse = 0, Specular = 4 }
+	public enum TextureArgument { Diffuse = 0, Texture = 2, Specular = 4 }
 
 	public enum LightType { Directional = 3 }
 

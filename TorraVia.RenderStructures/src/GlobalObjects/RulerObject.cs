@@ -65,6 +65,7 @@ namespace TorraVia.RenderStructures.GlobalObjects
             rect[2] = new CustomVertex.PositionNormalTextured(fromPostion.X, fromPostion.Y, 0, 0, 0, 1, 0, 0); // bottom left
             rect[3] = new CustomVertex.PositionNormalTextured(fromPostion.X, fromPostion.Y, verticalPlaneHeight, 0, 0, 1, 0, 1); // top left
 
+            if (verticalPlane.objectMesh != null && !verticalPlane.objectMesh.IsDisposed) verticalPlane.objectMesh.Dispose();
             verticalPlane.objectMesh = new CustomMesh(2, 4, MeshFlags.Managed, CustomVertex.PositionNormalTextured.Format, device);
             using (DataStream vertexStream = verticalPlane.objectMesh.VertexBuffer.Lock(0, 0, LockFlags.None))
             {

@@ -739,7 +739,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                     if (!cityItemDescription.isSelected)
                     {
                         //check if highlighted:
-                        foreach (var ciD in mainData.Selection.CityItemCollection)
+                        foreach (var ciD in mainData.CityItems)
                         {
                             if (ciD.ID == cityItemDescription.id)
                             {
@@ -763,7 +763,7 @@ namespace TorraVia.RenderStructures.RoadObjects
                     if (!cityItemDescription.isSelected)
                     {
                         //check if highlighted:
-                        foreach (GeneralObjectData goD in mainData.Selection.GeneralObjects)
+                        foreach (GeneralObjectData goD in mainData.GeneralObjects)
                         {
                             if (goD.ID == cityItemDescription.id)
                             {

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -7,10 +8,13 @@ using TorraVia.D3D;
 using TorraVia.DataStructures;
 using TorraVia.DataStructures.Blocks;
 using TorraVia.DataStructures.Corners;
+using TorraVia.DataStructures.GeneralObjects;
 using TorraVia.DataStructures.Network;
 using TorraVia.DataStructures.RouteObjects;
 using TorraVia.DataStructures.Routes;
 using TorraVia.RenderStructures;
+using TorraVia.RenderStructures.GlobalObjects;
+using TorraVia.RenderStructures.RoadObjects;
 using TorraVia.RenderStructures.Routes;
 using TorraVia.Textures;
 using Xunit;
@@ -139,6 +143,40 @@ namespace TorraVia.Tests.Render
 				m.Routes[1].GroupID = 7;
 				Update(rs, m);
 				Assert.Equal(new[] { total - route, 0, 0, route, 0 }, FacesPerSubset(rs));
+			}
+		}
+
+		// City items and objects that are highlighted, not selected, light up like selected ones.
+		[Fact]
+		public void HighlightedCityItemsAndObjectsLightUp()
+		{
+			using (Panel view = new Panel())
+			{
+				MainDataStructure m = Model(false);
+				m.CityItems.AddNew(new CityItemData { ID = 77, Name = "Kiosk", isHighlighted = true });
+				m.GeneralObjects.Add(new GeneralObjectData { ID = 9, isHighlighted = true });
+				RenderStructure rs = Start(view, m);
+				SharpDX.Direct3D9.Device dev = Direct3DDevice.Instance.device;
+				rs.cityMeshCollection.Update(dev, m.CityItems, m.Blocks, m.GeneralObjects, m);
+				rs.HighlightSelected(dev, m);
+				IEnumerable copies = (IEnumerable)typeof(CityMeshCollectionObject).GetField("cityItemDescriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rs.cityMeshCollection);
+				Assert.Equal(new[] { true, true }, copies.Cast<object>().Select(c => (bool)c.GetType().GetField("isSelected").GetValue(c)));
+			}
+		}
+
+		// Each move of the ruler's end replaces its plane, and the old plane is released.
+		[Fact]
+		public void RulerReleasesThePlaneItReplaces()
+		{
+			using (Panel view = new Panel())
+			{
+				RenderStructure rs = Start(view, Model(false));
+				SharpDX.Direct3D9.Device dev = Direct3DDevice.Instance.device;
+				FieldInfo plane = typeof(RulerObject).GetField("verticalPlane", BindingFlags.NonPublic | BindingFlags.Instance);
+				rs.ruler.Update(dev, new Vector3(0, 0, 0), new Vector3(20, 0, 0));
+				CustomMesh first = ((RenderObject)plane.GetValue(rs.ruler)).objectMesh;
+				rs.ruler.Update(dev, new Vector3(30, 0, 0));
+				Assert.True(first.IsDisposed);
 			}
 		}
 	}
