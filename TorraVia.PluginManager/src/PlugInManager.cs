@@ -126,8 +126,8 @@ namespace TorraVia.PluginManager
         {
             try
             {
-                // Created can fire while the file is still being written. LoadFile then fails, the
-                // file is ignored, and nothing here tries it again.
+                // Created can fire while the file is still being written. LoadFile then fails, and
+                // the Changed events of the writes that follow try it again.
                 AddNewAssembly(Assembly.LoadFile(e.FullPath));
             }
             catch
@@ -142,6 +142,7 @@ namespace TorraVia.PluginManager
         /// <param name="e">details of the file system event</param>
         private void AssemblyChangedHandler(object sender, System.IO.FileSystemEventArgs e)
         {
+            AssemblyCreatedHandler(sender, e);
         }
 
         /// <summary>

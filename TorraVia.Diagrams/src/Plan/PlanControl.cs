@@ -53,9 +53,9 @@ namespace TorraVia.Diagrams.Plan
 
         private void PlanControl_MouseDown(object sender, MouseEventArgs e)
         {
-            // A zero scale would leave the transform without an inverse, so clicks then report
-            // nothing.
-            if (onPositionSelected != null && DrawingScale > 0)
+            // A zero scale would leave the transform without an inverse, and without plan data
+            // there are no settings to transform with, so clicks then report nothing.
+            if (onPositionSelected != null && DrawingScale > 0 && l_mainData != null)
             {
                 // Inverts the world-to-screen transform to turn the clicked pixel into plan
                 // coordinates, truncated to integers by Point.

@@ -134,6 +134,25 @@ namespace TorraVia.Tests.Diagrams
 			Assert.NotEqual(c3, md.Defaults.GetDefaultFloorUseColor(FloorData.UseTypes.A1Retail));
 		}
 
+		// A click on the plan reports the plan point under it, and nothing before there is a plan.
+		[Fact]
+		public void PlanClickReportsThePlanPoint()
+		{
+			PlanControl plan = new PlanControl { Size = new Size(400, 400), DrawingScale = 4 };
+			List<Point> selected = new List<Point>();
+			plan.onPositionSelected += p => selected.Add(p);
+			MethodInfo mouseDown = typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+			PointF[] at = { new PointF(30, -30) };
+
+			mouseDown.Invoke(plan, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+			Assert.Empty(selected);
+			MainDataStructure md = BuildModel();
+			plan.RedrawControl(md);
+			plan.aPlanDiagram.GetTransformMatrix(plan.Size, md.Settings).TransformPoints(at);
+			mouseDown.Invoke(plan, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(at[0].X), (int)Math.Round(at[0].Y), 0) });
+			Assert.Equal(new[] { new Point(30, -30) }, selected);
+		}
+
 		[Fact]
 		public void PlanLegendAnd3DLegendListTheEntriesTheShadingProduced()
 		{

@@ -57,6 +57,25 @@ namespace TorraVia.Tests.Plugins
 			Assert.Equal(new[] { "Test.Traffic", "Test.Traffic" }, plugins.PluginNames);
 		}
 
+		// A plugin copied in while the program runs: Created comes while the file is still empty.
+		[Fact]
+		public void PluginCopiedInWhileRunningIsLoadedOnceWritten()
+		{
+			CompileInto("LatePlugin", "namespace Test { [TorraVia.PluginManager.PlugIn] public class Late : TorraVia.Tests.Plugins.TestPluginBase { } }");
+			byte[] plugin = File.ReadAllBytes(Path.Combine(folder, "LatePlugin.dll"));
+			File.Delete(Path.Combine(folder, "LatePlugin.dll"));
+			PluginManagerInstance plugins = LoadFolder();
+
+			using (FileStream copy = File.Create(Path.Combine(folder, "Copied.dll")))
+			{
+				System.Threading.Thread.Sleep(1000);
+				copy.Write(plugin, 0, plugin.Length);
+			}
+			for (int i = 0; i < 50 && plugins.Manager.GetInstance("Test.Traffic") == null; i++)
+				System.Threading.Thread.Sleep(100);
+			Assert.Equal("Late", plugins.Manager.GetInstance("Test.Traffic").GetPlugInName());
+		}
+
 		[Fact]
 		public void NonPluginAssembliesGiveNothing()
 		{
