@@ -52,7 +52,7 @@ namespace TorraVia.SunPosition
 			// changing it changes that fallback.
 			Add( "Aachen, Germany", 1, 50.78, 6.08 );
 			Add( "Aberdeen, UK", 0, 57.15, -2.1 );
-			Add( "Abidjan, Nigeria", 1, 5.34, -4.03 );
+			Add( "Abidjan, Nigeria", 0, 5.34, -4.03 );
 			Add( "Abu Dhabi, UAE", 4, 24.46, 54.39 );
 			Add( "Acapulco, Mexico", -6, 16.86, -99.88 );
 			Add( "Accra, Ghana", 0, 5.54, -0.21 );
@@ -168,7 +168,7 @@ namespace TorraVia.SunPosition
 			Add( "Changzhou, China", 8, 31.78, 119.97 );
 			Add( "Chaoyang, China", 8, 41.58, 120.43 );
 			Add( "Charlotte, NC, USA", -5, 35.22, -80.84 );
-			Add( "Chelyabinsk, Russia", 6, 55.15, 61.38 );
+			Add( "Chelyabinsk, Russia", 5, 55.15, 61.38 );
 			Add( "Chemnitz, Germany", 1, 50.83, 12.91 );
 			Add( "Chengdu, China", 8, 30.66, 104.06 );
 			Add( "Chennai, China", 5.5, 13.08, 80.26 );
@@ -216,7 +216,7 @@ namespace TorraVia.SunPosition
 			Add( "Ecatepec City, Mexico", -6, 19.6, -99.05 );
 			Add( "Edinburgh, UK", 0, 55.94, -3.2 );
 			Add( "Edmonton, Canada", -7, 53.53, -113.5 );
-			Add( "Ekaterinburg, Russia", 6, 56.83, 60.58 );
+			Add( "Ekaterinburg, Russia", 5, 56.83, 60.58 );
 			Add( "Exeter, UK", 0, 50.72, -3.53 );
 			Add( "Ezhou, China", 8, 30.4, 114.83 );
 			Add( "Faisalabad, Pakistan", 5, 31.25, 73.05 );
@@ -364,7 +364,7 @@ namespace TorraVia.SunPosition
 			Add( "Milan, Italy", 1, 45.46, 9.19 );
 			Add( "Milton Keynes, UK", 0, 52.04, -0.76 );
 			Add( "Minsk, Belarus", 3, 53.9, 27.57 );
-			Add( "Mogadishu, Somalia", 2, 2.03, 45.35 );
+			Add( "Mogadishu, Somalia", 3, 2.03, 45.35 );
 			Add( "Monterrey, Mexico", -6, 25.69, -100.31 );
 			Add( "Montevideo, Uruguay", -3, -34.88, -56.18 );
 			Add( "Montreal, Canada", -5, 45.5, -73.57 );
@@ -385,12 +385,12 @@ namespace TorraVia.SunPosition
 			Add( "New York City, NY, USA", -5, 40.76, -73.97 );
 			Add( "Newcastle, UK", 0, 54.97, -1.61 );
 			Add( "Ningbo, China", 8, 29.87, 121.55 );
-			Add( "Nizhniy Novgorod, Russia", 4, 56.33, 44 );
+			Add( "Nizhniy Novgorod, Russia", 3, 56.33, 44 );
 			Add( "Northampton, UK", 0, 52.24, -0.9 );
 			Add( "Novosibirsk, Russia", 7, 55.02, 82.93 );
 			Add( "Oklahoma City, OK, USA", -6, 35.47, -97.52 );
 			Add( "Omdurman, Sudan", 3, 15.65, 32.48 );
-			Add( "Omsk, Russia", 7, 54.98, 73.37 );
+			Add( "Omsk, Russia", 6, 54.98, 73.37 );
 			Add( "Osaka, Japan", 9, 34.69, 135.51 );
 			Add( "Oslo, Norway", 1, 59.92, 10.73 );
 			Add( "Ottawa, Canada", -5, 45.41, -75.7 );
@@ -399,7 +399,7 @@ namespace TorraVia.SunPosition
 			Add( "Palembang, Indonesia", 7, -2.99, 104.76 );
 			Add( "Paris, France", 1, 48.84, 2.34 );
 			Add( "Patna, India", 5.5, 25.6, 85.14 );
-			Add( "Perm, Russia", 6, 58, 56.32 );
+			Add( "Perm, Russia", 5, 58, 56.32 );
 			Add( "Perth, Australia", 8, -31.95, 115.86 );
 			Add( "Peshawar, India", 5, 34, 71.54 );
 			Add( "Philadelphia, PA, USA", -5, 39.95, -75.17 );
@@ -498,7 +498,7 @@ namespace TorraVia.SunPosition
 			Add( "Varanasi, India", 5.5, 25.28, 82.96 );
 			Add( "Vienna, Austria", 1, 48.21, 16.38 );
 			Add( "Vilnius, Lithuania", 2, 54.68, 25.28 );
-			Add( "Volgograd, Russia", 4, 48.7, 44.51 );
+			Add( "Volgograd, Russia", 3, 48.7, 44.51 );
 			Add( "Warsaw, Poland", 1, 52.22, 21.03 );
 			Add( "Washington, DC, USA", -5, 38.92, -77 );
 			Add( "Wellington, New Zealand", 12, -41.29, 174.78 );

@@ -717,12 +717,12 @@ namespace TorraVia.DataStructures.Actions
                 {
                     // The new value is capped at 1000, and the int cast drops any fraction, so 4.7
                     // becomes 4.
-                    blockData.NumberOfFloors = (int)Math.Min(1000.0, ChangeValue(blockData.NumberOfFloors, Value, 0.0, ActionType));
+                    blockData.NumberOfFloors = (int)Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, ChangeValue(blockData.NumberOfFloors, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
                 }
                 else if (ActionTarget == ActionTargets.NoBasements)
                 {
-                    blockData.NumberOfBasements = (int)Math.Min(1000.0, ChangeValue(blockData.NumberOfBasements, Value, 0.0, ActionType));
+                    blockData.NumberOfBasements = (int)Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, ChangeValue(blockData.NumberOfBasements, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
                 }
                 else if (ActionTarget == ActionTargets.UnitFloorArea)
@@ -919,7 +919,9 @@ namespace TorraVia.DataStructures.Actions
                                 floorData.HabitableNumber = (float)(habitableRooms / floorData.NumberOfUnits);
                             }
                         }
-                        if (ApplyAction(mainData.Defaults, floorData, blockData, (float)floorData.MixedBlockAreaAbsolute, (float)floorData.GetPopulation(mainData.Defaults, out var _), (float)floorData.NumberOfUnits, floorData.GFA, floorData.isResidential))
+                        // Units and unit floor area were changed above, so the floor-level edit
+                        // leaves them.
+                        if (ActionTarget != ActionTargets.NoUnits && ActionTarget != ActionTargets.UnitFloorArea && ApplyAction(mainData.Defaults, floorData, blockData, (float)floorData.MixedBlockAreaAbsolute, (float)floorData.GetPopulation(mainData.Defaults, out var _), (float)floorData.NumberOfUnits, floorData.GFA, floorData.isResidential))
                         {
                             names.Add(blockData.Name);
                         }
@@ -949,12 +951,12 @@ namespace TorraVia.DataStructures.Actions
                 }
                 else if (ActionTarget == ActionTargets.NoStoreys)
                 {
-                    blockData.NumberOfFloors = (int)Math.Min(1000.0, ChangeValue(blockData.NumberOfFloors, Value, 0.0, ActionType));
+                    blockData.NumberOfFloors = (int)Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, ChangeValue(blockData.NumberOfFloors, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
                 }
                 else if (ActionTarget == ActionTargets.NoBasements)
                 {
-                    blockData.NumberOfBasements = (int)Math.Min(1000.0, ChangeValue(blockData.NumberOfBasements, Value, 0.0, ActionType));
+                    blockData.NumberOfBasements = (int)Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, ChangeValue(blockData.NumberOfBasements, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
                 }
             }
@@ -963,12 +965,12 @@ namespace TorraVia.DataStructures.Actions
                 // PerimeterMixedUse blocks have had their storeys and basements changed above.
                 if (ActionTarget == ActionTargets.NoStoreys && blockData.Type == BlockData.BlockTypes.Building)
                 {
-                    blockData.NumberOfFloors = (int)Math.Min(1000.0, ChangeValue(blockData.NumberOfFloors, Value, 0.0, ActionType));
+                    blockData.NumberOfFloors = (int)Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, ChangeValue(blockData.NumberOfFloors, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
                 }
                 if (ActionTarget == ActionTargets.NoBasements && blockData.Type == BlockData.BlockTypes.Building)
                 {
-                    blockData.NumberOfBasements = (int)Math.Min(1000.0, ChangeValue(blockData.NumberOfBasements, Value, 0.0, ActionType));
+                    blockData.NumberOfBasements = (int)Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, ChangeValue(blockData.NumberOfBasements, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
                 }
                 if (isApplyToFloorsAndSubdivisions)
@@ -1064,7 +1066,7 @@ namespace TorraVia.DataStructures.Actions
                                     }
                                 }
                                 // These floors pass their GFA as both the area and the GFA base.
-                                if (ApplyAction(mainData.Defaults, mixedUseFloor, blockData, mixedUseFloor.GFA, (float)mixedUseFloor.GetPopulation(mainData.Defaults, out var _), (float)mixedUseFloor.NumberOfUnits, mixedUseFloor.GFA, mixedUseFloor.isResidential))
+                                if (ActionTarget != ActionTargets.NoUnits && ActionTarget != ActionTargets.UnitFloorArea && ApplyAction(mainData.Defaults, mixedUseFloor, blockData, mixedUseFloor.GFA, (float)mixedUseFloor.GetPopulation(mainData.Defaults, out var _), (float)mixedUseFloor.NumberOfUnits, mixedUseFloor.GFA, mixedUseFloor.isResidential))
                                 {
                                     names.Add(blockData.Name);
                                 }
@@ -1136,7 +1138,7 @@ namespace TorraVia.DataStructures.Actions
                                             mixedUseFloor2.HabitableNumber = (float)(habitableRooms / mixedUseFloor2.NumberOfUnits);
                                         }
                                     }
-                                    if (ApplyAction(mainData.Defaults, mixedUseFloor2, blockData, (float)mixedUseFloor2.GFA, (float)mixedUseFloor2.GetPopulation(mainData.Defaults, out var _), (float)mixedUseFloor2.NumberOfUnits, mixedUseFloor2.GFA, mixedUseFloor2.isResidential))
+                                    if (ActionTarget != ActionTargets.NoUnits && ActionTarget != ActionTargets.UnitFloorArea && ApplyAction(mainData.Defaults, mixedUseFloor2, blockData, (float)mixedUseFloor2.GFA, (float)mixedUseFloor2.GetPopulation(mainData.Defaults, out var _), (float)mixedUseFloor2.NumberOfUnits, mixedUseFloor2.GFA, mixedUseFloor2.isResidential))
                                     {
                                         names.Add(blockData.Name);
                                     }
@@ -1175,9 +1177,10 @@ namespace TorraVia.DataStructures.Actions
                     blockData.NumberOfFloors = Math.Max(0, Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, blockData.NumberOfFloors + (int)Math.Floor((newTopHeight - indexedFloorTopHeight) / floorHeight)));
                 }
             }
-            // Custom variables on the block's FloorDataBlock are set only for block-wide
-            // qualifiers. Block area is passed as the GFA base here.
-            if (ActionTarget == ActionTargets.CustomVariable && (ActionQualifierType == ActionQualifierTypes.Everything || ActionQualifierType == ActionQualifierTypes.AllCityItems || ActionQualifierType == ActionQualifierTypes.AllBlocks) && ApplyAction(mainData.Defaults, blockData.FloorDataBlock, blockData, blockData.BlockArea, (float)blockData.Stats.statsPopulation, (float)blockData.Stats.statsNumberOfUnits, blockData.BlockArea, isResidential: true))
+            // Custom variables on the FloorDataBlock of the block types that have floors are set
+            // only for block-wide qualifiers; the other types had theirs set above. Block area is
+            // passed as the GFA base here.
+            if (ActionTarget == ActionTargets.CustomVariable && (blockData.Type == BlockData.BlockTypes.Building || blockData.Type == BlockData.BlockTypes.PerimeterMixedUse || blockData.Type == BlockData.BlockTypes.Mixed) && (ActionQualifierType == ActionQualifierTypes.Everything || ActionQualifierType == ActionQualifierTypes.AllCityItems || ActionQualifierType == ActionQualifierTypes.AllBlocks) && ApplyAction(mainData.Defaults, blockData.FloorDataBlock, blockData, blockData.BlockArea, (float)blockData.Stats.statsPopulation, (float)blockData.Stats.statsNumberOfUnits, blockData.BlockArea, isResidential: true))
             {
                 names.Add(blockData.Name);
             }

@@ -3,6 +3,7 @@ using System.Linq;
 using TorraVia.DataStructures;
 using TorraVia.DataStructures.Actions;
 using TorraVia.DataStructures.Blocks;
+using TorraVia.DataStructures.Custom;
 using TorraVia.DataStructures.Routes;
 using Xunit;
 
@@ -35,15 +36,52 @@ namespace TorraVia.Tests.Editing
 			Assert.Equal(0f, selected.NumberOfUnits);	// never below zero
 		}
 
-		[Fact]
-		public void StoreysOfAPerimeterMixedUseBlockChangeOnce()
+		static MainDataStructure Selected(BlockData.BlockTypes type)
 		{
-			MainDataStructure m = NetworkEditingTests.Built(NetworkEditingTests.Square(), BlockData.BlockTypes.PerimeterMixedUse);
-			BlockData block = m.Blocks[0];
-			int floors = block.NumberOfFloors;
-			m.Selection.AddBlock(block);
-			new ActionData { ActionTarget = ActionData.ActionTargets.NoStoreys, ActionType = ActionData.ActionTypes.increase, Value = 1 }.ApplyAction(m);
-			Assert.Equal(floors + 1, block.NumberOfFloors);
+			MainDataStructure m = NetworkEditingTests.Built(NetworkEditingTests.Square(), type);
+			m.Selection.AddBlock(m.Blocks[0]);
+			return m;
+		}
+
+		// An increase is applied once, whichever branches of the block type take it.
+		[Fact]
+		public void IncreasesApplyOnce()
+		{
+			MainDataStructure perimeter = Selected(BlockData.BlockTypes.PerimeterMixedUse);
+			int floors = perimeter.Blocks[0].NumberOfFloors;
+			new ActionData { ActionTarget = ActionData.ActionTargets.NoStoreys, ActionType = ActionData.ActionTypes.increase, Value = 1 }.ApplyAction(perimeter);
+			Assert.Equal(floors + 1, perimeter.Blocks[0].NumberOfFloors);
+
+			MainDataStructure mixed = Selected(BlockData.BlockTypes.Mixed);
+			FloorData part = new FloorData { GFA = 1000, NetFloorArea = 800, NumberOfUnits = 10 };
+			mixed.Blocks[0].MixedUseFloorData.Clear();
+			mixed.Blocks[0].MixedUseFloorData.Add(part);
+			new ActionData { ActionTarget = ActionData.ActionTargets.NoUnits, ActionType = ActionData.ActionTypes.increase, Value = 10 }.ApplyAction(mixed);
+			Assert.Equal(20, part.NumberOfUnits);
+			Assert.Equal(40, part.UnitFloorArea);
+
+			MainDataStructure detached = Selected(BlockData.BlockTypes.Detached);
+			CustomVariableDesciptionCollectionData own = CustomData.Instance.UserCustomVariables;
+			try
+			{
+				own.Add(new CustomVariableDesciptionData { Name = "Rating", ID = 7, DataType = CustomVariableDesciptionData.CustomDataTypes.Double });
+				CustomData.Instance.CustomDataChange(detached);
+				new ActionData { ActionTarget = ActionData.ActionTargets.CustomVariable, TargetCustomVariableName = "Rating", ActionType = ActionData.ActionTypes.increase, Value = 5, ActionQualifierType = ActionData.ActionQualifierTypes.Everything }.ApplyAction(detached);
+				Assert.Equal(5, detached.Blocks[0].FloorDataBlock.CustomVariables[0].DoubleValue);
+			}
+			finally
+			{
+				own.Clear();
+			}
+		}
+
+		// Storeys asked for beyond the floor limit stop at it.
+		[Fact]
+		public void StoreysStopAtTheFloorLimit()
+		{
+			MainDataStructure m = Selected(BlockData.BlockTypes.Building);
+			new ActionData { ActionTarget = ActionData.ActionTargets.NoStoreys, Value = 450 }.ApplyAction(m);
+			Assert.Equal(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, m.Blocks[0].NumberOfFloors);
 		}
 
 		// NFA of a floor's mixed-use part is stored with its share of the GFA, which the next

@@ -28,6 +28,9 @@ namespace TorraVia.Tests.Units
 			Assert.Equal(9, cities["Hiroshima, Japan"].TimeZoneOffset);
 			Assert.Equal(3, cities["Riyadh, Saudi Arabia"].TimeZoneOffset);
 			Assert.Equal(-6, cities["Saint Louis, USA"].TimeZoneOffset);
+			Assert.Equal(3, cities["Mogadishu, Somalia"].TimeZoneOffset);
+			Assert.Equal(0, cities["Abidjan, Nigeria"].TimeZoneOffset);
+			Assert.Equal(cities["Moscow, Russia"].TimeZoneOffset, cities["Nizhniy Novgorod, Russia"].TimeZoneOffset);
 		}
 	}
 }
