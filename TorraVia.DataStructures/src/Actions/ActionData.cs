@@ -715,8 +715,8 @@ namespace TorraVia.DataStructures.Actions
                 }
                 else if (ActionTarget == ActionTargets.NoStoreys)
                 {
-                    // The new value is capped at 1000, and the int cast drops any fraction, so 4.7
-                    // becomes 4.
+                    // The new value is capped at the floor limit, and the int cast drops any
+                    // fraction, so 4.7 becomes 4.
                     blockData.NumberOfFloors = (int)Math.Min(FloorCollectionData.MAXIMUM_FLOOR_NUMBER, ChangeValue(blockData.NumberOfFloors, Value, 0.0, ActionType));
                     names.Add(blockData.Name);
                 }
